@@ -25,7 +25,7 @@ namespace DalreNia.CalteTo.Core
         /// Only the leading digits are parsed, so "12px" gives 12; with no leading digit, int.Parse
         /// receives an empty string and throws.
         /// </summary>
-        public static int ParseForJS(string input)
+        public static int ParseForJS(this string input)
         {
             int result = 0;
             var chars = input.ToArray();
