@@ -174,7 +174,7 @@ namespace DalreNia.CalteTo.Core
         private LP e_inverse(XY xy, PJconsts pjConsts, ref int pj_Error)
         {
             LP lp;
-            lp = new LP(0, 0);
+            lp = new LP();
             // This finds the footpoint latitude from the meridional distance, offset by ml0 at
             // phi0.
             lp.phi = ComFunc.pj_inv_mlfn(ml0 + xy.y / (pjConsts.k0), pjConsts.es, en, ref pj_Error);
@@ -215,7 +215,7 @@ namespace DalreNia.CalteTo.Core
         private LP s_inverse(XY xy, PJconsts pjConsts, ref int pj_Error)
         {
             LP lp;
-            lp = new LP(0, 0);
+            lp = new LP();
             double h, g;
             // The results are h = exp(x/k0) and g = sinh(x/k0), since esp holds k0.
             h = MyMath.Exp(xy.x / esp, ref pj_Error);
