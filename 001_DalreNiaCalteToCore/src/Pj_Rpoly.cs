@@ -4,8 +4,7 @@ namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// Rectangular Polyconic, on a sphere; forward only, as in PROJ.4. Meridians cross the
-    /// parallels at right angles; lat_ts, when given and nonzero, sets the parallel of true scale
-    /// along which longitudes are spaced.
+    /// parallels at right angles; lat_ts, when nonzero, is the latitude of true scale.
     /// </summary>
     internal class Pj_Rpoly : ProjType
     {

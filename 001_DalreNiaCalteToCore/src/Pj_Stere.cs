@@ -87,9 +87,8 @@ namespace DalreNia.CalteTo.Core
                         }
                         break;
                     case EQUIT:
-                        akm1 = 2.0 * pjConsts.k0;
-                        break;
                     case OBLIQ:
+                        // On the equator this gives akm1 = 2 * k0, sinX1 = 0 and cosX1 = 1.
                         t = MyMath.Sin(pjConsts.phi0, ref pj_Error);
                         X = 2.0 * MyMath.Atan(ssfn_(pjConsts.phi0, t, pjConsts.e, ref pj_Error), ref pj_Error) - DataConst.HALFPI;
                         t *= pjConsts.e;
@@ -173,7 +172,7 @@ namespace DalreNia.CalteTo.Core
                     xy.x = A * cosX;
                     break;
                 case EQUIT:
-                    A = 2.0 * akm1 / (1.0 + cosX * coslam);
+                    A = akm1 / (1.0 + cosX * coslam);
                     xy.y = A * sinX;
                     xy.x = A * cosX;
                     break;
