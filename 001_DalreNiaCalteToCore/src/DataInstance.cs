@@ -28,7 +28,7 @@ namespace DalreNia.CalteTo.Core
                         projType = new Pj_Merc(projID, desc);
                         break;
                     case "Latlong":
-                        projType = new Pj_Latlong(projID, desc);
+                        projType = new Pj_Longlat(projID, desc);
                         break;
                     case "Aea":
                         projType = new Pj_Aea(projID, desc);
@@ -177,10 +177,10 @@ namespace DalreNia.CalteTo.Core
                     case "Lask":
                         projType = new Pj_Lask(projID, desc);
                         break;
-                    // Lonlat, Latlon, Longlat and Latlong are separate codes, and each builds its
-                    // own class.
+                    // Lonlat, Latlon, Longlat and Latlong are separate codes for the same
+                    // geographic pass-through; Lonlat and Latlong build Pj_Longlat.
                     case "Lonlat":
-                        projType = new Pj_Lonlat(projID, desc);
+                        projType = new Pj_Longlat(projID, desc);
                         break;
                     case "Latlon":
                         projType = new Pj_Latlon(projID, desc);
