@@ -55,10 +55,10 @@ namespace DalreNia.CalteTo.Core
 		/// Aspect selectors for north polar, south polar, equatorial and oblique cases; the values
 		/// act as distinct codes and must stay unique.
 		/// </summary>
-		internal static readonly int N_POLE = 0;
-		internal static readonly int S_POLE = 1;
-		internal static readonly int EQUIT = 2;
-		internal static readonly int OBLIQ = 3;
+		internal const int N_POLE = 0;
+		internal const int S_POLE = 1;
+		internal const int EQUIT = 2;
+		internal const int OBLIQ = 3;
 
 		internal static readonly int NITER = 10;
 		internal static readonly int N_ITER = 15;
