@@ -93,7 +93,7 @@ namespace DalreNia.CalteTo.Core
                 RectangleShape bound = canvas.CurrentWorldExtent;
                 // The envelope takes x-min, x-max, y-min, y-max. The upper-left and lower-right
                 // corners supply these in that order.
-                GisSharpBlog.NetTopologySuite.Geometries.Envelope envelope = new GisSharpBlog.NetTopologySuite.Geometries.Envelope(bound.UpperLeftPoint.X,
+                NetTopologySuite.Geometries.Envelope envelope = new NetTopologySuite.Geometries.Envelope(bound.UpperLeftPoint.X,
                     bound.LowerRightPoint.X, bound.UpperLeftPoint.Y, bound.LowerRightPoint.Y);
 
                 // Returns the ids whose bounding boxes intersect the view. A feature's box can
@@ -122,7 +122,7 @@ namespace DalreNia.CalteTo.Core
                 // Dictionary.Add throws on a repeated key, so feature ids must be unique.
                 featuresDics.Add(featureStylingPair.Key.Id, featureStylingPair);
                 RectangleShape rect = featureStylingPair.Key.GetBoundingBox();
-                GisSharpBlog.NetTopologySuite.Geometries.Envelope envelope = new GisSharpBlog.NetTopologySuite.Geometries.Envelope(rect.UpperLeftPoint.X,
+                NetTopologySuite.Geometries.Envelope envelope = new NetTopologySuite.Geometries.Envelope(rect.UpperLeftPoint.X,
                      rect.LowerRightPoint.X, rect.UpperLeftPoint.Y, rect.LowerRightPoint.Y);
                 // Only the id is stored in the tree. The feature and style are fetched from
                 // featuresDics at draw time.

@@ -4,12 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Data.SqlTypes;
 using System.Reflection;
-using GeoAPI.Geometries;
+using IGeometry = NetTopologySuite.Geometries.Geometry;
 using GeoAPI.Operations.Buffer;
 using Microsoft.SqlServer.Types;
-using GisSharpBlog.NetTopologySuite.Geometries;
-using GisSharpBlog.NetTopologySuite.IO;
-using GisSharpBlog.NetTopologySuite.Operation.Valid;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.IO;
+using NetTopologySuite.Operation.Valid;
 
 namespace DalreNia.CalteTo.Core
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System.Reflection;
 using NetTopologySuite;
 using System.Runtime.Serialization;

@@ -1,21 +1,21 @@
 using System;
 using System;
 using System.Drawing.Imaging;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.Geometries;
 using System.Security.Cryptography;
 using System;
 using System.Data.SqlClient;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using NetTopologySuite.IO;
 using System.Data.OleDb;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using System.Security.Permissions;
 
 namespace DalreNia.CalteTo.Core

@@ -1,7 +1,7 @@
 namespace DalreNia.CalteTo.Core
 {
-    using GeoAPI.Geometries;
-    using GisSharpBlog.NetTopologySuite.Geometries;
+    using NetTopologySuite.Geometries;
+    using NetTopologySuite.Geometries;
     using GisSharpBlog.NetTopologySuite.Index.Strtree;
     using Microsoft.SqlServer.Types;
     using System;

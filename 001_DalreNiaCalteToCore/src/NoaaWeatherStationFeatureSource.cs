@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using GeoAPI.Geometries;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 using GisSharpBlog.NetTopologySuite.Index.Strtree;
 
 namespace DalreNia.CalteTo.Core

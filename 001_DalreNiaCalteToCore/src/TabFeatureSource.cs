@@ -5,8 +5,8 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using GeoAPI.Geometries;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 using GisSharpBlog.NetTopologySuite.Index.Strtree;
 
 namespace DalreNia.CalteTo.Core

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using GisSharpBlog.NetTopologySuite.Geometries;
+using NetTopologySuite.Geometries;
 using GisSharpBlog.NetTopologySuite.Index.Strtree;
 
 namespace DalreNia.CalteTo.Core

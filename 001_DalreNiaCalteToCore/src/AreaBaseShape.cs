@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Operation.Union;
+
+namespace DalreNia.CalteTo.Core
+{
+	/// <summary>
+	/// The shapes that enclose an area (rings, polygons, rectangles, ellipses, multipolygons):
+	/// area and perimeter in the units offered, and the overlay operations, whose results are
+	/// multipolygons, or null when nothing is left.
+	/// </summary>
+	[Serializable]
+	public abstract class AreaBaseShape : BaseShape
+	{
+		protected AreaBaseShape()
+		{
+		}
+
+		/// <summary>
+		/// The enclosed area; holes are left out. Decimal degrees are measured on the sphere.
+		/// </summary>
+		public double GetArea(GeographyUnit shapeUnit, AreaUnit returningUnit)
+		{
+			Validators.CheckGeographyUnitIsValid(shapeUnit, "shapeUnit");
+			Validators.CheckAreaUnitIsValid(returningUnit, "returningUnit");
+			Validators.CheckShapeIsValidForOperation(this);
+
+			Geometry geometry = ToJtsShape();
+			double squareMeters;
+			if (shapeUnit == GeographyUnit.DecimalDegree)
+			{
+				squareMeters = 0;
+				for (int i = 0; i < geometry.NumGeometries; i++)
+				{
+					Polygon polygon = (Polygon)geometry.GetGeometryN(i);
+					squareMeters += DecimalDegreesHelper.GetSphericalRingArea(polygon.ExteriorRing.Coordinates);
+					foreach (LineString hole in polygon.InteriorRings)
+					{
+						squareMeters -= DecimalDegreesHelper.GetSphericalRingArea(hole.Coordinates);
+					}
+				}
+			}
+			else
+			{
+				double metersPerUnit = Conversion.ConvertMeasureUnits(1, Conversion.ConvertGeographyUnitToDistanceUnit(shapeUnit), DistanceUnit.Meter);
+				squareMeters = geometry.Area * metersPerUnit * metersPerUnit;
+			}
+			return Conversion.ConvertMeasureUnits(squareMeters, AreaUnit.SquareMeters, returningUnit);
+		}
+
+		/// <summary>
+		/// The length of all the rings' edges, inner rings included.
+		/// </summary>
+		public double GetPerimeter(GeographyUnit shapeUnit, DistanceUnit returningUnit)
+		{
+			Validators.CheckGeographyUnitIsValid(shapeUnit, "shapeUnit");
+			Validators.CheckDistanceUnitIsValid(returningUnit, "returningUnit");
+			Validators.CheckShapeIsValidForOperation(this);
+
+			Geometry boundary = ToJtsShape().Boundary;
+			double perimeter = 0;
+			for (int i = 0; i < boundary.NumGeometries; i++)
+			{
+				perimeter += LineBaseShape.GetLength(boundary.GetGeometryN(i).Coordinates, shapeUnit, returningUnit);
+			}
+			return perimeter;
+		}
+
+		/// <summary>
+		/// The common area of the two shapes, or null when they share none.
+		/// </summary>
+		public MultipolygonShape GetIntersection(AreaBaseShape targetShape)
+		{
+			return Overlay(targetShape, (a, b) => a.Intersection(b));
+		}
+
+		public MultipolygonShape GetIntersection(Feature targetFeature)
+		{
+			Validators.CheckParameterIsNotNull(targetFeature, "targetFeature");
+			return GetIntersection(targetFeature.GetShape() as AreaBaseShape);
+		}
+
+		/// <summary>
+		/// This shape's area less the target's, or null when nothing is left.
+		/// </summary>
+		public MultipolygonShape GetDifference(AreaBaseShape targetShape)
+		{
+			return Overlay(targetShape, (a, b) => a.Difference(b));
+		}
+
+		public MultipolygonShape GetDifference(Feature targetFeature)
+		{
+			Validators.CheckParameterIsNotNull(targetFeature, "targetFeature");
+			return GetDifference(targetFeature.GetShape() as AreaBaseShape);
+		}
+
+		public MultipolygonShape Union(AreaBaseShape targetShape)
+		{
+			return Overlay(targetShape, (a, b) => a.Union(b));
+		}
+
+		/// <summary>
+		/// The area covered by any of the shapes.
+		/// </summary>
+		public static MultipolygonShape Union(IEnumerable<AreaBaseShape> areaShapes)
+		{
+			Validators.CheckParameterIsNotNull(areaShapes, "areaShapes");
+			List<Geometry> geometries = new List<Geometry>();
+			foreach (AreaBaseShape shape in areaShapes)
+			{
+				Validators.CheckShapeIsValidForOperation(shape);
+				geometries.Add(shape.ToJtsShape());
+			}
+			return ShapeConverter.ToMultipolygon(UnaryUnionOp.Union(geometries));
+		}
+
+		public RingShape GetConvexHull()
+		{
+			Validators.CheckShapeIsValidForOperation(this);
+			Geometry hull = ToJtsShape().ConvexHull();
+			return new RingShape(hull.Coordinates.Select(c => new Vertex(c.X, c.Y)));
+		}
+
+		/// <summary>
+		/// Grows the shape about its center by the percentage (50 makes it half again as large).
+		/// </summary>
+		public void ScaleUp(double percentage)
+		{
+			Validators.CheckIfInputValueIsBiggerThan(percentage, "percentage", 0, RangeCheckingInclusion.IncludeValue);
+			Scale(1 + percentage / 100);
+		}
+
+		/// <summary>
+		/// Shrinks the shape about its center by the percentage (50 makes it half as large).
+		/// </summary>
+		public void ScaleDown(double percentage)
+		{
+			Validators.CheckIfInputValueIsInRange(percentage, "percentage", 0, RangeCheckingInclusion.IncludeValue, 100, RangeCheckingInclusion.ExcludeValue);
+			Scale(1 - percentage / 100);
+		}
+
+		private void Scale(double factor)
+		{
+			PointShape center = GetCenterPoint();
+			double centerX = center.X;
+			double centerY = center.Y;
+			MapVertices(v => new Vertex(centerX + (v.X - centerX) * factor, centerY + (v.Y - centerY) * factor));
+		}
+
+		private MultipolygonShape Overlay(AreaBaseShape targetShape, Func<Geometry, Geometry, Geometry> operation)
+		{
+			Validators.CheckParameterIsNotNull(targetShape, "targetShape");
+			Validators.CheckShapeIsValidForOperation(this);
+			Validators.CheckShapeIsValidForOperation(targetShape);
+			return ShapeConverter.ToMultipolygon(operation(ToJtsShape(), targetShape.ToJtsShape()));
+		}
+	}
+}
