@@ -116,6 +116,15 @@ namespace DalreNia.CalteTo.Core
 			return ShapeConverter.ToMultipolygon(UnaryUnionOp.Union(geometries));
 		}
 
+		/// <summary>
+		/// The area covered by the shapes of any of the features that have areas.
+		/// </summary>
+		public static MultipolygonShape Union(IEnumerable<Feature> areaFeatures)
+		{
+			Validators.CheckParameterIsNotNull(areaFeatures, "areaFeatures");
+			return Union(areaFeatures.Select(f => f.GetShape()).OfType<AreaBaseShape>());
+		}
+
 		public RingShape GetConvexHull()
 		{
 			Validators.CheckShapeIsValidForOperation(this);

@@ -35,6 +35,11 @@ namespace DalreNia.CalteTo.Core
 		{
 		}
 
+		public PointShape(PointShape point)
+			: this(point.X, point.Y, point.Z)
+		{
+		}
+
 		public PointShape(string wellKnownText)
 			: this()
 		{
