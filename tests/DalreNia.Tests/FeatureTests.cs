@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using DalreNia.CalteTo.Core;
+using Xunit;
+
+namespace DalreNia.Tests
+{
+    public class FeatureTests
+    {
+        [Fact]
+        public void FeaturesCarryShapesAndColumnValues()
+        {
+            var feature = new Feature("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0))", "a1", new[] { "Name: Lot 1", "note:a:b" });
+            Assert.Equal("Lot 1", feature.ColumnValues["NAME"]);
+            Assert.Equal("a:b", feature.ColumnValues["note"]);
+            Assert.Equal(WellKnownType.Polygon, feature.GetWellKnownType());
+            Assert.Equal(10, feature.GetBoundingBox().Width);
+
+            Feature clone = feature.CloneDeep(new[] { "name" });
+            Assert.Equal("a1", clone.Id);
+            Assert.Single(clone.ColumnValues);
+            Assert.IsType<PolygonShape>(clone.GetShape());
+
+            var fromShape = new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0))") { Id = "p" }.GetFeature(new Dictionary<string, string> { { "k", "v" } });
+            Assert.Equal("p", fromShape.Id);
+            Assert.Equal("v", fromShape.ColumnValues["K"]);
+
+            ShapeTests.AssertRejected<ArgumentException>(() => new Feature(new PointShape(1, 1), new[] { "no colon" }));
+            ShapeTests.AssertRejected<ArgumentNullException>(() => feature.Contains(null));
+        }
+
+        [Fact]
+        public void FeatureOperationsGoThroughNetTopologySuite()
+        {
+            var left = new Feature(new RectangleShape(0, 10, 10, 0));
+            var right = new Feature(new RectangleShape(5, 10, 15, 0), new[] { "id:2" });
+
+            Assert.Equal(150, ((AreaBaseShape)Feature.Union(new[] { left, right }).GetShape()).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            Assert.Equal(50, ((AreaBaseShape)left.GetIntersection(right).GetShape()).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            Assert.Equal(50, ((AreaBaseShape)right.GetDifference(left).GetShape()).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            Assert.Equal("2", right.GetDifference(left).ColumnValues["id"]);
+            Assert.True(left.Intersects(right));
+            Assert.True(left.Contains(new Feature(1, 1)));
+            Assert.True(new Feature(1, 1).IsWithin(left));
+            Assert.True(left.Touches(new Feature(new RectangleShape(10, 10, 20, 0))));
+
+            // In decimal degrees the buffer distance becomes degrees of longitude at the center.
+            Feature buffered = new Feature(0, 60).Buffer(1000, GeographyUnit.DecimalDegree, DistanceUnit.Meter);
+            var box = buffered.GetBoundingBox();
+            double degrees = 1000 / (6371000 * Math.PI / 180) / Math.Cos(Math.PI / 3);
+            Assert.Equal(2 * degrees, box.Width, 9);
+            Assert.IsType<MultipolygonShape>(buffered.GetShape());
+
+            var bowTie = new Feature("POLYGON ((0 0, 10 10, 10 0, 0 10, 0 0))");
+            Assert.Contains("Self-intersection", bowTie.GetInvalidReason());
+        }
+
+        [Fact]
+        public void GeoJsonWritesAndReadsFeatures()
+        {
+            var polygon = new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0), (2 2, 3 2, 3 3, 2 3, 2 2))");
+            var feature = new Feature(polygon, new Dictionary<string, string> { { "name", "Lot 7" }, { "area", "100" } });
+
+            string geoJson = feature.GetGeoJson();
+            Assert.Contains("\"type\":\"Feature\"", geoJson);
+            Assert.Contains("\"type\":\"Polygon\"", geoJson);
+            Assert.Contains("\"name\":\"Lot 7\"", geoJson);
+            Assert.Contains("\"bbox\":[0,0,10,10]", geoJson);
+
+            Feature back = Feature.CreateFeatureFromGeoJson(geoJson);
+            Assert.Equal("Lot 7", back.ColumnValues["name"]);
+            var backPolygon = (PolygonShape)back.GetShape();
+            Assert.True(backPolygon.IsTopologicallyEqual(polygon));
+            Assert.Single(backPolygon.InnerRings);
+
+            var line = new Feature(new MultilineShape("MULTILINESTRING ((0 0, 1 1), (2 2, 3 3))"));
+            Assert.IsType<MultilineShape>(Feature.CreateFeatureFromGeoJson(line.GetGeoJson()).GetShape());
+        }
+    }
+}
