@@ -406,6 +406,20 @@ namespace DalreNia.CalteTo.Core
 			}
 		}
 
+		/// <summary>
+		/// The Proj4 parameters must give longitude and latitude on WGS 84 (EPSG 4326).
+		/// </summary>
+		internal static void CheckExternalProjectionParametersStringIsEPSG4236(string projectionParameters, string parameterName)
+		{
+			string parameters = (projectionParameters ?? string.Empty).ToLowerInvariant().Replace(" ", string.Empty);
+			bool isLongLat = parameters.Contains("+proj=longlat") || parameters.Contains("+proj=latlong");
+			bool isWgs84 = parameters.Contains("+datum=wgs84") || parameters.Contains("+ellps=wgs84");
+			if (!(isLongLat && isWgs84) && !parameters.Contains("epsg:4326"))
+			{
+				throw new ArgumentException(ExceptionDescription.ExternalProjectionParametersStringIsNotEPSG4326, parameterName);
+			}
+		}
+
 		internal static void CheckFileIsExist(string pathFileName)
 		{
 			if (!File.Exists(pathFileName))
