@@ -76,24 +76,12 @@ namespace DalreNia.CalteTo.Core
 			return Overlay(targetShape, (a, b) => a.Intersection(b));
 		}
 
-		public MultipolygonShape GetIntersection(Feature targetFeature)
-		{
-			Validators.CheckParameterIsNotNull(targetFeature, "targetFeature");
-			return GetIntersection(targetFeature.GetShape() as AreaBaseShape);
-		}
-
 		/// <summary>
 		/// This shape's area less the target's, or null when nothing is left.
 		/// </summary>
 		public MultipolygonShape GetDifference(AreaBaseShape targetShape)
 		{
 			return Overlay(targetShape, (a, b) => a.Difference(b));
-		}
-
-		public MultipolygonShape GetDifference(Feature targetFeature)
-		{
-			Validators.CheckParameterIsNotNull(targetFeature, "targetFeature");
-			return GetDifference(targetFeature.GetShape() as AreaBaseShape);
 		}
 
 		public MultipolygonShape Union(AreaBaseShape targetShape)
@@ -125,33 +113,13 @@ namespace DalreNia.CalteTo.Core
 			return Union(areaFeatures.Select(f => f.GetShape()).OfType<AreaBaseShape>());
 		}
 
-		public RingShape GetConvexHull()
-		{
-			Validators.CheckShapeIsValidForOperation(this);
-			Geometry hull = ToJtsShape().ConvexHull();
-			return new RingShape(hull.Coordinates.Select(c => new Vertex(c.X, c.Y)));
-		}
-
 		/// <summary>
 		/// Grows the shape about its center by the percentage (50 makes it half again as large).
 		/// </summary>
 		public void ScaleUp(double percentage)
 		{
 			Validators.CheckIfInputValueIsBiggerThan(percentage, "percentage", 0, RangeCheckingInclusion.IncludeValue);
-			Scale(1 + percentage / 100);
-		}
-
-		/// <summary>
-		/// Shrinks the shape about its center by the percentage (50 makes it half as large).
-		/// </summary>
-		public void ScaleDown(double percentage)
-		{
-			Validators.CheckIfInputValueIsInRange(percentage, "percentage", 0, RangeCheckingInclusion.IncludeValue, 100, RangeCheckingInclusion.ExcludeValue);
-			Scale(1 - percentage / 100);
-		}
-
-		private void Scale(double factor)
-		{
+			double factor = 1 + percentage / 100;
 			PointShape center = GetCenterPoint();
 			double centerX = center.X;
 			double centerY = center.Y;

@@ -191,11 +191,6 @@ namespace DalreNia.CalteTo.Core
 			return new Feature(this);
 		}
 
-		public Feature GetFeature(IDictionary<string, string> columnValues)
-		{
-			return new Feature(this, columnValues);
-		}
-
 		/// <summary>
 		/// Simple checks the make-up of the shape (enough vertices, closed rings); Advanced also
 		/// checks its topology (self-intersection and the like) and tells why it fails.
@@ -351,6 +346,14 @@ namespace DalreNia.CalteTo.Core
 			}
 			EndCapStyle endCapStyle = bufferCapType == BufferCapType.Square ? EndCapStyle.Square : (bufferCapType == BufferCapType.Butt ? EndCapStyle.Flat : EndCapStyle.Round);
 			return ShapeConverter.ToMultipolygon(ToJtsShape().Buffer(shapeDistance, quadrantSegments, endCapStyle)) ?? new MultipolygonShape();
+		}
+
+		/// <summary>
+		/// Moves the shape by the offsets, in its own units.
+		/// </summary>
+		public void TranslateByOffset(double xOffset, double yOffset)
+		{
+			MapVertices(v => new Vertex(v.X + xOffset, v.Y + yOffset));
 		}
 
 		/// <summary>

@@ -59,12 +59,6 @@ namespace DalreNia.CalteTo.Core
 			return degrees < 0 ? -value : value;
 		}
 
-		internal static double GetDecimalDegreeFromDegreesMinutesSeconds(DegreesMinutesSeconds degreesMinutesSeconds)
-		{
-			Validators.CheckParameterIsNotNull(degreesMinutesSeconds, "degreesMinutesSeconds");
-			return GetDecimalDegreeFromDegreesMinutesSeconds(degreesMinutesSeconds.Degrees, degreesMinutesSeconds.Minutes, degreesMinutesSeconds.Seconds);
-		}
-
 		internal static DegreesMinutesSeconds GetDegreesMinutesSecondsFromDecimalDegree(double decimalDegree)
 		{
 			double value = Math.Abs(decimalDegree);

@@ -85,17 +85,6 @@ namespace DalreNia.CalteTo.Core
 			return new PointShape(path[path.Count - 1]);
 		}
 
-		/// <summary>
-		/// The point the percentage of the line's length along it from its first or last vertex.
-		/// </summary>
-		public PointShape GetPointOnALine(StartingPoint startingPoint, float percentageOfLine)
-		{
-			Validators.CheckIfInputValueIsInRange(percentageOfLine, "percentageOfLine", 0, RangeCheckingInclusion.IncludeValue, 100, RangeCheckingInclusion.IncludeValue);
-			Validators.CheckShapeIsValidForOperation(this);
-			double length = GetLength(ToJtsShape().Coordinates, GeographyUnit.Meter, DistanceUnit.Meter);
-			return GetPointOnALine(startingPoint, length * percentageOfLine / 100, GeographyUnit.Meter, DistanceUnit.Meter);
-		}
-
 		protected override WellKnownType GetWellKnownTypeCore()
 		{
 			return WellKnownType.Line;

@@ -93,12 +93,6 @@ namespace DalreNia.CalteTo.Core
 			lowerRightPoint.Y = Math.Min(lowerRightPoint.Y, targetShape.lowerRightPoint.Y);
 		}
 
-		public void ExpandToInclude(BaseShape targetShape)
-		{
-			Validators.CheckParameterIsNotNull(targetShape, "targetShape");
-			ExpandToInclude(targetShape.GetBoundingBox());
-		}
-
 		public void ExpandToInclude(Feature targetFeature)
 		{
 			Validators.CheckParameterIsNotNull(targetFeature, "targetFeature");

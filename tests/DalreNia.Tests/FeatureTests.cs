@@ -21,7 +21,7 @@ namespace DalreNia.Tests
             Assert.Single(clone.ColumnValues);
             Assert.IsType<PolygonShape>(clone.GetShape());
 
-            var fromShape = new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0))") { Id = "p" }.GetFeature(new Dictionary<string, string> { { "k", "v" } });
+            var fromShape = new Feature(new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0))") { Id = "p" }, new Dictionary<string, string> { { "k", "v" } });
             Assert.Equal("p", fromShape.Id);
             Assert.Equal("v", fromShape.ColumnValues["K"]);
 
