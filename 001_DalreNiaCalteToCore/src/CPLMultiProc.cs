@@ -58,9 +58,9 @@ namespace DalreNia.CalteTo.Core
                 bTLSKeySetup = true;
             }
 
-            // The slot is read only while the thread is Running; otherwise a new list replaces any
-            // stored one.
-            if (System.Threading.Thread.CurrentThread.ThreadState == System.Threading.ThreadState.Running)
+            // The slot is read only while the thread is Running (a background thread counts too);
+            // otherwise a new list replaces any stored one.
+            if ((System.Threading.Thread.CurrentThread.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.Running)
             {
                 pList = (object[])System.Threading.Thread.GetData(nTLSKey);
             }

@@ -56,8 +56,8 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// A null list or a negative index gives an empty string, as does a null entry at or before
-        /// iField.
+        /// A null list, a negative index or an index past the end gives an empty string, as does a
+        /// null entry at or before iField.
         /// </summary>
         public static string CSLGetField(List<string> papszStrList, int iField)
         {
@@ -68,7 +68,7 @@ namespace DalreNia.CalteTo.Core
             }
             for (; i < iField + 1; i++)
             {
-                if (null == papszStrList[i])
+                if (i >= papszStrList.Count || null == papszStrList[i])
                 {
                     return "";
                 }
@@ -135,7 +135,7 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         public static List<string> CSLTokenizeString(string pszString)
         {
-            return CSLTokenizeString2(pszString, " ", (int)CSVT.CSLT_HONOURSTRINGS);
+            return CSLTokenizeString2(pszString, " ", (int)CSLT.CSLT_HONOURSTRINGS);
         }
 
         public static List<string> CSLTokenizeStringComplex(string pszString,string pszDelimiters,bool bHonourStrings,bool bAllowEmptyTokens)
@@ -143,10 +143,10 @@ namespace DalreNia.CalteTo.Core
             int nFlags = 0;
 
             if (bHonourStrings)
-                nFlags |= (int)CSVT.CSLT_HONOURSTRINGS;
+                nFlags |= (int)CSLT.CSLT_HONOURSTRINGS;
 
             if (bAllowEmptyTokens)
-                nFlags |= (int)CSVT.CSLT_ALLOWEMPTYTOKENS;
+                nFlags |= (int)CSLT.CSLT_ALLOWEMPTYTOKENS;
 
             return CSLTokenizeString2(pszString, pszDelimiters, nFlags);
         }
@@ -163,8 +163,8 @@ namespace DalreNia.CalteTo.Core
             StringBuilder pszToken = null;
             int nTokenMax = 0;
             int nTokenLen = 0;
-            int bHonourStrings = nCSLTFlags & (int)CSVT.CSLT_HONOURSTRINGS;
-            int bAllowEmptyTokens =  nCSLTFlags & (int)CSVT.CSLT_ALLOWEMPTYTOKENS;
+            int bHonourStrings = nCSLTFlags & (int)CSLT.CSLT_HONOURSTRINGS;
+            int bAllowEmptyTokens =  nCSLTFlags & (int)CSLT.CSLT_ALLOWEMPTYTOKENS;
 
             pszToken = new StringBuilder(10);
             nTokenMax = 10;

@@ -283,7 +283,7 @@ namespace DalreNia.CalteTo.Core
     /// no [Flags] attribute, so ToString on a combination prints a number. For example,
     /// CSLT_HONOURSTRINGS | CSLT_PRESERVEQUOTES is 1 | 4 = 5 and prints "5".
     /// </summary>
-    internal enum CSLTToken
+    internal enum CSLT
     {
         CSLT_HONOURSTRINGS = 1,		/* Do not split inside double quotes */
         CSLT_ALLOWEMPTYTOKENS = 2,	/* Return empty tokens */

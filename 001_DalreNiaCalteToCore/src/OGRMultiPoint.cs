@@ -58,7 +58,7 @@ namespace DalreNia.CalteTo.Core
                     {
                         OGRPublicFun.strcat(ref ppszDstText, offset, ",");
                     }
-                    offset += OGRPublicFun.strlen(ref ppszDstText, offset);
+                    offset = OGRPublicFun.strlen(ref ppszDstText, offset);
                     // Doubles the capacity whenever under 100 chars of headroom remain, so one
                     // coordinate always fits.
                     if (length < offset + 100)
@@ -68,6 +68,7 @@ namespace DalreNia.CalteTo.Core
                     }
                     string str = ppszDstText.Substring(offset);
                     OGRUtils.OGRMakeWktCoordinate(ref str, ogrGeometry.getX(), ogrGeometry.getY(), ogrGeometry.getZ(), ogrGeometry.getCoordinateDimension());
+                    OGRPublicFun.strcat(ref ppszDstText, offset, str);
                 }
                 OGRPublicFun.strcat(ref ppszDstText, offset, ")");
                 ogrErr = OGRErr.OGRERR_NONE;

@@ -16,6 +16,7 @@ namespace DalreNia.CalteTo.Core
         OGRSTSymbolOffset,
         OGRSTSymbolPriority,
         OGRSTSymbolFontName,
-        OGRSTSymbolLast
+        OGRSTSymbolLast,
+        OGRSTSymbolMaxParam = OGRSTSymbolLast
     }
 }

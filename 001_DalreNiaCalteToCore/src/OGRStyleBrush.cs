@@ -44,7 +44,7 @@ namespace DalreNia.CalteTo.Core
 
         public OGRStyleBrush() : base(OGRSTClassId.OGRSTCBrush) 
         {
-            m_pasStyleValue = new OGRStyleValue[8];
+            m_pasStyleValue = System.Array.ConvertAll(new OGRStyleValue[8], v => new OGRStyleValue());
         }
 
         public override int Parse()

@@ -9,7 +9,7 @@ namespace DalreNia.CalteTo.Core
     /// </summary>
     class OGRStyleMgr
     {
-        public OGRStyleMgr(OGRStyleTable poDataSetStyleTable)
+        public OGRStyleMgr(OGRStyleTable poDataSetStyleTable = null)
         {
             _poDataSetStyleTable = poDataSetStyleTable;
             _pszStyleString = null;
@@ -68,7 +68,7 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         /// <param name="pszStyleString">a style string or NULL to use the one defined for the OGRStyleManager (mostly for internal use)</param>
         /// <returns>the number of style substrings</returns>
-        public int GetPartCount(string pszStyleString)
+        public int GetPartCount(string pszStyleString = null)
         {
             // Counts separators plus one, so "PEN(c:#FF0000);BRUSH(fc:#00FF00)" gives 2 and an
             // empty string gives 1; only a null string gives 0.
@@ -103,7 +103,7 @@ namespace DalreNia.CalteTo.Core
         /// <param name="hPartId">the part id between 0 and GetPartCount()</param>
         /// <param name="pszStyleString">a style string or NULL to use the one defined for the OGRStyleManager (mostly for internal use)</param>
         /// <returns></returns>
-        public OGRStyleTool GetPart(int hPartId, string pszStyleString)
+        public OGRStyleTool GetPart(int hPartId, string pszStyleString = null)
         {
             List<string> papszList;
 

@@ -43,7 +43,7 @@ namespace DalreNia.CalteTo.Core
             : base(OGRSTClassId.OGRSTCSymbol)
         {
             // Sized to OGRSTSymbolMaxParam so every parameter enum value has a slot.
-            this.m_pasStyleValue = new OGRStyleValue[(int)OGRSTSymbolParam.OGRSTSymbolMaxParam];
+            this.m_pasStyleValue = System.Array.ConvertAll(new OGRStyleValue[(int)OGRSTSymbolParam.OGRSTSymbolMaxParam], v => new OGRStyleValue());
         }
 
         /// <summary>

@@ -197,7 +197,7 @@ namespace DalreNia.CalteTo.Core
             }
             char[] pszToken;
 
-            pszToken = OGRPublicFun.strstr(pszString, "g").ToCharArray();
+            pszToken = OGRPublicFun.strstr(pszString, "g")?.ToCharArray();
             if (pszToken != null)
             {
                 SetUnit(OGRSTUnitId.OGRSTUGround, 1.0);
@@ -205,7 +205,7 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
 
-            pszToken = OGRPublicFun.strstr(pszString, "px").ToCharArray();
+            pszToken = OGRPublicFun.strstr(pszString, "px")?.ToCharArray();
             if (pszToken != null)
             {
                 SetUnit(OGRSTUnitId.OGRSTUPixel, 1.0);
@@ -213,7 +213,7 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
 
-            pszToken = OGRPublicFun.strstr(pszString, "pt").ToCharArray();
+            pszToken = OGRPublicFun.strstr(pszString, "pt")?.ToCharArray();
             if (pszToken != null)
             {
                 SetUnit(OGRSTUnitId.OGRSTUPoints, 1.0);
@@ -221,7 +221,7 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
 
-            pszToken = OGRPublicFun.strstr(pszString, "mm").ToCharArray();
+            pszToken = OGRPublicFun.strstr(pszString, "mm")?.ToCharArray();
             if (pszToken != null)
             {
                 SetUnit(OGRSTUnitId.OGRSTUMM, 1.0);
@@ -229,7 +229,7 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
 
-            pszToken = OGRPublicFun.strstr(pszString, "cm").ToCharArray();
+            pszToken = OGRPublicFun.strstr(pszString, "cm")?.ToCharArray();
             if (pszToken != null)
             {
                 SetUnit(OGRSTUnitId.OGRSTUCM, 1.0);
@@ -237,7 +237,7 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
 
-            pszToken = OGRPublicFun.strstr(pszString, "in").ToCharArray();
+            pszToken = OGRPublicFun.strstr(pszString, "in")?.ToCharArray();
             if (pszToken != null)
             {
                 SetUnit(OGRSTUnitId.OGRSTUInches, 1.0);
@@ -268,7 +268,7 @@ namespace DalreNia.CalteTo.Core
         #endregion
         public string GetParamStr(OGRStyleParamId sStyleParam, OGRStyleValue sStyleValue, ref int bValueIsNull)
         {
-            if (Parse() != 0)
+            if (Parse() == 0)
             {
                 bValueIsNull = 1;
                 return null;
@@ -308,7 +308,7 @@ namespace DalreNia.CalteTo.Core
 
         public double GetParamDbl(OGRStyleParamId sStyleParam, OGRStyleValue sStyleValue, ref int bValueIsNull)
         {
-            if (Parse() != 0)
+            if (Parse() == 0)
             {
                 bValueIsNull = 1;
                 return 0.0;
@@ -364,7 +364,7 @@ namespace DalreNia.CalteTo.Core
                     sStyleValue.pszValue = pszParamString;
                     break;
                 case OGRSType.OGRSTypeDouble:
-                    sStyleValue.dfValue = double.Parse(pszParamString);
+                    sStyleValue.dfValue = CplConv.CPLAtof(pszParamString);
 
                     break;
                 case OGRSType.OGRSTypeInteger:
@@ -471,7 +471,7 @@ namespace DalreNia.CalteTo.Core
         public OGRStyleLabel():
             base(OGRSTClassId.OGRSTCLabel)
         {
-            m_pasStyleValue = new OGRStyleValue[20];
+            m_pasStyleValue = System.Array.ConvertAll(new OGRStyleValue[20], v => new OGRStyleValue());
         }
 
         OGRStyleValue[] m_pasStyleValue;

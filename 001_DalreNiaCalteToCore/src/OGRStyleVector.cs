@@ -23,7 +23,7 @@ namespace DalreNia.CalteTo.Core
         {
             // One slot per vector parameter, sized by OGRSTVectorMax so Parse can index by
             // parameter id.
-            m_pasStyleValue = new OGRStyleValue[(int)OGRStyleVectorParam.OGRSTVectorMax];
+            m_pasStyleValue = System.Array.ConvertAll(new OGRStyleValue[(int)OGRStyleVectorParam.OGRSTVectorMax], v => new OGRStyleValue());
         }
 
         public override int Parse()

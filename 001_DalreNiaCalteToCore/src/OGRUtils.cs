@@ -54,10 +54,12 @@ namespace DalreNia.CalteTo.Core
 
             else
             {
-                gstring = String.Format("{0:.15f}", x);
-                OGRTrimExtraZeros(gstring.ToCharArray());
-                gstring2 = String.Format("{0:.15f}", y);
-                OGRTrimExtraZeros(gstring2.ToCharArray());
+                char[] szX = x.ToString("F15", System.Globalization.CultureInfo.InvariantCulture).ToCharArray();
+                OGRTrimExtraZeros(szX);
+                gstring = new String(szX).TrimEnd('\0');
+                char[] szY = y.ToString("F15", System.Globalization.CultureInfo.InvariantCulture).ToCharArray();
+                OGRTrimExtraZeros(szY);
+                gstring2 = new String(szY).TrimEnd('\0');
             }
 
             if (nDimension == 3)
@@ -68,8 +70,9 @@ namespace DalreNia.CalteTo.Core
                 }
                 else
                 {
-                    gstring3 = String.Format("{0:.15f}", z);
-                    OGRTrimExtraZeros(gstring3.ToCharArray());
+                    char[] szZ = z.ToString("F15", System.Globalization.CultureInfo.InvariantCulture).ToCharArray();
+                    OGRTrimExtraZeros(szZ);
+                    gstring3 = new String(szZ).TrimEnd('\0');
                 }
             }
 
@@ -86,8 +89,9 @@ namespace DalreNia.CalteTo.Core
             }
 
             pszTarget = string.Copy(gstring);
-            pszTarget += gstring2;
-            pszTarget += gstring3;
+            pszTarget += " " + gstring2;
+            if (nDimension == 3)
+                pszTarget += " " + gstring3;
         }
 
         /// <summary>
@@ -137,6 +141,9 @@ namespace DalreNia.CalteTo.Core
             psField.Date.Second = 0;
             psField.Date.TZFlag = 0;
 
+            // A closing '\0' ends the text as in C, so the scans below stop there, and each
+            // number is read like atoi, up to its first non-digit.
+            pszInput += '\0';
             while (pszInput[stringposition] == ' ') stringposition++;
             pszInput = pszInput.Substring(stringposition);
             stringposition = 0;
@@ -146,7 +153,7 @@ namespace DalreNia.CalteTo.Core
             /* -------------------------------------------------------------------- */
             if ((pszInput.IndexOf("-") != -1) || (pszInput.IndexOf("/") != -1))
             {
-                psField.Date.Year = Int16.Parse(pszInput);
+                psField.Date.Year = (short)CplConv.CPLScanLong(pszInput, pszInput.Length);
                 // Two-digit years pivot at 30: 30 to 99 map to 19xx and 0 to 29 map to 20xx. For
                 // example, 85 becomes 1985 and 12 becomes 2012.
                 if (psField.Date.Year < 100 && psField.Date.Year >= 30)
@@ -163,7 +170,7 @@ namespace DalreNia.CalteTo.Core
                 pszInput = pszInput.Substring(stringposition);
                 stringposition = 0;
 
-                psField.Date.Month = byte.Parse(pszInput);
+                psField.Date.Month = (byte)CplConv.CPLScanLong(pszInput, pszInput.Length);
                 if (psField.Date.Month > 12) return false;
 
                 while ((pszInput[stringposition] >= '0') && (!(pszInput[stringposition] > '9'))) stringposition++;
@@ -173,7 +180,7 @@ namespace DalreNia.CalteTo.Core
                 pszInput = pszInput.Substring(stringposition);
                 stringposition = 0;
 
-                psField.Date.Day = byte.Parse(pszInput);
+                psField.Date.Day = (byte)CplConv.CPLScanLong(pszInput, pszInput.Length);
                 if (psField.Date.Day > 31) return false;
 
                 while ((pszInput[stringposition] >= '0') && (!(pszInput[stringposition] > '9'))) stringposition++;
@@ -189,7 +196,7 @@ namespace DalreNia.CalteTo.Core
 
             if (pszInput.IndexOf(":") != -1)
             {
-                psField.Date.Hour = byte.Parse(pszInput);
+                psField.Date.Hour = (byte)CplConv.CPLScanLong(pszInput, pszInput.Length);
                 if (psField.Date.Hour > 23) return false;
 
                 while ((pszInput[stringposition] >= '0') && (!(pszInput[stringposition] > '9'))) stringposition++;
@@ -198,7 +205,7 @@ namespace DalreNia.CalteTo.Core
                 pszInput = pszInput.Substring(stringposition);
                 stringposition = 0;
 
-                psField.Date.Minute = byte.Parse(pszInput);
+                psField.Date.Minute = (byte)CplConv.CPLScanLong(pszInput, pszInput.Length);
                 if (psField.Date.Minute > 59) return false;
 
                 while ((pszInput[stringposition] >= '0') && (!(pszInput[stringposition] > '9'))) stringposition++;
@@ -207,7 +214,7 @@ namespace DalreNia.CalteTo.Core
                 pszInput = pszInput.Substring(stringposition);
                 stringposition = 0;
 
-                psField.Date.Second = byte.Parse(pszInput);
+                psField.Date.Second = (byte)CplConv.CPLScanLong(pszInput, pszInput.Length);
                 if (psField.Date.Second > 59) return false;
 
                 while ((pszInput[stringposition] >= '0' && pszInput[stringposition] <= '9') || pszInput[stringposition] == '.') stringposition++;
@@ -231,23 +238,23 @@ namespace DalreNia.CalteTo.Core
 
                 // TZFlag is 100 plus hours times 4 plus minutes divided by 15, so each step is a
                 // quarter hour. For example, +05:30 gives 100 + 20 + 2 = 122.
-                if (pszInput.Length <= 3)
-                    psField.Date.TZFlag = (byte)(100 + byte.Parse(pszInput) * 4);
-                else if (pszInput[3] == ':' && Int32.Parse(pszInput + 4) % 15 == 0)
+                if (OGRPublicFun.strlen(pszInput) <= 3)
+                    psField.Date.TZFlag = (byte)(100 + CplConv.CPLScanLong(pszInput, 3) * 4);
+                else if (pszInput[3] == ':' && CplConv.CPLScanLong(pszInput.Substring(4), 2) % 15 == 0)
                 {
-                    psField.Date.TZFlag = (byte)(100 + byte.Parse(pszInput + 1) * 4 + byte.Parse(pszInput + 4) / 15);
+                    psField.Date.TZFlag = (byte)(100 + CplConv.CPLScanLong(pszInput.Substring(1), 2) * 4 + CplConv.CPLScanLong(pszInput.Substring(4), 2) / 15);
                     if (pszInput[0] == '-')
                         psField.Date.TZFlag = (byte)(-1 * (psField.Date.TZFlag - 100) + 100);
                 }
-                else if (Char.IsDigit(pszInput[3]) && Char.IsDigit(pszInput[4]) && Int32.Parse(pszInput + 3) % 15 == 0)
+                else if (Char.IsDigit(pszInput[3]) && Char.IsDigit(pszInput[4]) && CplConv.CPLScanLong(pszInput.Substring(3), 2) % 15 == 0)
                 {
-                    psField.Date.TZFlag = (byte)(100 + (byte)CplConv.CPLScanLong(pszInput.Substring(1), 2) * 4 + byte.Parse(pszInput.Substring(3)) / 15);
+                    psField.Date.TZFlag = (byte)(100 + (byte)CplConv.CPLScanLong(pszInput.Substring(1), 2) * 4 + CplConv.CPLScanLong(pszInput.Substring(3), 2) / 15);
                     if (pszInput[0] == '-')
                         psField.Date.TZFlag = (byte)(-1 * (psField.Date.TZFlag - 100) + 100);
                 }
-                else if (Char.IsDigit(pszInput[3]) && 4 == pszInput.Length && Int32.Parse(pszInput.Substring(2)) % 15 == 0)
+                else if (Char.IsDigit(pszInput[3]) && pszInput[4] == '\0' && CplConv.CPLScanLong(pszInput.Substring(2), 2) % 15 == 0)
                 {
-                    psField.Date.TZFlag = (byte)(100 + (byte)CplConv.CPLScanLong(pszInput.Substring(1), 1) * 4 + byte.Parse(pszInput.Substring(2)) / 15);
+                    psField.Date.TZFlag = (byte)(100 + (byte)CplConv.CPLScanLong(pszInput.Substring(1), 1) * 4 + CplConv.CPLScanLong(pszInput.Substring(2), 2) / 15);
                     if (pszInput[0] == '-')
                         psField.Date.TZFlag = (byte)(-1 * (psField.Date.TZFlag - 100) + 100);
                 }
