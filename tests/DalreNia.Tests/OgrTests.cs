@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.Threading;
+using DalreNia.CalteTo.Core;
+using Xunit;
+
+namespace DalreNia.Tests
+{
+    public class OgrTests
+    {
+        private static string Wkt(OGRGeometry geometry)
+        {
+            string text = "";
+            Assert.Equal(OGRErr.OGRERR_NONE, geometry.exportToWkt(ref text));
+            return text;
+        }
+
+        private static OGRLinearRing Ring(params double[] xy)
+        {
+            var ring = new OGRLinearRing();
+            for (int i = 0; i < xy.Length; i += 2)
+                ring.addPoint(xy[i], xy[i + 1]);
+            return ring;
+        }
+
+        [Fact]
+        public void GeometriesAreWrittenAsWellKnownText()
+        {
+            var point = new OGRPoint(1, 2);
+            var point3D = new OGRPoint(1, 2);
+            point3D.setZ(3.5);
+            var line = new OGRLineString();
+            line.addPoint(0, 0);
+            line.addPoint(1.5, 2.25);
+            var polygon = new OGRPolygon();
+            polygon.addRingDirectly(Ring(0, 0, 4, 0, 4, 4, 0, 4, 0, 0));
+            polygon.addRingDirectly(Ring(1, 1, 2, 1, 2, 2, 1, 1));
+            var square = new OGRPolygon();
+            square.addRingDirectly(Ring(5, 5, 6, 5, 6, 6, 5, 5));
+            var multiPolygon = new OGRMultiPolygon();
+            multiPolygon.addGeometry(polygon);
+            multiPolygon.addGeometryDirectly(square);
+            var multiPoint = new OGRMultiPoint();
+            multiPoint.addGeometryDirectly(new OGRPoint(1, 2));
+            multiPoint.addGeometryDirectly(new OGRPoint(3, 4.5));
+            var multiLine = new OGRMultiLineString();
+            multiLine.addGeometry(line);
+            multiLine.addGeometryDirectly(new OGRLineString());
+            var collection = new OGRGeometryCollection();
+            collection.addGeometry(point);
+            collection.addGeometry(line);
+
+            Assert.Equal("POINT (1 2)", Wkt(point));
+            Assert.Equal("POINT (1.0 2.0 3.5)", Wkt(point3D));
+            Assert.Equal("LINESTRING (0 0,1.5 2.25)", Wkt(line));
+            Assert.Equal("POLYGON ((0 0,4 0,4 4,0 4,0 0),(1 1,2 1,2 2,1 1))", Wkt(polygon));
+            Assert.Equal("MULTIPOLYGON (((0 0,4 0,4 4,0 4,0 0),(1 1,2 1,2 2,1 1)),((5 5,6 5,6 6,5 5)))", Wkt(multiPolygon));
+            Assert.Equal("MULTIPOINT (1 2,3.0 4.5)", Wkt(multiPoint));
+            Assert.Equal("MULTILINESTRING ((0 0,1.5 2.25))", Wkt(multiLine));
+            Assert.Equal("GEOMETRYCOLLECTION (POINT (1 2),LINESTRING (0 0,1.5 2.25))", Wkt(collection));
+            Assert.Equal("MULTIPOINT EMPTY", Wkt(new OGRMultiPoint()));
+        }
+
+        [Fact]
+        public void MultiGeometriesAdmitOnlyTheirOwnMembers()
+        {
+            var multiPolygon = new OGRMultiPolygon();
+            var multiPoint = new OGRMultiPoint();
+
+            Assert.Equal(OGRErr.OGRERR_UNSUPPORTED_GEOMETRY_TYPE, multiPolygon.addGeometryDirectly(new OGRPoint(1, 2)));
+            Assert.Equal(OGRErr.OGRERR_UNSUPPORTED_GEOMETRY_TYPE, multiPoint.addGeometryDirectly(new OGRLineString()));
+            Assert.Equal(0, multiPolygon.getNumGeometries());
+            Assert.Equal(0, multiPoint.getNumGeometries());
+        }
+
+        [Fact]
+        public void DateTextIsParsedIntoItsParts()
+        {
+            var field = new OGRField();
+            Assert.True(OGRUtils.OGRParseDate("2020/03/05 09:07:03+05:30", field, 0));
+            OGRField_Date date = field.Date;
+            Assert.Equal(new[] { 2020, 3, 5, 9, 7, 3, 122 },
+                new int[] { date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, date.TZFlag });
+
+            Assert.True(OGRUtils.OGRParseDate("85-1-2", field, 0));
+            Assert.Equal(1985, field.Date.Year);
+            Assert.False(OGRUtils.OGRParseDate("2020/13/01", field, 0));
+        }
+
+        [Fact]
+        public void StyleStringIsParsedIntoPenBrushAndSymbolTools()
+        {
+            var manager = new OGRStyleMgr();
+            manager.InitStyleString("PEN(c:#FF0000,w:2px,id:\"mapinfo-pen-2,ogr-pen-0\");BRUSH(fc:#00FF00,bc:#0000FF);SYMBOL(id:\"ogr-sym-3\",c:#000000,s:12pt)");
+            Assert.Equal(3, manager.GetPartCount());
+
+            var pen = Assert.IsType<OGRStylePen>(manager.GetPart(0));
+            var brush = Assert.IsType<OGRStyleBrush>(manager.GetPart(1));
+            var symbol = Assert.IsType<OGRStyleSymbol>(manager.GetPart(2));
+            int isDefault = -1;
+
+            Assert.Equal("#FF0000", pen.Color(ref isDefault));
+            Assert.Equal(0, isDefault);
+            pen.SetUnit(OGRSTUnitId.OGRSTUPixel, 1.0);
+            Assert.Equal(2.0, pen.Width(ref isDefault));
+            Assert.Equal("mapinfo-pen-2,ogr-pen-0", pen.Id(ref isDefault));
+            Assert.Null(pen.Pattern(ref isDefault));
+            Assert.Equal(1, isDefault);
+
+            Assert.Equal("#00FF00", brush.ForeColor(ref isDefault));
+            Assert.Equal("#0000FF", brush.BackColor(ref isDefault));
+
+            symbol.SetUnit(OGRSTUnitId.OGRSTUPoints, 1.0);
+            Assert.Equal(12.0, symbol.Size(ref isDefault));
+            Assert.Equal("ogr-sym-3", symbol.Id(ref isDefault));
+            Assert.Equal("#000000", symbol.Color(ref isDefault));
+        }
+
+        [Fact]
+        public void BadStyleStringsGiveNoToolOrAnError()
+        {
+            var errors = new List<string>();
+            CPLErrorHandler previous = CPLErrorClass.CPLSetErrorHandler((type, number, message) => errors.Add(message));
+            try
+            {
+                var manager = new OGRStyleMgr();
+                manager.InitStyleString("FOO(c:#FF0000);PEN(c:#FF0000)(w:2);");
+                Assert.Equal(3, manager.GetPartCount());
+                Assert.Null(manager.GetPart(0));
+                Assert.Null(manager.GetPart(2));
+
+                var pen = Assert.IsType<OGRStylePen>(manager.GetPart(1));
+                int isDefault = 0;
+                CPLErrorClass.CPLErrorReset();
+                Assert.Null(pen.Color(ref isDefault));
+                Assert.Equal(1, isDefault);
+                Assert.Equal(CPLErrEnum.CE_Failure, CPLErrorClass.CPLGetLastErrorType());
+                Assert.Equal((int)CPLErrDetailEnum.CPLE_AppDefined, CPLErrorClass.CPLGetLastErrorNo());
+                Assert.StartsWith("Error in the format of the StyleTool", Assert.Single(errors));
+            }
+            finally
+            {
+                CPLErrorClass.CPLSetErrorHandler(previous);
+            }
+        }
+
+        [Fact]
+        public void ErrorRaisedThroughCPLErrorIsReadBackOnItsOwnThread()
+        {
+            var seen = new List<string>();
+            CPLErrorHandler previous = CPLErrorClass.CPLSetErrorHandler((type, number, message) => seen.Add(type + " " + number + " " + message));
+            try
+            {
+                CPLErrorClass.CPLErrorReset();
+                CPLErrorClass.CPLError(CPLErrEnum.CE_Warning, CPLError.CPLE_FileIO, "Failed reading {0} bytes", 12);
+
+                int otherNumber = -1, ownNumber = -1;
+                var thread = new Thread(() =>
+                {
+                    otherNumber = CPLErrorClass.CPLGetLastErrorNo();
+                    CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLError.CPLE_IllegalArg, "bad argument");
+                    ownNumber = CPLErrorClass.CPLGetLastErrorNo();
+                }) { IsBackground = true };
+                thread.Start();
+                thread.Join();
+
+                Assert.Equal("CE_Warning 3 Failed reading 12 bytes", seen[0]);
+                Assert.Equal(CPLErrEnum.CE_Warning, CPLErrorClass.CPLGetLastErrorType());
+                Assert.Equal(CPLError.CPLE_FileIO, CPLErrorClass.CPLGetLastErrorNo());
+                Assert.Equal(0, otherNumber);
+                Assert.Equal(CPLError.CPLE_IllegalArg, ownNumber);
+
+                CPLErrorClass.CPLErrorReset();
+                Assert.Equal(0, CPLErrorClass.CPLGetLastErrorNo());
+                Assert.Equal(CPLErrEnum.CE_None, CPLErrorClass.CPLGetLastErrorType());
+            }
+            finally
+            {
+                CPLErrorClass.CPLSetErrorHandler(previous);
+            }
+        }
+    }
+}
