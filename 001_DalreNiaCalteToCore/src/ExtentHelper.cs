@@ -10,7 +10,7 @@ namespace DalreNia.CalteTo.Core
 	/// Scales are the ratio of world distance to screen distance, with screen inches from the dpi
 	/// (96 unless given) and a degree taken as 111319.49 meters (a degree of the equator).
 	/// </summary>
-	internal static class ExtentHelper
+	internal static partial class ExtentHelper
 	{
 		private const double standardDpi = 96;
 		private const double inchesPerMeter = 1 / 0.0254000508;

@@ -12,7 +12,7 @@ namespace DalreNia.CalteTo.Core
     /// copied, and is read from its start whatever its position; Close or Dispose closes it.
     /// </summary>
     [Serializable]
-    public class GeoImage : IDisposable
+    public partial class GeoImage : IDisposable
     {
         [Obfuscation(Exclude = true)]
         private string pathFilename;

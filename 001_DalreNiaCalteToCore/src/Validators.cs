@@ -10,7 +10,7 @@ namespace DalreNia.CalteTo.Core
 	/// Argument and state checks: each throws when its condition fails and returns otherwise.
 	/// Messages come from ExceptionDescription.
 	/// </summary>
-	internal static class Validators
+	internal static partial class Validators
 	{
 		internal const string SplitSectionParameterIsNullExceptionMessage = "The section or aliquot part to split must not be null.";
 
