@@ -131,7 +131,17 @@ namespace DalreNia.CalteTo.Core
 			Validators.CheckParameterIsNotNull(targetShape, "targetShape");
 			Validators.CheckShapeIsValidForOperation(this);
 			Validators.CheckShapeIsValidForOperation(targetShape);
-			return ShapeConverter.ToMultipolygon(operation(ToJtsShape(), targetShape.ToJtsShape()));
+			return ShapeConverter.ToMultipolygon(operation(MakeValid(ToJtsShape()), MakeValid(targetShape.ToJtsShape())));
+		}
+
+		/// <summary>
+		/// A ring that doubles back on itself (a zero-width spike, as the cutting helpers of the
+		/// section splitter make) passes the simple check but breaks the overlay; such a shape is
+		/// taken as the area it encloses.
+		/// </summary>
+		private static Geometry MakeValid(Geometry geometry)
+		{
+			return geometry.IsValid ? geometry : NetTopologySuite.Geometries.Utilities.GeometryFixer.Fix(geometry);
 		}
 	}
 }

@@ -38,6 +38,12 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string ArcAndChordLengthISValid {
+            get {
+                return ResourceManager.GetString("ArcAndChordLengthISValid", resourceCulture);
+            }
+        }
+        
         internal static string BothIconFilePathAndIconImageAreInvalid {
             get {
                 return ResourceManager.GetString("BothIconFilePathAndIconImageAreInvalid", resourceCulture);
@@ -182,6 +188,12 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string DegreeIsValidQuadrantBearing {
+            get {
+                return ResourceManager.GetString("DegreeIsValidQuadrantBearing", resourceCulture);
+            }
+        }
+        
         internal static string DegreesMinutesSecondsInputError {
             get {
                 return ResourceManager.GetString("DegreesMinutesSecondsInputError", resourceCulture);
@@ -191,6 +203,18 @@ namespace DalreNia.CalteTo.Core {
         internal static string DeleteTransactionError {
             get {
                 return ResourceManager.GetString("DeleteTransactionError", resourceCulture);
+            }
+        }
+        
+        internal static string DirectionIsValid {
+            get {
+                return ResourceManager.GetString("DirectionIsValid", resourceCulture);
+            }
+        }
+        
+        internal static string DirectionParameterIsInValid {
+            get {
+                return ResourceManager.GetString("DirectionParameterIsInValid", resourceCulture);
             }
         }
         
@@ -584,6 +608,18 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string LineShapeHasAtLeastOneVertex {
+            get {
+                return ResourceManager.GetString("LineShapeHasAtLeastOneVertex", resourceCulture);
+            }
+        }
+        
+        internal static string LineShapeIsValid {
+            get {
+                return ResourceManager.GetString("LineShapeIsValid", resourceCulture);
+            }
+        }
+        
         internal static string MapEngineCurrentExtentIsNotValid {
             get {
                 return ResourceManager.GetString("MapEngineCurrentExtentIsNotValid", resourceCulture);
@@ -629,6 +665,12 @@ namespace DalreNia.CalteTo.Core {
         internal static string MultiLineInvalidForReorder {
             get {
                 return ResourceManager.GetString("MultiLineInvalidForReorder", resourceCulture);
+            }
+        }
+        
+        internal static string NonTangentCurveCogoFileRecordIsValid {
+            get {
+                return ResourceManager.GetString("NonTangentCurveCogoFileRecordIsValid", resourceCulture);
             }
         }
         
@@ -695,6 +737,12 @@ namespace DalreNia.CalteTo.Core {
         internal static string ParameterIsTransparent {
             get {
                 return ResourceManager.GetString("ParameterIsTransparent", resourceCulture);
+            }
+        }
+        
+        internal static string PointCogoFileRecordIsValid {
+            get {
+                return ResourceManager.GetString("PointCogoFileRecordIsValid", resourceCulture);
             }
         }
         
@@ -878,6 +926,12 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string StringIsValidDecimalDegreeValue {
+            get {
+                return ResourceManager.GetString("StringIsValidDecimalDegreeValue", resourceCulture);
+            }
+        }
+        
         internal static string TabIndexFileNotExisted {
             get {
                 return ResourceManager.GetString("TabIndexFileNotExisted", resourceCulture);
@@ -935,6 +989,18 @@ namespace DalreNia.CalteTo.Core {
         internal static string UseGeoTiffRasterInstead {
             get {
                 return ResourceManager.GetString("UseGeoTiffRasterInstead", resourceCulture);
+            }
+        }
+        
+        internal static string ValueIsCanNotEqualPolar {
+            get {
+                return ResourceManager.GetString("ValueIsCanNotEqualPolar", resourceCulture);
+            }
+        }
+        
+        internal static string ValueIsValidForSpecificedUnit {
+            get {
+                return ResourceManager.GetString("ValueIsValidForSpecificedUnit", resourceCulture);
             }
         }
         

@@ -8,7 +8,7 @@ namespace DalreNia.CalteTo.Core
     /// and quarter-quarters. Every member starts empty or null; nothing here keeps the named
     /// quarters and the Quarters list in step.
     /// </summary>
-    internal class JeffersonianSplitPolygonResult
+    internal partial class JeffersonianSplitPolygonResult
     {
         private PolygonShape southeastQuarter;
         private PolygonShape northeastQuarter;

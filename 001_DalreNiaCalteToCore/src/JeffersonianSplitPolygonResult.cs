@@ -6,7 +6,7 @@ namespace DalreNia.CalteTo.Core
     /// Output of a split. The named quarters are null when too few regular quarter-quarters were
     /// found, and those pieces appear in Lots instead. The collections are never null.
     /// </summary>
-    internal class JeffersonianSplitPolygonResult
+    internal partial class JeffersonianSplitPolygonResult
     {
         public Collection<PolygonShape> Lots { get; internal set; }
         public Collection<PolygonShape> QuarterQuarters { get; internal set; }

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace DalreNia.CalteTo.Core
 {
-    internal class NorthSectionSplitter : SectionSplitter
+    internal partial class NorthSectionSplitter : SectionSplitter
     {
         /// <summary>
         /// Splits a section into quarter parcels: side lines are laid every 1320 feet along the

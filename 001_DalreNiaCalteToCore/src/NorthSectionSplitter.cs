@@ -7,7 +7,7 @@ namespace DalreNia.CalteTo.Core
     /// the two left and right side paths. A horizontal center line is added only for a whole
     /// section, so the strips along the north border can become lots.
     /// </summary>
-    internal class NorthSectionSplitter : SectionSplitter
+    internal partial class NorthSectionSplitter : SectionSplitter
     {
         protected override JeffersonianSplitPolygonResult SplitCore(Feature section, GeographyUnit unit, int cornerPointTolerancePercentage, JeffersonianSplitMode splitMode, bool isSection)
         {

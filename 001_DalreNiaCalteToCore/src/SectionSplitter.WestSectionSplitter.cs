@@ -8,7 +8,7 @@ namespace DalreNia.CalteTo.Core
     /// Splits a section into quarter parts plus quarter-mile strips that run parallel to its right
     /// and bottom edges.
     /// </summary>
-    internal class WestSectionSplitter : SectionSplitter
+    internal partial class WestSectionSplitter : SectionSplitter
     {
         protected override JeffersonianSplitPolygonResult SplitCore(Feature section, GeographyUnit unit, int cornerPointTolerancePercentage, JeffersonianSplitMode splitMode, bool isSection)
         {

@@ -6,7 +6,7 @@ namespace DalreNia.CalteTo.Core
     /// Western-column section, the transpose of NorthSectionSplitter. The vertical center line is
     /// added only for a whole section, so the strips along the west border can become lots.
     /// </summary>
-    internal class WestSectionSplitter : SectionSplitter
+    internal partial class WestSectionSplitter : SectionSplitter
     {
         protected override JeffersonianSplitPolygonResult SplitCore(Feature section, GeographyUnit unit, int cornerPointTolerancePercentage, JeffersonianSplitMode splitMode, bool isSection)
         {
