@@ -272,9 +272,17 @@ namespace Microsoft.SqlServer.Types
             return Test(other, (a, b) => a.Within(b));
         }
 
+        /// <summary>
+        /// An empty result is GEOMETRYCOLLECTION EMPTY whatever the inputs, as SQL Server gives it.
+        /// </summary>
         private SqlGeometry Combine(SqlGeometry other, Func<Geometry, Geometry, Geometry> operation)
         {
-            return IsNull || other == null || other.IsNull ? Null : new SqlGeometry(operation(geometry, other.geometry), srid);
+            if (IsNull || other == null || other.IsNull)
+            {
+                return Null;
+            }
+            Geometry result = operation(geometry, other.geometry);
+            return new SqlGeometry(result.IsEmpty ? factory.CreateGeometryCollection() : result, srid);
         }
 
         private SqlBoolean Test(SqlGeometry other, Func<Geometry, Geometry, bool> predicate)

@@ -1,0 +1,109 @@
+using System;
+using System.Linq;
+using DalreNia.CalteTo.Core;
+using Xunit;
+
+namespace DalreNia.Tests
+{
+    public class JeffersonianTests
+    {
+        private const GeographyUnit Degrees = GeographyUnit.DecimalDegree;
+
+        // A section of the given size in feet, its south-west corner at 100 W, 40 N.
+        private static Feature Section(double widthInFeet, double heightInFeet)
+        {
+            double degreesPerFootNorth = 0.3048 / 6371000 * 180 / Math.PI;
+            double degreesPerFootEast = degreesPerFootNorth / Math.Cos(40 * Math.PI / 180);
+            double west = -100, south = 40;
+            double east = west + widthInFeet * degreesPerFootEast, north = south + heightInFeet * degreesPerFootNorth;
+            return new Feature(new PolygonShape(new RingShape(new[] { new Vertex(west, south), new Vertex(west, north), new Vertex(east, north), new Vertex(east, south), new Vertex(west, south) })));
+        }
+
+        private static double Acres(Feature feature)
+        {
+            return ((AreaBaseShape)feature.GetShape()).GetArea(Degrees, AreaUnit.Acres);
+        }
+
+        private static PointShape Center(Feature feature)
+        {
+            return feature.GetShape().GetCenterPoint();
+        }
+
+        [Fact]
+        public void SplitsSectionsIntoQuartersAndNorthernSectionsIntoQuartersAndLots()
+        {
+            var tools = new JeffersonianTools();
+            Feature section = Section(5280, 5280);
+            Assert.Equal(8, tools.GetSectionNumber(section, Degrees));
+            JeffersonianSplitResult quarters = tools.Split(section, 8, Degrees, 5, JeffersonianSplitMode.Default, true);
+            Assert.Equal(4, quarters.Quarters.Count);
+            Assert.Empty(quarters.Lots);
+            Assert.All(quarters.Quarters, q => Assert.Equal(160, Acres(q), 0));
+            Assert.True(Center(quarters.NortheastQuarter).X > Center(quarters.NorthwestQuarter).X);
+            Assert.True(Center(quarters.NortheastQuarter).Y > Center(quarters.SoutheastQuarter).Y);
+
+            // A section on the north border of its township runs 420 ft long: its quarters are
+            // made of regular quarter-quarters and the strip along the north border becomes lots.
+            Feature northern = Section(5280, 5700);
+            Assert.Equal(1, tools.GetSectionNumber(northern, Degrees));
+            JeffersonianSplitResult split = tools.Split(northern, 3, Degrees, 5, JeffersonianSplitMode.Default, true);
+            Assert.Equal(4, split.Quarters.Count);
+            Assert.Equal(16, split.QuarterQuarters.Count);
+            Assert.Equal(4, split.Lots.Count);
+            Assert.All(split.Lots, lot => Assert.Equal(420.0 * 1320 / 43560, Acres(lot), 0));
+            double northOfQuarters = split.Quarters.Max(q => q.GetShape().GetBoundingBox().UpperLeftPoint.Y);
+            Assert.All(split.Lots, lot => Assert.True(Center(lot).Y > northOfQuarters));
+            Assert.Equal(160, Acres(split.NortheastQuarter), 0);
+
+            // IncludeLots folds the lots into their quarters; the western border works the same.
+            JeffersonianSplitResult withLots = tools.Split(northern, 3, Degrees, 5, JeffersonianSplitMode.IncludeLots, true);
+            Assert.Empty(withLots.Lots);
+            Assert.Equal(160 + 2 * 420.0 * 1320 / 43560, Acres(withLots.NortheastQuarter), 0);
+            JeffersonianSplitResult western = tools.Split(Section(5700, 5280), 18, Degrees, 5, JeffersonianSplitMode.Default, true);
+            Assert.Equal(4, western.Lots.Count);
+            Assert.All(western.Lots, lot => Assert.True(Center(lot).X < Center(western.SouthwestQuarter).X));
+        }
+
+        [Fact]
+        public void FindsAliquotPartsFromLegalDescriptions()
+        {
+            var tools = new JeffersonianTools();
+            Feature section = Section(5280, 5280);
+            JeffersonianSplitResult quarters = tools.SplitIntoQuaters(section, Degrees, 5);
+
+            Feature quarterOfQuarter = tools.FindAliquotPart(section, "NE/4 SW/4", Degrees, 5, JeffersonianSplitMode.Default);
+            Assert.Equal(40, Acres(quarterOfQuarter), 0);
+            Assert.True(quarters.SouthwestQuarter.GetShape().Contains(Center(quarterOfQuarter)));
+            Assert.True(Center(quarterOfQuarter).X > Center(quarters.SouthwestQuarter).X);
+
+            // "LESS" takes the difference (through the SqlGeometry helper), "AND" the union.
+            Feature lessEast = tools.FindAliquotPart(section, "N/2 LESS NE/4", Degrees, 5, JeffersonianSplitMode.Default);
+            Assert.Equal(160, Acres(lessEast), 0);
+            Assert.True(quarters.NorthwestQuarter.GetShape().Contains(Center(lessEast)));
+            Assert.Equal(480, Acres(tools.FindAliquotPart(section, "S/2 AND NE/4", Degrees, 5, JeffersonianSplitMode.Default)), 0);
+            Assert.Equal(10, Acres(tools.FindAliquotPart(section, "N10AC", Degrees, 5, JeffersonianSplitMode.Default)), 3);
+        }
+
+        [Fact]
+        public void RejectsBadSectionsAndTolerances()
+        {
+            var tools = new JeffersonianTools();
+            Assert.Throws<ArgumentOutOfRangeException>(() => tools.Split(Section(5280, 5280), 8, Degrees, 100, JeffersonianSplitMode.Default, true));
+            Assert.Throws<ArgumentNullException>(() => tools.SplitNorthSouth(null, Degrees, 5));
+            Assert.True(tools.CanSplit(Section(5280, 5280), Degrees));
+            Assert.False(tools.CanSplit(new Feature("POLYGON ((0 0, 0.01 0.02, 0.02 0, 0 0))"), Degrees));
+        }
+
+        [Fact]
+        public void SqlGeometryHelperOverlaysComeBackAsShapes()
+        {
+            var left = new RectangleShape(0, 10, 10, 0);
+            var right = new RectangleShape(5, 10, 15, 0);
+            Assert.Equal(50, SqlTypesGeometryHelper.GetDifference(left, right).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            Assert.Equal(50, ((AreaBaseShape)SqlTypesGeometryHelper.GetIntersection(left, right)).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            var crossing = (MultilineShape)SqlTypesGeometryHelper.GetIntersection(new LineShape("LINESTRING (-5 5, 20 5)"), left);
+            Assert.Equal("MULTILINESTRING ((0 5, 10 5))", crossing.GetWellKnownText());
+            Assert.Null(SqlTypesGeometryHelper.GetDifference(left, left));
+        }
+    }
+}
