@@ -9,16 +9,16 @@ namespace DalreNia.CalteTo.Core
 	[Serializable]
 	public class LinkColumnValue
 	{
-		private string value;
+		private object value;
 		private string level;
 
-		public LinkColumnValue(string value, string level)
+		public LinkColumnValue(object value, string level)
 		{
 			this.value = value;
 			this.level = level;
 		}
 
-		public string Value
+		public object Value
 		{
 			get { return value; }
 		}
@@ -30,7 +30,7 @@ namespace DalreNia.CalteTo.Core
 
 		public override string ToString()
 		{
-			return value;
+			return value == null ? string.Empty : value.ToString();
 		}
 	}
 }

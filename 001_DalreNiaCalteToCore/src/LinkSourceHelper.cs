@@ -489,7 +489,7 @@ namespace DalreNia.CalteTo.Core
                 string[] splits = c.Split(new char[] { '.' });
                 string linkSourceNameTemp = splits.Length == 1 ? string.Empty : splits[0];
                 string columnNameName = splits.Length == 1 ? splits[0] : splits[1];
-                return new bu<string, string>(linkSourceNameTemp, columnNameName);
+                return new { SourceName = linkSourceNameTemp, ColumnName = columnNameName };
             }).GroupBy(item => item.SourceName);
 
             foreach (var linkSource in linkSources)
