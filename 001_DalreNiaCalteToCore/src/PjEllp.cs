@@ -47,9 +47,10 @@ namespace DalreNia.CalteTo.Core
                 else
                     Ellps = null;
             }
-            // a is always re-read from "da" here. Any R value set above is replaced, and any
-            // ellipse looked up earlier contributes through the parameters it added to paras.
-            pjconsts.a = ComFunc.GetParam(pj_consts.paras, "da", ref pj_Error).f;
+            // Unless R gave a sphere, a is read from "da"; any ellipse looked up earlier
+            // contributes through the parameters it added to paras.
+            if (!ComFunc.GetParam(pj_consts.paras, "tR", ref pj_Error).t)
+                pjconsts.a = ComFunc.GetParam(pj_consts.paras, "da", ref pj_Error).f;
             // The first match wins, in the order es, e, rf, f, b. For example, rf = 298.257 gives
             // f ≈ 0.0033529 and es ≈ 0.0066943.
             if (ComFunc.GetParam(pj_consts.paras, "tes", ref pj_Error).t)
