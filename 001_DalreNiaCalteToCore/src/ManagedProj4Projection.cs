@@ -11,7 +11,7 @@ namespace DalreNia.CalteTo.Core
     [Serializable]
     public class ManagedProj4Projection : Projection
     {
-        private const string sphericalMercatorParametersString = "+proj=merc +a=6378137 +b=6378137 +lat_ts=0.0 +lon_0=0.0 +x_0=0.0 +y_0=0 +k=1.0 +units=m +nadgrids=@null +wktext +no_defs";
+        private const string sphericalMercatorParametersString = "+proj=merc +a=6378137 +b=6378137 +lat_ts=0 +lon_0=0 +x_0=0 +y_0=0 +k=1 +units=m +nadgrids=@null +wktext +no_defs";
 
         private string internalProjectionParametersString;
         private string externalProjectionParametersString;
