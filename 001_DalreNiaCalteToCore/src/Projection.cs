@@ -10,6 +10,8 @@ namespace DalreNia.CalteTo.Core
     [Serializable]
     public abstract class Projection
     {
+        // A deserialized projection starts closed, since its native or managed state is not kept.
+        [NonSerialized]
         private bool isOpen;
 
         protected Projection()
