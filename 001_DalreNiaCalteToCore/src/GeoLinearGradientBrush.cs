@@ -51,17 +51,17 @@ namespace DalreNia.CalteTo.Core
                 case GeoLinearGradientDirection.RightToLeft:
                     return 180.0F;
                 case GeoLinearGradientDirection.TopToBottom:
-                    return 270.0F;
-                case GeoLinearGradientDirection.BottomToTop:
                     return 90.0F;
+                case GeoLinearGradientDirection.BottomToTop:
+                    return 270.0F;
                 case GeoLinearGradientDirection.UpperLeftToLowerRight:
-                    return 135.0F;
-                case GeoLinearGradientDirection.LowerRightToUpperLeft:
-                    return 315.0F;
-                case GeoLinearGradientDirection.LowerLeftToUpperRight:
-                    return 225.0F;
-                case GeoLinearGradientDirection.UpperRightToLowerLeft:
                     return 45.0F;
+                case GeoLinearGradientDirection.LowerRightToUpperLeft:
+                    return 225.0F;
+                case GeoLinearGradientDirection.LowerLeftToUpperRight:
+                    return 315.0F;
+                case GeoLinearGradientDirection.UpperRightToLowerLeft:
+                    return 135.0F;
                 default:
                     return 0.0F;
             }
