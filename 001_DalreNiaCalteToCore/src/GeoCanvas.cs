@@ -606,9 +606,9 @@ namespace DalreNia.CalteTo.Core
         #endregion
 
         /// <summary>
-        /// Raises DrawingProgressChanged.
+        /// Raises DrawingProgressChanged; what draws onto the canvas reports its progress here.
         /// </summary>
-        protected virtual void OnDrawingProgressChanged(DrawingProgressChangedEventArgs e)
+        protected internal virtual void OnDrawingProgressChanged(DrawingProgressChangedEventArgs e)
         {
             EventHandler<DrawingProgressChangedEventArgs> handler = DrawingProgressChanged;
             if (handler != null)
