@@ -12,7 +12,7 @@ namespace DalreNia.CalteTo.Core
     /// decimal degrees.
     /// </summary>
     [Serializable]
-    public class Proj4Projection : Projection
+    public partial class Proj4Projection : Projection
     {
         private string internalProjectionParametersString;
         private string externalProjectionParametersString;

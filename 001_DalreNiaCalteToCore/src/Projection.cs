@@ -8,7 +8,7 @@ namespace DalreNia.CalteTo.Core
     /// conversion of coordinate arrays; points that fail among several come back as infinity.
     /// </summary>
     [Serializable]
-    public abstract class Projection
+    public abstract partial class Projection
     {
         // A deserialized projection starts closed, since its native or managed state is not kept.
         [NonSerialized]
