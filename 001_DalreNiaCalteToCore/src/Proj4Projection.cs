@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
+using System.Drawing;
 
 namespace DalreNia.CalteTo.Core
 {
@@ -12,7 +13,7 @@ namespace DalreNia.CalteTo.Core
     /// decimal degrees.
     /// </summary>
     [Serializable]
-    public partial class Proj4Projection : Projection
+    public class Proj4Projection : Projection
     {
         private string internalProjectionParametersString;
         private string externalProjectionParametersString;
@@ -133,6 +134,18 @@ namespace DalreNia.CalteTo.Core
                     x[i] *= DataConst.RAD_TO_DEG;
                     y[i] *= DataConst.RAD_TO_DEG;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Reprojects the image through the native raster projection library
+        /// (GeoRasterProjectionWrapper), with this projection's proj4 strings.
+        /// </summary>
+        protected override RasterProjectionResult ConvertToExternalProjectionCore(GeoImage image, RectangleShape imageExtent, RectangleShape targetExtent)
+        {
+            using (Bitmap bitmap = new Bitmap(image.GetImageStream()))
+            {
+                return GeoRasterProjectionWrapper.GetRasterProjectionResult(bitmap, imageExtent, internalProjectionParametersString, externalProjectionParametersString, targetExtent);
             }
         }
     }
