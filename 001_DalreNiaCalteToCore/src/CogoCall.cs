@@ -39,11 +39,11 @@ namespace DalreNia.CalteTo.Core
 
         public LineShape CalculateCallLine(PointShape startPoint, PointShape backsightPoint, int srid)
         {
-            // Must run before the core calculation. It must be paired with ReprojectCogoRestul,
-            // which converts back and closes the projection opened here.
+            // Must run before the core calculation, which then works in 4326. It must be paired
+            // with ReprojectCogoRestul, which converts back and closes the projection opened here.
             ManagedProj4Projection proj4 = ReprojectCogoParameters(ref startPoint, ref backsightPoint, srid);
 
-            LineShape lineShape = CalculateCallLineCore(startPoint, backsightPoint, srid);
+            LineShape lineShape = CalculateCallLineCore(startPoint, backsightPoint, 4326);
 
             lineShape = ReprojectCogoRestul(proj4, lineShape);
 
@@ -93,7 +93,8 @@ namespace DalreNia.CalteTo.Core
 
         /// <summary>
         /// For any SRID other than 4326, opens a projection from that EPSG code to WGS84 and
-        /// converts both points in place through the ref parameters. The caller owns the returned
+        /// converts both points in place through the ref parameters (a missing backsight stays
+        /// null). The caller owns the returned
         /// projection and must pass it to ReprojectCogoRestul. Null means no conversion.
         /// </summary>
         internal static ManagedProj4Projection ReprojectCogoParameters(ref PointShape startPoint, ref PointShape backsightPoint, int srid)
@@ -110,7 +111,7 @@ namespace DalreNia.CalteTo.Core
                 proj4.Open();
 
                 startPoint = (PointShape)proj4.ConvertToExternalProjection(startPoint);
-                backsightPoint = (PointShape)proj4.ConvertToExternalProjection(backsightPoint);
+                backsightPoint = backsightPoint == null ? null : (PointShape)proj4.ConvertToExternalProjection(backsightPoint);
             }
             return proj4;
         }
