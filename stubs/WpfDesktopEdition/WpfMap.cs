@@ -75,6 +75,8 @@ namespace DalreNia.CalteTo.WpfDesktopEdition
 
             using (Bitmap bitmap = new Bitmap(width, height))
             {
+                // At 96 dpi one pixel of the picture is one unit of WPF's layout, so clicks match it.
+                bitmap.SetResolution(96, 96);
                 GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
                 canvas.BeginDrawing(bitmap, currentExtent, mapUnit);
                 foreach (Overlay overlay in overlays)
