@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
-using DalreNia.CalteTo.Core.Properties;
 
 namespace DalreNia.CalteTo.Core
 {
