@@ -284,9 +284,9 @@ namespace DalreNia.CalteTo.Core
 
         private RectangleShape GetMarginExtent(RectangleShape worldExtent)
         {
-            double xMargin = worldExtent.Width * drawingMarginPercentage / 200;
-            double yMargin = worldExtent.Height * drawingMarginPercentage / 200;
-            return new RectangleShape(worldExtent.UpperLeftPoint.X - xMargin, worldExtent.UpperLeftPoint.Y + yMargin, worldExtent.LowerRightPoint.X + xMargin, worldExtent.LowerRightPoint.Y - yMargin);
+            RectangleShape extent = (RectangleShape)worldExtent.CloneDeep();
+            extent.ScaleUp(drawingMarginPercentage);
+            return extent;
         }
 
         private static string GetFilterKey(Style style)
