@@ -991,18 +991,9 @@ namespace DalreNia.CalteTo.Core
         /// </returns>
         private static bool IsNetworkAlive()
         {
-            // Counts adapters that WMI reports with NetConnectionStatus 2. Any match is treated as
-            // online.
-            ObjectQuery wqlQueryObject = new ObjectQuery("select * from Win32_NetworkAdapter where NetConnectionStatus=2");
-            int enabledAdapterCount = 0;
-
-            using (ManagementObjectSearcher searcher =
-                new ManagementObjectSearcher(wqlQueryObject))
-            {
-                enabledAdapterCount = searcher.Get().Count;
-            }
-
-            return enabledAdapterCount > 0 ? true : false;
+            // Any connected adapter other than loopback or tunnel counts as online. (WMI's
+            // Win32_NetworkAdapter query is not implemented on Mono.)
+            return System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
         }
         #endregion
     }

@@ -172,8 +172,8 @@ namespace DalreNia.CalteTo.Core
                     webRequest.AllowWriteStreamBuffering = true;
                     WebResponse webResponse = this.SendWebRequest(webRequest);
 
-                    Stream resStream = webResponse.GetResponseStream();
-                    bmp = new Bitmap(resStream);
+                    imageStream = webResponse.GetResponseStream();
+                    bmp = new Bitmap(imageStream);
 
                     if (!string.IsNullOrEmpty(CacheDirectory))
                         SaveAsCache(bmp);

@@ -65,7 +65,7 @@ namespace DalreNia.CalteTo.Core
             googleWgs84Projection.InternalProjectionParametersString = ManagedProj4Projection.GetGoogleMapParametersString();
             googleWgs84Projection.ExternalProjectionParametersString = ManagedProj4Projection.GetEpsgParametersString(4326);
 
-            if ((webProxy.Address != null) && (webProxy.Address != new Uri("")))
+            if ((webProxy.Address != null) && (webProxy.Address.OriginalString.Length > 0))
             {
                 this.webProxy = webProxy;
             }

@@ -15,6 +15,12 @@ namespace DalreNia.Stubs
 
         public static readonly Color Outline = Color.FromArgb(64, 64, 64);
 
+        /// <summary>
+        /// libgdiplus draws text through pango/cairo, which crash when two threads draw text at once; the server
+        /// answers requests on several threads, so its text is drawn one picture at a time.
+        /// </summary>
+        private static readonly object TextLock = new object();
+
         /// <summary>A box of the given size filled with one colour, outlined, with the given lines of text in its middle.</summary>
         public static Bitmap Box(int width, int height, Color fill, params string[] lines)
         {
@@ -30,6 +36,7 @@ namespace DalreNia.Stubs
                 try
                 {
                     // Text is only a help to a reader: without fonts on the machine the box stays plain.
+                    lock (TextLock)
                     using (Font font = new Font(FontFamily.GenericSansSerif, 9f, GraphicsUnit.Pixel))
                     using (Brush brush = new SolidBrush(Outline))
                     {

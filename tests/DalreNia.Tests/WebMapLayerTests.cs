@@ -1,6 +1,9 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Net;
 using DalreNia.CalteTo.Core;
 using DalreNia.Stubs;
 using Xunit;
@@ -8,10 +11,34 @@ using Xunit;
 namespace DalreNia.Tests
 {
     /// <summary>
-    /// The web map layers and sources against the stand-in map server (stubs/MapServer).
+    /// The web map layers and sources against the stand-in map server (stubs/MapServer), which
+    /// answers each tile with a plain picture of its own box: a fill colour (two tones, alternating
+    /// like a chessboard), an outline and a few lines of text in the middle.
     /// </summary>
-    public class WebMapLayerTests
+    /// <remarks>
+    /// libgdiplus crashes when two threads draw text at once, and these layers and the server draw
+    /// on several threads, so the class runs apart from the other test classes.
+    /// </remarks>
+    [Collection(WebMapLayerTests.Collection)]
+    public class WebMapLayerTests : IDisposable
     {
+        public const string Collection = "Web map layers";
+
+        /// <summary>Half the side of the spherical mercator square.</summary>
+        private const double Half = 20037508.342789244;
+        /// <summary>Tile 1/1 of zoom level 2 (OpenStreetMap and Bing numbering), the north-west quarter of the north-west quarter.</summary>
+        private static readonly RectangleShape MercatorTile211 = new RectangleShape(-Half / 2, Half / 2, 0, 0);
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "WebMapLayerTests-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         [Fact]
         public void WfsFeaturesAreReadByExtent()
         {
@@ -31,5 +58,10 @@ namespace DalreNia.Tests
                 Assert.Contains(server.GetRequestLog(), line => line.Contains("REQUEST=GetFeature") && line.Contains("BBOX=90,-10,140,40"));
             }
         }
+    }
+
+    [CollectionDefinition(WebMapLayerTests.Collection, DisableParallelization = true)]
+    public class WebMapLayerCollection
+    {
     }
 }
