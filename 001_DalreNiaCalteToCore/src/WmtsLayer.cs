@@ -1326,12 +1326,12 @@ namespace DalreNia.CalteTo.Core
             uri += ("/" + activeLayerName);
             uri += ("/" + activeStyleName);
             uri += ("/" + tileMatrixSetName);
-            // The zoom index is used as the TileMatrix path segment. Only the last three
-            // characters of OutputFormat give the extension, so "image/png" becomes "png".
+            // The zoom index is used as the TileMatrix path segment. The subtype of OutputFormat
+            // gives the extension, so "image/png" becomes "png" and "image/jpeg" "jpeg".
             uri += ("/" + zoomLevel);
             uri += ("/" + cell.Row.ToString(CultureInfo.InvariantCulture));
             uri += ("/" + cell.Column.ToString(CultureInfo.InvariantCulture));
-            uri += ("." + outputFormat.Substring(outputFormat.Length - 3).ToLower(CultureInfo.InvariantCulture));
+            uri += ("." + outputFormat.Substring(outputFormat.IndexOf('/') + 1).ToLower(CultureInfo.InvariantCulture));
 
             uri = ProcessParameters(uri);
             return new Uri(uri);
