@@ -222,7 +222,7 @@ namespace DalreNia.CalteTo.Core
                 // contoured like the border.
                 SqlGeometry gridGeometry = GetOriginalGridGeometry(gridMatrix, extensionGrid, noDataValue, minValue);
 
-                List<IsoLineLayer.LevelLines> levelLines = GetIsoLine(extensionGrid, isoLineLevels, noDataValue);
+                List<LevelLines> levelLines = GetIsoLine(extensionGrid, isoLineLevels, noDataValue);
                 isoLineFeatures = GetFeaturesWithPolygon(levelLines, gridMatrix, gridGeometry, dataValueColumnName);
                 // Bands that contain the rectangle spanning the first and last cell centres cover
                 // the whole grid, and they are dropped from the result.
@@ -241,7 +241,7 @@ namespace DalreNia.CalteTo.Core
             {
                 // Lines are traced on the grid as given, without the padding frame, so they are
                 // not forced to close.
-                List<IsoLineLayer.LevelLines> levelLines = GetIsoLine(gridMatrix, isoLineLevels, noDataValue);
+                List<LevelLines> levelLines = GetIsoLine(gridMatrix, isoLineLevels, noDataValue);
                 for (int i = 0; i < levelLines.Count; i++)
                 {
                     for (int j = 0; j < levelLines[i].Lines.Count; j++)
