@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DalreNia.CalteTo.Core;
 using Xunit;
@@ -70,6 +71,43 @@ namespace DalreNia.Tests
             var grid = GridFeatureSource.GenerateGridMatrix(new GridDefinition(new RectangleShape(0, 10, 10, 0), 2, NoData, points), new GaussianKrigingGridInterpolationModel(points, 2));
             Assert.Equal(NoData, grid[4, 0].Value);
             Assert.Equal(3, grid[0, 4].Value, 6);
+        }
+
+        [Fact]
+        public void GeneratedGridFileIsReadBackByAGridFeatureSource()
+        {
+            var points = PlanePoints();
+            var definition = new GridDefinition(new RectangleShape(0, 10, 10, 0), 1, NoData, points);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".grd");
+            try
+            {
+                using (var stream = File.Create(path))
+                    GridFeatureSource.GenerateGrid(definition, new CircularKrigingGridInterpolationModel(points), stream);
+                var expected = GridFeatureSource.GenerateGridMatrix(definition, new CircularKrigingGridInterpolationModel(points));
+
+                var source = new GridFeatureSource(path);
+                source.Open();
+                var cells = source.GenerateGridMatrix();
+                Assert.Equal(expected.Cast<GridCell>(), cells.Cast<GridCell>());
+                var features = source.GetAllFeatures(ReturningColumnsType.AllColumns);
+                Assert.Equal(100, features.Count);
+                Assert.Equal(17.5, double.Parse(features[22].ColumnValues["CellValue"], System.Globalization.CultureInfo.InvariantCulture), 6);
+                Assert.Equal(new[] { 2.0, 8.0 }, new[] { features[22].GetBoundingBox().UpperLeftPoint.X, features[22].GetBoundingBox().UpperLeftPoint.Y });
+
+                // Center coordinates and a no-data value of the file's own; its no-data cells are no features.
+                File.WriteAllText(path, "ncols 3\nnrows 2\nxllcenter 10\nyllcenter 20\ncellsize 5\nNODATA_value -1\n1 2 -1\n4 5 6\n");
+                source.Close();
+                source.Open();
+                Assert.Equal(-1, source.NoDataValue);
+                cells = source.GenerateGridMatrix();
+                Assert.Equal(new GridCell(20, 25, -1), cells[0, 2]);
+                Assert.Equal(new GridCell(10, 20, 4), cells[1, 0]);
+                Assert.Equal(5, source.GetAllFeatures(ReturningColumnsType.AllColumns).Count);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]
