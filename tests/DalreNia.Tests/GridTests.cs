@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using DalreNia.CalteTo.Core;
@@ -36,11 +39,9 @@ namespace DalreNia.Tests
             return grid;
         }
 
-        private static List<LevelLines> Scan(GridCell[,] grid, double level, double noData)
+        private static GridCell[,] Cone()
         {
-            var result = new List<LevelLines>();
-            new GridScanner().ScanGrid(new object[] { grid, level, result, noData });
-            return result;
+            return Grid(9, 9, (x, y) => 10 - Math.Sqrt((x - 4) * (x - 4) + (y - 4) * (y - 4)));
         }
 
         [Theory]
@@ -93,6 +94,8 @@ namespace DalreNia.Tests
                 Assert.Equal(100, features.Count);
                 Assert.Equal(17.5, double.Parse(features[22].ColumnValues["CellValue"], System.Globalization.CultureInfo.InvariantCulture), 6);
                 Assert.Equal(new[] { 2.0, 8.0 }, new[] { features[22].GetBoundingBox().UpperLeftPoint.X, features[22].GetBoundingBox().UpperLeftPoint.Y });
+                var isoLine = Assert.Single(IsoLineLayer.GetIsoFeatures(source, new[] { 15.0 }, "V", IsoLineType.LinesOnly));
+                Assert.Equal(15.0.ToString(), isoLine.ColumnValues["V"]);
 
                 // Center coordinates and a no-data value of the file's own; its no-data cells are no features.
                 File.WriteAllText(path, "ncols 3\nnrows 2\nxllcenter 10\nyllcenter 20\ncellsize 5\nNODATA_value -1\n1 2 -1\n4 5 6\n");
@@ -111,20 +114,44 @@ namespace DalreNia.Tests
         }
 
         [Fact]
-        public void IsoLinesFollowTheirLevelAndRingsClose()
+        public void IsoLinesAndIsoAreasCarryTheirValues()
         {
-            var plane = Scan(Grid(5, 5, (x, y) => x + y), 4.5, double.NaN);
-            var line = Assert.Single(Assert.Single(plane).Lines);
-            Assert.All(line, p => Assert.Equal(4.5, p.CenterX + p.CenterY, 9));
-            Assert.Equal(new[] { 0.5, 4.0, 4.0, 0.5 }, new[] { line.First().CenterX, line.First().CenterY, line.Last().CenterX, line.Last().CenterY });
+            // A break outside the data (20) gives no line; one that some cells hold exactly (7) is
+            // lowered by 1E-07.
+            var lines = IsoLineLayer.GetIsoFeatures(Cone(), new[] { 8.3, 7, 20 }, "ContourValue", IsoLineType.LinesOnly);
+            Assert.Equal(new[] { 6.9999999.ToString(), 8.3.ToString() }, lines.Select(f => f.ColumnValues["ContourValue"]).OrderBy(v => v));
+            // The 8.3 line is a closed ring about 1.7 from the top of the cone.
+            var ring = ((LineShape)lines.Single(f => f.ColumnValues["ContourValue"] == 8.3.ToString()).GetShape()).Vertices;
+            Assert.Equal(ring.First(), ring.Last());
+            Assert.All(ring, v => Assert.InRange(Math.Sqrt((v.X - 4) * (v.X - 4) + (v.Y - 4) * (v.Y - 4)), 1.6, 1.75));
 
-            var cone = Grid(9, 9, (x, y) => 10 - Math.Sqrt((x - 4) * (x - 4) + (y - 4) * (y - 4)));
-            var ring = Assert.Single(Assert.Single(Scan(cone, 8.3, double.NaN)).Lines);
-            Assert.Equal(new[] { ring.First().CenterX, ring.First().CenterY }, new[] { ring.Last().CenterX, ring.Last().CenterY });
+            // Areas between the rings hold the mean of the cell values inside them: the top above
+            // 8.3, the band between the breaks, the rest of the grid below 6.5.
+            var areas = IsoLineLayer.GetIsoFeatures(Cone(), new[] { 6.5, 8.3 }, "V", IsoLineType.ClosedLinesAsPolygons);
+            var means = areas.Select(f => double.Parse(f.ColumnValues["V"])).OrderBy(v => v).ToArray();
+            Assert.Equal(3, means.Length);
+            Assert.True(means[0] < 6.5 && means[1] > 6.5 && means[1] < 8.3 && means[2] > 8.3);
+            Assert.Equal(64, areas.Sum(f => ((AreaBaseShape)f.GetShape()).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters)), 6);
+        }
 
-            // A level outside the data crosses nothing; one that some cells hold exactly is lowered by 1E-07.
-            Assert.Empty(Scan(cone, 20, double.NaN));
-            Assert.Equal(6.9999999, Assert.Single(Scan(cone, 7, double.NaN)).LevelValue, 12);
+        [Fact]
+        public void InMemoryGridIsoLineLayerDrawsItsLines()
+        {
+            var layer = new InMemoryGridIsoLineLayer(Cone(), new[] { 8.3 });
+            layer.CustomStyles.Add(new LineStyle(new GeoPen(GeoColor.StandardColors.Red, 2)));
+            using (var bitmap = new Bitmap(80, 80, PixelFormat.Format32bppArgb))
+            {
+                var canvas = new GdiPlusGeoCanvas();
+                canvas.BeginDrawing(bitmap, new RectangleShape(0, 8, 8, 0), GeographyUnit.Meter);
+                layer.Open();
+                layer.Draw(canvas, new Collection<SimpleCandidate>());
+                canvas.EndDrawing();
+
+                // The ring of radius 1.7 about (4, 4), at 10 pixels a unit.
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(40, 23).ToArgb());
+                Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(57, 40).ToArgb());
+                Assert.Equal(0, bitmap.GetPixel(40, 40).A);
+            }
         }
 
         [Fact]
@@ -133,9 +160,9 @@ namespace DalreNia.Tests
             var grid = Grid(7, 7, (x, y) => x + y);
             grid[3, 3].Value = NoData;
 
-            var lines = Assert.Single(Scan(grid, 6.5, NoData)).Lines;
+            var lines = IsoLineLayer.GetIsoFeatures(grid, new[] { 6.5 }, "V", IsoLineType.LinesOnly, NoData);
             Assert.Equal(2, lines.Count);
-            Assert.All(lines.SelectMany(l => l), p => Assert.True(Math.Max(Math.Abs(p.CenterX - 3), Math.Abs(p.CenterY - 3)) >= 1));
+            Assert.All(lines.SelectMany(f => ((LineShape)f.GetShape()).Vertices), v => Assert.True(Math.Max(Math.Abs(v.X - 3), Math.Abs(v.Y - 3)) >= 1));
         }
     }
 }
