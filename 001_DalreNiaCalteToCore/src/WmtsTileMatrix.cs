@@ -10,8 +10,11 @@ namespace DalreNia.CalteTo.Core
     [Serializable]
     public class WmtsTileMatrix : TileMatrix
     {
-        // The WMTS standard pixel is 0.28 mm: 25.4 / 0.28 pixels to the inch.
-        private const double standardDpi = 25.4 / 0.28;
+        // The WMTS standard pixel is 0.28 mm; a degree is 2 pi 6378137 / 360 meters, as the
+        // standard takes it.
+        private const double pixelSizeInMeters = 0.00028;
+        private const double metersPerDegree = 2 * Math.PI * 6378137 / 360;
+        private const double metersPerFoot = 0.3048;
 
         [Obfuscation(Exclude = true)]
         private PointShape referencePoint;
@@ -42,7 +45,15 @@ namespace DalreNia.CalteTo.Core
 
         protected override double GetResolution()
         {
-            return ExtentHelper.GetResolutionFromScale(Scale, BoundingBoxUnit, standardDpi);
+            switch (BoundingBoxUnit)
+            {
+                case GeographyUnit.DecimalDegree:
+                    return Scale * pixelSizeInMeters / metersPerDegree;
+                case GeographyUnit.Feet:
+                    return Scale * pixelSizeInMeters / metersPerFoot;
+                default:
+                    return Scale * pixelSizeInMeters;
+            }
         }
 
         /// <summary>
