@@ -140,13 +140,13 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                var @field = type.GetField("commandTimeout", flags);
-                return (int)@field.GetValue(oracleWrapper);
+                var field = type.GetField("commandTimeout", flags);
+                return (int)field.GetValue(oracleWrapper);
             }
             set
             {
-                var @field = type.GetField("commandTimeout", flags);
-                @field.SetValue(oracleWrapper, value);
+                var field = type.GetField("commandTimeout", flags);
+                field.SetValue(oracleWrapper, value);
             }
         }
 
@@ -157,13 +157,13 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                var @field = type.GetField("databaseConnectionMode", flags);
-                return (DatabaseConnectionMode)@field.GetValue(oracleWrapper);
+                var field = type.GetField("databaseConnectionMode", flags);
+                return (DatabaseConnectionMode)field.GetValue(oracleWrapper);
             }
             set
             {
-                var @field = type.GetField("databaseConnectionMode", flags);
-                @field.SetValue(oracleWrapper, value);
+                var field = type.GetField("databaseConnectionMode", flags);
+                field.SetValue(oracleWrapper, value);
             }
         }
 
@@ -174,13 +174,13 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                var @field = type.GetField("connectionString", flags);
-                return (string)@field.GetValue(oracleWrapper);
+                var field = type.GetField("connectionString", flags);
+                return (string)field.GetValue(oracleWrapper);
             }
             set
             {
-                var @field = type.GetField("connectionString", flags);
-                @field.SetValue(oracleWrapper, value);
+                var field = type.GetField("connectionString", flags);
+                field.SetValue(oracleWrapper, value);
 
                 // Each non-empty connection string asks the wrapper for the current user id and
                 // stores it in the wrapper. A null or empty value leaves the earlier user id in
@@ -202,13 +202,13 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                var @field = type.GetField("tableName", flags);
-                return (string)@field.GetValue(oracleWrapper);
+                var field = type.GetField("tableName", flags);
+                return (string)field.GetValue(oracleWrapper);
             }
             set
             {
-                var @field = type.GetField("tableName", flags);
-                @field.SetValue(oracleWrapper, value);
+                var field = type.GetField("tableName", flags);
+                field.SetValue(oracleWrapper, value);
             }
         }
 
@@ -219,13 +219,13 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                var @field = type.GetField("featureIdColumn", flags);
-                return (string)@field.GetValue(oracleWrapper);
+                var field = type.GetField("featureIdColumn", flags);
+                return (string)field.GetValue(oracleWrapper);
             }
             set
             {
-                var @field = type.GetField("featureIdColumn", flags);
-                @field.SetValue(oracleWrapper, value);
+                var field = type.GetField("featureIdColumn", flags);
+                field.SetValue(oracleWrapper, value);
             }
         }
 
@@ -247,13 +247,13 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                var @field = type.GetField("whereClause", flags);
-                return (string)@field.GetValue(oracleWrapper);
+                var field = type.GetField("whereClause", flags);
+                return (string)field.GetValue(oracleWrapper);
             }
             set
             {
-                var @field = type.GetField("whereClause", flags);
-                @field.SetValue(oracleWrapper, value);
+                var field = type.GetField("whereClause", flags);
+                field.SetValue(oracleWrapper, value);
             }
         }
 

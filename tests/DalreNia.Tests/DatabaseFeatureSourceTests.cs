@@ -117,11 +117,11 @@ namespace DalreNia.Tests
         [Fact]
         public void OpeningAnUnreachableServerFails()
         {
-            var source = new MsSql2008FeatureSource(UnreachableServer(), "roads", "id");
+            var layer = new MsSql2008FeatureLayer(UnreachableServer(), "roads", "id");
             var types = new List<ExecutingSqlStatementType>();
-            source.ExecutingSqlStatement += (sender, e) => types.Add(e.ExecutingSqlStatementType);
+            ((MsSql2008FeatureSource)layer.FeatureSource).ExecutingSqlStatement += (sender, e) => types.Add(e.ExecutingSqlStatementType);
 
-            Assert.Throws<SqlException>(() => source.Open());
+            Assert.Throws<SqlException>(() => layer.Open());
             Assert.Equal(ExecutingSqlStatementType.GetSpatialDataType, Assert.Single(types));
 
             // The Oracle source reaches the server through its wrapper assembly, which is not
