@@ -17,6 +17,7 @@ namespace DalreNia.CalteTo.Core
         public GeoImage Image
         {
             get { return image; }
+            set { image = value; }
         }
 
         public RectangleShape ImageExtent
