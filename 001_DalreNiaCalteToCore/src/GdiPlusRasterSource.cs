@@ -430,8 +430,8 @@ namespace DalreNia.CalteTo.Core
         private static Bitmap StretchImage(Bitmap sourceBitmap, Rectangle sourceRectangle, int tempReturnWidth, int tempReturnHeight)
         {
             Bitmap targetBitmap = new Bitmap(tempReturnWidth, tempReturnHeight);
-            // The three points are upper-left, upper-right and lower-left, the parallelogram form
-            // DrawImage uses to stretch the source rectangle over the whole target.
+            // The three points are the target's upper-left, upper-right and lower-left corners;
+            // the source rectangle is stretched over them.
             Point[] destinationPoints = new Point[3];
             destinationPoints[0] = new Point(0, 0);
             destinationPoints[1] = new Point(tempReturnWidth, 0);
@@ -443,7 +443,13 @@ namespace DalreNia.CalteTo.Core
             {
                 g = Graphics.FromImage(targetBitmap);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
-                g.DrawImage(sourceBitmap, destinationPoints, sourceRectangle, GraphicsUnit.Pixel);
+                // Stretched through a scale transform: libgdiplus misscales DrawImage's source
+                // rectangle when it spans the image's full width or height but not both.
+                if (sourceRectangle.Width > 0 && sourceRectangle.Height > 0)
+                {
+                    g.ScaleTransform((float)destinationPoints[1].X / sourceRectangle.Width, (float)destinationPoints[2].Y / sourceRectangle.Height);
+                    g.DrawImage(sourceBitmap, -sourceRectangle.X, -sourceRectangle.Y, sourceBitmap.Width, sourceBitmap.Height);
+                }
             }
             finally
             {

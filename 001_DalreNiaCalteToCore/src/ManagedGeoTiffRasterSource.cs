@@ -215,7 +215,8 @@ namespace DalreNia.CalteTo.Core
                 {
                     int xScaller = (int)(x * xRatio + overlapUpLeftPointXInImage);
                     xScaller = Math.Min(Math.Max(xScaller, 0), imageWidth - 1);
-                    int rowInStrip = Math.Min(Math.Max(rowNumberPerStrip - (yScaller - stripNumber * rowNumberPerStrip) - 1, 0), rowNumberPerStrip - 1);
+                    int rowsInStrip = Math.Min(rowNumberPerStrip, imageHeight - stripNumber * rowNumberPerStrip);
+                    int rowInStrip = Math.Min(Math.Max(rowsInStrip - (yScaller - stripNumber * rowNumberPerStrip) - 1, 0), rowsInStrip - 1);
                     int valueIndex = rowInStrip * imageWidth + xScaller;
 
                     int val = imageBuffer[valueIndex];

@@ -259,8 +259,8 @@ namespace DalreNia.CalteTo.Core
         private static System.Drawing.Bitmap StretchImage(System.Drawing.Bitmap sourceBitmap, System.Drawing.RectangleF sourceRectangle, int tempReturnWidth, int tempReturnHeight)
         {
             System.Drawing.Bitmap tempReturnBitmap = new System.Drawing.Bitmap(tempReturnWidth, tempReturnHeight);
-            // These are the upper-left, upper-right and lower-left corners of the target. Together
-            // they stretch the source rectangle over the whole bitmap.
+            // These are the upper-left, upper-right and lower-left corners of the target; the
+            // source rectangle is stretched over the whole bitmap.
             System.Drawing.PointF[] destinationPoints = new System.Drawing.PointF[]
             {
                 new System.Drawing.PointF(0, 0),
@@ -273,8 +273,14 @@ namespace DalreNia.CalteTo.Core
                 graphics = System.Drawing.Graphics.FromImage(tempReturnBitmap);
                 graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                 // The source rectangle is in pixels and may be fractional, so edges are resampled
-                // rather than cut to whole pixels.
-                graphics.DrawImage(sourceBitmap, destinationPoints, sourceRectangle, System.Drawing.GraphicsUnit.Pixel);
+                // rather than cut to whole pixels. It is stretched through a scale transform:
+                // libgdiplus misscales DrawImage's source rectangle when it spans the image's full
+                // width or height but not both.
+                if (sourceRectangle.Width > 0 && sourceRectangle.Height > 0)
+                {
+                    graphics.ScaleTransform(destinationPoints[1].X / sourceRectangle.Width, destinationPoints[2].Y / sourceRectangle.Height);
+                    graphics.DrawImage(sourceBitmap, -sourceRectangle.X, -sourceRectangle.Y, sourceBitmap.Width, sourceBitmap.Height);
+                }
             }
             finally
             {

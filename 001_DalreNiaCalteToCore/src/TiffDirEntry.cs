@@ -1,3 +1,4 @@
+using BitMiracle.LibTiff.Classic;
 using System.Globalization;
 
 namespace DalreNia.CalteTo.Core
