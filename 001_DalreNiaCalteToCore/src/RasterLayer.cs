@@ -52,8 +52,10 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Draws the image of the canvas extent over the whole canvas; draws nothing when the
-        /// source gives no image.
+        /// Draws the image the source gives for the canvas extent where it belongs: a source
+        /// answers with the part of its image inside the extent, or, with a projection, with the
+        /// whole extent. Draws nothing when the extent misses the image or the source gives no
+        /// image.
         /// </summary>
         protected override void DrawCore(GeoCanvas canvas, Collection<SimpleCandidate> labelsInAllLayers)
         {
@@ -61,12 +63,26 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(canvas.IsDrawing);
             Validators.CheckLayerIsOpened(IsOpen);
 
-            GeoImage image = imageSource.GetImage(canvas.CurrentWorldExtent, (int)canvas.Width, (int)canvas.Height);
+            RectangleShape worldExtent = canvas.CurrentWorldExtent;
+            RectangleShape imageExtent = imageSource.GetBoundingBox().GetIntersection(worldExtent);
+            if (imageExtent == null || imageExtent.Width == 0 || imageExtent.Height == 0)
+            {
+                return;
+            }
+            if (imageSource.Projection != null)
+            {
+                imageExtent = worldExtent;
+            }
+
+            GeoImage image = imageSource.GetImage(worldExtent, (int)canvas.Width, (int)canvas.Height);
             if (image != null)
             {
                 using (image)
                 {
-                    canvas.DrawScreenImage(image, canvas.Width / 2f, canvas.Height / 2f, canvas.Width, canvas.Height, DrawingLevel.LevelOne, 0, 0, 0);
+                    PointShape center = imageExtent.GetCenterPoint();
+                    float width = (float)(imageExtent.Width * canvas.Width / worldExtent.Width);
+                    float height = (float)(imageExtent.Height * canvas.Height / worldExtent.Height);
+                    canvas.DrawWorldImage(image, center.X, center.Y, width, height, DrawingLevel.LevelOne);
                 }
             }
         }
