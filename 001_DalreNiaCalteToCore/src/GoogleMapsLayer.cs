@@ -1281,8 +1281,12 @@ namespace DalreNia.CalteTo.Core
             }
 
             // The bitmap is keyed by the ImageId assigned in GetRequestedImageForDrawing. If the
-            // request throws, nothing is added and the exception surfaces through the task.
-            bufferImages.Add(imageInfo.ImageId, requestedBitmap);
+            // request throws, nothing is added and the exception surfaces through the task. The
+            // tiles' tasks add at the same time, and Dictionary is not thread-safe.
+            lock (bufferImages)
+            {
+                bufferImages.Add(imageInfo.ImageId, requestedBitmap);
+            }
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]

@@ -26,7 +26,7 @@ namespace DalreNia.Tests
 
         /// <summary>Half the side of the spherical mercator square.</summary>
         private const double Half = 20037508.342789244;
-        /// <summary>Tile 1/1 of zoom level 2 (OpenStreetMap and Bing numbering), the north-west quarter of the north-west quarter.</summary>
+        /// <summary>Tile 1/1 of zoom level 2 (OpenStreetMap and Bing numbering), the south-east quarter of the north-west quarter of the world.</summary>
         private static readonly RectangleShape MercatorTile211 = new RectangleShape(-Half / 2, Half / 2, 0, 0);
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "WebMapLayerTests-" + Guid.NewGuid().ToString("N"));
@@ -162,6 +162,125 @@ namespace DalreNia.Tests
                 layer.OutputFormat = "image/jpeg";
                 Assert.Equal(server.BaseUri + "1.0.0/StandInTiles/default/EPSG:4326/2/0/2.jpeg",
                     layer.GetRequestUris(new RectangleShape(0, 90, 90, 0), 256, 256).Single().AbsoluteUri);
+            }
+        }
+
+        [Fact]
+        public void TiledWmsLayerDrawsTileByTile()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                TiledWmsLayer layer = new TiledWmsLayer(new[] { new Uri(server.BaseUri, "wms") });
+                layer.ActiveLayerNames.Add("Countries");
+                Bitmap bitmap = Draw(layer, new RectangleShape(-100, 100, 100, -100), GeographyUnit.DecimalDegree);
+
+                string[] getMaps = server.GetRequestLog().Where(line => line.Contains("REQUEST=GetMap")).ToArray();
+                Assert.True(getMaps.Length > 1);
+                Assert.All(getMaps, line => Assert.Contains("WIDTH=256&HEIGHT=256&LAYERS=Countries", line));
+                AssertColor(Color.FromArgb(216, 236, 208), bitmap.GetPixel(20, 20));
+            }
+        }
+
+        [Fact]
+        public void WorldMapKitSourceDrawsSignedTiles()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                WorldMapKitWmsRasterSource source = new WorldMapKitWmsRasterSource(new Uri(server.BaseUri, "wms"), null);
+                source.ActiveLayerNames.Add("WorldMapKitLayer");
+                source.ClientId = "client";
+                source.PrivateKey = "secret";
+                source.Open();
+
+                RectangleShape extent = new RectangleShape(-100, 100, 100, -100);
+                Bitmap bitmap = new Bitmap(256, 256);
+                GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
+                canvas.BeginDrawing(bitmap, extent, GeographyUnit.DecimalDegree);
+                canvas.DrawWorldImageWithoutScaling(source.GetImage(extent, 256, 256), 0, 0, DrawingLevel.LevelOne);
+                canvas.EndDrawing();
+
+                Assert.Contains(server.GetRequestLog(), line => line.Contains("LAYERS=WorldMapKitLayer") && line.Contains("CLIENTMODE=WmsRasterSource") && line.Contains("&signature="));
+                AssertColor(Color.FromArgb(208, 224, 244), bitmap.GetPixel(20, 20));
+            }
+        }
+
+        [Fact]
+        public void WmsCapabilitiesListLayersStylesAndFormats()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                WmsRasterLayer layer = new WmsRasterLayer(new Uri(server.BaseUri, "wms"));
+                layer.Open();
+
+                Assert.Equal("1.3.0", layer.GetServiceVersion());
+                Assert.Equal(new[] { "Countries", "Cities", "WorldMapKitLayer" }, layer.GetServerLayerNames());
+                Assert.Equal(new[] { "default", "outline", "default", "WorldMapKitDefaultStyle", "WorldMapKitDefaultStyles" }, layer.GetServerStyleNames());
+                Assert.Equal(new[] { "image/png", "image/jpeg", "image/gif" }, layer.GetServerOutputFormats());
+                Assert.Contains("EPSG:3857", layer.GetServerCrss());
+            }
+        }
+
+        [Fact]
+        public void WmsRasterLayerDrawsTheMapOfTheExtent()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                WmsRasterLayer layer = new WmsRasterLayer(new Uri(server.BaseUri, "wms"));
+                layer.ActiveLayerNames.Add("Cities");
+                Bitmap bitmap = Draw(layer, new RectangleShape(-90, 60, 30, -60), GeographyUnit.DecimalDegree);
+
+                // WMS 1.3.0 takes an EPSG:4326 box latitude first.
+                Assert.Contains(server.GetRequestLog(), line => line.Contains("REQUEST=GetMap&WIDTH=256&HEIGHT=256&LAYERS=Cities") && line.Contains("BBOX=-60,-90,60,30"));
+                AssertColor(Color.FromArgb(244, 228, 204), bitmap.GetPixel(20, 20));
+            }
+        }
+
+        [Fact]
+        public void TilesSavedInABitmapTileCacheAreDrawnWithTheServerStopped()
+        {
+            BitmapTileCache cache = new BitmapTileCache(folder, "countries", TileImageFormat.Png, new CalteToTileMatrix(0, 256, 256, GeographyUnit.DecimalDegree));
+            // An extent at the scale of a zoom level, so that the cached tiles are drawn at their size.
+            RectangleShape extent = ExtentHelper.SnapToZoomLevel(new RectangleShape(-100, 100, 100, -100), GeographyUnit.DecimalDegree, 256, 256, new ZoomLevelSet());
+            TiledWmsLayer layer;
+            Bitmap fromServer;
+            using (MapServer server = MapServer.Start(0))
+            {
+                layer = new TiledWmsLayer(new[] { new Uri(server.BaseUri, "wms") });
+                layer.ActiveLayerNames.Add("Countries");
+                layer.TileCache = cache;
+                fromServer = Draw(layer, extent, GeographyUnit.DecimalDegree);
+            }
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "countries"), "*.png", SearchOption.AllDirectories));
+
+            Bitmap fromCache = Draw(layer, extent, GeographyUnit.DecimalDegree);
+
+            foreach (Point point in new[] { new Point(20, 20), new Point(128, 200), new Point(240, 30) })
+            {
+                AssertColor(fromServer.GetPixel(point.X, point.Y), fromCache.GetPixel(point.X, point.Y));
+            }
+            AssertColor(Color.FromArgb(216, 236, 208), fromCache.GetPixel(20, 20));
+        }
+
+        [Fact]
+        public void ServerErrorsDrawNoMapImage()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                // A WMS exception report is drawn as its text on a transparent image.
+                TiledWmsLayer wms = new TiledWmsLayer(new[] { new Uri(server.BaseUri, "wms") });
+                wms.ActiveLayerNames.Add("Countries");
+                wms.Parameters.Add("STYLES", "missing");
+                Bitmap bitmap = Draw(wms, new RectangleShape(0, 90, 90, 0), GeographyUnit.DecimalDegree);
+                Assert.Equal(0, bitmap.GetPixel(20, 20).A);
+
+                // A WMTS tile the server refuses fails the draw, or draws the error's message.
+                WmtsLayer wmts = NewWmtsLayer(server);
+                wmts.ActiveStyleName = "missing";
+                Assert.Throws<WebException>(() => Draw(wmts, new RectangleShape(0, 90, 90, 0), GeographyUnit.DecimalDegree));
+                wmts.DrawingExceptionMode = DrawingExceptionMode.DrawException;
+                bitmap = Draw(wmts, new RectangleShape(0, 90, 90, 0), GeographyUnit.DecimalDegree);
+                Assert.Equal(0, bitmap.GetPixel(20, 20).A);
+                Assert.Contains(Enumerable.Range(0, 256).SelectMany(x => Enumerable.Range(100, 56).Select(y => bitmap.GetPixel(x, y))), color => color.A > 200 && color.R < 100);
             }
         }
 
