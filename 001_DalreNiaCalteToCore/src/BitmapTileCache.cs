@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
@@ -150,7 +151,15 @@ namespace DalreNia.CalteTo.Core
                 {
                     using (Graphics graphics = Graphics.FromImage(tileBitmap))
                     {
-                        graphics.DrawImage(bitmap, new Rectangle(0, 0, tileBitmap.Width, tileBitmap.Height), source, GraphicsUnit.Pixel);
+                        // The whole bitmap is drawn through a scale transform, shifted so that the
+                        // cell's part lands on the tile: libgdiplus misscales DrawImage's source
+                        // rectangle when it spans the image's whole width or height but not both.
+                        // Nearest neighbour keeps the tile's edge pixels from blending with what
+                        // lies outside the bitmap.
+                        graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+                        graphics.PixelOffsetMode = PixelOffsetMode.Half;
+                        graphics.ScaleTransform(tileBitmap.Width / (float)source.Width, tileBitmap.Height / (float)source.Height);
+                        graphics.DrawImage(bitmap, -source.X, -source.Y, bitmap.Width, bitmap.Height);
                     }
                     SaveBitmap(tileBitmap, GetCellPath(cell));
                 }

@@ -254,9 +254,12 @@ namespace DalreNia.Tests
 
             Bitmap fromCache = Draw(layer, extent, GeographyUnit.DecimalDegree);
 
-            foreach (Point point in new[] { new Point(20, 20), new Point(128, 200), new Point(240, 30) })
+            for (int x = 8; x < 256; x += 16)
             {
-                AssertColor(fromServer.GetPixel(point.X, point.Y), fromCache.GetPixel(point.X, point.Y));
+                for (int y = 8; y < 256; y += 16)
+                {
+                    AssertColor(fromServer.GetPixel(x, y), fromCache.GetPixel(x, y));
+                }
             }
             AssertColor(Color.FromArgb(216, 236, 208), fromCache.GetPixel(20, 20));
         }
