@@ -11,24 +11,27 @@ namespace DalreNia.Tests
         // Tables go in as LinkExtension passes them: a link source by its name, then the features.
         // Each table is bound to its variable by its place in the dictionary.
         [Fact]
-        public void LinqStatementJoinsTablesByName()
+        public void LinqStatementJoinsInMemoryFeaturesWithATableByName()
         {
-            var features = new Collection<LinqCity> { new LinqCity("Seattle", "WA"), new LinqCity("Detroit", "MI"), new LinqCity("Tacoma", "WA") };
+            InMemoryFeatureLayer layer = new InMemoryFeatureLayer();
+            string[][] cities = { new[] { "Seattle", "WA" }, new[] { "Detroit", "MI" }, new[] { "Tacoma", "WA" } };
+            for (int i = 0; i < cities.Length; i++)
+            {
+                Feature city = new Feature(new PointShape(i, i));
+                city.ColumnValues.Add("Name", cities[i][0]);
+                city.ColumnValues.Add("State", cities[i][1]);
+                layer.InternalFeatures.Add(city);
+            }
+            layer.Open();
+            Collection<Feature> features = layer.FeatureSource.GetAllFeatures(ReturningColumnsType.AllColumns);
             var states = new List<LinqState> { new LinqState("MI", "Michigan"), new LinqState("WA", "Washington") };
             var tables = new Dictionary<string, object> { { "states", states }, { "features", features } };
 
             var result = LinqInvoker.Invoke<string>(
-                "var result = from f in features join s in states on f.State equals s.Code where s.Name == \"Washington\" select f.Name", tables);
+                "var result = from f in features join s in states on f.ColumnValues[\"State\"] equals s.Code where s.Name == \"Washington\" select f.ColumnValues[\"Name\"]", tables);
 
             Assert.Equal(new[] { "Seattle", "Tacoma" }, result.ToArray());
         }
-    }
-
-    public class LinqCity
-    {
-        public LinqCity(string name, string state) { Name = name; State = state; }
-        public string Name { get; }
-        public string State { get; }
     }
 
     public class LinqState
