@@ -208,10 +208,10 @@ namespace DalreNia.CalteTo.Core
                 Feature feat = FeatureLayer.QueryTools.GetFeatureById(inTableFeatureId.ToString(), lableColumnNames);
                 BaseShape featureShaper = feat.GetShape();
                 string lables = "";
-                foreach (string item in feat.ColumnValues.Values)
+                foreach (string columnName in lableColumnNames)
                 {
                     // Every column value is followed by "|", so "A" and "B" become "A|B|".
-                    lables = lables.Insert(lables.Length, item + "|");
+                    lables = lables.Insert(lables.Length, feat.ColumnValues[columnName] + "|");
                 }
                 ushort colScaleRange = 1;
                 if (feat.GetWellKnownType() != WellKnownType.Point)

@@ -11,8 +11,8 @@ namespace DalreNia.CalteTo.Core
     internal class TinyGeoFileEncryptor
     {
         string password;
-        CryptoAPITransform encryptor;
-        CryptoAPITransform decryptor;
+        ICryptoTransform encryptor;
+        ICryptoTransform decryptor;
 
         public String Password
         {
@@ -57,8 +57,8 @@ namespace DalreNia.CalteTo.Core
             service.IV = new byte[] { 0x7B, 0x2B, 0x05, 0x06, 0x20, 0x04, 0x15, 0x2D };
             service.Padding = PaddingMode.None;
 
-            encryptor = (CryptoAPITransform)service.CreateEncryptor();
-            decryptor = (CryptoAPITransform)service.CreateDecryptor();
+            encryptor = service.CreateEncryptor();
+            decryptor = service.CreateDecryptor();
         }
 
         public byte[] GetEncryptedBytes(byte[] inputBytes)
