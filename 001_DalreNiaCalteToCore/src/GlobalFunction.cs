@@ -35,7 +35,7 @@ namespace DalreNia.CalteTo.Core
             // A short read counts as a failure, so a block that ends past the end of the file is
             // never built from a partly filled buffer.
             if (CPLVSISimple.VSIFSeek(fsSrc, nOffset, 0) != 0 ||
-                nSize != CPLVSISimple.VSIFRead(pabyBuf, 1, (ulong)nSize, fsSrc))
+                nSize != CPLVSISimple.VSIFRead(pabyBuf, 1, nSize, fsSrc))
             {
                 CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrorClass.CPLErrorNumber.CPLE_FileIO, "TABCreateMAPBlockFromFile() failed reading {0} bytes at offset {1}.", nSize, nOffset);
                 pabyBuf = null;
@@ -338,6 +338,11 @@ namespace DalreNia.CalteTo.Core
         {
             uint m = 0x80000000;
             return (OGRwkbGeometryType)((uint)x & ~m);
+        }
+
+        public static OGRwkbGeometryType wkbFlatten(uint x)
+        {
+            return wkbFlatten((int)x);
         }
  
         //----------------------------------------------------------------------

@@ -43,7 +43,7 @@ namespace DalreNia.CalteTo.Core
 			}
 			else
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Missing or Invalid Geometry!");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Missing or Invalid Geometry!");
 				m_nMapInfoType = 0;
 			}
 			ValidateCoordType(poMapFile);
@@ -90,7 +90,7 @@ namespace DalreNia.CalteTo.Core
 			}
 			else
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Missing or Invalid Geometry!");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Missing or Invalid Geometry!");
 				dX = dY = 0.0;
 				return -1;
 			}
@@ -107,7 +107,7 @@ namespace DalreNia.CalteTo.Core
 			}
 			else
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Missing or Invalid Geometry!");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Missing or Invalid Geometry!");
 				return 0;
 			}
 		}
@@ -221,7 +221,7 @@ namespace DalreNia.CalteTo.Core
 				{
 					if (poBlock.ReadIntCoord(bCompressedCoordsys, ref xVar, ref yVar) != 0)
 					{
-						CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failedRead, string.Format("Failed reading coordinate data at offset {0}", objMultiPoint.m_nCoordBlockPtr));
+						CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_FileIO, string.Format("Failed reading coordinate data at offset {0}", objMultiPoint.m_nCoordBlockPtr));
 						return -1;
 					}
 
@@ -235,7 +235,7 @@ namespace DalreNia.CalteTo.Core
 			}
 			else
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, string.Format("ReadGeometryFromMAPFile(): unsupported geometry type {0} ({1}2.2x)", m_nMapInfoType, m_nMapInfoType));
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, string.Format("ReadGeometryFromMAPFile(): unsupported geometry type {0} ({1}2.2x)", m_nMapInfoType, m_nMapInfoType));
 				return -1;
 			}
 
@@ -284,7 +284,7 @@ namespace DalreNia.CalteTo.Core
 			}
 			else
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Missing or Invalid Geometry!");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Missing or Invalid Geometry!");
 				return -1;
 			}
 
@@ -330,7 +330,7 @@ namespace DalreNia.CalteTo.Core
 				}
 				else
 				{
-					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Invalid Geometry, expecting OGRPoint!");
+					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Invalid Geometry, expecting OGRPoint!");
 					return -1;
 				}
 			}
@@ -491,7 +491,7 @@ namespace DalreNia.CalteTo.Core
 					}
 					else
 					{
-						CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Missing or Invalid Geometry!");
+						CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Missing or Invalid Geometry!");
 						return -1;
 					}
 				}
@@ -563,7 +563,7 @@ namespace DalreNia.CalteTo.Core
 				poMPoint = (OGRMultiPoint)poGeom;
 			else
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Missing or Invalid Geometry!");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Missing or Invalid Geometry!");
 				return;
 			}
 
@@ -578,7 +578,7 @@ namespace DalreNia.CalteTo.Core
 				}
 				else
 				{
-					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "TABMultiPoint: Invalid Geometry, expecting OGRPoint!");
+					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "TABMultiPoint: Invalid Geometry, expecting OGRPoint!");
 					return;
 				}
 			}
@@ -637,7 +637,7 @@ namespace DalreNia.CalteTo.Core
 
 			if (m_nBlockType != 3)
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failedRead, "InitBlockFromData(): Invalid Block Type: got {0} expected {1}", m_nBlockType, 3);
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_FileIO, "InitBlockFromData(): Invalid Block Type: got {0} expected {1}", m_nBlockType, 3);
 				m_pabyBuf = null;
 				return -1;
 			}
@@ -688,7 +688,7 @@ namespace DalreNia.CalteTo.Core
 
 			if (m_pabyBuf == null)
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed, "CommitToFile(): Block has not been initialized yet!");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed, "CommitToFile(): Block has not been initialized yet!");
 				return -1;
 			}
 
@@ -766,7 +766,7 @@ namespace DalreNia.CalteTo.Core
 		{
 			if (m_eAccess != TABAccess.TABRead && m_eAccess != TABAccess.TABReadWrite)
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failedWrite, "WriteBytes(): Block does not support write operations.");
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_FileIO, "WriteBytes(): Block does not support write operations.");
 				return -1;
 			}
 
@@ -918,7 +918,7 @@ namespace DalreNia.CalteTo.Core
 
 			if (numSections > 0 && (pasHdrs == null || numSections > pasHdrs.Length))
 			{
-				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed,
+				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed,
 										"Invalid number of MULTIPLINE/REGION sections.");
 				return -1;
 			}
@@ -953,7 +953,7 @@ namespace DalreNia.CalteTo.Core
 				if (pasHdrs[i].numVertices < 0 ||
 					numVerticesTotal > int.MaxValue - pasHdrs[i].numVertices)
 				{
-					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed,
+					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed,
 											"Corrupt file: invalid number of vertices in MULTIPLINE/REGION section.");
 					return -1;
 				}
@@ -971,7 +971,7 @@ namespace DalreNia.CalteTo.Core
 				if (pasHdrs[i].nVertexOffset < 0 ||
 					pasHdrs[i].nVertexOffset > numVerticesTotal - pasHdrs[i].numVertices)
 				{
-					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErrEnum.failed,
+					CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_AssertionFailed,
 											"Unsupported case or corrupt file: MULTIPLINE/REGION object vertices do not appear to be grouped together.");
 					return -1;
 				}

@@ -1005,7 +1005,7 @@ namespace DalreNia.CalteTo.Core
              * It should read something like "REGION 1"
              *------------------------------------------------*/
             pszLine = fp.GetLastLine();
-            papszToken = CPLString.CSLTokenizeString2(pszLine," \t", (int)CPLString.CSLT.CSLT_HONOURSTRINGS);
+            papszToken = CPLString.CSLTokenizeString2(pszLine," \t", (int)CSLT.CSLT_HONOURSTRINGS);
             if (CPLString.CSLCount(papszToken) == 2)
                 numParts = int.Parse(papszToken[1]);     // nParts
             papszToken = null;
