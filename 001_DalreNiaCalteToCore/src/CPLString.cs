@@ -120,14 +120,14 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
-            for (; !(null == papszList[i + 1]); i++ )
+            for (; i + 1 < papszList.Count && !(null == papszList[i + 1]); i++ )
             {
                 if ( 0==string.Compare(papszList[i+1],pszTarget,true))
                 {
-                    return i;
+                    return i + 1;
                 }
             }
-            return i;
+            return -1;
         }
 
         /// <summary>

@@ -230,7 +230,7 @@ namespace DalreNia.CalteTo.Core
             string string2 = charArray2;
             if (charArray1.Length > count) { string1 = charArray1.Substring(0, count); }
             if (charArray2.Length > count) { string2 = charArray2.Substring(0, count); }
-            if (System.String.Compare(string1, string2) == 0) { return true; }
+            if (System.String.Compare(string1, string2, true) == 0) { return true; }
             else
             { return false; }
         } 
@@ -242,7 +242,7 @@ namespace DalreNia.CalteTo.Core
         //----------------------------------------------------------------------
         public static bool EQUAL(string charArray1, string charArray2)
         {
-            if (System.String.Compare(charArray1, charArray2) == 0) { return true; }
+            if (System.String.Compare(charArray1, charArray2, true) == 0) { return true; }
             else
             { return false; }
         }

@@ -67,7 +67,9 @@ namespace DalreNia.CalteTo.Core
                 else if (pszAccess == FileAccess.Write)
                 {
                     m_eAccessMode = TABAccess.TABWrite;
-                    m_oWriter = new StreamWriter(new FileStream(pszFname, FileMode.Create, FileAccess.Write, FileShare.Read), m_oEncoding);
+                    // MapInfo text files carry no byte order mark.
+                    Encoding oEncoding = m_oEncoding is UTF8Encoding ? new UTF8Encoding(false) : m_oEncoding;
+                    m_oWriter = new StreamWriter(new FileStream(pszFname, FileMode.Create, FileAccess.Write, FileShare.Read), oEncoding);
                 }
                 else
                 {
@@ -163,7 +165,15 @@ namespace DalreNia.CalteTo.Core
             if (m_oReader == null)
                 return;
 
+            // A byte order mark is passed over again, as on the first read.
+            byte[] abyPreamble = m_oReader.CurrentEncoding.GetPreamble();
+            byte[] abyStart = new byte[abyPreamble.Length];
             m_oReader.BaseStream.Seek(0, SeekOrigin.Begin);
+            int nRead = abyPreamble.Length > 0 ? m_oReader.BaseStream.Read(abyStart, 0, abyStart.Length) : 0;
+            bool bPreamble = nRead == abyPreamble.Length && abyPreamble.Length > 0;
+            for (int i = 0; bPreamble && i < abyPreamble.Length; i++)
+                bPreamble = abyStart[i] == abyPreamble[i];
+            m_oReader.BaseStream.Seek(bPreamble ? abyPreamble.Length : 0, SeekOrigin.Begin);
             m_oReader.DiscardBufferedData();
             m_szLastRead = "";
             m_bEof = false;

@@ -10,7 +10,7 @@ namespace DalreNia.CalteTo.Core
     /// The .DAT file of a native MapInfo table, laid out like a dBase III file: a 32 byte header
     /// (record count, header size, record size), a 32 byte descriptor per field and a 0x0D
     /// terminator, then fixed size records that start with a deleted flag (' ' or '*'). Char
-    /// fields are text padded with spaces, Decimal fields right-aligned text, Logical fields 'T' or
+    /// fields are text padded with NUL bytes, Decimal fields right-aligned text, Logical fields 'T' or
     /// 'F'; Integer (4), SmallInt (2), Float (8), Date (year int16, month, day), Time (milliseconds
     /// int32) and DateTime (date then time) are binary and declared as 'C' fields of that length.
     /// The type of each field comes from the .TAB file (ValidateFieldInfoFromTAB).
@@ -644,13 +644,11 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Writes the text padded with spaces to the field width (longer text is cut).
+        /// Writes the text padded with NUL bytes to the field width (longer text is cut).
         /// </summary>
         public int WriteCharField(string pszStr, int nWidth, TABINDFile poINDFile, int nIndexNo)
         {
             byte[] abyValue = new byte[nWidth];
-            for (int i = 0; i < nWidth; i++)
-                abyValue[i] = (byte)' ';
             byte[] abyStr = m_oEncoding.GetBytes(pszStr ?? "");
             Array.Copy(abyStr, abyValue, Math.Min(nWidth, abyStr.Length));
 

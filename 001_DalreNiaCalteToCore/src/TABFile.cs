@@ -523,7 +523,7 @@ namespace DalreNia.CalteTo.Core
 
             try
             {
-                File.WriteAllText(m_pszFname, sb.ToString(), Encoding);
+                File.WriteAllBytes(m_pszFname, Encoding.GetBytes(sb.ToString()));
             }
             catch (Exception e)
             {

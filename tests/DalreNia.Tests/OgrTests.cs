@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using DalreNia.CalteTo.Core;
 using Xunit;
 
 namespace DalreNia.Tests
 {
+    [Collection("CPL error handler")]
     public class OgrTests
     {
         private static string Wkt(OGRGeometry geometry)
@@ -84,6 +86,56 @@ namespace DalreNia.Tests
             Assert.True(OGRUtils.OGRParseDate("85-1-2", field, 0));
             Assert.Equal(1985, field.Date.Year);
             Assert.False(OGRUtils.OGRParseDate("2020/13/01", field, 0));
+        }
+
+        private static OGRFeature ParcelFeature()
+        {
+            var defn = new OGRFeatureDefn("parcel");
+            defn.AddFieldDefn(new OGRFieldDefn("lots", OGRFieldType.OFTInteger));
+            defn.AddFieldDefn(new OGRFieldDefn("area", OGRFieldType.OFTReal));
+            defn.AddFieldDefn(new OGRFieldDefn("owner", OGRFieldType.OFTString));
+            defn.AddFieldDefn(new OGRFieldDefn("surveyed", OGRFieldType.OFTDate));
+            return new OGRFeature(defn);
+        }
+
+        [Fact]
+        public void FeatureFieldsAreReadBackByTheirType()
+        {
+            OGRFeature feature = ParcelFeature();
+            Assert.False(feature.IsFieldSet(0));
+
+            feature.SetField(0, "12.7");
+            feature.SetField(1, 3.75);
+            feature.SetField(2, " Smith ");
+            feature.SetField(3, "2020/03/05");
+
+            Assert.Equal(12, feature.GetFieldAsInteger(0));
+            Assert.Equal(3.75, feature.GetFieldAsDouble(1));
+            Assert.Equal("Smith", feature.GetFieldAsString("OWNER"));
+            OGRField_Date date = feature.GetRawFieldRef(3).Date;
+            Assert.Equal(new[] { 2020, 3, 5 }, new int[] { date.Year, date.Month, date.Day });
+        }
+
+        [Fact]
+        public void FieldIndexOutOfRangeIsReportedAndChangesNothing()
+        {
+            OGRFeature feature = ParcelFeature();
+            CPLErrorHandler previous = CPLErrorClass.CPLSetErrorHandler(CPLErrorClass.CPLQuietErrorHandler);
+            try
+            {
+                CPLErrorClass.CPLErrorReset();
+                feature.SetField(-2, 5);
+                Assert.Equal(CPLError.CPLE_AssertionFailed, CPLErrorClass.CPLGetLastErrorNo());
+
+                CPLErrorClass.CPLErrorReset();
+                Assert.Null(feature.GetFieldAsString(-2));
+                Assert.Equal(CPLError.CPLE_AssertionFailed, CPLErrorClass.CPLGetLastErrorNo());
+                Assert.DoesNotContain(true, Enumerable.Range(0, feature.GetFieldCount()).Select(feature.IsFieldSet));
+            }
+            finally
+            {
+                CPLErrorClass.CPLSetErrorHandler(previous);
+            }
         }
 
         [Fact]

@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using DalreNia.CalteTo.Core;
+using Xunit;
+
+namespace DalreNia.Tests
+{
+    /// <summary>
+    /// Reads the tables of MapInfoData (made by make-mapinfo-data.sh with GDAL: a point, a 2-point
+    /// line, a polyline, a region with a hole and a text label) through MitabAPI, and a table that
+    /// the port writes itself. The CPL error handler is global, hence the shared collection.
+    /// </summary>
+    [Collection("CPL error handler")]
+    public class MapInfoTests : IDisposable
+    {
+        private readonly MitabAPI api = MitabAPI.mitapi;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "mapinfo-" + Guid.NewGuid().ToString("N"));
+
+        public MapInfoTests()
+        {
+            Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MapInfoData")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        private string Data(string name)
+        {
+            return Path.Combine(folder, name);
+        }
+
+        private List<TABFeature> ReadAll(IMapInfoFile file)
+        {
+            var features = new List<TABFeature>();
+            for (int id = api.mitab_c_next_feature_id(file, -1); id != -1; id = api.mitab_c_next_feature_id(file, id))
+                features.Add(api.mitab_c_read_feature(file, id));
+            return features;
+        }
+
+        private static string Wkt(TABFeature feature)
+        {
+            string text = "";
+            feature.GetGeometryRef().exportToWkt(ref text);
+            return text;
+        }
+
+        [Fact]
+        public void TabTableIsReadWithItsColumnsStylesAndBounds()
+        {
+            IMapInfoFile file = api.mitab_c_open(Data("shapes.tab"), Encoding.Default);
+            Assert.NotNull(file);
+            try
+            {
+                Assert.Equal(5, api.mitab_c_get_feature_count(file));
+                Assert.Equal(new[] { "name", "code", "area", "built", "kind" },
+                    Enumerable.Range(0, 5).Select(i => api.mitab_c_get_field_name(file, i)));
+                Assert.Equal(new[] { TABFieldType.TABFChar, TABFieldType.TABFInteger, TABFieldType.TABFDecimal, TABFieldType.TABFDate, TABFieldType.TABFChar },
+                    Enumerable.Range(0, 5).Select(i => (TABFieldType)api.mitab_c_get_field_type(file, i)).ToArray());
+                Assert.Equal("Earth Projection 1, 104", api.mitab_c_get_mif_coordsys(file));
+
+                var extent = new OGREnvelope();
+                Assert.Equal(OGRErr.OGRERR_NONE, file.GetExtent(extent, true));
+                Assert.Equal(new[] { 0.0, 0.0, 20.0, 20.0 }, new[] { extent.MinX, extent.MinY, extent.MaxX, extent.MaxY }.Select(v => Math.Round(v, 6)));
+
+                // The drawing tools of a feature are checked as it is read: features share their
+                // default tool objects.
+                TABFeature point = api.mitab_c_read_feature(file, 1);
+                Assert.Equal("POINT (2.5 3.5)", Wkt(point));
+                Assert.Equal(new object[] { "Well A", 1, 0.0, "20010203" },
+                    new object[] { point.GetFieldAsString(0), point.GetFieldAsInteger(1), point.GetFieldAsDouble(2), point.GetFieldAsString("BUILT") });
+                Assert.Equal(new[] { 35, 255, 12 },
+                    new[] { api.mitab_c_get_symbol_no(point), api.mitab_c_get_symbol_color(point), api.mitab_c_get_symbol_size(point) });
+
+                TABFeature line = api.mitab_c_read_feature(file, 2);
+                Assert.Equal("LINESTRING (0 0,4 4)", Wkt(line));
+                Assert.Equal(16711680, api.mitab_c_get_pen_color(line));
+                Assert.Equal(12.5, line.GetFieldAsDouble(2));
+
+                TABPolyline pline = (TABPolyline)api.mitab_c_read_feature(file, 3);
+                Assert.Equal("LINESTRING (5 5,6 7,8.0 6.5)", Wkt(pline));
+                Assert.Equal("", pline.GetFieldAsString(3) ?? "");
+
+                TABRegion region = (TABRegion)api.mitab_c_read_feature(file, 4);
+                Assert.Equal("POLYGON ((10 10,20 10,20 20,10 20,10 10),(12 12,14 12,14 14,12 14,12 12))", Wkt(region));
+                Assert.Equal(new[] { 65280, 16777215, 2 },
+                    new[] { api.mitab_c_get_brush_fgcolor(region), api.mitab_c_get_brush_bgcolor(region), api.mitab_c_get_brush_pattern(region) });
+
+                TABFeature text = api.mitab_c_read_feature(file, 5);
+                Assert.Equal(TABFeatureClass.TABFCText, text.GetFeatureClass());
+                Assert.Equal("Label A", api.mitab_c_get_text(text));
+                Assert.Equal(0.5, api.mitab_c_get_text_height(text), 6);
+                Assert.Equal("Arial", api.mitab_c_get_font(text));
+                Assert.Equal("POINT (1 8)", Wkt(text));
+                Assert.Equal("label", text.GetFieldAsString("kind"));
+
+                Assert.Null(api.mitab_c_read_feature(file, 6));
+            }
+            finally
+            {
+                api.mitab_c_close(file);
+            }
+        }
+
+        [Fact]
+        public void MifMidFileGivesTheSameFeatures()
+        {
+            IMapInfoFile file = api.mitab_c_open(Data("shapes.mif"), Encoding.Default);
+            Assert.NotNull(file);
+            try
+            {
+                List<TABFeature> features = ReadAll(file);
+
+                Assert.Equal(new[] { TABFeatureClass.TABFCPoint, TABFeatureClass.TABFCPolyline, TABFeatureClass.TABFCPolyline, TABFeatureClass.TABFCRegion, TABFeatureClass.TABFCText },
+                    features.Select(f => f.GetFeatureClass()).ToArray());
+                Assert.Equal(new[] { "POINT (2.5 3.5)", "LINESTRING (0 0,4 4)", "LINESTRING (5 5,6 7,8.0 6.5)" },
+                    features.Take(3).Select(Wkt));
+                Assert.Equal(2, ((TABRegion)features[3]).GetNumRings());
+                Assert.Equal("Label A", api.mitab_c_get_text(features[4]));
+
+                // MID text values keep their quotes.
+                Assert.Equal(new[] { "Well A", "Canal", "Road", "Park", "Label" }, features.Select(f => f.GetFieldAsString(0).Trim('"')));
+                Assert.Equal(new[] { 1, 2, 3, 4, 5 }, features.Select(f => f.GetFieldAsInteger(1)));
+                Assert.Equal(96.0, features[3].GetFieldAsDouble(2));
+
+                var extent = new OGREnvelope();
+                Assert.Equal(OGRErr.OGRERR_NONE, file.GetExtent(extent, true));
+                Assert.Equal(new[] { 0.0, 0.0, 20.0, 20.0 }, new[] { extent.MinX, extent.MinY, extent.MaxX, extent.MaxY });
+            }
+            finally
+            {
+                api.mitab_c_close(file);
+            }
+        }
+
+        [Fact]
+        public void TabTableWrittenByThePortIsReadBack()
+        {
+            string path = Data("written.tab");
+            IMapInfoFile file = api.mitab_c_create(path, "tab", "CoordSys Earth Projection 1, 104", 90, -90, 180, -180, Encoding.Default);
+            Assert.Equal(0, api.mitab_c_add_field(file, "name", TABFieldType.TABFChar, 10, 0, true, false));
+            Assert.Equal(1, api.mitab_c_add_field(file, "built", TABFieldType.TABFDate, 0, 0, false, false));
+
+            TABFeature region = api.mitab_c_create_feature(file, (int)TABFeatureClass.TABFCRegion);
+            api.mitab_c_set_points(region, 0, 5, new[] { 10.0, 20, 20, 10, 10 }, new[] { 10.0, 10, 20, 20, 10 });
+            api.mitab_c_set_points(region, 1, 5, new[] { 12.0, 14, 14, 12, 12 }, new[] { 12.0, 12, 14, 14, 12 });
+            api.mitab_c_set_field(region, 0, "Park");
+            api.mitab_c_set_field(region, 1, "2004/05/06");
+            TABFeature text = api.mitab_c_create_feature(file, (int)TABFeatureClass.TABFCText);
+            api.mitab_c_set_points(text, 0, 1, new[] { 1.0 }, new[] { 8.0 });
+            api.mitab_c_set_text_display(text, 30, 0.5, 2, 255, -1, (int)TABTextJust.TABTJCenter, -1, -1);
+            api.mitab_c_set_field(text, 0, "Label");
+            Assert.True(api.mitab_c_write_feature(file, region));
+            Assert.True(api.mitab_c_write_feature(file, text));
+            api.mitab_c_close(file);
+
+            file = api.mitab_c_open(path, Encoding.Default);
+            Assert.NotNull(file);
+            try
+            {
+                Assert.True(api.mitab_c_is_field_indexed(file, 0));
+                List<TABFeature> features = ReadAll(file);
+                Assert.Equal(2, features.Count);
+                Assert.Equal(new[] { "Park", "20040506" }, new[] { features[0].GetFieldAsString(0), features[0].GetFieldAsString(1) });
+                Assert.Equal(2, ((TABRegion)features[0]).GetNumRings());
+                Assert.Equal(10.0, ((TABRegion)features[0]).GetRingRef(0).getX(0), 6);
+                Assert.Equal(14.0, ((TABRegion)features[0]).GetRingRef(1).getY(2), 6);
+
+                TABFeature label = features[1];
+                Assert.Equal("Default Text", api.mitab_c_get_text(label));
+                Assert.Equal(new[] { 30.0, 0.5, 2.0 },
+                    new[] { api.mitab_c_get_text_angle(label), api.mitab_c_get_text_height(label), api.mitab_c_get_text_width(label) }.Select(v => Math.Round(v, 6)));
+                Assert.Equal(new[] { 255, (int)TABTextJust.TABTJCenter },
+                    new[] { api.mitab_c_get_text_fgcolor(label), api.mitab_c_get_text_justification(label) });
+                Assert.Equal(1.0, ((OGRPoint)label.GetGeometryRef()).getX(), 6);
+                Assert.Equal(8.0, ((OGRPoint)label.GetGeometryRef()).getY(), 6);
+            }
+            finally
+            {
+                api.mitab_c_close(file);
+            }
+        }
+
+        [Fact]
+        public void TableWithoutItsDatFileIsNotOpened()
+        {
+            File.Delete(Data("shapes.dat"));
+
+            Assert.Null(api.mitab_c_open(Data("shapes.tab"), Encoding.Default));
+            Assert.Equal(-1, new TABFile().Open(Data("shapes.tab"), FileAccess.Read, false));
+            Assert.Equal(CPLError.CPLE_FileIO, CPLErrorClass.CPLGetLastErrorNo());
+        }
+
+        [Fact]
+        public void MapFileOfAnUnsupportedVersionIsNotOpened()
+        {
+            using (var map = new FileStream(Data("shapes.map"), FileMode.Open, FileAccess.ReadWrite))
+            {
+                map.Seek(260, SeekOrigin.Begin);
+                map.Write(BitConverter.GetBytes((short)1000), 0, 2);
+            }
+
+            Assert.Null(api.mitab_c_open(Data("shapes.tab"), Encoding.Default));
+            Assert.Equal(-1, new TABFile().Open(Data("shapes.tab"), FileAccess.Read, false));
+            Assert.Equal((int)CPLErrDetailEnum.CPLE_NotSupported, CPLErrorClass.CPLGetLastErrorNo());
+        }
+    }
+}
