@@ -1,7 +1,8 @@
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// Text justification, stored in bits 1-2 of a text object's justification word.
+    /// Text justification, stored as the 0x0200 (centre) and 0x0400 (right) bits of a text
+    /// object's alignment word.
     /// </summary>
     internal enum TABTextJust
     {

@@ -1,8 +1,8 @@
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// The label line drawn from a text to its anchor point, stored in bits 5-6 of a text object's
-    /// justification word.
+    /// The label line drawn from a text to its anchor point, stored as the 0x2000 (simple) and
+    /// 0x4000 (arrow) bits of a text object's alignment word.
     /// </summary>
     internal enum TABTextLineType
     {
