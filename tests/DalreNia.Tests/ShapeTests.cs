@@ -136,7 +136,7 @@ namespace DalreNia.Tests
         /// </summary>
         internal static void AssertRejected<T>(Action action) where T : Exception
         {
-            Exception exception = Record.Exception(action);
+            Exception exception = Xunit.Record.Exception(action);
             bool resourcesPresent = typeof(BaseShape).Assembly.GetManifestResourceNames().Contains("DalreNia.CalteTo.Properties.ExceptionDescription.resources");
             if (resourcesPresent || !(exception is MissingManifestResourceException))
             {
