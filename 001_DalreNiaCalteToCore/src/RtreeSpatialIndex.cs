@@ -163,8 +163,9 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// The record is found through the feature's box and its id; a feature that is not in the
-        /// index is ignored.
+        /// Removes the record stored for the feature's box (or point). Among several records with
+        /// that same box the one with the feature's id goes, else the first one found; a feature
+        /// with no such record is ignored.
         /// </summary>
         protected override void DeleteCore(Feature feature)
         {
@@ -173,17 +174,33 @@ namespace DalreNia.CalteTo.Core
 
             Node root = GetRoot();
             Record record = CreateRecord(feature, 0);
-            ArrayList blocks = new ArrayList();
-            root.Overlaps(record.GetRectangle(), ref blocks);
+            RECTANGLE_D rectangle = record.GetRectangle();
+            ArrayList inside = new ArrayList();
+            ArrayList around = new ArrayList();
+            root.Contained(rectangle, ref inside);
+            root.Contains(rectangle, ref around);
 
-            foreach (int block in blocks)
+            int? found = null;
+            foreach (int block in inside)
             {
-                if (idsEngine.GetId(block) == (feature.Id ?? string.Empty))
+                if (around.Contains(block))
                 {
-                    record.Data = (uint)block;
-                    root.Delete(record);
-                    break;
+                    if (found == null)
+                    {
+                        found = block;
+                    }
+                    if (idsEngine.GetId(block) == feature.Id)
+                    {
+                        found = block;
+                        break;
+                    }
                 }
+            }
+
+            if (found != null)
+            {
+                record.Data = (uint)found.Value;
+                root.Delete(record);
             }
         }
 
