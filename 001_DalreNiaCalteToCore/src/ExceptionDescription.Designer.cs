@@ -140,9 +140,27 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string DbfColumnDoesNotExist {
+            get {
+                return ResourceManager.GetString("DbfColumnDoesNotExist", resourceCulture);
+            }
+        }
+        
+        internal static string DbfColumnIsTooLong {
+            get {
+                return ResourceManager.GetString("DbfColumnIsTooLong", resourceCulture);
+            }
+        }
+        
         internal static string DbfColumnsIsEmpty {
             get {
                 return ResourceManager.GetString("DbfColumnsIsEmpty", resourceCulture);
+            }
+        }
+        
+        internal static string DbfValueIsTooLong {
+            get {
+                return ResourceManager.GetString("DbfValueIsTooLong", resourceCulture);
             }
         }
         
