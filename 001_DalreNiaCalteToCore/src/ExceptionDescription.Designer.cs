@@ -38,6 +38,12 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string ArcAndChordLengthISValid {
+            get {
+                return ResourceManager.GetString("ArcAndChordLengthISValid", resourceCulture);
+            }
+        }
+        
         internal static string BothIconFilePathAndIconImageAreInvalid {
             get {
                 return ResourceManager.GetString("BothIconFilePathAndIconImageAreInvalid", resourceCulture);
@@ -200,6 +206,12 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string DegreeIsValidQuadrantBearing {
+            get {
+                return ResourceManager.GetString("DegreeIsValidQuadrantBearing", resourceCulture);
+            }
+        }
+        
         internal static string DegreesMinutesSecondsInputError {
             get {
                 return ResourceManager.GetString("DegreesMinutesSecondsInputError", resourceCulture);
@@ -209,6 +221,18 @@ namespace DalreNia.CalteTo.Core {
         internal static string DeleteTransactionError {
             get {
                 return ResourceManager.GetString("DeleteTransactionError", resourceCulture);
+            }
+        }
+        
+        internal static string DirectionIsValid {
+            get {
+                return ResourceManager.GetString("DirectionIsValid", resourceCulture);
+            }
+        }
+        
+        internal static string DirectionParameterIsInValid {
+            get {
+                return ResourceManager.GetString("DirectionParameterIsInValid", resourceCulture);
             }
         }
         
@@ -602,6 +626,18 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string LineShapeHasAtLeastOneVertex {
+            get {
+                return ResourceManager.GetString("LineShapeHasAtLeastOneVertex", resourceCulture);
+            }
+        }
+        
+        internal static string LineShapeIsValid {
+            get {
+                return ResourceManager.GetString("LineShapeIsValid", resourceCulture);
+            }
+        }
+        
         internal static string MapEngineCurrentExtentIsNotValid {
             get {
                 return ResourceManager.GetString("MapEngineCurrentExtentIsNotValid", resourceCulture);
@@ -647,6 +683,12 @@ namespace DalreNia.CalteTo.Core {
         internal static string MultiLineInvalidForReorder {
             get {
                 return ResourceManager.GetString("MultiLineInvalidForReorder", resourceCulture);
+            }
+        }
+        
+        internal static string NonTangentCurveCogoFileRecordIsValid {
+            get {
+                return ResourceManager.GetString("NonTangentCurveCogoFileRecordIsValid", resourceCulture);
             }
         }
         
@@ -713,6 +755,12 @@ namespace DalreNia.CalteTo.Core {
         internal static string ParameterIsTransparent {
             get {
                 return ResourceManager.GetString("ParameterIsTransparent", resourceCulture);
+            }
+        }
+        
+        internal static string PointCogoFileRecordIsValid {
+            get {
+                return ResourceManager.GetString("PointCogoFileRecordIsValid", resourceCulture);
             }
         }
         
@@ -896,6 +944,12 @@ namespace DalreNia.CalteTo.Core {
             }
         }
         
+        internal static string StringIsValidDecimalDegreeValue {
+            get {
+                return ResourceManager.GetString("StringIsValidDecimalDegreeValue", resourceCulture);
+            }
+        }
+        
         internal static string TabIndexFileNotExisted {
             get {
                 return ResourceManager.GetString("TabIndexFileNotExisted", resourceCulture);
@@ -953,6 +1007,18 @@ namespace DalreNia.CalteTo.Core {
         internal static string UseGeoTiffRasterInstead {
             get {
                 return ResourceManager.GetString("UseGeoTiffRasterInstead", resourceCulture);
+            }
+        }
+        
+        internal static string ValueIsCanNotEqualPolar {
+            get {
+                return ResourceManager.GetString("ValueIsCanNotEqualPolar", resourceCulture);
+            }
+        }
+        
+        internal static string ValueIsValidForSpecificedUnit {
+            get {
+                return ResourceManager.GetString("ValueIsValidForSpecificedUnit", resourceCulture);
             }
         }
         
