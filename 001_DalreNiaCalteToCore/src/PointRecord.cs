@@ -23,12 +23,6 @@ namespace DalreNia.CalteTo.Core
             this.data = (uint)idx;
         }
 
-        public RTreePoint Point
-        {
-            get { return this.point; }
-            set { this.point = value; }
-        }
-
         internal override RTreePoint GetPoint()
         {
             return this.point;

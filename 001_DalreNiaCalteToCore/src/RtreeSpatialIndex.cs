@@ -40,11 +40,6 @@ namespace DalreNia.CalteTo.Core
             CanDelete = true;
         }
 
-        public string PathFileName
-        {
-            get { return pathFileName; }
-        }
-
         /// <summary>
         /// Whether the index files were found and opened by the last Open.
         /// </summary>

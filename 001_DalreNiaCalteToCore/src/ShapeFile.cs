@@ -54,11 +54,6 @@ namespace DalreNia.CalteTo.Core
             get { return shx.FileHeader.ShapeFileType; }
         }
 
-        public bool IsOpen
-        {
-            get { return stream != null; }
-        }
-
         public ShapeFileType GetShapeFileType()
         {
             return ShapeFileType;
