@@ -188,7 +188,7 @@ namespace DalreNia.Tests
         public void SampleDateMustLieInsideTheFieldModel(int year, int month, int day, bool accepted)
         {
             MagneticDeclinationAdornmentLayer layer = new MagneticDeclinationAdornmentLayer();
-            Exception error = Record.Exception(() => layer.SampleDateTime = new DateTime(year, month, day));
+            Exception error = Xunit.Record.Exception(() => layer.SampleDateTime = new DateTime(year, month, day));
 
             Assert.Equal(accepted, error == null);
             if (!accepted) Assert.IsType<ArgumentOutOfRangeException>(error);
