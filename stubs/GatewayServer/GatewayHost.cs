@@ -1,6 +1,7 @@
-// Stand-in gateway server: the host that serves this folder's web app on 127.0.0.1 (Debian 12's xsp4 4.2
-// does not start under Mono 6.8). Usage: mono bin/GatewayServer.exe [port], default 8080.
-// Prints "Listening on <url>" when ready, then runs until the process is stopped.
+// Stand-in gateway server: the host that serves the web app of the folder above its bin/ on 127.0.0.1
+// (Debian 12's xsp4 4.2 does not start under Mono 6.8): this folder's, or 002's page from a copy of it
+// in 002_WebApplication1/src/bin/. Usage: mono bin/GatewayServer.exe [port], default 8080.
+// Prints "Listening on <url of the folder's page>" when ready, then runs until the process is stopped.
 using System;
 using System.IO;
 using System.Net;
@@ -20,7 +21,7 @@ namespace GatewayServer
             string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".."));
             GatewayHost host = (GatewayHost)ApplicationHost.CreateApplicationHost(typeof(GatewayHost), "/", root);
             string url = host.Listen(port, root);
-            Console.WriteLine("Listening on " + url + "GatewayManager.asmx");
+            Console.WriteLine("Listening on " + url + Path.GetFileName(Directory.GetFiles(root, "*.as?x")[0]));
             Thread.Sleep(Timeout.Infinite);
         }
 

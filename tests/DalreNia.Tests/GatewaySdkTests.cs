@@ -14,19 +14,26 @@ using Xunit;
 
 namespace DalreNia.Tests
 {
-    /// <summary>Starts the stand-in gateway server (stubs/GatewayServer) on a free 127.0.0.1 port and stops it after.</summary>
+    /// <summary>
+    /// Starts the stand-in gateway server (stubs/GatewayServer) on a free 127.0.0.1 port and stops it after;
+    /// given another bin folder holding a copy of its host, it serves that folder's web app instead.
+    /// </summary>
     public sealed class GatewayServerFixture : IDisposable
     {
         public const string ApiKey = "try-key"; // the ApiKey of stubs/GatewayServer/Web.config
         public readonly Uri GatewayUri;
         private readonly Process server;
 
-        public GatewayServerFixture()
+        public GatewayServerFixture() : this(Path.Combine("stubs", "GatewayServer", "bin"))
+        {
+        }
+
+        internal GatewayServerFixture(string binFolder)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "DalreNia.slnx")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            string exe = Path.Combine(dir, "stubs", "GatewayServer", "bin", "GatewayServer.exe");
+            string exe = Path.Combine(dir, binFolder, "GatewayServer.exe");
             int port = FreePort();
             bool mono = Type.GetType("Mono.Runtime") != null;
             server = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + port)
