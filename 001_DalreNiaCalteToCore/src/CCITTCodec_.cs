@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using BitMiracle.LibTiff.Classic;
 
 namespace DalreNia.CalteTo.Core
 {
