@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -184,6 +187,70 @@ namespace DalreNia.Tests
             finally
             {
                 api.mitab_c_close(file);
+            }
+        }
+
+        [Fact]
+        public void TabFeatureSourceIsQueriedByExtentAndById()
+        {
+            var source = new TabFeatureSource(Data("nolabel.tab")) { RequireIndex = false };
+            source.Open();
+            try
+            {
+                Assert.Equal(4, source.GetCount());
+                RectangleShape box = source.GetBoundingBox();
+                Assert.Equal(new[] { 0.0, 20.0, 20.0, 0.0 },
+                    new[] { box.UpperLeftPoint.X, box.UpperLeftPoint.Y, box.LowerRightPoint.X, box.LowerRightPoint.Y }.Select(v => Math.Round(v, 6)));
+
+                Collection<Feature> all = source.GetAllFeatures(ReturningColumnsType.AllColumns);
+                Assert.Equal(new[] { "1", "2", "3", "4" }, all.Select(f => f.Id));
+                Assert.Equal(new[] { "Well A", "Canal", "Road", "Park" }, all.Select(f => f.ColumnValues["name"]));
+
+                Feature park = Assert.Single(source.GetFeaturesInsideBoundingBox(new RectangleShape(9, 21, 21, 9), ReturningColumnsType.NoColumns));
+                Assert.Equal("4", park.Id);
+                Assert.Single(((PolygonShape)park.GetShape()).InnerRings);
+
+                Feature road = Assert.Single(source.GetFeaturesByIds(new[] { "3" }, new[] { "code" }));
+                Assert.Equal(3, ((LineShape)road.GetShape()).Vertices.Count);
+                Assert.Equal(8.0, ((LineShape)road.GetShape()).Vertices[2].X, 6);
+                Assert.Equal("3", road.ColumnValues["code"]);
+            }
+            finally
+            {
+                source.Close();
+            }
+
+            // By default a source needs its .idx/.ids index files.
+            Assert.Throws<InvalidOperationException>(() => new TabFeatureSource(Data("nolabel.tab")).Open());
+        }
+
+        private class TabLayer : FeatureLayer
+        {
+            public TabLayer(TabFeatureSource source)
+            {
+                FeatureSource = source;
+            }
+        }
+
+        [Fact]
+        public void TabFeatureSourceIsDrawnThroughALayer()
+        {
+            var layer = new TabLayer(new TabFeatureSource(Data("nolabel.tab")) { RequireIndex = false });
+            layer.ZoomLevelSet.ZoomLevel01.DefaultAreaStyle = new AreaStyle(new GeoSolidBrush(GeoColor.StandardColors.Red));
+            layer.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+
+            using (var bitmap = new Bitmap(256, 256, PixelFormat.Format32bppArgb))
+            {
+                var canvas = new GdiPlusGeoCanvas();
+                canvas.BeginDrawing(bitmap, new RectangleShape(0, 20, 20, 0), GeographyUnit.Meter);
+                layer.Open();
+                layer.Draw(canvas, new Collection<SimpleCandidate>());
+                layer.Close();
+                canvas.EndDrawing();
+
+                // The park (10..20 with a hole at 12..14) is filled, its hole is not.
+                Assert.Equal(Color.FromArgb(255, 255, 0, 0), bitmap.GetPixel(192, 38));
+                Assert.NotEqual(Color.FromArgb(255, 255, 0, 0), bitmap.GetPixel(166, 90));
             }
         }
 
