@@ -220,8 +220,13 @@ namespace DalreNia.Tests
                 source.Close();
             }
 
-            // By default a source needs its .idx/.ids index files.
+            // By default a source needs its .idx/.ids index files, which BuildIndexFile makes.
             Assert.Throws<InvalidOperationException>(() => new TabFeatureSource(Data("nolabel.tab")).Open());
+            TabFeatureSource.BuildIndexFile(Data("nolabel.tab"));
+            var indexed = new TabFeatureSource(Data("nolabel.tab"));
+            indexed.Open();
+            Assert.Equal("4", Assert.Single(indexed.GetFeaturesInsideBoundingBox(new RectangleShape(9, 21, 21, 9), ReturningColumnsType.NoColumns)).Id);
+            indexed.Close();
         }
 
         private class TabLayer : FeatureLayer
