@@ -35,7 +35,7 @@ namespace DalreNia.CalteTo.Core
             // A short read counts as a failure, so a block that ends past the end of the file is
             // never built from a partly filled buffer.
             if (CPLVSISimple.VSIFSeek(fsSrc, nOffset, 0) != 0 ||
-                nSize != CPLVSISimple.VSIFRead(pabyBuf, 1, (ulong)nSize, fsSrc))
+                nSize != CPLVSISimple.VSIFRead(pabyBuf, 1, nSize, fsSrc))
             {
                 CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrorClass.CPLErrorNumber.CPLE_FileIO, "TABCreateMAPBlockFromFile() failed reading {0} bytes at offset {1}.", nSize, nOffset);
                 pabyBuf = null;
@@ -230,7 +230,7 @@ namespace DalreNia.CalteTo.Core
             string string2 = charArray2;
             if (charArray1.Length > count) { string1 = charArray1.Substring(0, count); }
             if (charArray2.Length > count) { string2 = charArray2.Substring(0, count); }
-            if (System.String.Compare(string1, string2) == 0) { return true; }
+            if (System.String.Compare(string1, string2, true) == 0) { return true; }
             else
             { return false; }
         } 
@@ -242,7 +242,7 @@ namespace DalreNia.CalteTo.Core
         //----------------------------------------------------------------------
         public static bool EQUAL(string charArray1, string charArray2)
         {
-            if (System.String.Compare(charArray1, charArray2) == 0) { return true; }
+            if (System.String.Compare(charArray1, charArray2, true) == 0) { return true; }
             else
             { return false; }
         }
@@ -338,6 +338,11 @@ namespace DalreNia.CalteTo.Core
         {
             uint m = 0x80000000;
             return (OGRwkbGeometryType)((uint)x & ~m);
+        }
+
+        public static OGRwkbGeometryType wkbFlatten(uint x)
+        {
+            return wkbFlatten((int)x);
         }
  
         //----------------------------------------------------------------------
