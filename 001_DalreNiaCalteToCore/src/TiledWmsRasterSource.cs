@@ -1421,13 +1421,13 @@ namespace DalreNia.CalteTo.Core
 			// The cache file name is the request string's hash code, so the same capabilities URL
 			// maps to the same file.
 			string hashCode = requestCapabilities.GetHashCode().ToString();
-			string path = Path.Combine(Path.GetTempPath(), "CalteTo", "TiledWmsRasterLayer", hashCode + ".xml");
+			string path = Path.GetTempPath() + @"CalteTo\TiledWmsRasterLayer\" + hashCode + ".xml";
 			if (!Directory.Exists(Path.GetDirectoryName(path)))
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 			}
 
-			DirectoryInfo directoryInfo = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "CalteTo", "TiledWmsRasterLayer"));
+			DirectoryInfo directoryInfo = new DirectoryInfo(Path.GetTempPath() + @"CalteTo\TiledWmsRasterLayer\");
 			FileInfo[] xmlFileInfo = directoryInfo.GetFiles();
 
 			try
@@ -1446,13 +1446,13 @@ namespace DalreNia.CalteTo.Core
 
 			//Create a path to be used to store the file
 			string hashCode = requestCapabilities.GetHashCode().ToString();
-			string path = Path.Combine(Path.GetTempPath(), "CalteTo", "TiledWmsRasterLayer", hashCode + ".xml");
+			string path = Path.GetTempPath() + @"CalteTo\TiledWmsRasterLayer\" + hashCode + ".xml";
 			if (!Directory.Exists(Path.GetDirectoryName(path)))
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(path));
 			}
 
-			DirectoryInfo directoryInfo = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "CalteTo", "TiledWmsRasterLayer"));
+			DirectoryInfo directoryInfo = new DirectoryInfo(Path.GetTempPath() + @"CalteTo\TiledWmsRasterLayer\");
 			FileInfo[] tempFileInfos = directoryInfo.GetFiles();
 
 			foreach (FileInfo fileInfo in tempFileInfos)

@@ -1000,7 +1000,7 @@ namespace DalreNia.CalteTo.Core
             // from the same string to find the file.
             string hash = requestCapabilities.GetHashCode().ToString();
 
-            string tempPath = Path.Combine(Path.GetTempPath(), "CalteTo", "WmsLayer", hash + fileExtension);
+            string tempPath = Path.GetTempPath() + "CalteTo\\WmsLayer\\" + hash + fileExtension;
             if (!Directory.Exists(Path.GetDirectoryName(tempPath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(tempPath));
@@ -1022,13 +1022,13 @@ namespace DalreNia.CalteTo.Core
             XmlDocument xmlDocument = null;
             string hash = requestCapabilities.GetHashCode().ToString();
 
-            string tempPath = Path.Combine(Path.GetTempPath(), "CalteTo", "WmsLayer", hash + ".xml");
+            string tempPath = Path.GetTempPath() + "CalteTo\\WmsLayer\\" + hash + ".xml";
             if (!Directory.Exists(Path.GetDirectoryName(tempPath)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(tempPath));
             }
 
-            DirectoryInfo directoryInfo = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "CalteTo", "WmsLayer"));
+            DirectoryInfo directoryInfo = new DirectoryInfo(Path.GetTempPath() + "CalteTo\\WmsLayer\\");
 
             FileInfo[] fileInfos = directoryInfo.GetFiles();
             foreach (FileInfo fileInfo in fileInfos)

@@ -539,7 +539,7 @@ namespace DalreNia.CalteTo.Core
             }
 
             // All layers share one temp folder, and one file per server set is written there.
-            string uriBaseForFile = Path.Combine(Path.GetTempPath(), "CalteTo", "WmtsLayer", uriBaseString + ".xml");
+            string uriBaseForFile = Path.GetTempPath() + @"CalteTo\WmtsLayer\" + uriBaseString + ".xml";
 
             bool needToRefreshCache = true;
             if (!Directory.Exists(Path.GetDirectoryName(uriBaseForFile)))
@@ -551,7 +551,7 @@ namespace DalreNia.CalteTo.Core
             // is newer than CapabilitesCacheTimeout. The first match wins and stops both loops.
             if (xmlDoc == null)
             {
-                DirectoryInfo dirInfo = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "CalteTo", "WmtsLayer"));
+                DirectoryInfo dirInfo = new DirectoryInfo(Path.GetTempPath() + @"CalteTo\WmtsLayer\");
                 FileInfo[] files = dirInfo.GetFiles();
                 foreach (FileInfo file in files)
                 {
