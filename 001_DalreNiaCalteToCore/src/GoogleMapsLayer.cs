@@ -65,7 +65,7 @@ namespace DalreNia.CalteTo.Core
             googleWgs84Projection.InternalProjectionParametersString = ManagedProj4Projection.GetGoogleMapParametersString();
             googleWgs84Projection.ExternalProjectionParametersString = ManagedProj4Projection.GetEpsgParametersString(4326);
 
-            if ((webProxy.Address != null) && (webProxy.Address != new Uri("")))
+            if ((webProxy.Address != null) && (webProxy.Address.OriginalString.Length > 0))
             {
                 this.webProxy = webProxy;
             }
@@ -1281,8 +1281,12 @@ namespace DalreNia.CalteTo.Core
             }
 
             // The bitmap is keyed by the ImageId assigned in GetRequestedImageForDrawing. If the
-            // request throws, nothing is added and the exception surfaces through the task.
-            bufferImages.Add(imageInfo.ImageId, requestedBitmap);
+            // request throws, nothing is added and the exception surfaces through the task. The
+            // tiles' tasks add at the same time, and Dictionary is not thread-safe.
+            lock (bufferImages)
+            {
+                bufferImages.Add(imageInfo.ImageId, requestedBitmap);
+            }
         }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
