@@ -1,4 +1,4 @@
-// Stand-in device simulator manager server: the web service (WSDeviceSimulatorManager.asmx) that the
+// Stand-in device simulator manager server: the web service (DeviceSimulator/WSDeviceSimulatorManager.asmx) that the
 // simulator's proxy calls for an account's devices and a device's last location. It runs in the gateway's
 // web app: the account (UserName, Password, ApiKey) and its devices are the appSettings of Web.config, and
 // a device's last location is the last location message posted for it to the gateway (GatewayStore).

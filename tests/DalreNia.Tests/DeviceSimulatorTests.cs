@@ -12,7 +12,7 @@ namespace DalreNia.Tests
 {
     /// <summary>
     /// The device simulator's (004) jobs that run without WPF: its web service proxy against the stand-in
-    /// (stubs/GatewayServer, WSDeviceSimulatorManager.asmx) and its Helper.
+    /// (stubs/GatewayServer, DeviceSimulator/WSDeviceSimulatorManager.asmx) and its Helper.
     /// </summary>
     public class DeviceSimulatorTests : IClassFixture<GatewayServerFixture>
     {
@@ -24,7 +24,7 @@ namespace DalreNia.Tests
         {
             this.server = server;
             simulator = new WSDeviceSimulatorManager();
-            simulator.Url = new Uri(server.GatewayUri, "WSDeviceSimulatorManager.asmx").AbsoluteUri;
+            simulator.Url = new Uri(server.GatewayUri, "DeviceSimulator/WSDeviceSimulatorManager.asmx").AbsoluteUri;
         }
 
         [Fact]

@@ -1,2 +1,0 @@
-<%-- Stand-in device simulator manager web service: the code is GatewayServer.WSDeviceSimulatorManager in bin/GatewayServer.exe. --%>
-<%@ WebService Language="C#" Class="GatewayServer.WSDeviceSimulatorManager, GatewayServer" %>
