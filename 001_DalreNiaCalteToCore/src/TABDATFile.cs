@@ -260,55 +260,21 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
+            char cType;
+            int nLength;
+            if (!GetDATFieldType(eType, nWidth, out cType, out nLength))
+            {
+                CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_NotSupported,
+                         "Unsupported field type for field `{0}'", pszName);
+                return -1;
+            }
+
             TABDATFieldDef sFieldDef = new TABDATFieldDef();
             sFieldDef.szName = pszName.Length > 10 ? pszName.Substring(0, 10) : pszName;
             sFieldDef.eTABType = eType;
-            sFieldDef.byDecimals = 0;
-
-            switch (eType)
-            {
-                case TABFieldType.TABFChar:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = (byte)nWidth;
-                    break;
-                case TABFieldType.TABFDecimal:
-                    sFieldDef.cType = 'N';
-                    sFieldDef.byLength = (byte)nWidth;
-                    sFieldDef.byDecimals = (byte)nPrecision;
-                    break;
-                case TABFieldType.TABFInteger:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = 4;
-                    break;
-                case TABFieldType.TABFSmallInt:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = 2;
-                    break;
-                case TABFieldType.TABFFloat:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = 8;
-                    break;
-                case TABFieldType.TABFDate:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = 4;
-                    break;
-                case TABFieldType.TABFTime:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = 4;
-                    break;
-                case TABFieldType.TABFDateTime:
-                    sFieldDef.cType = 'C';
-                    sFieldDef.byLength = 8;
-                    break;
-                case TABFieldType.TABFLogical:
-                    sFieldDef.cType = 'L';
-                    sFieldDef.byLength = 1;
-                    break;
-                default:
-                    CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_NotSupported,
-                             "Unsupported field type for field `{0}'", pszName);
-                    return -1;
-            }
+            sFieldDef.cType = cType;
+            sFieldDef.byLength = (byte)nLength;
+            sFieldDef.byDecimals = eType == TABFieldType.TABFDecimal ? (byte)nPrecision : (byte)0;
 
             m_pasFieldDef.Add(sFieldDef);
             m_numFields++;
@@ -333,15 +299,11 @@ namespace DalreNia.CalteTo.Core
             char cType = sFieldDef.cType;
             int byLength = sFieldDef.byLength;
 
-            if ((eType == TABFieldType.TABFChar && (cType != 'C' || byLength != nWidth)) ||
-                (eType == TABFieldType.TABFDecimal && (cType != 'N' || byLength != nWidth || sFieldDef.byDecimals != nPrecision)) ||
-                (eType == TABFieldType.TABFInteger && (cType != 'C' || byLength != 4)) ||
-                (eType == TABFieldType.TABFSmallInt && (cType != 'C' || byLength != 2)) ||
-                (eType == TABFieldType.TABFFloat && (cType != 'C' || byLength != 8)) ||
-                (eType == TABFieldType.TABFDate && (cType != 'C' || byLength != 4)) ||
-                (eType == TABFieldType.TABFTime && (cType != 'C' || byLength != 4)) ||
-                (eType == TABFieldType.TABFDateTime && (cType != 'C' || byLength != 8)) ||
-                (eType == TABFieldType.TABFLogical && (cType != 'L' || byLength != 1)))
+            char cExpectedType;
+            int nExpectedLength;
+            if (GetDATFieldType(eType, nWidth, out cExpectedType, out nExpectedLength) &&
+                (cType != cExpectedType || byLength != nExpectedLength ||
+                 (eType == TABFieldType.TABFDecimal && sFieldDef.byDecimals != nPrecision)))
             {
                 CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_FileIO,
                          "Definition of field {0} ({1}) from .TAB file does not match what is found in {2} (name={3}, type={4}, width={5}, precision={6})",
@@ -351,6 +313,49 @@ namespace DalreNia.CalteTo.Core
 
             sFieldDef.eTABType = eType;
             return 0;
+        }
+
+        /// <summary>
+        /// The .DAT descriptor type and length a native type is stored with: Char and Decimal as
+        /// 'C' and 'N' of the given width, Logical as 'L' of 1, the binary types as 'C' of their
+        /// size. False for a type a .DAT file cannot hold.
+        /// </summary>
+        private static bool GetDATFieldType(TABFieldType eType, int nWidth, out char cType, out int nLength)
+        {
+            switch (eType)
+            {
+                case TABFieldType.TABFChar:
+                    cType = 'C';
+                    nLength = nWidth;
+                    return true;
+                case TABFieldType.TABFDecimal:
+                    cType = 'N';
+                    nLength = nWidth;
+                    return true;
+                case TABFieldType.TABFSmallInt:
+                    cType = 'C';
+                    nLength = 2;
+                    return true;
+                case TABFieldType.TABFInteger:
+                case TABFieldType.TABFDate:
+                case TABFieldType.TABFTime:
+                    cType = 'C';
+                    nLength = 4;
+                    return true;
+                case TABFieldType.TABFFloat:
+                case TABFieldType.TABFDateTime:
+                    cType = 'C';
+                    nLength = 8;
+                    return true;
+                case TABFieldType.TABFLogical:
+                    cType = 'L';
+                    nLength = 1;
+                    return true;
+                default:
+                    cType = '\0';
+                    nLength = 0;
+                    return false;
+            }
         }
 
         public TABFieldType GetFieldType(int nFieldId)
