@@ -63,26 +63,7 @@ namespace DalreNia.CalteTo.Core
             poObjBlock.ReadByte();
             m_nPolylinePenId = poObjBlock.ReadByte();
 
-            if (IsCompressedType())
-            {
-                m_nComprOrgX = poObjBlock.ReadInt32();
-                m_nComprOrgY = poObjBlock.ReadInt32();
-
-                m_nMinX = m_nComprOrgX + poObjBlock.ReadInt16();
-                m_nMinY = m_nComprOrgY + poObjBlock.ReadInt16();
-                m_nMaxX = m_nComprOrgX + poObjBlock.ReadInt16();
-                m_nMaxY = m_nComprOrgY + poObjBlock.ReadInt16();
-            }
-            else
-            {
-                m_nMinX = poObjBlock.ReadInt32();
-                m_nMinY = poObjBlock.ReadInt32();
-                m_nMaxX = poObjBlock.ReadInt32();
-                m_nMaxY = poObjBlock.ReadInt32();
-
-                m_nComprOrgX = (int)(((long)m_nMinX + m_nMaxX) / 2);
-                m_nComprOrgY = (int)(((long)m_nMinY + m_nMaxY) / 2);
-            }
+            ReadComprOrgAndMBR(poObjBlock);
 
             if (CPLErrorClass.CPLGetLastErrorType() == CPLErrEnum.CE_Failure)
                 return -1;
@@ -129,23 +110,7 @@ namespace DalreNia.CalteTo.Core
             poObjBlock.WriteByte(0);
             poObjBlock.WriteByte(m_nPolylinePenId);
 
-            if (IsCompressedType())
-            {
-                poObjBlock.WriteInt32(m_nComprOrgX);
-                poObjBlock.WriteInt32(m_nComprOrgY);
-
-                poObjBlock.WriteInt16((short)(m_nMinX - m_nComprOrgX));
-                poObjBlock.WriteInt16((short)(m_nMinY - m_nComprOrgY));
-                poObjBlock.WriteInt16((short)(m_nMaxX - m_nComprOrgX));
-                poObjBlock.WriteInt16((short)(m_nMaxY - m_nComprOrgY));
-            }
-            else
-            {
-                poObjBlock.WriteInt32(m_nMinX);
-                poObjBlock.WriteInt32(m_nMinY);
-                poObjBlock.WriteInt32(m_nMaxX);
-                poObjBlock.WriteInt32(m_nMaxY);
-            }
+            WriteComprOrgAndMBR(poObjBlock);
 
             if (CPLErrorClass.CPLGetLastErrorType() == CPLErrEnum.CE_Failure)
                 return -1;

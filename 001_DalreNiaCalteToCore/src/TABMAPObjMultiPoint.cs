@@ -33,35 +33,7 @@ namespace DalreNia.CalteTo.Core
             m_nSymbolId = poObjBlock.ReadByte();
             poObjBlock.ReadByte();
 
-            if (IsCompressedType())
-            {
-                m_nLabelX = poObjBlock.ReadInt16();
-                m_nLabelY = poObjBlock.ReadInt16();
-
-                m_nComprOrgX = poObjBlock.ReadInt32();
-                m_nComprOrgY = poObjBlock.ReadInt32();
-
-                m_nLabelX += m_nComprOrgX;
-                m_nLabelY += m_nComprOrgY;
-
-                m_nMinX = m_nComprOrgX + poObjBlock.ReadInt16();
-                m_nMinY = m_nComprOrgY + poObjBlock.ReadInt16();
-                m_nMaxX = m_nComprOrgX + poObjBlock.ReadInt16();
-                m_nMaxY = m_nComprOrgY + poObjBlock.ReadInt16();
-            }
-            else
-            {
-                m_nLabelX = poObjBlock.ReadInt32();
-                m_nLabelY = poObjBlock.ReadInt32();
-
-                m_nMinX = poObjBlock.ReadInt32();
-                m_nMinY = poObjBlock.ReadInt32();
-                m_nMaxX = poObjBlock.ReadInt32();
-                m_nMaxY = poObjBlock.ReadInt32();
-
-                m_nComprOrgX = (int)(((long)m_nMinX + m_nMaxX) / 2);
-                m_nComprOrgY = (int)(((long)m_nMinY + m_nMaxY) / 2);
-            }
+            ReadLabelComprOrgAndMBR(poObjBlock, out m_nLabelX, out m_nLabelY);
 
             if (CPLErrorClass.CPLGetLastErrorType() == CPLErrEnum.CE_Failure)
                 return -1;
@@ -79,28 +51,7 @@ namespace DalreNia.CalteTo.Core
             poObjBlock.WriteByte(m_nSymbolId);
             poObjBlock.WriteByte(0);
 
-            if (IsCompressedType())
-            {
-                poObjBlock.WriteInt16((short)(m_nLabelX - m_nComprOrgX));
-                poObjBlock.WriteInt16((short)(m_nLabelY - m_nComprOrgY));
-                poObjBlock.WriteInt32(m_nComprOrgX);
-                poObjBlock.WriteInt32(m_nComprOrgY);
-
-                poObjBlock.WriteInt16((short)(m_nMinX - m_nComprOrgX));
-                poObjBlock.WriteInt16((short)(m_nMinY - m_nComprOrgY));
-                poObjBlock.WriteInt16((short)(m_nMaxX - m_nComprOrgX));
-                poObjBlock.WriteInt16((short)(m_nMaxY - m_nComprOrgY));
-            }
-            else
-            {
-                poObjBlock.WriteInt32(m_nLabelX);
-                poObjBlock.WriteInt32(m_nLabelY);
-
-                poObjBlock.WriteInt32(m_nMinX);
-                poObjBlock.WriteInt32(m_nMinY);
-                poObjBlock.WriteInt32(m_nMaxX);
-                poObjBlock.WriteInt32(m_nMaxY);
-            }
+            WriteLabelComprOrgAndMBR(poObjBlock, m_nLabelX, m_nLabelY);
 
             if (CPLErrorClass.CPLGetLastErrorType() == CPLErrEnum.CE_Failure)
                 return -1;
