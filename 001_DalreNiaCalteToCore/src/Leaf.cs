@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 
@@ -54,12 +55,7 @@ namespace DalreNia.CalteTo.Core
 
         internal override int GetAllRecordsIDSetInThisNode(ref ArrayList al)
         {
-            int recCount = GetRecordCount();
-            for (int i = 0; i < recCount; i++)
-            {
-                al.Add((int)GetRecord(i).Data);
-            }
-            return recCount;
+            return AddRecordIds(al, rec => true);
         }
 
         internal override int GetAllRecordsIDSetInThisNode(ref ArrayList al, double resolution, int simplifyPixelBufferSize, Collection<RectangleShape> smallBoxes)
@@ -75,50 +71,17 @@ namespace DalreNia.CalteTo.Core
 
         internal override int Contains(RECTANGLE_D rt, ref ArrayList al)
         {
-            int added = 0;
-            int recCount = GetRecordCount();
-            for (int i = 0; i < recCount; i++)
-            {
-                Record rec = GetRecord(i);
-                if (rec.IsContains(rt))
-                {
-                    al.Add((int)rec.Data);
-                    added++;
-                }
-            }
-            return added;
+            return AddRecordIds(al, rec => rec.IsContains(rt));
         }
 
         internal override int Contained(RECTANGLE_D rt, ref ArrayList al)
         {
-            int added = 0;
-            int recCount = GetRecordCount();
-            for (int i = 0; i < recCount; i++)
-            {
-                Record rec = GetRecord(i);
-                if (rec.IsContained(rt))
-                {
-                    al.Add((int)rec.Data);
-                    added++;
-                }
-            }
-            return added;
+            return AddRecordIds(al, rec => rec.IsContained(rt));
         }
 
         internal override int Overlaps(RECTANGLE_D rt, ref ArrayList al)
         {
-            int added = 0;
-            int recCount = GetRecordCount();
-            for (int i = 0; i < recCount; i++)
-            {
-                Record rec = GetRecord(i);
-                if (rec.IsOverlaps(rt))
-                {
-                    al.Add((int)rec.Data);
-                    added++;
-                }
-            }
-            return added;
+            return AddRecordIds(al, rec => rec.IsOverlaps(rt));
         }
 
         internal override int Overlaps(RECTANGLE_D rt, ref ArrayList al, double resolution, int simplifyPixelBufferSize, Collection<RectangleShape> smallBoxes)
@@ -131,6 +94,25 @@ namespace DalreNia.CalteTo.Core
                 if (rec.IsOverlaps(rt))
                 {
                     added += AddRecordOrSmallBox(rec, ref al, resolution, simplifyPixelBufferSize, smallBoxes);
+                }
+            }
+            return added;
+        }
+
+        /// <summary>
+        /// Adds the ids of the records that pass the test; returns how many it added.
+        /// </summary>
+        private int AddRecordIds(ArrayList al, Func<Record, bool> test)
+        {
+            int added = 0;
+            int recCount = GetRecordCount();
+            for (int i = 0; i < recCount; i++)
+            {
+                Record rec = GetRecord(i);
+                if (test(rec))
+                {
+                    al.Add((int)rec.Data);
+                    added++;
                 }
             }
             return added;
