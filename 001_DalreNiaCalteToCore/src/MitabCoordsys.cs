@@ -24,7 +24,7 @@ namespace DalreNia.CalteTo.Core
             if (MitabUtils.MITABCoordSys2TABProjInfo(pszCoordSys, sProjInfo) != 0)
                 return null;
 
-            return new MitabSpatialReference(MITABTABProjInfo2CoordSys(sProjInfo), sProjInfo);
+            return new MitabSpatialReference(MITABTABProjInfo2CoordSys(sProjInfo));
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace DalreNia.CalteTo.Core
         {
             if (sProjInfo == null)
                 return null;
-            return new MitabSpatialReference(MITABTABProjInfo2CoordSys(sProjInfo), sProjInfo);
+            return new MitabSpatialReference(MITABTABProjInfo2CoordSys(sProjInfo));
         }
 
         /// <summary>

@@ -1,22 +1,18 @@
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// The spatial reference of a MapInfo dataset: its MapInfo coordinate system clause and the
-    /// projection information parsed from it.
+    /// The spatial reference of a MapInfo dataset: its MapInfo coordinate system clause.
     /// </summary>
     internal class MitabSpatialReference : OGRSpatialReference1
     {
-        public MitabSpatialReference(string pszCoordSys, TABProjInfo sProjInfo)
+        public MitabSpatialReference(string pszCoordSys)
         {
             CoordSys = pszCoordSys;
-            ProjInfo = sProjInfo;
         }
 
         /// <summary>
         /// The clause without the leading "CoordSys" and without bounds, e.g. "Earth Projection 1, 104".
         /// </summary>
         public string CoordSys { get; private set; }
-
-        public TABProjInfo ProjInfo { get; private set; }
     }
 }

@@ -48,16 +48,6 @@ namespace DalreNia.CalteTo.Core
             return poNew;
         }
 
-        public double GetStartAngle()
-        {
-            return m_dStartAngle;
-        }
-
-        public double GetEndAngle()
-        {
-            return m_dEndAngle;
-        }
-
         /// <summary>
         /// Angles are kept in 0..360: 450 becomes 90 and -90 becomes 270.
         /// </summary>

@@ -125,10 +125,5 @@ namespace DalreNia.CalteTo.Core
             m_nMaxId = Math.Max(m_nMaxId, nObjId);
             return 0;
         }
-
-        public int GetMaxObjId()
-        {
-            return m_nMaxId;
-        }
     }
 }

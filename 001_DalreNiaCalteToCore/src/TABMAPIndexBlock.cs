@@ -12,7 +12,6 @@ namespace DalreNia.CalteTo.Core
     {
         public const int MAX_ENTRIES = 25;
         private const int HEADER_SIZE = 4;
-        private const int ENTRY_SIZE = 20;
 
         protected int m_numEntries;
         protected int[] m_anXMin = new int[MAX_ENTRIES];
@@ -115,11 +114,6 @@ namespace DalreNia.CalteTo.Core
             return m_numEntries;
         }
 
-        public int GetNumFreeEntries()
-        {
-            return MAX_ENTRIES - m_numEntries;
-        }
-
         /// <summary>
         /// Adds an entry; a full block refuses it.
         /// </summary>
@@ -140,18 +134,6 @@ namespace DalreNia.CalteTo.Core
             m_numEntries++;
             m_bModified = true;
             return 0;
-        }
-
-        public int GetEntry(int iEntry, ref int nXMin, ref int nYMin, ref int nXMax, ref int nYMax)
-        {
-            if (iEntry < 0 || iEntry >= m_numEntries)
-                return -1;
-
-            nXMin = m_anXMin[iEntry];
-            nYMin = m_anYMin[iEntry];
-            nXMax = m_anXMax[iEntry];
-            nYMax = m_anYMax[iEntry];
-            return m_anBlockPtr[iEntry];
         }
 
         /// <summary>

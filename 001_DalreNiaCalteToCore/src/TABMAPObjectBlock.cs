@@ -240,16 +240,6 @@ namespace DalreNia.CalteTo.Core
             m_nLastCoordBlock = nNewBlockAddress;
         }
 
-        public int GetFirstCoordBlockAddress()
-        {
-            return m_nFirstCoordBlock;
-        }
-
-        public int GetLastCoordBlockAddress()
-        {
-            return m_nLastCoordBlock;
-        }
-
         /// <summary>
         /// Reserves room for a new object after the last one and takes its MBR into the block.
         /// Returns the file address of the object.

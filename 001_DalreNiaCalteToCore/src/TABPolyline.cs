@@ -44,16 +44,6 @@ namespace DalreNia.CalteTo.Core
             return poNew;
         }
 
-        public bool GetSmoothFlag()
-        {
-            return m_bSmooth;
-        }
-
-        public void SetSmoothFlag(bool bSmooth)
-        {
-            m_bSmooth = bSmooth;
-        }
-
         /// <summary>
         /// The number of parts: 1 for a line string, the member count of a multi-line, 0 without
         /// geometry.

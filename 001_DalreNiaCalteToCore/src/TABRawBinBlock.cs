@@ -27,10 +27,6 @@ namespace DalreNia.CalteTo.Core
         protected bool m_bHardBlockSize;
         protected int m_nFileOffset;
         protected int m_nCurPos;
-        /// <summary>
-        /// Blocks are aligned on m_nBlockSize counted from this offset.
-        /// </summary>
-        protected int m_nFirstBlockPtr;
         protected bool m_bModified;
 
         public TABRawBinBlock(TABAccess eAccessMode, bool bHardBlockSize)
@@ -44,7 +40,6 @@ namespace DalreNia.CalteTo.Core
             m_bHardBlockSize = bHardBlockSize;
             m_nFileOffset = 0;
             m_nCurPos = 0;
-            m_nFirstBlockPtr = 0;
             m_bModified = false;
         }
 
@@ -173,49 +168,14 @@ namespace DalreNia.CalteTo.Core
             return TAB_RAWBIN_BLOCK;
         }
 
-        public int GetBlockType()
-        {
-            return m_nBlockType;
-        }
-
         public int GetStartAddress()
         {
             return m_nFileOffset;
         }
 
-        public int GetBlockSize()
-        {
-            return m_nBlockSize;
-        }
-
-        public int GetSizeUsed()
-        {
-            return m_nSizeUsed;
-        }
-
-        public void SetModifiedFlag(bool bModified)
-        {
-            m_bModified = bModified;
-        }
-
-        public void SetFirstBlockPtr(int nOffset)
-        {
-            m_nFirstBlockPtr = nOffset;
-        }
-
         public int GetNumUnusedBytes()
         {
             return m_nBlockSize - m_nSizeUsed;
-        }
-
-        /// <summary>
-        /// The file address of the first free byte of the block, or -1 when the block is full.
-        /// </summary>
-        public int GetFirstUnusedByteOffset()
-        {
-            if (m_nSizeUsed < m_nBlockSize)
-                return m_nFileOffset + m_nSizeUsed;
-            return -1;
         }
 
         public int GetCurAddress()
@@ -270,7 +230,7 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
-            int nNewBlockPtr = ((nOffset - m_nFirstBlockPtr) / m_nBlockSize) * m_nBlockSize + m_nFirstBlockPtr;
+            int nNewBlockPtr = (nOffset / m_nBlockSize) * m_nBlockSize;
 
             if (m_eAccess == TABAccess.TABRead)
             {
@@ -282,7 +242,7 @@ namespace DalreNia.CalteTo.Core
             }
             else
             {
-                if (bOffsetIsEndOfData && nOffset % m_nBlockSize == 0 && nNewBlockPtr > m_nFirstBlockPtr)
+                if (bOffsetIsEndOfData && nOffset % m_nBlockSize == 0 && nNewBlockPtr > 0)
                 {
                     // Byte 512 of a full block: stay in the block that ends there rather than
                     // starting the next one.
@@ -364,13 +324,6 @@ namespace DalreNia.CalteTo.Core
             return BitConverter.ToInt32(buf, 0);
         }
 
-        public float ReadFloat()
-        {
-            byte[] buf = new byte[4];
-            ReadBytes(4, buf);
-            return BitConverter.ToSingle(buf, 0);
-        }
-
         public double ReadDouble()
         {
             byte[] buf = new byte[8];
@@ -429,11 +382,6 @@ namespace DalreNia.CalteTo.Core
         public int WriteInt32(int n32Value)
         {
             return WriteBytes(4, BitConverter.GetBytes(n32Value));
-        }
-
-        public int WriteFloat(float fValue)
-        {
-            return WriteBytes(4, BitConverter.GetBytes(fValue));
         }
 
         public int WriteDouble(double dValue)
