@@ -15,14 +15,11 @@ namespace DalreNia.CalteTo.Core
     /// DuplicateRule finds the same text already placed, and under
     /// LabelOverlappingRule.NoOverlapping when it would overlap a label already placed in this
     /// layer or any other; with BestPlacement a point's label tries the other places around the
-    /// point first. When GridSize is above 0 the canvas is cut into cells of that many pixels and
-    /// each cell takes one label. Each label drawn is added to both label collections.
+    /// point first. Each label drawn is added to both label collections.
     /// </summary>
     [Serializable]
     public class TextStyle : Style
     {
-        private const float maskMargin = 2;
-
         private static readonly PointPlacement[] bestPlacementOrder =
         {
             PointPlacement.UpperCenter, PointPlacement.CenterRight, PointPlacement.LowerCenter, PointPlacement.CenterLeft,
@@ -38,8 +35,6 @@ namespace DalreNia.CalteTo.Core
         [Obfuscation(Exclude = true)]
         private GeoPen haloPen;
         [Obfuscation(Exclude = true)]
-        private AreaStyle mask;
-        [Obfuscation(Exclude = true)]
         private float xOffsetInPixel;
         [Obfuscation(Exclude = true)]
         private float yOffsetInPixel;
@@ -51,8 +46,6 @@ namespace DalreNia.CalteTo.Core
         private bool bestPlacement;
         [Obfuscation(Exclude = true)]
         private PointPlacement pointPlacement;
-        [Obfuscation(Exclude = true)]
-        private int gridSize;
         [Obfuscation(Exclude = true)]
         private DrawingLevel drawingLevel;
 
@@ -76,7 +69,6 @@ namespace DalreNia.CalteTo.Core
             font = textFont;
             this.textSolidBrush = textSolidBrush;
             haloPen = new GeoPen(GeoColor.StandardColors.Transparent);
-            mask = new AreaStyle();
             duplicateRule = LabelDuplicateRule.OneDuplicateLabelPerQuadrant;
             overlappingRule = LabelOverlappingRule.NoOverlapping;
             pointPlacement = PointPlacement.UpperCenter;
@@ -118,16 +110,6 @@ namespace DalreNia.CalteTo.Core
         {
             get { return haloPen; }
             set { haloPen = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the area style of a box drawn under each label; a new AreaStyle, which
-        /// draws nothing, unless set.
-        /// </summary>
-        public AreaStyle Mask
-        {
-            get { return mask; }
-            set { mask = value; }
         }
 
         /// <summary>
@@ -187,16 +169,6 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Gets or sets the size, in pixels, of the cells that take one label each; 0, no cells,
-        /// unless set.
-        /// </summary>
-        public int GridSize
-        {
-            get { return gridSize; }
-            set { gridSize = value; }
-        }
-
-        /// <summary>
         /// Gets or sets the level the labels are drawn on; LabelLevel unless set.
         /// </summary>
         public DrawingLevel DrawingLevel
@@ -230,7 +202,6 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
 
-            HashSet<long> usedCells = new HashSet<long>();
             foreach (Feature feature in features)
             {
                 string text;
@@ -246,15 +217,6 @@ namespace DalreNia.CalteTo.Core
                 }
 
                 ScreenPointF position = new ScreenPointF((float)anchor.MidLinePoint.X + xOffsetInPixel, (float)anchor.MidLinePoint.Y + yOffsetInPixel);
-                long cell = 0;
-                if (gridSize > 0)
-                {
-                    cell = ((long)Math.Floor(position.X / gridSize) << 32) ^ (long)Math.Floor(position.Y / gridSize);
-                    if (usedCells.Contains(cell))
-                    {
-                        continue;
-                    }
-                }
 
                 if (IsDuplicate(text, position, canvas, labelsInThisLayer) || IsDuplicate(text, position, canvas, labelsInAllLayers))
                 {
@@ -274,16 +236,12 @@ namespace DalreNia.CalteTo.Core
                     continue;
                 }
 
-                DrawLabel(canvas, text, area, size, (float)anchor.Angle);
+                DrawLabel(canvas, text, area, (float)anchor.Angle);
                 SimpleCandidate candidate = new SimpleCandidate(text, area);
                 labelsInThisLayer.Add(candidate);
                 if (!ReferenceEquals(labelsInThisLayer, labelsInAllLayers))
                 {
                     labelsInAllLayers.Add(candidate);
-                }
-                if (gridSize > 0)
-                {
-                    usedCells.Add(cell);
                 }
             }
         }
@@ -325,17 +283,10 @@ namespace DalreNia.CalteTo.Core
             return null;
         }
 
-        private void DrawLabel(GeoCanvas canvas, string text, ScreenPointF[] area, DrawingRectangleF size, float angle)
+        private void DrawLabel(GeoCanvas canvas, string text, ScreenPointF[] area, float angle)
         {
             float centerX = (area[0].X + area[2].X) / 2;
             float centerY = (area[0].Y + area[2].Y) / 2;
-            if (mask != null && !mask.IsDefault)
-            {
-                ScreenPointF[] maskArea = GetLabelArea(new ScreenPointF(centerX, centerY), size.Width + 2 * maskMargin, size.Height + 2 * maskMargin, PointPlacement.Center, angle);
-                GeoBrush maskBrush = mask.Advanced.FillCustomBrush != null ? mask.Advanced.FillCustomBrush : mask.FillSolidBrush;
-                canvas.DrawArea(new Collection<ScreenPointF[]> { maskArea }, mask.OutlinePen, maskBrush, drawingLevel, 0, 0, mask.PenBrushDrawingOrder);
-            }
-
             canvas.DrawTextWithScreenCoordinate(text, font, textSolidBrush, IsVisible(haloPen) ? haloPen : null, centerX, centerY, drawingLevel, 0, 0, angle);
         }
 
