@@ -9,10 +9,9 @@ namespace DalreNia.CalteTo.Core
     /// <summary>
     /// Draws points and multipoints as a symbol (PointType.Symbol: a shape of SymbolType,
     /// SymbolSize pixels across, filled with SymbolSolidBrush and outlined with SymbolPen), an
-    /// image (PointType.Bitmap: Image at its own size times ImageScale) or a character
-    /// (PointType.Character: the character CharacterIndex of CharacterFont in
-    /// CharacterSolidBrush), centered on each point. A new point style draws a circle with a
-    /// transparent brush and pen, which shows nothing.
+    /// image (PointType.Bitmap: Image at its own size) or a character (PointType.Character: the
+    /// character, font and brush given to the constructor), centered on each point. A new point
+    /// style draws a circle with a transparent brush and pen, which shows nothing.
     /// </summary>
     [Serializable]
     public class PointStyle : Style
@@ -29,8 +28,6 @@ namespace DalreNia.CalteTo.Core
         private float symbolSize;
         [Obfuscation(Exclude = true)]
         private GeoImage image;
-        [Obfuscation(Exclude = true)]
-        private double imageScale;
         [Obfuscation(Exclude = true)]
         private GeoFont characterFont;
         [Obfuscation(Exclude = true)]
@@ -72,7 +69,6 @@ namespace DalreNia.CalteTo.Core
             this.symbolSolidBrush = symbolSolidBrush;
             this.symbolPen = symbolPen;
             this.symbolSize = symbolSize;
-            imageScale = 1;
             characterFont = new GeoFont("Arial", 10);
             characterSolidBrush = new GeoSolidBrush(GeoColor.StandardColors.Black);
             drawingLevel = DrawingLevel.LevelOne;
@@ -155,42 +151,6 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Gets or sets how much the image is enlarged; 1 draws it at its own size.
-        /// </summary>
-        public double ImageScale
-        {
-            get { return imageScale; }
-            set { imageScale = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the font of the character drawn for PointType.Character.
-        /// </summary>
-        public GeoFont CharacterFont
-        {
-            get { return characterFont; }
-            set { characterFont = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the code of the character drawn for PointType.Character.
-        /// </summary>
-        public int CharacterIndex
-        {
-            get { return characterIndex; }
-            set { characterIndex = value; }
-        }
-
-        /// <summary>
-        /// Gets or sets the brush of the character.
-        /// </summary>
-        public GeoSolidBrush CharacterSolidBrush
-        {
-            get { return characterSolidBrush; }
-            set { characterSolidBrush = value; }
-        }
-
-        /// <summary>
         /// Gets or sets the level the points are drawn on; LevelOne unless set.
         /// </summary>
         public DrawingLevel DrawingLevel
@@ -262,14 +222,7 @@ namespace DalreNia.CalteTo.Core
 
                 case PointType.Bitmap:
                     Validators.CheckParameterIsNotNull(image, "Image", ExceptionDescription.ImageInPointStyleCanNotBeNull);
-                    if (imageScale == 1)
-                    {
-                        canvas.DrawScreenImageWithoutScaling(image, center.X, center.Y, drawingLevel, xOffsetInPixel, yOffsetInPixel, 0);
-                    }
-                    else
-                    {
-                        canvas.DrawScreenImage(image, center.X, center.Y, (float)(image.GetWidth() * imageScale), (float)(image.GetHeight() * imageScale), drawingLevel, xOffsetInPixel, yOffsetInPixel, 0);
-                    }
+                    canvas.DrawScreenImageWithoutScaling(image, center.X, center.Y, drawingLevel, xOffsetInPixel, yOffsetInPixel, 0);
                     break;
 
                 case PointType.Character:
