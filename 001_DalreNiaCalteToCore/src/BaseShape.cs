@@ -269,17 +269,6 @@ namespace DalreNia.CalteTo.Core
 		}
 
 		/// <summary>
-		/// The shortest line from this shape to the target, as a one-line MultilineShape.
-		/// </summary>
-		public MultilineShape GetShortestLineTo(BaseShape targetShape, GeographyUnit shapeUnit)
-		{
-			Coordinate[] nearest = GetNearestCoordinates(targetShape, shapeUnit);
-			MultilineShape result = new MultilineShape();
-			result.Lines.Add(new LineShape(new Vertex[] { new Vertex(nearest[0].X, nearest[0].Y), new Vertex(nearest[1].X, nearest[1].Y) }));
-			return result;
-		}
-
-		/// <summary>
 		/// The point of this shape nearest to the target.
 		/// </summary>
 		public PointShape GetClosestPointTo(BaseShape targetShape, GeographyUnit shapeUnit)
