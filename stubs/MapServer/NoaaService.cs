@@ -15,9 +15,6 @@ namespace DalreNia.Stubs
         public const int RadarWidth = 3400;
         public const int RadarHeight = 1600;
 
-        /// <summary>The longitude/latitude box that the radar image covers (what NoaaRadarRasterSource stretches it over).</summary>
-        public static readonly double[] RadarBox = { -127.629362239502, 21.6615250250325, -66.5269246390089, 50.4156133076176 };
-
         private sealed class Station
         {
             public string State;
