@@ -10,20 +10,6 @@ namespace DalreNia.Tests
 {
     public class AdornmentTests
     {
-        private static Bitmap Draw(int width, int height, RectangleShape extent, GeographyUnit unit, params Layer[] layers)
-        {
-            Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, extent, unit);
-            foreach (Layer layer in layers)
-            {
-                layer.Open();
-                layer.Draw(canvas, new Collection<SimpleCandidate>());
-            }
-            canvas.EndDrawing();
-            return bitmap;
-        }
-
         private static bool IsColor(Color pixel, int r, int g, int b)
         {
             return pixel.A > 200 && Math.Abs(pixel.R - r) < 40 && Math.Abs(pixel.G - g) < 40 && Math.Abs(pixel.B - b) < 40;
@@ -48,7 +34,7 @@ namespace DalreNia.Tests
         {
             ScaleBarAdornmentLayer scaleBar = new ScaleBarAdornmentLayer();
             scaleBar.UnitFamily = unitFamily;
-            using (Bitmap bitmap = Draw(500, 100, new RectangleShape(0, width / 5, width, 0), unit, scaleBar))
+            using (Bitmap bitmap = LayerDrawing.Draw(500, 100, new RectangleShape(0, width / 5, width, 0), unit, scaleBar))
             {
                 int first = -1, last = -1;
                 for (int x = 0; x < 500; x++)
@@ -116,7 +102,7 @@ namespace DalreNia.Tests
                 layer.YOffsetInPixel = 40;
             }
 
-            using (Bitmap bitmap = Draw(100, 100, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter, layer))
+            using (Bitmap bitmap = LayerDrawing.Draw(100, 100, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter, layer))
             {
                 int left = 100, top = 100, count = 0;
                 for (int x = 0; x < 100; x++)
@@ -171,7 +157,7 @@ namespace DalreNia.Tests
             MagneticDeclinationAdornmentLayer layer = new MagneticDeclinationAdornmentLayer(AdornmentLocation.Center);
             layer.SampleDateTime = new DateTime(2014, 6, 1);
 
-            using (Bitmap bitmap = Draw(300, 300, new RectangleShape(-121.5, -78.5, -118.5, -81.5), GeographyUnit.DecimalDegree, layer))
+            using (Bitmap bitmap = LayerDrawing.Draw(300, 300, new RectangleShape(-121.5, -78.5, -118.5, -81.5), GeographyUnit.DecimalDegree, layer))
             {
                 Assert.True(HasInk(bitmap, 148, 100, 152, 110));
                 Assert.True(HasInk(bitmap, 176, 138, 180, 142));
@@ -214,7 +200,7 @@ namespace DalreNia.Tests
             legend.LegendItems.Add(Item("Lakes", GeoColor.StandardColors.Red));
             legend.LegendItems.Add(Item("Parks", GeoColor.SimpleColors.Blue));
 
-            using (Bitmap bitmap = Draw(200, 200, new RectangleShape(0, 200, 200, 0), GeographyUnit.Meter, legend))
+            using (Bitmap bitmap = LayerDrawing.Draw(200, 200, new RectangleShape(0, 200, 200, 0), GeographyUnit.Meter, legend))
             {
                 Assert.True(HasInk(bitmap, 5, 5, 60, 28));
                 Assert.True(IsColor(bitmap.GetPixel(13, 45), 255, 0, 0));
@@ -246,7 +232,7 @@ namespace DalreNia.Tests
             legend.LegendItems.Add(Item("Lakes", GeoColor.StandardColors.Red));
             legend.SetPosition(2, 2.5, -2, -3, PrintingUnit.Inch);
 
-            using (Bitmap page = Draw(816, 1056, new RectangleShape(-408, 528, 408, -528), GeographyUnit.Meter, map, legend))
+            using (Bitmap page = LayerDrawing.Draw(816, 1056, new RectangleShape(-408, 528, 408, -528), GeographyUnit.Meter, map, legend))
             {
                 Assert.True(IsColor(page.GetPixel(408, 336), 255, 0, 0));
                 Assert.Equal(0, page.GetPixel(200, 200).A);

@@ -26,13 +26,7 @@ namespace DalreNia.Tests
 
         private static Bitmap Draw(Layer layer)
         {
-            Bitmap bitmap = new Bitmap(100, 100);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter);
-            layer.Open();
-            layer.Draw(canvas, new Collection<SimpleCandidate>());
-            canvas.EndDrawing();
-            return bitmap;
+            return LayerDrawing.Draw(100, 100, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter, layer);
         }
 
         private static Collection<Feature> ReadFeatures(string path)

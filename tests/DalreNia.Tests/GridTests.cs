@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using DalreNia.CalteTo.Core;
@@ -139,14 +137,8 @@ namespace DalreNia.Tests
         {
             var layer = new InMemoryGridIsoLineLayer(Cone(), new[] { 8.3 });
             layer.CustomStyles.Add(new LineStyle(new GeoPen(GeoColor.StandardColors.Red, 2)));
-            using (var bitmap = new Bitmap(80, 80, PixelFormat.Format32bppArgb))
+            using (var bitmap = LayerDrawing.Draw(80, 80, new RectangleShape(0, 8, 8, 0), GeographyUnit.Meter, layer))
             {
-                var canvas = new GdiPlusGeoCanvas();
-                canvas.BeginDrawing(bitmap, new RectangleShape(0, 8, 8, 0), GeographyUnit.Meter);
-                layer.Open();
-                layer.Draw(canvas, new Collection<SimpleCandidate>());
-                canvas.EndDrawing();
-
                 // The ring of radius 1.7 about (4, 4), at 10 pixels a unit.
                 Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(40, 23).ToArgb());
                 Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(57, 40).ToArgb());

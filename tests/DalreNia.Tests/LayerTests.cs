@@ -52,16 +52,7 @@ namespace DalreNia.Tests
 
         private static Bitmap Draw(RectangleShape extent, Collection<SimpleCandidate> labels, params Layer[] layers)
         {
-            Bitmap bitmap = new Bitmap(256, 256, PixelFormat.Format32bppArgb);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, extent, GeographyUnit.Meter);
-            foreach (Layer layer in layers)
-            {
-                layer.Open();
-                layer.Draw(canvas, labels);
-            }
-            canvas.EndDrawing();
-            return bitmap;
+            return LayerDrawing.Draw(256, 256, extent, GeographyUnit.Meter, labels, layers);
         }
 
         private static Color Pixel(Bitmap bitmap, RectangleShape extent, double x, double y)

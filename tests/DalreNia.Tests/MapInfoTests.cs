@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -244,14 +243,9 @@ namespace DalreNia.Tests
             layer.ZoomLevelSet.ZoomLevel01.DefaultAreaStyle = new AreaStyle(new GeoSolidBrush(GeoColor.StandardColors.Red));
             layer.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
-            using (var bitmap = new Bitmap(256, 256, PixelFormat.Format32bppArgb))
+            using (var bitmap = LayerDrawing.Draw(256, 256, new RectangleShape(0, 20, 20, 0), GeographyUnit.Meter, layer))
             {
-                var canvas = new GdiPlusGeoCanvas();
-                canvas.BeginDrawing(bitmap, new RectangleShape(0, 20, 20, 0), GeographyUnit.Meter);
-                layer.Open();
-                layer.Draw(canvas, new Collection<SimpleCandidate>());
                 layer.Close();
-                canvas.EndDrawing();
 
                 // The park (10..20 with a hole at 12..14) is filled, its hole is not.
                 Assert.Equal(Color.FromArgb(255, 255, 0, 0), bitmap.GetPixel(192, 38));

@@ -26,16 +26,6 @@ namespace DalreNia.Tests
             }
         }
 
-        private static Bitmap Draw(Layer layer, RectangleShape extent, GeographyUnit unit, int width, int height)
-        {
-            Bitmap bitmap = new Bitmap(width, height);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, extent, unit);
-            layer.Draw(canvas, new Collection<SimpleCandidate>());
-            canvas.EndDrawing();
-            return bitmap;
-        }
-
         /// <summary>
         /// Whether anything is drawn where the style writes a station's temperature: centered 3
         /// pixels left of and 22 below the station.
@@ -94,7 +84,7 @@ namespace DalreNia.Tests
                     Assert.Equal(new[] { "LSAA" }, source.GetFeaturesInsideBoundingBox(new RectangleShape(0, 60, 20, 40), ReturningColumnsType.AllColumns).Select(s => s.ColumnValues["StationId"]));
 
                     // Over the US at 20 pixels a degree every station's temperature is written.
-                    Bitmap bitmap = Draw(layer, new RectangleShape(-125, 50, -60, 15), GeographyUnit.DecimalDegree, 1300, 700);
+                    Bitmap bitmap = LayerDrawing.Draw(1300, 700, new RectangleShape(-125, 50, -60, 15), GeographyUnit.DecimalDegree, layer);
                     foreach (Feature station in stations.Where(s => s.ColumnValues["StationId"].StartsWith("K")))
                     {
                         PointShape point = (PointShape)station.GetShape();
@@ -133,7 +123,7 @@ namespace DalreNia.Tests
             layer.InternalFeatures.Add(Station(80, 20, "Clear sky", "-999", 0));
             layer.Open();
 
-            Bitmap bitmap = Draw(layer, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter, 200, 200);
+            Bitmap bitmap = LayerDrawing.Draw(200, 200, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter, layer);
 
             Assert.True(HasTemperatureText(bitmap, 40, 100));
             Assert.False(HasTemperatureText(bitmap, 80, 100));

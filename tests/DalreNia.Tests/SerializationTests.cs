@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -48,13 +47,7 @@ namespace DalreNia.Tests
 
         private static Bitmap Draw(Layer layer, RectangleShape extent)
         {
-            Bitmap bitmap = new Bitmap(64, 64);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, extent, GeographyUnit.Meter);
-            layer.Open();
-            layer.Draw(canvas, new Collection<SimpleCandidate>());
-            canvas.EndDrawing();
-            return bitmap;
+            return LayerDrawing.Draw(64, 64, extent, GeographyUnit.Meter, layer);
         }
 
         [Fact]

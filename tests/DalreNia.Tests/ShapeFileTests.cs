@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -151,12 +150,7 @@ namespace DalreNia.Tests
             layer.ZoomLevelSet.ZoomLevel01.DefaultAreaStyle = new AreaStyle(new GeoSolidBrush(GeoColor.StandardColors.Red));
             layer.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
-            Bitmap bitmap = new Bitmap(100, 100);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter);
-            layer.Open();
-            layer.Draw(canvas, new Collection<SimpleCandidate>());
-            canvas.EndDrawing();
+            Bitmap bitmap = LayerDrawing.Draw(100, 100, new RectangleShape(0, 100, 100, 0), GeographyUnit.Meter, layer);
             layer.Close();
 
             Assert.Equal(Color.FromArgb(255, 255, 0, 0), bitmap.GetPixel(25, 75));

@@ -41,13 +41,7 @@ namespace DalreNia.Tests
 
         private static Bitmap Draw(Layer layer, RectangleShape extent, GeographyUnit unit)
         {
-            Bitmap bitmap = new Bitmap(256, 256);
-            GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
-            canvas.BeginDrawing(bitmap, extent, unit);
-            layer.Open();
-            layer.Draw(canvas, new Collection<SimpleCandidate>());
-            canvas.EndDrawing();
-            return bitmap;
+            return LayerDrawing.Draw(256, 256, extent, unit, layer);
         }
 
         private static void AssertColor(Color expected, Color actual)
