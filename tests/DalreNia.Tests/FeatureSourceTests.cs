@@ -12,24 +12,29 @@ namespace DalreNia.Tests
         private static readonly PointShape Nda = new PointShape(371129.650, 2042928.100, 0);
         private static readonly PointShape Lohagaon = new PointShape(385999.588, 2055079.475, 0);
 
+        private static InMemoryFeatureSource CreatePageSource(params FeatureSourceColumn[] columns)
+        {
+            var source = new InMemoryFeatureSource(columns, new Feature[0]);
+            AddPageFeatures(source.InternalFeatures);
+            return source;
+        }
+
         /// <summary>
         /// The features of 002's page: three points by name, then the same points again under
         /// "LT0", "LT2", "LT4" with a "label" column.
         /// </summary>
-        private static InMemoryFeatureSource CreatePageSource(params FeatureSourceColumn[] columns)
+        internal static void AddPageFeatures(GeoCollection<Feature> features)
         {
-            var source = new InMemoryFeatureSource(columns, new Feature[0]);
-            source.InternalFeatures.Add("NDA", new Feature(Nda));
-            source.InternalFeatures.Add("P1", new Feature(new PointShape(373470.5376, 2.0415669265E+06, 0)));
-            source.InternalFeatures.Add("P2", new Feature(new PointShape(373478.0547, 2.0415060105E+06, 0)));
+            features.Add("NDA", new Feature(Nda));
+            features.Add("P1", new Feature(new PointShape(373470.5376, 2.0415669265E+06, 0)));
+            features.Add("P2", new Feature(new PointShape(373478.0547, 2.0415060105E+06, 0)));
             double[] points = { 371129.65, 2042928.1, 373470.5376, 2041566.9265, 373478.0547, 2041506.105 };
             for (int i = 0; i < points.Length; i += 2)
             {
                 var feature = new Feature(new PointShape(points[i], points[i + 1], 0));
                 feature.ColumnValues.Add("label", "P" + (i + 1));
-                source.InternalFeatures.Add("LT" + i, feature);
+                features.Add("LT" + i, feature);
             }
-            return source;
         }
 
         private static PointShape Point(Feature feature)

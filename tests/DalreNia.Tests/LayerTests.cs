@@ -28,16 +28,7 @@ namespace DalreNia.Tests
             layer.ZoomLevelSet.ZoomLevel01.DefaultTextStyle = nameTextStyle;
             layer.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
-            layer.InternalFeatures.Add("NDA", new Feature(new PointShape(371129.650, 2042928.100, 0)));
-            layer.InternalFeatures.Add("P1", new Feature(new PointShape(373470.5376, 2.0415669265E+06, 0)));
-            layer.InternalFeatures.Add("P2", new Feature(new PointShape(373478.0547, 2.0415060105E+06, 0)));
-            double[] points = { 371129.65, 2042928.1, 373470.5376, 2041566.9265, 373478.0547, 2041506.105 };
-            for (int i = 0; i < points.Length; i += 2)
-            {
-                Feature feature = new Feature(new PointShape(points[i], points[i + 1], 0));
-                feature.ColumnValues.Add("label", "P" + (i + 1));
-                layer.InternalFeatures.Add("LT" + i, feature);
-            }
+            FeatureSourceTests.AddPageFeatures(layer.InternalFeatures);
             return layer;
         }
 
