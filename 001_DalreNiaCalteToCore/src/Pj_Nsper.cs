@@ -2,7 +2,8 @@ namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// Near-sided (general vertical) perspective on a sphere: the globe as seen from height h above
-    /// the surface over (lam0, phi0). Points beyond the horizon fail with -20.
+    /// the surface over (lam0, phi0). Points beyond the horizon fail with -20. Pj_Tpers sets tilt
+    /// and its angles to turn the view, as in PROJ.4's nzper.c.
     /// </summary>
     internal class Pj_Nsper : ProjType
     {
@@ -22,7 +23,12 @@ namespace DalreNia.CalteTo.Core
         internal double pn1;
         internal double pfact;
         internal double h;
+        internal double cg;
+        internal double sg;
+        internal double sw;
+        internal double cw;
         internal int mode;
+        internal int tilt;
 
         internal Pj_Nsper(string id, string desc)
         {
@@ -84,6 +90,16 @@ namespace DalreNia.CalteTo.Core
         {
             LP lp = new LP();
             double rh, cosz, sinz;
+            if (0 != tilt)
+            {
+                double bm, bq, yt;
+
+                yt = 1.0 / (pn1 - xy.y * sw);
+                bm = pn1 * xy.x * yt;
+                bq = pn1 * xy.y * cw * yt;
+                xy.x = bm * cg + bq * sg;
+                xy.y = bq * cg - bm * sg;
+            }
             rh = MyMath.Hypot(xy.x, xy.y);
             // Outside the horizon circle the root goes negative: -20.
             if ((sinz = 1.0 - rh * rh * pfact) < 0.0)
@@ -169,6 +185,15 @@ namespace DalreNia.CalteTo.Core
                 case S_POLE:
                     xy.y *= cosphi * coslam;
                     break;
+            }
+            if (0 != tilt)
+            {
+                double yt, ba;
+
+                yt = xy.y * cg + xy.x * sg;
+                ba = 1.0 / (yt * sw * h + cw);
+                xy.x = (xy.x * cg - xy.y * sg) * cw * ba;
+                xy.y = yt * ba;
             }
             return xy;
         }
