@@ -4,8 +4,8 @@ namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// Bacon globular, sphere only, no inverse. Meridians are circular arcs through the poles;
-    /// parallels are straight, spaced by sin(phi) (bacn) or evenly. Pj_Apian reuses the forward
-    /// with even spacing; ortl is the Ortelius oval's straight outer meridians.
+    /// parallels are straight, spaced by sin(phi) (bacn) or evenly. Pj_Apian and Pj_Ortel reuse
+    /// the forward with even spacing; ortl (Pj_Ortel) gives the Ortelius oval's outer meridians.
     /// </summary>
     internal class Pj_Bacon : ProjType
     {
