@@ -1,41 +1,14 @@
-using System;
-
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// August epicycloidal, sphere only, no inverse. A conformal map of the whole sphere inside a
     /// two-cusped epicycloid.
     /// </summary>
-    internal class Pj_August : ProjType
+    internal class Pj_August : Pj_ForwardOnly
     {
         internal Pj_August(string id, string desc)
+            : base(id, desc)
         {
-            this.id = id;
-            this.desc = desc;
-            pjConsts = new PJconsts();
-            _InitPJconsts();
-        }
-
-        private void _InitPJconsts()
-        {
-            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
-        }
-
-        internal override PJconsts Proj(PJconsts pjConsts, ref int pj_Error)
-        {
-            if (null == pjConsts) pjConsts = new PJconsts();
-            pjConsts.es = 0d;
-            return pjConsts;
-        }
-
-        internal override void Fact(LP lp, PJconsts pjConsts, Factors fac, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
-        }
-
-        internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
         }
 
         internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)

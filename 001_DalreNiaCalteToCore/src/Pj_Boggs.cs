@@ -1,40 +1,13 @@
-using System;
-
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// Boggs eumorphic, sphere only, no inverse: the mean of the sinusoidal and the Mollweide.
     /// </summary>
-    internal class Pj_Boggs : ProjType
+    internal class Pj_Boggs : Pj_ForwardOnly
     {
         internal Pj_Boggs(string id, string desc)
+            : base(id, desc)
         {
-            this.id = id;
-            this.desc = desc;
-            pjConsts = new PJconsts();
-            _InitPJconsts();
-        }
-
-        private void _InitPJconsts()
-        {
-            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
-        }
-
-        internal override PJconsts Proj(PJconsts pjConsts, ref int pj_Error)
-        {
-            if (null == pjConsts) pjConsts = new PJconsts();
-            pjConsts.es = 0d;
-            return pjConsts;
-        }
-
-        internal override void Fact(LP lp, PJconsts pjConsts, Factors fac, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
-        }
-
-        internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
         }
 
         internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)

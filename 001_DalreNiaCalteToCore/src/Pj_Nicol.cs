@@ -3,38 +3,13 @@ namespace DalreNia.CalteTo.Core
     /// <summary>
     /// Nicolosi Globular, a hemisphere in a circle on a sphere. Forward only.
     /// </summary>
-    internal class Pj_Nicol : ProjType
+    internal class Pj_Nicol : Pj_ForwardOnly
     {
         private static readonly double EPS = 1e-10;
 
         internal Pj_Nicol(string id, string desc)
+            : base(id, desc)
         {
-            this.id = id;
-            this.desc = desc;
-            pjConsts = new PJconsts();
-            _InitPJconsts();
-        }
-
-        private void _InitPJconsts()
-        {
-            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
-        }
-
-        internal override PJconsts Proj(PJconsts pjConsts, ref int pj_Error)
-        {
-            if (null == pjConsts) pjConsts = new PJconsts();
-            pjConsts.es = 0.0;
-            return pjConsts;
-        }
-
-        internal override void Fact(LP lp, PJconsts pjConsts, Factors fac, ref int pj_Error)
-        {
-            throw new System.Exception("The method or operation is not implemented.");
-        }
-
-        internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
-        {
-            throw new System.Exception("The method or operation is not implemented.");
         }
 
         internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)

@@ -1,42 +1,14 @@
-using System;
-
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// van der Grinten IV, on a sphere; forward only, as in PROJ.4. The world fits in a circle
     /// whose meridians and parallels are circular arcs.
     /// </summary>
-    internal class Pj_Vandg4 : ProjType
+    internal class Pj_Vandg4 : Pj_ForwardOnly
     {
-        internal Pj_Vandg4(String id, String desc)
+        internal Pj_Vandg4(string id, string desc)
+            : base(id, desc)
         {
-            this.id = id;
-            this.desc = desc;
-            pjConsts = new PJconsts();
-            _InitPJconsts();
-        }
-
-        private void _InitPJconsts()
-        {
-            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
-        }
-
-        internal override PJconsts Proj(PJconsts pjConsts, ref int pj_Error)
-        {
-            if (null == pjConsts)
-                pjConsts = new PJconsts();
-            pjConsts.es = 0.0;
-            return pjConsts;
-        }
-
-        internal override void Fact(LP lp, PJconsts pjConsts, Factors fac, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
-        }
-
-        internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
         }
 
         internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
