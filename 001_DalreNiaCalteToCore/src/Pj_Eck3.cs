@@ -1,31 +1,15 @@
-using System;
-
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// Eckert III, sphere only: straight parallels, elliptical meridians and a pole line half the
-    /// equator's length. The form C_x, C_y, A, B is the one Wagner VI shares.
+    /// equator's length. The form C_x, C_y, A, B is the one Wagner VI shares: Fwd and Inv are
+    /// those of Pj_Wag6, as in PROJ.4's eck3.c.
     /// </summary>
-    internal class Pj_Eck3 : ProjType
+    internal class Pj_Eck3 : Pj_Wag6
     {
-        internal double C_x;
-        internal double C_y;
-        internal double A;
-        internal double B;
-
         internal Pj_Eck3(string id, string desc)
+            : base(id, desc)
         {
-            C_x = double.MinValue; C_y = double.MinValue;
-            A = double.MinValue; B = double.MinValue;
-            this.id = id;
-            this.desc = desc;
-            pjConsts = new PJconsts();
-            _InitPJconsts();
-        }
-
-        private void _InitPJconsts()
-        {
-            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
         }
 
         internal override PJconsts Proj(PJconsts pjConsts, ref int pj_Error)
@@ -38,27 +22,6 @@ namespace DalreNia.CalteTo.Core
             B = 0.4052847345693510857755;
             pjConsts.es = 0d;
             return pjConsts;
-        }
-
-        internal override void Fact(LP lp, PJconsts pjConsts, Factors fac, ref int pj_Error)
-        {
-            throw new Exception("The method or operation is not implemented.");
-        }
-
-        internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
-        {
-            XY xy = new XY();
-            xy.y = C_y * lp.phi;
-            xy.x = C_x * lp.lam * (A + ComFunc.asqrt(1d - B * lp.phi * lp.phi, ref pj_Error));
-            return xy;
-        }
-
-        internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
-        {
-            LP lp = new LP();
-            lp.phi = xy.y / C_y;
-            lp.lam = xy.x / (C_x * (A + ComFunc.asqrt(1d - B * lp.phi * lp.phi, ref pj_Error)));
-            return lp;
         }
     }
 }
