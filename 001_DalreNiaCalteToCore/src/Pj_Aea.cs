@@ -4,7 +4,8 @@ namespace DalreNia.CalteTo.Core
 {
     /// <summary>
     /// Albers equal-area conic, sphere and ellipsoid. lat_1 and lat_2 are the standard parallels;
-    /// lat_1 = -lat_2 fails with -21. One formula serves both cases, picked by ellips.
+    /// lat_1 = -lat_2 fails with -21. One formula serves both cases, picked by ellips. Pj_Leac
+    /// uses it with other parallels, as in PROJ.4's aea.c.
     /// </summary>
     internal class Pj_Aea : ProjType
     {
@@ -45,6 +46,14 @@ namespace DalreNia.CalteTo.Core
             if (null == pjConsts) pjConsts = new PJconsts();
             phi1 = ComFunc.GetParam(pjConsts.paras, "rlat_1", ref pj_Error).f;
             phi2 = ComFunc.GetParam(pjConsts.paras, "rlat_2", ref pj_Error).f;
+            return setup(pjConsts, ref pj_Error);
+        }
+
+        /// <summary>
+        /// The cone through the parallels phi1 and phi2, on the ellipsoid or the sphere.
+        /// </summary>
+        internal PJconsts setup(PJconsts pjConsts, ref int pj_Error)
+        {
             // Parallels symmetric about the equator give n = 0, a cone that opens into a plane.
             if (MyMath.Abs(phi1 + phi2, ref pj_Error) < DataConst.EPS10)
             {
