@@ -7,12 +7,12 @@ namespace DalreNia.CalteTo.Core
     /// </summary>
     internal class Pj_Gs48 : Pj_Alsk
     {
-        private static readonly double[] AB = { /* 48 United States */
-            .98879, 0d,
-            0d, 0d,
-            -.050909, 0d,
-            0d, 0d,
-            .075528, 0d };
+        private static readonly COMPLEX[] AB = new COMPLEX[] { /* 48 United States */
+            new COMPLEX(.98879, 0d),
+            new COMPLEX(0d, 0d),
+            new COMPLEX(-.050909, 0d),
+            new COMPLEX(0d, 0d),
+            new COMPLEX(.075528, 0d) };
 
         internal Pj_Gs48(string id, string desc)
             : base(id, desc)

@@ -7,28 +7,28 @@ namespace DalreNia.CalteTo.Core
     /// </summary>
     internal class Pj_Gs50 : Pj_Alsk
     {
-        private static readonly double[] ABe = { /* GS50 ellipsoid */
-            .9827497, 0d,
-            .0210669, .0053804,
-            -.1031415, -.0571664,
-            -.0323337, -.0322847,
-            .0502303, .1211983,
-            .0251805, .0895678,
-            -.0012315, -.1416121,
-            .0072202, -.1317091,
-            -.0194029, .0759677,
-            -.0210072, .0834037 };
-        private static readonly double[] ABs = { /* GS50 sphere */
-            .9842990, 0d,
-            .0211642, .0037608,
-            -.1036018, -.0575102,
-            -.0329095, -.0320119,
-            .0499471, .1223335,
-            .0260460, .0899805,
-            .0007388, -.1435792,
-            .0075848, -.1334108,
-            -.0216473, .0776645,
-            -.0225161, .0853673 };
+        private static readonly COMPLEX[] ABe = new COMPLEX[] { /* GS50 ellipsoid */
+            new COMPLEX(.9827497, 0d),
+            new COMPLEX(.0210669, .0053804),
+            new COMPLEX(-.1031415, -.0571664),
+            new COMPLEX(-.0323337, -.0322847),
+            new COMPLEX(.0502303, .1211983),
+            new COMPLEX(.0251805, .0895678),
+            new COMPLEX(-.0012315, -.1416121),
+            new COMPLEX(.0072202, -.1317091),
+            new COMPLEX(-.0194029, .0759677),
+            new COMPLEX(-.0210072, .0834037) };
+        private static readonly COMPLEX[] ABs = new COMPLEX[] { /* GS50 sphere */
+            new COMPLEX(.9842990, 0d),
+            new COMPLEX(.0211642, .0037608),
+            new COMPLEX(-.1036018, -.0575102),
+            new COMPLEX(-.0329095, -.0320119),
+            new COMPLEX(.0499471, .1223335),
+            new COMPLEX(.0260460, .0899805),
+            new COMPLEX(.0007388, -.1435792),
+            new COMPLEX(.0075848, -.1334108),
+            new COMPLEX(-.0216473, .0776645),
+            new COMPLEX(-.0225161, .0853673) };
 
         internal Pj_Gs50(string id, string desc)
             : base(id, desc)
@@ -41,17 +41,7 @@ namespace DalreNia.CalteTo.Core
             n = 9;
             pjConsts.lam0 = DataConst.DEG_TO_RAD * -120d;
             pjConsts.phi0 = DataConst.DEG_TO_RAD * 45d;
-            if (0d != pjConsts.es)
-            {
-                zcoeff = ABe;
-                pjConsts.a = 6378206.4;
-                pjConsts.e = MyMath.Sqrt(pjConsts.es = 0.00676866, ref pj_Error);
-            }
-            else
-            {
-                zcoeff = ABs;
-                pjConsts.a = 6370997d;
-            }
+            SetFigure(pjConsts, ABe, ABs, ref pj_Error);
             return Setup(pjConsts, ref pj_Error);
         }
     }
