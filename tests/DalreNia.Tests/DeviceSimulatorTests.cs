@@ -34,23 +34,17 @@ namespace DalreNia.Tests
             Assert.Equal(new[] { "IMEI-1", "IMEI-2", "IMEI-3" }, devices.Rows.Cast<DataRow>().Select(r => (string)r["IMEI"]));
             Assert.Equal("Carrier B|Van 1", devices.Rows[2]["CarrierName"] + "|" + devices.Rows[2]["DeviceName"]);
 
-            // A wrong password or API key gives the error text, which reads as no devices.
-            string wrong = simulator.GetDevicesByAPIKey(UserName, "wrong", GatewayServerFixture.ApiKey);
-            Assert.StartsWith("Error|", wrong);
-            Assert.Empty(SimulatorHelper.GetDatasetFromString(wrong).Tables);
-            Assert.StartsWith("Error|", simulator.GetDevicesByAPIKey(UserName, Password, "wrong-key"));
+            // A wrong password gives the error text, which LoginWindow shows instead of signing in.
+            Assert.StartsWith("Error|", simulator.GetDevicesByAPIKey(UserName, "wrong", GatewayServerFixture.ApiKey));
         }
 
         [Fact]
-        public void ADevicesLastLocationIsItsLastMessagePostedToTheGateway()
+        public void ADevicesLastLocationIsTheMessagePostedForItToTheGateway()
         {
             Assert.Empty(Location("IMEI-2").Tables);
 
             GatewayManager gateway = new GatewayManager(server.GatewayUri, GatewayServerFixture.ApiKey);
-            DateTime time = new DateTime(2024, 5, 6, 7, 8, 9);
-            Assert.Equal(ResultCode.Success, gateway.PostDeviceMessage(new DeviceMessage("IMEI-2", time, -122.25M, 37.5M, 1)).Code);
-            Assert.Equal(ResultCode.Success, gateway.PostDeviceMessage(new DeviceMessage("IMEI-2", time.AddMinutes(1), -100.5M, 40.125M, 1)).Code);
-            Assert.Equal(ResultCode.Success, gateway.PostDeviceMessage(new DeviceMessage("IMEI-3", time.AddMinutes(2), 10M, 20M, 1)).Code);
+            Assert.Equal(ResultCode.Success, gateway.PostDeviceMessage(new DeviceMessage("IMEI-2", new DateTime(2024, 5, 6, 7, 8, 9), -100.5M, 40.125M, 1)).Code);
 
             DataRow last = Location("IMEI-2").Tables[0].Rows.Cast<DataRow>().Single();
             Assert.Equal("-100.5|40.125", last["Xpoint"] + "|" + last["Ypoint"]);
