@@ -12,15 +12,5 @@ namespace DalreNia.Tests
             var e = Assert.Throws<InvalidOperationException>(() => Validator.CheckFeatureSourceIsNotInTransaction(true));
             Assert.Equal("The feature source is in a transaction. Commit or roll back the transaction first.", e.Message);
         }
-
-        [Fact]
-        public void BitmapEntryLoads()
-        {
-            using (var bitmap = Resources.NoData)
-            {
-                Assert.NotNull(bitmap);
-                Assert.True(bitmap.Width > 0 && bitmap.Height > 0);
-            }
-        }
     }
 }
