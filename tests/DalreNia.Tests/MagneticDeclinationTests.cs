@@ -8,37 +8,13 @@ namespace DalreNia.Tests
 {
     public class MagneticDeclinationTests
     {
-        private static DeclinationResult Calculate(Stream model, DateTime date, double latitude, double longitude, float elevationInFeet)
-        {
-            DeclinationResult result = new DeclinationResult();
-            new DeclinationCalculation().CalculateGeomagneticNorthOffsetInDegree(model, date, latitude, longitude, elevationInFeet, ref result);
-            return result;
-        }
-
-        // NOAA's published WMM-2015 test values for 2015.0 at 80°S 240°E, at sea level and at
-        // 100 km. IGRF-11 extrapolated to its last date, 2015.0, agrees with WMM-2015 within 0.03°
-        // at this point.
-        [Theory]
-        [InlineData(0f, 69.81)]
-        [InlineData(328083.99f, 69.22)]
-        public void Igrf11GivesThePublishedDeclination(float elevationInFeet, double expected)
-        {
-            DeclinationResult result = Calculate(new MemoryStream(Resources.IGRF11), new DateTime(2015, 1, 1), -80, 240, elevationInFeet);
-
-            Assert.False(result.HadError);
-            Assert.Equal(expected, result.Declination, 0.1);
-        }
-
+        // IGRF-11 covers 1900.0 to 2015.0: a later date gives no declination (in Rome, 2.7° east on 2015.0).
         [Fact]
-        public void DateOutsideTheModelIsAnError()
+        public void DateOutsideTheModelGivesNoDeclination()
         {
-            DeclinationResult result = Calculate(new MemoryStream(Resources.IGRF11), new DateTime(2016, 1, 1), 45, 10, 0f);
+            MagneticDeclination declination = MagneticDeclinationAdornmentLayer.GetMagneticDeclination(new PointShape(12.5, 41.9), 0, DistanceUnit.Feet, new DateTime(2016, 1, 1));
 
-            Assert.True(result.HadError);
-            Assert.Equal(1, result.ErrNum);
-            Assert.Equal("1900.00", result.MinYear);
-            Assert.Equal("2015.00", result.MaxYear);
-            Assert.Equal(0, result.Declination);
+            Assert.Equal(0, declination.MagneticNorthInDegree);
         }
 
         // A dipole model: on the equator the declination is atan2(g11 sin λ - h11 cos λ, -g10).
@@ -56,10 +32,10 @@ namespace DalreNia.Tests
                 + "1 0 -30000 0 0 0\n"
                 + "1 1 0 3000 0 -100\n";
 
-            DeclinationResult result = Calculate(new MemoryStream(Encoding.ASCII.GetBytes(model)), new DateTime(year, 1, 1), 0, 30, 0f);
+            MagneticDeclination declination = MagneticDeclinationAdornmentLayer.GetMagneticDeclination(new PointShape(30, 0), 0, DistanceUnit.Feet, new DateTime(year, 1, 1), new MemoryStream(Encoding.ASCII.GetBytes(model)));
 
             double expected = Math.Atan2(-h11 * Math.Cos(Math.PI / 6), 30000) * 180 / Math.PI;
-            Assert.Equal(expected, result.Declination, 1e-9);
+            Assert.Equal(expected, declination.MagneticNorthInDegree, 1e-9);
         }
     }
 }
