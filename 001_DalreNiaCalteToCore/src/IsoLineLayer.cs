@@ -1,7 +1,6 @@
 namespace DalreNia.CalteTo.Core
 {
     using NetTopologySuite.Geometries;
-    using NetTopologySuite.Geometries;
     using GisSharpBlog.NetTopologySuite.Index.Strtree;
     using Microsoft.SqlServer.Types;
     using System;

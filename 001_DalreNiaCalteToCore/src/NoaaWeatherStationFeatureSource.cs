@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using NetTopologySuite.Geometries;
-using NetTopologySuite.Geometries;
 using GisSharpBlog.NetTopologySuite.Index.Strtree;
 
 namespace DalreNia.CalteTo.Core

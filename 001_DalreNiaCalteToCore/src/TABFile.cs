@@ -941,15 +941,7 @@ namespace DalreNia.CalteTo.Core
             m_poMAPFile.GetProjInfo(sProjInfo);
 
             double dXMin = 0, dYMin = 0, dXMax = 0, dYMax = 0;
-            bool bFound = false;
-            try
-            {
-                bFound = MitabBounds.MITABLookupCoordSysBounds(sProjInfo, ref dXMin, ref dYMin, ref dXMax, ref dYMax);
-            }
-            catch (TypeInitializationException)
-            {
-                bFound = false;
-            }
+            bool bFound = MitabBounds.MITABLookupCoordSysBounds(sProjInfo, ref dXMin, ref dYMin, ref dXMax, ref dYMax);
 
             if (!bFound)
             {
