@@ -14,33 +14,11 @@ namespace DalreNia.CalteTo.Core
 		private int minutes;
 		private double seconds;
 
-		public DegreesMinutesSeconds()
-		{
-		}
-
 		public DegreesMinutesSeconds(int degrees, int minutes, double seconds)
 		{
 			this.degrees = degrees;
 			this.minutes = minutes;
 			this.seconds = seconds;
-		}
-
-		public int Degrees
-		{
-			get { return degrees; }
-			set { degrees = value; }
-		}
-
-		public int Minutes
-		{
-			get { return minutes; }
-			set { minutes = value; }
-		}
-
-		public double Seconds
-		{
-			get { return seconds; }
-			set { seconds = value; }
 		}
 
 		/// <summary>

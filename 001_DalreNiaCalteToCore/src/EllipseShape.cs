@@ -40,30 +40,6 @@ namespace DalreNia.CalteTo.Core
 			this.verticalRadius = verticalRadius;
 		}
 
-		public PointShape Center
-		{
-			get { return center; }
-			set { center = value; }
-		}
-
-		/// <summary>
-		/// Twice the horizontal radius.
-		/// </summary>
-		public double Width
-		{
-			get { return horizontalRadius * 2; }
-			set { horizontalRadius = value / 2; }
-		}
-
-		/// <summary>
-		/// Twice the vertical radius.
-		/// </summary>
-		public double Height
-		{
-			get { return verticalRadius * 2; }
-			set { verticalRadius = value / 2; }
-		}
-
 		public PolygonShape ToPolygon()
 		{
 			return ToPolygon(defaultVertexCount);

@@ -39,11 +39,6 @@ namespace DalreNia.CalteTo.Core
 			}
 		}
 
-		internal static void CheckStringIsNotNullOrEmpty(string stringToTest, string parameterName)
-		{
-			CheckParameterIsNotNullOrEmpty(stringToTest, parameterName);
-		}
-
 		internal static void CheckConnectStringIsNotNull(string connectionString)
 		{
 			if (string.IsNullOrEmpty(connectionString))
@@ -143,34 +138,12 @@ namespace DalreNia.CalteTo.Core
 			}
 		}
 
-		internal static void CheckDoubleIsValid(double value, string parameterName)
-		{
-			if (double.IsNaN(value) || double.IsInfinity(value))
-			{
-				throw new ArgumentOutOfRangeException(parameterName, ExceptionDescription.DoubleOutOfRange);
-			}
-		}
-
-		internal static void CheckStringCanConvertToDouble(string value, string parameterName)
-		{
-			double result;
-			if (!double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
-			{
-				throw new ArgumentException(ExceptionDescription.ParameterCanNotConvert, parameterName);
-			}
-		}
-
 		internal static void CheckValueIsBiggerThanZero(double value, string parameterName)
 		{
 			if (!(value > 0))
 			{
 				throw new ArgumentOutOfRangeException(parameterName, ExceptionDescription.TheValueShouldBeGreaterThanZero);
 			}
-		}
-
-		internal static void CheckVertexCountIsValid(int vertexCount, string parameterName)
-		{
-			CheckValueIsBiggerThanZero(vertexCount, parameterName);
 		}
 
 		internal static void CheckCellWidth(double value, string parameterName)
