@@ -25,8 +25,8 @@ namespace DalreNia.Tests
             Assert.Equal("p", fromShape.Id);
             Assert.Equal("v", fromShape.ColumnValues["K"]);
 
-            ShapeTests.AssertRejected<ArgumentException>(() => new Feature(new PointShape(1, 1), new[] { "no colon" }));
-            ShapeTests.AssertRejected<ArgumentNullException>(() => feature.Contains(null));
+            Assert.Throws<ArgumentException>(() => new Feature(new PointShape(1, 1), new[] { "no colon" }));
+            Assert.Throws<ArgumentNullException>(() => feature.Contains(null));
         }
 
         [Fact]

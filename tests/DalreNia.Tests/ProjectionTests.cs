@@ -141,6 +141,8 @@ namespace DalreNia.Tests
 
             closed.Open();
             Assert.Throws<ArgumentException>(() => closed.ConvertToExternalProjection(new PointShape(0, 95)));
+            // Mercator has no pole.
+            Assert.Throws<ArgumentException>(() => closed.ConvertToExternalProjection(new PointShape(0, 90)));
             closed.Close();
             Assert.Throws<InvalidOperationException>(() => closed.ConvertToExternalProjection(new PointShape(0, 0)));
         }

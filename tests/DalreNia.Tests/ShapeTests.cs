@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Resources;
 using DalreNia.CalteTo.Core;
 using Xunit;
 
@@ -121,27 +119,13 @@ namespace DalreNia.Tests
         [Fact]
         public void BadInputIsRejected()
         {
-            AssertRejected<ArgumentException>(() => BaseShape.CreateShapeFromWellKnownData("POLYGON ((0 0, 1"));
-            AssertRejected<ArgumentException>(() => BaseShape.CreateShapeFromWellKnownData(new byte[] { 1, 2, 3 }));
-            AssertRejected<ArgumentException>(() => new PointShape("LINESTRING (0 0, 1 1)"));
-            AssertRejected<ArgumentNullException>(() => BaseShape.CreateShapeFromWellKnownData((string)null));
-            AssertRejected<ArgumentNullException>(() => new RectangleShape().Intersects(null));
-            AssertRejected<InvalidOperationException>(() => new LineShape().GetBoundingBox());
-            AssertRejected<ArgumentOutOfRangeException>(() => new PointShape().Buffer(1, 2, GeographyUnit.Meter, DistanceUnit.Meter));
-        }
-
-        /// <summary>
-        /// Validators take their messages from the ExceptionDescription resource; where the
-        /// resource is not built in, reading the message throws MissingManifestResourceException.
-        /// </summary>
-        internal static void AssertRejected<T>(Action action) where T : Exception
-        {
-            Exception exception = Xunit.Record.Exception(action);
-            bool resourcesPresent = typeof(BaseShape).Assembly.GetManifestResourceNames().Contains("DalreNia.CalteTo.Properties.ExceptionDescription.resources");
-            if (resourcesPresent || !(exception is MissingManifestResourceException))
-            {
-                Assert.IsType<T>(exception);
-            }
+            Assert.Throws<ArgumentException>(() => BaseShape.CreateShapeFromWellKnownData("POLYGON ((0 0, 1"));
+            Assert.Throws<ArgumentException>(() => BaseShape.CreateShapeFromWellKnownData(new byte[] { 1, 2, 3 }));
+            Assert.Throws<ArgumentException>(() => new PointShape("LINESTRING (0 0, 1 1)"));
+            Assert.Throws<ArgumentNullException>(() => BaseShape.CreateShapeFromWellKnownData((string)null));
+            Assert.Throws<ArgumentNullException>(() => new RectangleShape().Intersects(null));
+            Assert.Throws<InvalidOperationException>(() => new LineShape().GetBoundingBox());
+            Assert.Throws<ArgumentOutOfRangeException>(() => new PointShape().Buffer(1, 2, GeographyUnit.Meter, DistanceUnit.Meter));
         }
     }
 }
