@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace DalreNia.CalteTo.Core
@@ -12,28 +11,6 @@ namespace DalreNia.CalteTo.Core
     [Serializable]
     public abstract class GeoBrush
     {
-        /// <summary>
-        /// Set once when the brush is made; a deep clone keeps it.
-        /// </summary>
-        [Obfuscation(Exclude = true)]
-        private Guid id;
-
-        /// <summary>
-        /// Initializes a new instance of the GeoBrush class with a new Id.
-        /// </summary>
-        protected GeoBrush()
-        {
-            id = Guid.NewGuid();
-        }
-
-        /// <summary>
-        /// Gets the brush's identifier.
-        /// </summary>
-        public Guid Id
-        {
-            get { return id; }
-        }
-
         /// <summary>
         /// Creates a copy of this brush that shares nothing with it.
         /// </summary>

@@ -28,7 +28,6 @@ namespace DalreNia.CalteTo.Core
         private RectangleShape clippingArea;
         private bool isDrawing;
         private bool hasDrawn;
-        private object nativeImage;
         private Collection<GeoColor> keyColors;
 
         /// <summary>
@@ -135,14 +134,6 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Gets the image passed to BeginDrawing.
-        /// </summary>
-        public object NativeImage
-        {
-            get { return nativeImage; }
-        }
-
-        /// <summary>
         /// Gets whether the canvas makes the KeyColors of the images it draws transparent.
         /// </summary>
         public virtual bool HasKeyColor
@@ -173,7 +164,6 @@ namespace DalreNia.CalteTo.Core
                 throw new InvalidOperationException(ExceptionDescription.InvalidOperationExceptionError);
             }
 
-            this.nativeImage = nativeImage;
             mapUnit = drawingMapUnit;
             BeginDrawingCore(nativeImage, worldExtent, drawingMapUnit);
             currentWorldExtent = ExtentHelper.GetDrawingExtent(worldExtent, width, height);
@@ -194,7 +184,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             EndDrawingCore();
             isDrawing = false;
-            nativeImage = null;
         }
 
         protected abstract void EndDrawingCore();

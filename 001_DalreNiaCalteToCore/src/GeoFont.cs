@@ -10,8 +10,6 @@ namespace DalreNia.CalteTo.Core
     public class GeoFont
     {
         [Obfuscation(Exclude = true)]
-        private Guid id;
-        [Obfuscation(Exclude = true)]
         private string fontName;
         [Obfuscation(Exclude = true)]
         private float size;
@@ -35,18 +33,9 @@ namespace DalreNia.CalteTo.Core
         /// <param name="style">The style flags; Regular is 1, not 0.</param>
         public GeoFont(string fontName, float size, DrawingFontStyles style)
         {
-            id = Guid.NewGuid();
             this.fontName = fontName;
             this.size = size;
             this.style = style;
-        }
-
-        /// <summary>
-        /// Gets the font's identifier.
-        /// </summary>
-        public Guid Id
-        {
-            get { return id; }
         }
 
         /// <summary>

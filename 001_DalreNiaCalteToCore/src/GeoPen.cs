@@ -12,8 +12,6 @@ namespace DalreNia.CalteTo.Core
     public class GeoPen
     {
         [Obfuscation(Exclude = true)]
-        private Guid id;
-        [Obfuscation(Exclude = true)]
         private GeoColor color;
         [Obfuscation(Exclude = true)]
         private float width;
@@ -45,7 +43,6 @@ namespace DalreNia.CalteTo.Core
         /// <param name="width">The width in pixels.</param>
         public GeoPen(GeoColor color, float width)
         {
-            id = Guid.NewGuid();
             this.color = color;
             this.width = width;
             dashStyle = LineDashStyle.Solid;
@@ -54,14 +51,6 @@ namespace DalreNia.CalteTo.Core
             endCap = DrawingLineCap.Flat;
             lineJoin = DrawingLineJoin.Miter;
             dashCap = GeoDashCap.Flat;
-        }
-
-        /// <summary>
-        /// Gets the pen's identifier.
-        /// </summary>
-        public Guid Id
-        {
-            get { return id; }
         }
 
         /// <summary>

@@ -17,29 +17,17 @@ namespace DalreNia.CalteTo.Core
     public abstract class Style
     {
         [Obfuscation(Exclude = true)]
-        private string name;
-        [Obfuscation(Exclude = true)]
         private bool isActive;
         [Obfuscation(Exclude = true)]
         private Collection<string> filters;
 
         /// <summary>
-        /// Initializes a new instance of the Style class, active and with no name or filters.
+        /// Initializes a new instance of the Style class, active and with no filters.
         /// </summary>
         protected Style()
         {
-            name = string.Empty;
             isActive = true;
             filters = new Collection<string>();
-        }
-
-        /// <summary>
-        /// Gets or sets the name of the style.
-        /// </summary>
-        public string Name
-        {
-            get { return name; }
-            set { name = value; }
         }
 
         /// <summary>

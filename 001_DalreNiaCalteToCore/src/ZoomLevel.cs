@@ -16,8 +16,6 @@ namespace DalreNia.CalteTo.Core
         [Obfuscation(Exclude = true)]
         private double scale;
         [Obfuscation(Exclude = true)]
-        private string name;
-        [Obfuscation(Exclude = true)]
         private AreaStyle defaultAreaStyle;
         [Obfuscation(Exclude = true)]
         private LineStyle defaultLineStyle;
@@ -44,7 +42,6 @@ namespace DalreNia.CalteTo.Core
         public ZoomLevel(double scale)
         {
             this.scale = scale;
-            name = string.Empty;
             defaultAreaStyle = new AreaStyle();
             defaultLineStyle = new LineStyle();
             defaultPointStyle = new PointStyle();
@@ -60,12 +57,6 @@ namespace DalreNia.CalteTo.Core
         {
             get { return scale; }
             set { scale = value; }
-        }
-
-        public string Name
-        {
-            get { return name; }
-            set { name = value; }
         }
 
         public AreaStyle DefaultAreaStyle
