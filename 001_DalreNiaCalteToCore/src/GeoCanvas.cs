@@ -279,20 +279,6 @@ namespace DalreNia.CalteTo.Core
         #region lines
 
         /// <summary>
-        /// Draws the line feature (a line or multiline).
-        /// </summary>
-        public void DrawLine(Feature feature, GeoPen linePen, DrawingLevel drawingLevel, float xOffset, float yOffset)
-        {
-            Validators.CheckParameterIsNotNull(feature, "feature");
-            LineBaseShape shape = feature.GetShape() as LineBaseShape;
-            if (shape == null)
-            {
-                throw new ArgumentException(ExceptionDescription.FeatureIsInvalidInThisStyle, "feature");
-            }
-            DrawLine(shape, linePen, drawingLevel, xOffset, yOffset);
-        }
-
-        /// <summary>
         /// Draws the line shape; each line of a multiline is drawn on its own.
         /// </summary>
         public void DrawLine(LineBaseShape shape, GeoPen linePen, DrawingLevel drawingLevel, float xOffset, float yOffset)
@@ -330,20 +316,6 @@ namespace DalreNia.CalteTo.Core
         #region ellipses
 
         /// <summary>
-        /// Draws an ellipse of the given screen size centered on the point feature.
-        /// </summary>
-        public void DrawEllipse(Feature feature, float width, float height, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder)
-        {
-            Validators.CheckParameterIsNotNull(feature, "feature");
-            PointShape point = feature.GetShape() as PointShape;
-            if (point == null)
-            {
-                throw new ArgumentException(ExceptionDescription.FeatureIsInvalidInThisStyle, "feature");
-            }
-            DrawEllipse(ToScreenCoordinate(point), width, height, outlinePen, fillBrush, drawingLevel, xOffset, yOffset, penBrushDrawingOrder);
-        }
-
-        /// <summary>
         /// Draws an ellipse of the given screen size centered on the screen point.
         /// </summary>
         public void DrawEllipse(ScreenPointF screenPoint, float width, float height, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder)
@@ -372,24 +344,6 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         public void DrawText(string text, GeoFont font, GeoBrush fillBrush, GeoPen haloPen, ScreenPointF screenPoint, DrawingLevel drawingLevel)
         {
-            DrawTextWithScreenCoordinate(text, font, fillBrush, haloPen, screenPoint.X, screenPoint.Y, drawingLevel, 0, 0, 0);
-        }
-
-        /// <summary>
-        /// Draws the text centered on the world point.
-        /// </summary>
-        public void DrawTextWithWorldCoordinate(string text, GeoFont font, GeoBrush fillBrush, double worldX, double worldY, DrawingLevel drawingLevel)
-        {
-            DrawTextWithWorldCoordinate(text, font, fillBrush, null, worldX, worldY, drawingLevel);
-        }
-
-        /// <summary>
-        /// Draws the text centered on the world point, outlined by the halo pen.
-        /// </summary>
-        public void DrawTextWithWorldCoordinate(string text, GeoFont font, GeoBrush fillBrush, GeoPen haloPen, double worldX, double worldY, DrawingLevel drawingLevel)
-        {
-            Validators.CheckGeoCanvasIsInDrawing(isDrawing);
-            ScreenPointF screenPoint = ToScreenCoordinate(worldX, worldY);
             DrawTextWithScreenCoordinate(text, font, fillBrush, haloPen, screenPoint.X, screenPoint.Y, drawingLevel, 0, 0, 0);
         }
 
@@ -559,28 +513,6 @@ namespace DalreNia.CalteTo.Core
         {
             Validators.CheckParameterIsNotNull(currentWorldExtent, "CurrentWorldExtent");
             return ExtentHelper.ToScreenCoordinate(currentWorldExtent, worldX, worldY, width, height);
-        }
-
-        /// <summary>
-        /// The screen position of the point feature.
-        /// </summary>
-        public ScreenPointF ToScreenCoordinate(Feature worldPointFeature)
-        {
-            Validators.CheckParameterIsNotNull(worldPointFeature, "worldPointFeature");
-            PointShape point = worldPointFeature.GetShape() as PointShape;
-            if (point == null)
-            {
-                throw new ArgumentException(ExceptionDescription.FeatureIsInvalidInThisStyle, "worldPointFeature");
-            }
-            return ToScreenCoordinate(point);
-        }
-
-        /// <summary>
-        /// The world point at the screen position.
-        /// </summary>
-        public PointShape ToWorldCoordinate(ScreenPointF screenPoint)
-        {
-            return ToWorldCoordinate(screenPoint.X, screenPoint.Y);
         }
 
         /// <summary>

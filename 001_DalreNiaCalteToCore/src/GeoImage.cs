@@ -7,15 +7,13 @@ using System.Reflection;
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// An encoded image (PNG, TIFF, JPEG, BMP...) held in a stream, read from a file, or a blank
-    /// transparent image of a given size. The stream given to the constructor is kept, not
+    /// An encoded image (PNG, TIFF, JPEG, BMP...) held in a stream, or a blank transparent image
+    /// of a given size. The stream given to the constructor is kept, not
     /// copied, and is read from its start whatever its position; Close or Dispose closes it.
     /// </summary>
     [Serializable]
     public partial class GeoImage : IDisposable
     {
-        [Obfuscation(Exclude = true)]
-        private string pathFilename;
         [Obfuscation(Exclude = true)]
         private Stream imageStream;
         /// <summary>
@@ -25,16 +23,6 @@ namespace DalreNia.CalteTo.Core
         private int width;
         [Obfuscation(Exclude = true)]
         private int height;
-
-        /// <summary>
-        /// Initializes a new instance of the GeoImage class from an image file, read when first
-        /// needed.
-        /// </summary>
-        /// <param name="pathFilename">The path of the image file.</param>
-        public GeoImage(string pathFilename)
-        {
-            this.pathFilename = pathFilename;
-        }
 
         /// <summary>
         /// Initializes a new instance of the GeoImage class from a stream holding an encoded image.
@@ -57,14 +45,6 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Gets the file the image was made from, or null when it was made from a stream or a size.
-        /// </summary>
-        public string PathFilename
-        {
-            get { return pathFilename; }
-        }
-
-        /// <summary>
         /// Gets the width in pixels.
         /// </summary>
         public int GetWidth()
@@ -81,18 +61,14 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Returns the encoded image, positioned at its start. A file image is read into memory
-        /// once; a blank image is encoded as PNG once. Null for a closed or empty image.
+        /// Returns the encoded image, positioned at its start. A blank image is encoded as PNG
+        /// once. Null for a closed or empty image.
         /// </summary>
         internal Stream GetImageStream()
         {
             if (imageStream == null)
             {
-                if (pathFilename != null)
-                {
-                    imageStream = new MemoryStream(File.ReadAllBytes(pathFilename));
-                }
-                else if (width > 0 && height > 0)
+                if (width > 0 && height > 0)
                 {
                     imageStream = new MemoryStream();
                     using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb))
@@ -111,8 +87,8 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Closes the stream. A file or blank image is read or made again if used afterwards; a
-        /// stream image is empty.
+        /// Closes the stream. A blank image is made again if used afterwards; a stream image is
+        /// empty.
         /// </summary>
         public void Close()
         {
@@ -137,7 +113,7 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         private Size GetSize()
         {
-            if (imageStream == null && pathFilename == null)
+            if (imageStream == null)
             {
                 return new Size(width, height);
             }
