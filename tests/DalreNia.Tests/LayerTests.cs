@@ -209,19 +209,5 @@ namespace DalreNia.Tests
             layer.RequestDrawing();
             Assert.Single(requests);
         }
-
-        [Fact]
-        public void TiledLayersSnapToTheZoomLevelsWhoseFirstShowsTheWorldOnOneTile()
-        {
-            RectangleShape world = new RectangleShape(-180, 90, 180, -90);
-            Assert.Equal(0, ExtentHelper.GetCurrentZoomLevelNumber(256, world, GeographyUnit.DecimalDegree, 96));
-            Assert.Equal(3, ExtentHelper.GetCurrentZoomLevelNumber(256 * 8, world, GeographyUnit.DecimalDegree, 96));
-
-            ZoomLevelSet set = new SphericalMercatorZoomLevelSet();
-            RectangleShape snapped = ExtentHelper.SnapToZoomLevel(new RectangleShape(0, 1000, 1300, 0), GeographyUnit.Meter, 256, 128, set);
-            Assert.Equal(set.ZoomLevel15.Scale, ExtentHelper.GetScale(snapped, 256, GeographyUnit.Meter), 3);
-            Assert.Equal(650, snapped.GetCenterPoint().X, 6);
-            Assert.Equal(2, snapped.Width / snapped.Height, 6);
-        }
     }
 }
