@@ -21,11 +21,6 @@ namespace GisSharpBlog.NetTopologySuite.Index.Strtree
             tree = new STRtree<object>(nodeCapacity);
         }
 
-        public int Count
-        {
-            get { return tree.Count; }
-        }
-
         public void Insert(Envelope itemEnv, object item)
         {
             tree.Insert(itemEnv, item);
