@@ -27,7 +27,6 @@ namespace DalreNia.CalteTo.Core
         private DrawingQuality drawingQuality;
         private RectangleShape clippingArea;
         private bool isDrawing;
-        private bool hasDrawn;
         private Collection<GeoColor> keyColors;
 
         /// <summary>
@@ -125,15 +124,6 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Gets whether anything has been drawn since BeginDrawing.
-        /// </summary>
-        public bool HasDrawn
-        {
-            get { return hasDrawn; }
-            protected set { hasDrawn = value; }
-        }
-
-        /// <summary>
         /// Gets whether the canvas makes the KeyColors of the images it draws transparent.
         /// </summary>
         public virtual bool HasKeyColor
@@ -167,7 +157,6 @@ namespace DalreNia.CalteTo.Core
             mapUnit = drawingMapUnit;
             BeginDrawingCore(nativeImage, worldExtent, drawingMapUnit);
             currentWorldExtent = ExtentHelper.GetDrawingExtent(worldExtent, width, height);
-            hasDrawn = false;
             isDrawing = true;
         }
 
@@ -207,7 +196,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(fillBrush, "fillBrush");
             ClearCore(fillBrush);
-            hasDrawn = true;
         }
 
         protected abstract void ClearCore(GeoBrush fillBrush);
@@ -269,7 +257,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(screenPoints, "screenPoints");
             DrawAreaCore(screenPoints, outlinePen, fillBrush, drawingLevel, xOffset, yOffset, penBrushDrawingOrder);
-            hasDrawn = true;
         }
 
         protected abstract void DrawAreaCore(IEnumerable<ScreenPointF[]> screenPoints, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder);
@@ -306,7 +293,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(screenPoints, "screenPoints");
             DrawLineCore(screenPoints, linePen, drawingLevel, xOffset, yOffset);
-            hasDrawn = true;
         }
 
         protected abstract void DrawLineCore(IEnumerable<ScreenPointF> screenPoints, GeoPen linePen, DrawingLevel drawingLevel, float xOffset, float yOffset);
@@ -322,7 +308,6 @@ namespace DalreNia.CalteTo.Core
         {
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             DrawEllipseCore(screenPoint, width, height, outlinePen, fillBrush, drawingLevel, xOffset, yOffset, penBrushDrawingOrder);
-            hasDrawn = true;
         }
 
         protected abstract void DrawEllipseCore(ScreenPointF screenPoint, float width, float height, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder);
@@ -376,7 +361,6 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
             DrawTextCore(text, font, fillBrush, haloPen, new ScreenPointF(screenX, screenY), drawingLevel, xOffset, yOffset, rotateAngle);
-            hasDrawn = true;
         }
 
         protected abstract void DrawTextCore(string text, GeoFont font, GeoBrush fillBrush, GeoPen haloPen, ScreenPointF screenPoint, DrawingLevel drawingLevel, float xOffset, float yOffset, float rotateAngle);
@@ -445,7 +429,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(image, "image");
             DrawScreenImageCore(image, centerXInScreen, centerYInScreen, widthInScreen, heightInScreen, drawingLevel, xOffset, yOffset, rotateAngle);
-            hasDrawn = true;
         }
 
         /// <summary>
@@ -457,7 +440,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(image, "image");
             DrawScreenImageCore(image, centerXInScreen, centerYInScreen, image.GetWidth(), image.GetHeight(), drawingLevel, xOffset, yOffset, rotateAngle);
-            hasDrawn = true;
         }
 
         protected abstract void DrawScreenImageCore(GeoImage image, float centerXInScreen, float centerYInScreen, float widthInScreen, float heightInScreen, DrawingLevel drawingLevel, float xOffset, float yOffset, float rotateAngle);

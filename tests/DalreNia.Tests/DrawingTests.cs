@@ -254,7 +254,6 @@ namespace DalreNia.Tests
                 canvas.BeginDrawing(bitmap, world, GeographyUnit.Meter);
                 Draw(new AreaStyle(new GeoSolidBrush(GeoColor.StandardColors.Red)), canvas);
                 Draw(LineStyles.Highway1, canvas);
-                Assert.False(canvas.HasDrawn);
                 canvas.EndDrawing();
                 Assert.Equal(0, bitmap.GetPixel(5, 5).A);
             }
