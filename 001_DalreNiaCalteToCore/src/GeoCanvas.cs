@@ -27,8 +27,6 @@ namespace DalreNia.CalteTo.Core
         private DrawingQuality drawingQuality;
         private RectangleShape clippingArea;
         private bool isDrawing;
-        private bool hasDrawn;
-        private object nativeImage;
         private Collection<GeoColor> keyColors;
 
         /// <summary>
@@ -126,23 +124,6 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Gets whether anything has been drawn since BeginDrawing.
-        /// </summary>
-        public bool HasDrawn
-        {
-            get { return hasDrawn; }
-            protected set { hasDrawn = value; }
-        }
-
-        /// <summary>
-        /// Gets the image passed to BeginDrawing.
-        /// </summary>
-        public object NativeImage
-        {
-            get { return nativeImage; }
-        }
-
-        /// <summary>
         /// Gets whether the canvas makes the KeyColors of the images it draws transparent.
         /// </summary>
         public virtual bool HasKeyColor
@@ -173,11 +154,9 @@ namespace DalreNia.CalteTo.Core
                 throw new InvalidOperationException(ExceptionDescription.InvalidOperationExceptionError);
             }
 
-            this.nativeImage = nativeImage;
             mapUnit = drawingMapUnit;
             BeginDrawingCore(nativeImage, worldExtent, drawingMapUnit);
             currentWorldExtent = ExtentHelper.GetDrawingExtent(worldExtent, width, height);
-            hasDrawn = false;
             isDrawing = true;
         }
 
@@ -194,7 +173,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             EndDrawingCore();
             isDrawing = false;
-            nativeImage = null;
         }
 
         protected abstract void EndDrawingCore();
@@ -218,7 +196,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(fillBrush, "fillBrush");
             ClearCore(fillBrush);
-            hasDrawn = true;
         }
 
         protected abstract void ClearCore(GeoBrush fillBrush);
@@ -280,7 +257,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(screenPoints, "screenPoints");
             DrawAreaCore(screenPoints, outlinePen, fillBrush, drawingLevel, xOffset, yOffset, penBrushDrawingOrder);
-            hasDrawn = true;
         }
 
         protected abstract void DrawAreaCore(IEnumerable<ScreenPointF[]> screenPoints, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder);
@@ -288,20 +264,6 @@ namespace DalreNia.CalteTo.Core
         #endregion
 
         #region lines
-
-        /// <summary>
-        /// Draws the line feature (a line or multiline).
-        /// </summary>
-        public void DrawLine(Feature feature, GeoPen linePen, DrawingLevel drawingLevel, float xOffset, float yOffset)
-        {
-            Validators.CheckParameterIsNotNull(feature, "feature");
-            LineBaseShape shape = feature.GetShape() as LineBaseShape;
-            if (shape == null)
-            {
-                throw new ArgumentException(ExceptionDescription.FeatureIsInvalidInThisStyle, "feature");
-            }
-            DrawLine(shape, linePen, drawingLevel, xOffset, yOffset);
-        }
 
         /// <summary>
         /// Draws the line shape; each line of a multiline is drawn on its own.
@@ -331,7 +293,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(screenPoints, "screenPoints");
             DrawLineCore(screenPoints, linePen, drawingLevel, xOffset, yOffset);
-            hasDrawn = true;
         }
 
         protected abstract void DrawLineCore(IEnumerable<ScreenPointF> screenPoints, GeoPen linePen, DrawingLevel drawingLevel, float xOffset, float yOffset);
@@ -341,27 +302,12 @@ namespace DalreNia.CalteTo.Core
         #region ellipses
 
         /// <summary>
-        /// Draws an ellipse of the given screen size centered on the point feature.
-        /// </summary>
-        public void DrawEllipse(Feature feature, float width, float height, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder)
-        {
-            Validators.CheckParameterIsNotNull(feature, "feature");
-            PointShape point = feature.GetShape() as PointShape;
-            if (point == null)
-            {
-                throw new ArgumentException(ExceptionDescription.FeatureIsInvalidInThisStyle, "feature");
-            }
-            DrawEllipse(ToScreenCoordinate(point), width, height, outlinePen, fillBrush, drawingLevel, xOffset, yOffset, penBrushDrawingOrder);
-        }
-
-        /// <summary>
         /// Draws an ellipse of the given screen size centered on the screen point.
         /// </summary>
         public void DrawEllipse(ScreenPointF screenPoint, float width, float height, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder)
         {
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             DrawEllipseCore(screenPoint, width, height, outlinePen, fillBrush, drawingLevel, xOffset, yOffset, penBrushDrawingOrder);
-            hasDrawn = true;
         }
 
         protected abstract void DrawEllipseCore(ScreenPointF screenPoint, float width, float height, GeoPen outlinePen, GeoBrush fillBrush, DrawingLevel drawingLevel, float xOffset, float yOffset, PenBrushDrawingOrder penBrushDrawingOrder);
@@ -383,24 +329,6 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         public void DrawText(string text, GeoFont font, GeoBrush fillBrush, GeoPen haloPen, ScreenPointF screenPoint, DrawingLevel drawingLevel)
         {
-            DrawTextWithScreenCoordinate(text, font, fillBrush, haloPen, screenPoint.X, screenPoint.Y, drawingLevel, 0, 0, 0);
-        }
-
-        /// <summary>
-        /// Draws the text centered on the world point.
-        /// </summary>
-        public void DrawTextWithWorldCoordinate(string text, GeoFont font, GeoBrush fillBrush, double worldX, double worldY, DrawingLevel drawingLevel)
-        {
-            DrawTextWithWorldCoordinate(text, font, fillBrush, null, worldX, worldY, drawingLevel);
-        }
-
-        /// <summary>
-        /// Draws the text centered on the world point, outlined by the halo pen.
-        /// </summary>
-        public void DrawTextWithWorldCoordinate(string text, GeoFont font, GeoBrush fillBrush, GeoPen haloPen, double worldX, double worldY, DrawingLevel drawingLevel)
-        {
-            Validators.CheckGeoCanvasIsInDrawing(isDrawing);
-            ScreenPointF screenPoint = ToScreenCoordinate(worldX, worldY);
             DrawTextWithScreenCoordinate(text, font, fillBrush, haloPen, screenPoint.X, screenPoint.Y, drawingLevel, 0, 0, 0);
         }
 
@@ -433,7 +361,6 @@ namespace DalreNia.CalteTo.Core
                 return;
             }
             DrawTextCore(text, font, fillBrush, haloPen, new ScreenPointF(screenX, screenY), drawingLevel, xOffset, yOffset, rotateAngle);
-            hasDrawn = true;
         }
 
         protected abstract void DrawTextCore(string text, GeoFont font, GeoBrush fillBrush, GeoPen haloPen, ScreenPointF screenPoint, DrawingLevel drawingLevel, float xOffset, float yOffset, float rotateAngle);
@@ -502,7 +429,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(image, "image");
             DrawScreenImageCore(image, centerXInScreen, centerYInScreen, widthInScreen, heightInScreen, drawingLevel, xOffset, yOffset, rotateAngle);
-            hasDrawn = true;
         }
 
         /// <summary>
@@ -514,7 +440,6 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckGeoCanvasIsInDrawing(isDrawing);
             Validators.CheckParameterIsNotNull(image, "image");
             DrawScreenImageCore(image, centerXInScreen, centerYInScreen, image.GetWidth(), image.GetHeight(), drawingLevel, xOffset, yOffset, rotateAngle);
-            hasDrawn = true;
         }
 
         protected abstract void DrawScreenImageCore(GeoImage image, float centerXInScreen, float centerYInScreen, float widthInScreen, float heightInScreen, DrawingLevel drawingLevel, float xOffset, float yOffset, float rotateAngle);
@@ -570,28 +495,6 @@ namespace DalreNia.CalteTo.Core
         {
             Validators.CheckParameterIsNotNull(currentWorldExtent, "CurrentWorldExtent");
             return ExtentHelper.ToScreenCoordinate(currentWorldExtent, worldX, worldY, width, height);
-        }
-
-        /// <summary>
-        /// The screen position of the point feature.
-        /// </summary>
-        public ScreenPointF ToScreenCoordinate(Feature worldPointFeature)
-        {
-            Validators.CheckParameterIsNotNull(worldPointFeature, "worldPointFeature");
-            PointShape point = worldPointFeature.GetShape() as PointShape;
-            if (point == null)
-            {
-                throw new ArgumentException(ExceptionDescription.FeatureIsInvalidInThisStyle, "worldPointFeature");
-            }
-            return ToScreenCoordinate(point);
-        }
-
-        /// <summary>
-        /// The world point at the screen position.
-        /// </summary>
-        public PointShape ToWorldCoordinate(ScreenPointF screenPoint)
-        {
-            return ToWorldCoordinate(screenPoint.X, screenPoint.Y);
         }
 
         /// <summary>
