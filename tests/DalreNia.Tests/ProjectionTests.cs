@@ -28,13 +28,26 @@ namespace DalreNia.Tests
             Assert.Equal(y, point.Y, tolerance);
         }
 
-        [Fact]
-        public void Proj4StringConvertsGeographicToUtmAndBack()
+        // Each code picks its own projection class (DataInstance); the points are the worked
+        // examples of Snyder's "Map Projections: A Working Manual" and EPSG guidance note 7-2, the
+        // values those of cs2cs.
+        [Theory]
+        [InlineData("+proj=utm +zone=18", "+ellps=clrk66", -73.5, 40.5, 627106.467, 4484124.434)]
+        [InlineData("+proj=stere +lat_0=-90 +lat_ts=-71 +lon_0=-100", "+ellps=intl", 150, -75, -1540033.611, -560526.394)]
+        [InlineData("+proj=aea +lat_1=29.5 +lat_2=45.5 +lat_0=23 +lon_0=-96", "+ellps=clrk66", -75, 35, 1885472.726, 1535925.005)]
+        [InlineData("+proj=eqc +lat_ts=60 +lat_0=10", "+ellps=WGS84", 2, 1, 111319.4908, -1001875.4171)]
+        [InlineData("+proj=sinu +lon_0=-90", "+ellps=clrk66", -75, -50, 1075471.538, -5540628.030)]
+        [InlineData("+proj=robin", "+R=6370997", 90, 50, 7371420.314, 5320932.537)]
+        [InlineData("+proj=omerc +lat_0=4 +lonc=115 +alpha=53.31582047222222 +gamma=53.13010236111111 +k=0.99984 +x_0=590476.87 +y_0=442857.65", "+a=6377298.556 +rf=300.8017", 115.80550544, 5.38725358, 679245.728, 596562.777)]
+        [InlineData("+proj=cass +lat_0=10.441666667 +lon_0=-61.333333333 +x_0=430000 +y_0=325000", "+a=31706587.88 +rf=294.2606764", -62, 10, 66644.940, 82536.219)]
+        [InlineData("+proj=mill +lon_0=-90", "+R=6370997", -75, 50, 1667923.1143, 6075618.8807)]
+        public void ProjectionPickedByCodeConvertsAPointForwardAndBack(string parameters, string earth, double longitude, double latitude, double x, double y)
         {
-            var projection = Open(ManagedProj4Projection.GetWgs84ParametersString(), "+proj=utm +zone=33 +datum=WGS84 +units=m +no_defs");
-            BaseShape utm = projection.ConvertToExternalProjection(new PointShape(15, 52));
-            AssertPoint(500000.0, 5761038.21259, utm, 1e-4);
-            AssertPoint(15, 52, projection.ConvertToInternalProjection(utm), 1e-9);
+            // The same figure of the earth on both sides: no datum shift.
+            var projection = Open("+proj=longlat " + earth, parameters + " " + earth);
+            BaseShape projected = projection.ConvertToExternalProjection(new PointShape(longitude, latitude));
+            AssertPoint(x, y, projected, 1e-3);
+            AssertPoint(longitude, latitude, projection.ConvertToInternalProjection(projected), 1e-8);
         }
 
         [Fact]
@@ -143,6 +156,32 @@ namespace DalreNia.Tests
             Assert.Throws<ArgumentException>(() => closed.ConvertToExternalProjection(new PointShape(0, 95)));
             closed.Close();
             Assert.Throws<InvalidOperationException>(() => closed.ConvertToExternalProjection(new PointShape(0, 0)));
+
+            // A projection's own rules: parallels that cancel out, a zone past 60, the far side of
+            // an orthographic globe, Mercator's pole, beyond Robinson's pole on the way back.
+            Assert.Throws<ArgumentException>(() => Open(ManagedProj4Projection.GetWgs84ParametersString(), "+proj=aea +lat_1=-30 +lat_2=30 +ellps=WGS84"));
+            Assert.Throws<ArgumentException>(() => Open(ManagedProj4Projection.GetWgs84ParametersString(), "+proj=utm +zone=61 +ellps=WGS84"));
+            var ortho = Open("+proj=longlat +R=1", "+proj=ortho +lat_0=45 +R=1");
+            Assert.Throws<ArgumentException>(() => ortho.ConvertToExternalProjection(new PointShape(170, -30)));
+            var merc = Open("+proj=longlat +ellps=WGS84", "+proj=merc +ellps=WGS84");
+            Assert.Throws<ArgumentException>(() => merc.ConvertToExternalProjection(new PointShape(0, 90)));
+            var robin = Open("+proj=longlat +R=6370997", "+proj=robin +R=6370997");
+            Assert.Throws<ArgumentException>(() => robin.ConvertToInternalProjection(new PointShape(0, 8700000)));
+        }
+
+        [Fact]
+        public void UniversalPolarStereographicConvertsAndRejectsMidLatitudes()
+        {
+            // cs2cs +proj=ups +datum=WGS84 gives the same easting and northing.
+            var ups = new UniversalPolarStereographicProj();
+            Assert.True(ups.ConvertGeodeticToUniversalPolarStereographic(85, 30, out char hemisphere, out double east, out double north));
+            Assert.Equal('N', hemisphere);
+            Assert.Equal(2277728.696, east, 0.01);
+            Assert.Equal(1518959.788, north, 0.01);
+            Assert.True(ups.ConvertUniversalPolarStereographicToGeodetic('N', east, north, out double lat, out double lon));
+            Assert.Equal(85, lat, 1e-8);
+            Assert.Equal(30, lon, 1e-8);
+            Assert.False(ups.ConvertGeodeticToUniversalPolarStereographic(60, 30, out hemisphere, out east, out north));
         }
     }
 }
