@@ -144,7 +144,7 @@ namespace DalreNia.CalteTo.Core
             strNumber = "";
             while (charString.Length > 0)
             {
-                resultNum = System.Convert.ToChar(System.Convert.ToUInt32(charString.Substring(0,2),16)).ToString();
+                resultNum = charString.Substring(0,2);
                 strNumber += resultNum;
                 charString = charString.Substring(2,charString.Length-2);
             }

@@ -149,12 +149,12 @@ namespace DalreNia.CalteTo.Core
             {
                 if (m_sPenDef.nPointWidth > 0)
                 {
-                    const string strFormat = "PEN(w:%dpt,c:#%6.6x,id:\"mapinfo-pen-%d.ogr-pen-%d\",p:\"%spx\")";
+                    const string strFormat = "PEN(w:{0}pt,c:#{1:x6},id:\"mapinfo-pen-{2}.ogr-pen-{3}\",p:\"{4}px\")";
                     pszStyle = CPLString.CPLSPrintf(strFormat, (int)GetPenWidthPoint(), m_sPenDef.rgbColor, GetPenPattern(), nStyleId, pszDash);
                 }
                 else
                 {
-                    const string strFormat = "PEN(w:%dpx,c:#%6.6x,id:\"mapinfo-pen-%d.ogr-pen-%d\",p:\"%spx\")";
+                    const string strFormat = "PEN(w:{0}px,c:#{1:x6},id:\"mapinfo-pen-{2}.ogr-pen-{3}\",p:\"{4}px\")";
                     pszStyle = CPLString.CPLSPrintf(strFormat, GetPenWidthPixel(), m_sPenDef.rgbColor, GetPenPattern(), nStyleId, pszDash);
                 }
             }
@@ -162,12 +162,12 @@ namespace DalreNia.CalteTo.Core
             {
                 if (m_sPenDef.nPointWidth > 0)
                 {
-                    const string strFormat = "PEN(w:%dpt,c:#%6.6x,id:\"mapinfo-pen-%d.ogr-pen-%d\")";
+                    const string strFormat = "PEN(w:{0}pt,c:#{1:x6},id:\"mapinfo-pen-{2}.ogr-pen-{3}\")";
                     pszStyle = CPLString.CPLSPrintf(strFormat, (int)GetPenWidthPoint(), m_sPenDef.rgbColor, GetPenPattern(), nStyleId);
                 }
                 else
                 {
-                    const string strFormat = "PEN(w:%dpx,c:#%6.6x,id:\"mapinfo-pen-%d.ogr-pen-%d\")";
+                    const string strFormat = "PEN(w:{0}px,c:#{1:x6},id:\"mapinfo-pen-{2}.ogr-pen-{3}\")";
                     pszStyle = CPLString.CPLSPrintf(strFormat, GetPenWidthPixel(), m_sPenDef.rgbColor, GetPenPattern(), nStyleId);
                 }
             }

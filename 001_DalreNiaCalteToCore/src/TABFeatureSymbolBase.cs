@@ -135,7 +135,7 @@ namespace DalreNia.CalteTo.Core
             angle += (int)dfAngle;
 
             // Colour is written as six hex digits, for example 0xFF8000 gives #ff8000.
-            pszStyleString = CPLString.CPLSPrintf("SYMBOL(a:%d,c:#%6.6x,s:%dpt,id:\"mapinfo-sym-%d.ogr-sym-%d\")",
+            pszStyleString = CPLString.CPLSPrintf("SYMBOL(a:{0},c:#{1:x6},s:{2}pt,id:\"mapinfo-sym-{3}.ogr-sym-{4}\")",
                                                          angle, m_sSymbolDef.rgbColor,
                                                          m_sSymbolDef.nPointSize,
                                                          m_sSymbolDef.nSymbolNo,

@@ -653,7 +653,7 @@ namespace DalreNia.CalteTo.Core
                 string pszPenStyle = GetPenStyleString();
                 string pszBrushStyle = GetBrushStyleString();
 
-                m_pszStyleString = CPLString.CPLSPrintf("%s;%s", pszBrushStyle, pszPenStyle);
+                m_pszStyleString = CPLString.CPLSPrintf("{0};{1}", pszBrushStyle, pszPenStyle);
             }
             return m_pszStyleString;
         }

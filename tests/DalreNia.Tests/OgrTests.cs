@@ -139,32 +139,19 @@ namespace DalreNia.Tests
         }
 
         [Fact]
-        public void StyleStringIsParsedIntoPenBrushAndSymbolTools()
+        public void StyleStringIsParsedIntoPenBrushAndSymbolToolsAndWrittenBack()
         {
-            var manager = new OGRStyleMgr();
-            manager.InitStyleString("PEN(c:#FF0000,w:2px,id:\"mapinfo-pen-2,ogr-pen-0\");BRUSH(fc:#00FF00,bc:#0000FF);SYMBOL(id:\"ogr-sym-3\",c:#000000,s:12pt)");
-            Assert.Equal(3, manager.GetPartCount());
+            var defn = new OGRFeatureDefn("styled");
+            var region = new TABRegion(defn);
+            region.SetPenFromStyleString("PEN(c:#FF0000,w:2px,id:\"mapinfo-pen-5,ogr-pen-3\")");
+            region.SetBrushFromStyleString("BRUSH(fc:#00FF00,bc:#0000FF,id:\"mapinfo-brush-2,ogr-brush-0\")");
+            Assert.Equal(new[] { 0xFF0000, 5, 2 }, new int[] { region.GetPenColor(), region.GetPenPattern(), region.GetPenWidthPixel() });
+            Assert.Equal(new[] { 0x00FF00, 0x0000FF, 2 }, new int[] { region.GetBrushFGColor(), region.GetBrushBGColor(), region.GetBrushPattern() });
+            Assert.Equal("BRUSH(fc:#00ff00,bc:#0000ff,id:\"mapinfo-brush-2.ogr-brush-0\");PEN(w:2px,c:#ff0000,id:\"mapinfo-pen-5.ogr-pen-3\",p:\"3 1px\")", region.GetStyleString());
 
-            var pen = Assert.IsType<OGRStylePen>(manager.GetPart(0));
-            var brush = Assert.IsType<OGRStyleBrush>(manager.GetPart(1));
-            var symbol = Assert.IsType<OGRStyleSymbol>(manager.GetPart(2));
-            int isDefault = -1;
-
-            Assert.Equal("#FF0000", pen.Color(ref isDefault));
-            Assert.Equal(0, isDefault);
-            pen.SetUnit(OGRSTUnitId.OGRSTUPixel, 1.0);
-            Assert.Equal(2.0, pen.Width(ref isDefault));
-            Assert.Equal("mapinfo-pen-2,ogr-pen-0", pen.Id(ref isDefault));
-            Assert.Null(pen.Pattern(ref isDefault));
-            Assert.Equal(1, isDefault);
-
-            Assert.Equal("#00FF00", brush.ForeColor(ref isDefault));
-            Assert.Equal("#0000FF", brush.BackColor(ref isDefault));
-
-            symbol.SetUnit(OGRSTUnitId.OGRSTUPoints, 1.0);
-            Assert.Equal(12.0, symbol.Size(ref isDefault));
-            Assert.Equal("ogr-sym-3", symbol.Id(ref isDefault));
-            Assert.Equal("#000000", symbol.Color(ref isDefault));
+            var point = new TABPoint(defn);
+            point.SetSymbolFromStyleString("SYMBOL(id:\"mapinfo-sym-35,ogr-sym-10\",c:#0000FF,s:12pt)");
+            Assert.Equal("SYMBOL(a:0,c:#0000ff,s:12pt,id:\"mapinfo-sym-35.ogr-sym-10\")", point.GetStyleString());
         }
 
         [Fact]
