@@ -500,7 +500,7 @@ namespace DalreNia.CalteTo.Core
                 if (CPLString.CSLCount(papszArgs) > 0)
                 {
                     CPLErrorClass.CPLError(CPLErrEnum.CE_Warning, 5,
-                              "Failed parsing CoordSys: '%s'",
+                              "Failed parsing CoordSys: '{0}'",
                               pszCoordSys);
                 }
 

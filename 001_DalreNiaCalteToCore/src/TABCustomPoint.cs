@@ -68,7 +68,7 @@ namespace DalreNia.CalteTo.Core
             // before that cast.
             if ((m_nMapInfoType != TAB_GEOM_CUSTOMSYMBOL) && (m_nMapInfoType != TAB_GEOM_CUSTOMSYMBOL_C))
             {
-                CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)TABErrNum.TAB_AssertionFailed, "ReadGeometryFromMAPFile(): unsupported geometry type %d (0x%2.2x)", m_nMapInfoType, m_nMapInfoType);
+                CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)TABErrNum.TAB_AssertionFailed, "ReadGeometryFromMAPFile(): unsupported geometry type {0} (0x{1:x2})", m_nMapInfoType, m_nMapInfoType);
                 return -1;
             }
 

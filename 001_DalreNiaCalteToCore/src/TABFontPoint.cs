@@ -81,7 +81,7 @@ namespace DalreNia.CalteTo.Core
             {
                 CPLErrorClass.CPLError(CPLErrEnum.CE_Failure,
                           7,
-                          "ReadGeometryFromMAPFile(): unsupported geometry type %d (0x%2.2x)",
+                          "ReadGeometryFromMAPFile(): unsupported geometry type {0} (0x{1:x2})",
                           m_nMapInfoType, 
                           m_nMapInfoType);
                 return -1;

@@ -509,7 +509,7 @@ namespace DalreNia.CalteTo.Core
             uint nMagic = (uint)poBlock.ReadInt32();
             if (nMagic != IND_MAGIC_COOKIE)
             {
-                CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErr.CPLE_FileIO, "%s: Invalid Magic Cookie: got %d, expected %d", m_pszFname, nMagic, IND_MAGIC_COOKIE);
+                CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, CPLErr.CPLE_FileIO, "{0}: Invalid Magic Cookie: got {1}, expected {2}", m_pszFname, nMagic, IND_MAGIC_COOKIE);
                 poBlock = null;
                 return -1;
             }
