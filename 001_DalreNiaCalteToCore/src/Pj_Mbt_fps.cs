@@ -91,7 +91,7 @@ namespace DalreNia.CalteTo.Core
         internal override XY Fwd( LP lp, PJconsts pjConsts, ref int pj_Error )
         {
             XY xy = new XY( );      //coordinate of x and y asixs
-            // Target value: the loop looks for phi with C1*sin(phi/C1_2) + sin(phi) equal to c1.
+            // Target value: the loop looks for phi with C1*sin(phi/C2) + sin(phi) equal to c1.
             double c1 = DataConst.C3_Mbt_fps * MyMath.Sin( lp.phi, ref pj_Error );
             double c;
 
@@ -99,7 +99,7 @@ namespace DalreNia.CalteTo.Core
             //Newton-Raphson iteration
             for( i = DataConst.MAX_ITER10; i > 0; --i )
             {
-                double k = lp.phi / DataConst.C1_2_Mbt_fps;
+                double k = lp.phi / DataConst.C2_Mbt_fps;
                 // Newton step: the residual against c1 is divided by a slope term. c keeps the
                 // step size for the convergence test.
                 lp.phi = lp.phi - ( c = ( DataConst.C1_Mbt_fps * MyMath.Sin( k, ref pj_Error ) + MyMath.Sin( lp.phi, ref pj_Error ) - c1 ) /

@@ -92,7 +92,7 @@ namespace DalreNia.CalteTo.Core
             XY xy = new XY();
             double rho;
 
-            rho = this.c2 * (this.c1 - MyMath.Tan(lp.phi, ref pj_Error));
+            rho = this.c2 * (this.c1 - MyMath.Tan(lp.phi - this.sig, ref pj_Error));
             // lam is scaled by n inside the Sin call, and the Cos on the next line depends on that
             // scaled value.
             xy.x = rho * MyMath.Sin(lp.lam = lp.lam * this.n, ref pj_Error);

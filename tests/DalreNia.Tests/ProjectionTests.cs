@@ -28,9 +28,9 @@ namespace DalreNia.Tests
             Assert.Equal(y, point.Y, tolerance);
         }
 
-        // Each code picks its own projection class (DataInstance); the points are the worked
-        // examples of Snyder's "Map Projections: A Working Manual" and EPSG guidance note 7-2, the
-        // values those of cs2cs.
+        // Each code picks its own projection class (DataInstance); the points are worked examples
+        // of Snyder's "Map Projections: A Working Manual" and EPSG guidance note 7-2 where they
+        // have one, the values those of cs2cs.
         [Theory]
         [InlineData("+proj=utm +zone=18", "+ellps=clrk66", -73.5, 40.5, 627106.467, 4484124.434)]
         [InlineData("+proj=stere +lat_0=-90 +lat_ts=-71 +lon_0=-100", "+ellps=intl", 150, -75, -1540033.611, -560526.394)]
@@ -41,6 +41,8 @@ namespace DalreNia.Tests
         [InlineData("+proj=omerc +lat_0=4 +lonc=115 +alpha=53.31582047222222 +gamma=53.13010236111111 +k=0.99984 +x_0=590476.87 +y_0=442857.65", "+a=6377298.556 +rf=300.8017", 115.80550544, 5.38725358, 679245.728, 596562.777)]
         [InlineData("+proj=cass +lat_0=10.441666667 +lon_0=-61.333333333 +x_0=430000 +y_0=325000", "+a=31706587.88 +rf=294.2606764", -62, 10, 66644.940, 82536.219)]
         [InlineData("+proj=mill +lon_0=-90", "+R=6370997", -75, 50, 1667923.1143, 6075618.8807)]
+        [InlineData("+proj=mbt_fps +lon_0=10", "+R=6370997", 15, 35, 456295.988, 4209220.131)]
+        [InlineData("+proj=pconic +lat_1=20 +lat_2=40 +lon_0=10", "+R=6370997", 15, 35, 450078.959, 4181158.003)]
         public void ProjectionPickedByCodeConvertsAPointForwardAndBack(string parameters, string earth, double longitude, double latitude, double x, double y)
         {
             // The same figure of the earth on both sides: no datum shift.
