@@ -1144,10 +1144,7 @@ namespace DalreNia.CalteTo.Core
 			Geometry firstJtsShape = ShapeConverter.ShapeToJtsShape(wellKnownBinary);
 			Geometry secondJtsShape = ShapeConverter.ShapeToJtsShape(targetFeature.GetWellKnownBinary());
 			Geometry jtsShapeResult = (Geometry)firstJtsShape.Intersection(secondJtsShape);
-			// Emptiness is found by comparing the NTS text form with "GEOMETRYCOLLECTION EMPTY".
-			// An empty result of another type, such as an empty polygon, has different text and
-			// still produces a feature.
-			if (jtsShapeResult.ToString() != GEOM_EMPTY)
+			if (!jtsShapeResult.IsEmpty)
 			{
 				// The result carries this feature's id and columns, not those of the target.
 				feature = new Feature(jtsShapeResult.ToBinary(), id, columnValues);
@@ -1169,7 +1166,7 @@ namespace DalreNia.CalteTo.Core
 			Geometry firstJtsShape = ShapeConverter.ShapeToJtsShape(wellKnownBinary);
 			Geometry secondJtsShape = ShapeConverter.ShapeToJtsShape(targetFeature.GetWellKnownBinary());
 			Geometry jtsShapeResult = (Geometry)firstJtsShape.Difference(secondJtsShape);
-			if (jtsShapeResult.ToString() != GEOM_EMPTY)
+			if (!jtsShapeResult.IsEmpty)
 			{
 				feature = new Feature(jtsShapeResult.ToBinary(), id, columnValues);
 				return feature;
@@ -1189,7 +1186,7 @@ namespace DalreNia.CalteTo.Core
 
 			Geometry jtsShape = ShapeConverter.ShapeToJtsShape(wellKnownBinary);
 			Geometry jtsShapeResult = (Geometry)jtsShape.ConvexHull();
-			if (jtsShapeResult.ToString() != GEOM_EMPTY)
+			if (!jtsShapeResult.IsEmpty)
 			{
 				feature = new Feature(jtsShapeResult.ToBinary(), id, columnValues);
 			}

@@ -39,6 +39,9 @@ namespace DalreNia.Tests
             Assert.Equal(50, ((AreaBaseShape)left.GetIntersection(right).GetShape()).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
             Assert.Equal(50, ((AreaBaseShape)right.GetDifference(left).GetShape()).GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
             Assert.Equal("2", right.GetDifference(left).ColumnValues["id"]);
+            // An empty result of any type gives null.
+            Assert.Null(left.GetIntersection(new Feature(new RectangleShape(20, 10, 30, 0))));
+            Assert.Null(left.GetDifference(left));
             Assert.True(left.Intersects(right));
             Assert.True(left.Contains(new Feature(1, 1)));
             Assert.True(new Feature(1, 1).IsWithin(left));
