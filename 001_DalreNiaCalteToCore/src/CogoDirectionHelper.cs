@@ -289,7 +289,7 @@ namespace DalreNia.CalteTo.Core
             }
             else
             {
-                result = GetBearing(startPoint, endPoint);
+                result = GetBearing(endPoint, startPoint);
             }
             return result;
         }

@@ -33,6 +33,8 @@ namespace DalreNia.Tests
             // looking back west, it is north.
             AssertEnds(new AngleDistanceCogoCall(90, 1000, DistanceUnit.Feet).CalculateCallLine(Start, FromSouth), -Feet1000, 0);
             AssertEnds(new AngleDistanceCogoCall(90, 304.8, DistanceUnit.Meter).CalculateCallLine(Start, FromWest), 0, Feet1000);
+            // Looking back south-west (a bearing just under 225), 135 degrees is about north.
+            AssertEnds(new AngleDistanceCogoCall(135, 1000, DistanceUnit.Feet).CalculateCallLine(Start, new PointShape(-1, -1)), 0, Feet1000);
 
             // In another system (Web Mercator, which stretches 1.32 times at 41 N) the call runs
             // in WGS84 and its line comes back in the caller's system.
