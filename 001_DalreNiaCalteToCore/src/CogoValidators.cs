@@ -24,7 +24,7 @@ namespace DalreNia.CalteTo.Core
 
         internal static void CheckArcAndChordLengthISValid(double arcLength, double chordLength)
         {
-            if (arcLength < chordLength && (arcLength < 0 || chordLength < 0))
+            if (arcLength < chordLength || (arcLength < 0 || chordLength < 0))
             {
                 throw new ArgumentException(COGOExceptions.ArcAndChordLengthISValid);
             }

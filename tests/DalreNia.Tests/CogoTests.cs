@@ -98,6 +98,7 @@ namespace DalreNia.Tests
             Assert.Throws<ArgumentException>(() => new DirectionDistanceCogoCall(400, 10));
             Assert.Throws<ArgumentException>(() => new XYCogoCall().LoadFromTraverseString("XY a b", CogoDirectionType.NorthAzimuth, CogoDirectionUnit.DecimalDegrees));
             Assert.Throws<ArgumentException>(() => new TangentCurveCogoCall(TangentParameterType.ArcLength, -10, TangentParameterType.ChordLength, 5, CogoCurveDirection.Left));
+            Assert.Throws<ArgumentException>(() => new TangentCurveCogoCall(TangentParameterType.ArcLength, 100, TangentParameterType.ChordLength, 150, CogoCurveDirection.Left));
             Assert.Throws<ArgumentNullException>(() => new DirectionDistanceCogoCall(90, 10).CalculateCallLine(null));
         }
     }
