@@ -1,8 +1,8 @@
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// Base for a single survey call. When the SRID is not 4326, the core calculation receives
-    /// points already converted to WGS84, and the result is converted back.
+    /// Base for a single survey call. When the SRID is not 4326, each call's core converts the
+    /// points to WGS84 and its result back; an XY call's point is already in the SRID.
     /// </summary>
     public abstract class CogoCall
     {
@@ -39,15 +39,7 @@ namespace DalreNia.CalteTo.Core
 
         public LineShape CalculateCallLine(PointShape startPoint, PointShape backsightPoint, int srid)
         {
-            // Must run before the core calculation, which then works in 4326. It must be paired
-            // with ReprojectCogoRestul, which converts back and closes the projection opened here.
-            ManagedProj4Projection proj4 = ReprojectCogoParameters(ref startPoint, ref backsightPoint, srid);
-
-            LineShape lineShape = CalculateCallLineCore(startPoint, backsightPoint, 4326);
-
-            lineShape = ReprojectCogoRestul(proj4, lineShape);
-
-            return lineShape;
+            return CalculateCallLineCore(startPoint, backsightPoint, srid);
         }
 
         public string GetDescriptionString(CogoDirectionType returningDirectionType, CogoDirectionUnit returningDirectionUnit)

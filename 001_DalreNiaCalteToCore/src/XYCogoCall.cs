@@ -3,7 +3,8 @@ using System.Collections.ObjectModel;
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// A call that places a fixed point, independent of the start and backsight points.
+    /// A call that places a fixed point, given in the call's SRID, independent of the start and
+    /// backsight points.
     /// </summary>
     public class XYCogoCall : CogoCall
     {
@@ -64,13 +65,9 @@ namespace DalreNia.CalteTo.Core
 
         protected override LineShape CalculateCallLineCore(PointShape startPoint, PointShape backsightPoint, int srid)
         {
-            var proj = ReprojectCogoParameters(ref startPoint, ref backsightPoint, srid);
-
             Vertex vertex = new Vertex(x, y);
             // Both ends are the same vertex, so the resulting line has zero length.
             LineShape lineShape = new LineShape(new Collection<Vertex>() { vertex, vertex });
-
-            lineShape = ReprojectCogoRestul(proj, lineShape);
 
             return lineShape;
         }

@@ -45,6 +45,8 @@ namespace DalreNia.Tests
 
             LineShape fixedPoint = new XYCogoCall(5, 6).CalculateCallLine(Start);
             Assert.Equal("LINESTRING (5 6, 5 6)", fixedPoint.GetWellKnownText());
+            // In another system the XY call's point is taken in that system.
+            Assert.Equal("LINESTRING (500000 3000000, 500000 3000000)", new XYCogoCall(500000, 3000000).CalculateCallLine(new PointShape(400000, 3000000), 32614).GetWellKnownText());
         }
 
         [Fact]
