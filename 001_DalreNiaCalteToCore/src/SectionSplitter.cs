@@ -605,7 +605,7 @@ namespace DalreNia.CalteTo.Core
                     result = AreaBaseShape.Union(resultPolygons);
                     // A large overlap between added parts is appended as extra polygons and
                     // counted in Tag.
-                    AddIncorrectPolygons(result, addPolygons);
+                    AddIncorrectPolygons(result, addPolygons, unit);
                 }
             }
             else
@@ -628,7 +628,7 @@ namespace DalreNia.CalteTo.Core
                         result.Polygons.Add(polygon1);
                     }
                 }
-                AddIncorrectPolygons(result, addPolygons);
+                AddIncorrectPolygons(result, addPolygons, unit);
             }
             return result;
         }
@@ -661,7 +661,7 @@ namespace DalreNia.CalteTo.Core
         /// Finds pairs of added parts whose overlap is more than 10% of the smaller part. Those
         /// overlaps are appended to the multipolygon, and Tag is set to how many were appended.
         /// </summary>
-        private static void AddIncorrectPolygons(MultipolygonShape multipolygon, MultipolygonShape[] addPolygons)
+        private static void AddIncorrectPolygons(MultipolygonShape multipolygon, MultipolygonShape[] addPolygons, GeographyUnit unit)
         {
             Collection<MultipolygonShape> intersectionMulipolygons = new Collection<MultipolygonShape>();
             for (int i = 0; i < addPolygons.Length; i++)
@@ -673,12 +673,12 @@ namespace DalreNia.CalteTo.Core
                         // The intersection is computed twice. The first result is used only for
                         // the emptiness and zero-area test.
                         var intersetion = (MultipolygonShape)SqlTypesGeometryHelper.GetIntersection(addPolygons[i], addPolygons[j]);
-                        if (intersetion != null && intersetion.Polygons.Count > 0 && intersetion.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres) != 0)
+                        if (intersetion != null && intersetion.Polygons.Count > 0 && intersetion.GetArea(unit, AreaUnit.Acres) != 0)
                         {
                             var addIntersectionMuliPolygonResult = (MultipolygonShape)SqlTypesGeometryHelper.GetIntersection(addPolygons[i], addPolygons[j]);
-                            double intersectionArea = addIntersectionMuliPolygonResult.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres);
-                            double size1 = addPolygons[i].GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres);
-                            double size2 = addPolygons[j].GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres);
+                            double intersectionArea = addIntersectionMuliPolygonResult.GetArea(unit, AreaUnit.Acres);
+                            double size1 = addPolygons[i].GetArea(unit, AreaUnit.Acres);
+                            double size2 = addPolygons[j].GetArea(unit, AreaUnit.Acres);
                             if (intersectionArea / Math.Min(size1, size2) > 0.1)
                             {
                                 intersectionMulipolygons.Add(addIntersectionMuliPolygonResult);
@@ -788,7 +788,7 @@ namespace DalreNia.CalteTo.Core
                             // as regular. This assumes the first piece is a full 40-acre-style
                             // cell.
                             firstQuarterQuarter = stripedPolygons[0];
-                            standardQuarterQuarterArea = firstQuarterQuarter.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres);
+                            standardQuarterQuarterArea = firstQuarterQuarter.GetArea(unit, AreaUnit.Acres);
                             southEastQuarter.Add(firstQuarterQuarter);
                         }
                         else
@@ -842,7 +842,7 @@ namespace DalreNia.CalteTo.Core
                     }
                 }
             }
-            FillResult(splitMode, jeffersonianResult, southEastQuarter, southWestQuarter, northEastQuarter, northWestQuarter, standardQuarterQuarterArea);
+            FillResult(splitMode, jeffersonianResult, southEastQuarter, southWestQuarter, northEastQuarter, northWestQuarter, standardQuarterQuarterArea, unit);
             return jeffersonianResult;
         }
 
@@ -852,10 +852,10 @@ namespace DalreNia.CalteTo.Core
         /// IncludeLots mode the quarter is the union of all its pieces. Otherwise it is the union
         /// of the first four regular pieces.
         /// </summary>
-        private static void FillResult(JeffersonianSplitMode splitMode, JeffersonianSplitPolygonResult jeffersonianResult, Collection<PolygonShape> southEastQuarter, Collection<PolygonShape> southWestQuarter, Collection<PolygonShape> northEastQuarter, Collection<PolygonShape> northWestQuarter, double standardQuarterQuarterArea)
+        private static void FillResult(JeffersonianSplitMode splitMode, JeffersonianSplitPolygonResult jeffersonianResult, Collection<PolygonShape> southEastQuarter, Collection<PolygonShape> southWestQuarter, Collection<PolygonShape> northEastQuarter, Collection<PolygonShape> northWestQuarter, double standardQuarterQuarterArea, GeographyUnit unit)
         {
             double areaTonerance = 0.1;
-            List<PolygonShape> southEastQuarterQuarters = southEastQuarter.Where(t => Math.Abs(t.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
+            List<PolygonShape> southEastQuarterQuarters = southEastQuarter.Where(t => Math.Abs(t.GetArea(unit, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
             if (southEastQuarterQuarters.Count >= 4)
             {
                 if (splitMode == JeffersonianSplitMode.IncludeLots)
@@ -886,7 +886,7 @@ namespace DalreNia.CalteTo.Core
                     jeffersonianResult.Lots.Add(polygon);
                 }
             }
-            List<PolygonShape> southWestQuaterQuaters = southWestQuarter.Where(t => Math.Abs(t.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
+            List<PolygonShape> southWestQuaterQuaters = southWestQuarter.Where(t => Math.Abs(t.GetArea(unit, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
             if (southWestQuaterQuaters.Count >= 4)
             {
                 if (splitMode == JeffersonianSplitMode.IncludeLots)
@@ -915,7 +915,7 @@ namespace DalreNia.CalteTo.Core
                     jeffersonianResult.Lots.Add(polygon);
                 }
             }
-            List<PolygonShape> northEastQuaterQuarters = northEastQuarter.Where(t => Math.Abs(t.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
+            List<PolygonShape> northEastQuaterQuarters = northEastQuarter.Where(t => Math.Abs(t.GetArea(unit, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
             if (northEastQuaterQuarters.Count >= 4)
             {
                 if (splitMode == JeffersonianSplitMode.IncludeLots)
@@ -944,7 +944,7 @@ namespace DalreNia.CalteTo.Core
                     jeffersonianResult.Lots.Add(polygon);
                 }
             }
-            List<PolygonShape> northWestQuaterquater = northWestQuarter.Where(t => Math.Abs(t.GetArea(GeographyUnit.DecimalDegree, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
+            List<PolygonShape> northWestQuaterquater = northWestQuarter.Where(t => Math.Abs(t.GetArea(unit, AreaUnit.Acres) - standardQuarterQuarterArea) < areaTonerance * standardQuarterQuarterArea).ToList();
             if (northWestQuaterquater.Count >= 4)
             {
                 if (splitMode == JeffersonianSplitMode.IncludeLots)

@@ -65,6 +65,16 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void SplitsASectionGivenInFeet()
+        {
+            var northern = new Feature(new PolygonShape(new RingShape(new[] { new Vertex(0, 0), new Vertex(0, 5700), new Vertex(5280, 5700), new Vertex(5280, 0), new Vertex(0, 0) })));
+            JeffersonianSplitResult split = new JeffersonianTools().Split(northern, 3, GeographyUnit.Feet, 5, JeffersonianSplitMode.Default, true);
+            Assert.Equal(4, split.Quarters.Count);
+            Assert.Equal(4, split.Lots.Count);
+            Assert.All(split.Lots, lot => Assert.True(Center(lot).Y > 5280));
+        }
+
+        [Fact]
         public void FindsAliquotPartsFromLegalDescriptions()
         {
             var tools = new JeffersonianTools();
