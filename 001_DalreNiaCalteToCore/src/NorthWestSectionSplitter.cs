@@ -1,10 +1,11 @@
+using System;
 using System.Collections.ObjectModel;
 
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// Northwest corner section. The top and bottom edges are cut at the midpoint and at midpoint +
-    /// 160 ft. That gives two vertical lines and a horizontal line along the bottom edge.
+    /// Northwest corner section. Lines every 1320 ft from the south and east edges cut it into
+    /// quarter-quarters, and the strips left along the north and west edges become lots.
     /// </summary>
     internal class NorthWestSectionSplitter : SectionSplitter
     {
@@ -18,23 +19,32 @@ namespace DalreNia.CalteTo.Core
             Vertex leftTop = boundingPolygon.GetUpperLeftVertex();
             LineShape topLine = GetShortestLine(boundingPolygon, rightTop, leftTop, unit);
             LineShape bottomLine = GetShortestLine(boundingPolygon, rightBottom, leftBottom, unit);
+            LineShape leftLine = GetShortestLine(boundingPolygon, leftBottom, leftTop, unit);
+            LineShape rightLine = GetShortestLine(boundingPolygon, rightBottom, rightTop, unit);
 
-            Vertex centerTopLeftVertex = GetCenterVertex(boundingPolygon, unit, topLine, cornerPointTolerancePercentage);
-            // The 160 ft offset is measured from the start of the top line, so a short extra
-            // column is created next to the midpoint.
-            Vertex centerTopRightVertex = new Vertex(topLine.GetPointOnALine(StartingPoint.FirstPoint, topLine.GetLength(unit, DistanceUnit.Feet) / 2 + 160, unit, DistanceUnit.Feet));
-            Vertex centerRightLeftVertex = GetCenterVertex(boundingPolygon, unit, bottomLine, cornerPointTolerancePercentage);
-            Vertex centerRightRightVertex = new Vertex(bottomLine.GetPointOnALine(StartingPoint.FirstPoint, bottomLine.GetLength(unit, DistanceUnit.Feet) / 2 + 160, unit, DistanceUnit.Feet));
-            LineShape centerHorizontalLine = new LineShape(new Vertex[] { centerRightLeftVertex, centerRightRightVertex });
-
-            Collection<LineShape> horizontalLineShapes = new Collection<LineShape>();
-            horizontalLineShapes.Add(centerHorizontalLine);
-
-            LineShape centerTopToBottomVertexLine1 = new LineShape(new Vertex[] { centerTopLeftVertex, centerRightLeftVertex });
-            LineShape centerTopToBottomVertexLine2 = new LineShape(new Vertex[] { centerRightRightVertex, centerTopRightVertex });
-
-            Collection<LineShape> verticalLineShapes = new Collection<LineShape>() { centerTopToBottomVertexLine1, centerTopToBottomVertexLine2 };
+            // Horizontal lines are laid from the south up, vertical lines from the east westward,
+            // the order GetCutMultipolygonByLines assigns the pieces to quarters in.
+            Collection<LineShape> horizontalLineShapes = GetStripLines(leftLine, rightLine, unit);
+            Collection<LineShape> verticalLineShapes = GetStripLines(bottomLine, topLine, unit);
             return GetCutMultipolygonByLines(boundingPolygon, unit, horizontalLineShapes, verticalLineShapes, splitMode);
+        }
+
+        /// <summary>
+        /// Joins the points 1320 ft, 2640 ft and so on from the first points of the two lines,
+        /// while more than 1320 ft of the shorter line is left beyond them.
+        /// </summary>
+        private static Collection<LineShape> GetStripLines(LineShape line1, LineShape line2, GeographyUnit unit)
+        {
+            double maxLineLength = Math.Min(line1.GetLength(unit, DistanceUnit.Feet), line2.GetLength(unit, DistanceUnit.Feet));
+            double distance;
+            Collection<Vertex> vertices = new Collection<Vertex>();
+            do
+            {
+                distance = 1320 * (vertices.Count / 2 + 1);
+                vertices.Add(new Vertex(line1.GetPointOnALine(StartingPoint.FirstPoint, distance, unit, DistanceUnit.Feet)));
+                vertices.Add(new Vertex(line2.GetPointOnALine(StartingPoint.FirstPoint, distance, unit, DistanceUnit.Feet)));
+            } while (maxLineLength - distance > 1320d);
+            return vertices.CreateLineShapes();
         }
     }
 }

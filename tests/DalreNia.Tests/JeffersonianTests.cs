@@ -65,6 +65,20 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void SplitsTheNorthwestCornerSectionIntoQuartersAndLotsAlongBothBorders()
+        {
+            // Section 6 runs 420 ft long to the north and to the west: its lots are the north
+            // strip cut in five and the west strip's four other pieces.
+            JeffersonianSplitResult split = new JeffersonianTools().Split(Section(5700, 5700), 6, Degrees, 5, JeffersonianSplitMode.Default, true);
+            Assert.Equal(4, split.Quarters.Count);
+            Assert.Equal(16, split.QuarterQuarters.Count);
+            Assert.Equal(9, split.Lots.Count);
+            Assert.All(split.Quarters, q => Assert.Equal(160, Acres(q), 0));
+            RectangleShape quarters = new MultipolygonShape(split.Quarters.Select(q => (PolygonShape)q.GetShape())).GetBoundingBox();
+            Assert.All(split.Lots, lot => Assert.True(Center(lot).Y > quarters.UpperLeftPoint.Y || Center(lot).X < quarters.UpperLeftPoint.X));
+        }
+
+        [Fact]
         public void SplitsASectionGivenInFeet()
         {
             var northern = new Feature(new PolygonShape(new RingShape(new[] { new Vertex(0, 0), new Vertex(0, 5700), new Vertex(5280, 5700), new Vertex(5280, 0), new Vertex(0, 0) })));
