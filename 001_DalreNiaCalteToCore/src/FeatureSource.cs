@@ -561,7 +561,7 @@ namespace DalreNia.CalteTo.Core
             {
                 if (features[i].GetWellKnownBinary() != null)
                 {
-                    if (string.CompareOrdinal(features[i].ColumnValues[columnName], columnValue) == 0)
+                    if (features[i].ColumnValues.TryGetValue(columnName, out string value) && string.CompareOrdinal(value, columnValue) == 0)
                     {
                         returnFeatures.Add(features[i]);
                     }

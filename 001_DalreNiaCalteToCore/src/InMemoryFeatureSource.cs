@@ -11,9 +11,7 @@ namespace DalreNia.CalteTo.Core
     /// order. It is editable through transactions.
     /// </summary>
     /// <remarks>
-    /// The features returned carry all of their own column values, declared as columns or not,
-    /// and an empty value for each requested column that a feature lacks, as a row of a table
-    /// has every column.
+    /// The features returned carry all of their own column values, declared as columns or not.
     /// BuildIndex puts the features in a spatial index for bounding box queries. A commit keeps a
     /// built index up to date; a change made straight through InternalFeatures bypasses it, and
     /// bounding box queries then scan every feature until BuildIndex is called again.
@@ -97,7 +95,7 @@ namespace DalreNia.CalteTo.Core
             Collection<Feature> features = new Collection<Feature>();
             foreach (Feature feature in internalFeatures)
             {
-                features.Add(CloneWithColumns(feature, returningColumnNames));
+                features.Add(feature.CloneDeep(ReturningColumnsType.AllColumns));
             }
             return features;
         }
@@ -125,7 +123,7 @@ namespace DalreNia.CalteTo.Core
             {
                 if (!FeatureIdsToExclude.Contains(feature.Id) && !boundingBox.IsDisjointed(feature.GetBoundingBox()))
                 {
-                    features.Add(CloneWithColumns(feature, returningColumnNames));
+                    features.Add(feature.CloneDeep(ReturningColumnsType.AllColumns));
                 }
             }
             return features;
@@ -191,19 +189,6 @@ namespace DalreNia.CalteTo.Core
             }
 
             return result;
-        }
-
-        private static Feature CloneWithColumns(Feature feature, IEnumerable<string> returningColumnNames)
-        {
-            Feature clone = feature.CloneDeep(ReturningColumnsType.AllColumns);
-            foreach (string columnName in returningColumnNames)
-            {
-                if (!clone.ColumnValues.ContainsKey(columnName))
-                {
-                    clone.ColumnValues.Add(columnName, string.Empty);
-                }
-            }
-            return clone;
         }
 
         private int IndexOfFeature(string id)

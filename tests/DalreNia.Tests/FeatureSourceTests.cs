@@ -77,6 +77,16 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void CustomColumnValuesComeWithAllFeatures()
+        {
+            InMemoryFeatureSource source = CreatePageSource(new FeatureSourceColumn("label"));
+            source.CustomColumnFetch += (sender, e) => e.ColumnValue = "elev of " + e.Id;
+            source.Open();
+
+            Assert.All(source.GetAllFeatures(new[] { "label", "elev" }), f => Assert.Equal("elev of " + f.Id, f.ColumnValues["elev"]));
+        }
+
+        [Fact]
         public void FeaturesAreEditedInTransactions()
         {
             InMemoryFeatureSource source = CreatePageSource();
