@@ -533,7 +533,7 @@ namespace DalreNia.CalteTo.Core
                             case ShapeFileType.PointZ:
                             case ShapeFileType.PointM:
                                 byte[] shapeBytes = shapeFile.shapeFile.ReadRecord(Convert.ToInt32(recordIndex, CultureInfo.InvariantCulture));
-                                shape = BaseShape.CreateShapeFromWellKnownData(shapeBytes);
+                                shape = shapeBytes.Length == 0 ? null : BaseShape.CreateShapeFromWellKnownData(shapeBytes);
                                 break;
 
                             // For non-point files only the bounding box is read. The index stores

@@ -91,6 +91,12 @@ namespace DalreNia.Tests
             Assert.Equal(new[] { "moved" }, GetNamesInside(source, new RectangleShape(19, 31, 31, 19)));
             Assert.Empty(GetNamesInside(source, new RectangleShape(90, 300, 300, -1)));
             source.Close();
+
+            // A rebuilt index leaves the deleted record out too.
+            ShapeFileFeatureSource.BuildIndexFile(path, BuildIndexMode.Rebuild);
+            source.Open();
+            Assert.Equal(new[] { "first", "moved" }, GetNamesInside(source, new RectangleShape(-1, 300, 300, -1)));
+            source.Close();
         }
 
         [Fact]
