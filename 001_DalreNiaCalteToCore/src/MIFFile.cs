@@ -508,10 +508,10 @@ namespace DalreNia.CalteTo.Core
             return 0;
 		}
 
-        // Both readers only move forward, so going back to an earlier id, or reading before any
-        // feature has been fetched, starts again from the first feature. After ResetReading
-        // m_nPreloadedId is 1.
-        if (nFeatureId < currentFeatureId || currentFeatureId == 0)
+        // Both readers only move forward, so going back to an earlier id, or reading while they
+        // hold no feature (m_nPreloadedId is 0 before the first read and after the last),
+        // starts again from the first feature. After ResetReading m_nPreloadedId is 1.
+        if (nFeatureId < m_nPreloadedId || m_nPreloadedId == 0)
             ResetReading();
 
         // Each NextFeature step moves both readers on by one feature. With nFeatureId = 5 and

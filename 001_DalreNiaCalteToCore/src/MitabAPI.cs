@@ -1289,9 +1289,9 @@ namespace DalreNia.CalteTo.Core
 
 		public string ReadFieldAsString(IMapInfoFile file, int columnNum, int recordNum)
 		{
-			// The file is cast to TABFile, so this works only for TAB datasets; a MIF dataset
-			// throws InvalidCastException.
-			return ((TABFile)file).ReadFieldAsString(columnNum,recordNum);
+			// A TAB table is read straight from its .DAT file, any other (MIF) through its feature.
+			TABFile tabFile = file as TABFile;
+			return tabFile != null ? tabFile.ReadFieldAsString(columnNum, recordNum) : file.GetFeatureRef(recordNum + 1).GetFieldAsString(columnNum);
 		}// ReadFieldAsString
 	} // MitabAPI
 } // namespace

@@ -521,9 +521,10 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
-            // Each character of the delimiter string acts as a separator on its own. Values are
-            // stored as raw text, including any quotes.
-            papszFields2 = new List<string>(pszLine.Split(fp.GetDelimiter().ToCharArray()));
+            // Each character of the delimiter string acts as a separator on its own, except inside
+            // double quotes, which are taken off the value. The delimiter added at the end keeps
+            // an empty last value, which the tokenizer would otherwise drop.
+            papszFields2 = CPLString.CSLTokenizeStringComplex(pszLine + fp.GetDelimiter(), fp.GetDelimiter(), true, true);
 
             /* We are here if file has MIF header (not MID) and this is the first
                  * record we read. The only field of the base OGRFeature

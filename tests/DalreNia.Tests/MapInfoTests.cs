@@ -126,8 +126,7 @@ namespace DalreNia.Tests
                 Assert.Equal(2, ((TABRegion)features[3]).GetNumRings());
                 Assert.Equal("Label A", api.mitab_c_get_text(features[4]));
 
-                // MID text values keep their quotes.
-                Assert.Equal(new[] { "Well A", "Canal", "Road", "Park", "Label" }, features.Select(f => f.GetFieldAsString(0).Trim('"')));
+                Assert.Equal(new[] { "Well A", "Canal", "Road", "Park", "Label, east" }, features.Select(f => f.GetFieldAsString(0)));
                 Assert.Equal(new[] { 1, 2, 3, 4, 5 }, features.Select(f => f.GetFieldAsInteger(1)));
                 Assert.Equal(96.0, features[3].GetFieldAsDouble(2));
 
@@ -223,6 +222,29 @@ namespace DalreNia.Tests
             Assert.Throws<InvalidOperationException>(() => new TabFeatureSource(Data("nolabel.tab")).Open());
             TabFeatureSource.BuildIndexFile(Data("nolabel.tab"));
             var indexed = new TabFeatureSource(Data("nolabel.tab"));
+            indexed.Open();
+            Assert.Equal("4", Assert.Single(indexed.GetFeaturesInsideBoundingBox(new RectangleShape(9, 21, 21, 9), ReturningColumnsType.NoColumns)).Id);
+            indexed.Close();
+        }
+
+        [Fact]
+        public void TabFeatureSourceReadsAMifTableByIdAndColumnValue()
+        {
+            var source = new TabFeatureSource(Data("unlabelled.mif")) { RequireIndex = false };
+            source.Open();
+            try
+            {
+                Assert.Equal(new[] { "Well A", "Well A", "Road", "Canal" },
+                    source.GetFeaturesByIds(new[] { "1", "1", "3", "2" }, new[] { "name" }).Select(f => f.ColumnValues["name"]));
+                Assert.Equal("4", Assert.Single(source.GetFeaturesByColumnValue("name", "Park")).Id);
+            }
+            finally
+            {
+                source.Close();
+            }
+
+            TabFeatureSource.BuildIndexFile(Data("unlabelled.mif"));
+            var indexed = new TabFeatureSource(Data("unlabelled.mif"));
             indexed.Open();
             Assert.Equal("4", Assert.Single(indexed.GetFeaturesInsideBoundingBox(new RectangleShape(9, 21, 21, 9), ReturningColumnsType.NoColumns)).Id);
             indexed.Close();

@@ -5,6 +5,7 @@
 #   shapes.tab/.dat/.map/.id   all five features
 #   nolabel.tab/...            the same without the text label
 #   shapes.mif/.mid            the five features as GDAL writes MIF
+#   unlabelled.mif/.mid        the same without the text label
 set -e
 cd "$(dirname "$0")"
 src=$(mktemp -d)
@@ -55,10 +56,11 @@ cat > "$src/source.mid" <<'MID'
 "Canal",2,12.5,20020304,"line"
 "Road",3,7.25,,"line"
 "Park",4,96,20040506,"region"
-"Label",5,0,,"label"
+"Label, east",5,0,,"label"
 MID
-rm -f shapes.* nolabel.*
+rm -f shapes.* nolabel.* unlabelled.*
 ogr2ogr -f "MapInfo File" shapes.tab "$src/source.mif"
 ogr2ogr -f "MapInfo File" -where "kind <> 'label'" nolabel.tab "$src/source.mif"
 ogr2ogr -f "MapInfo File" -dsco FORMAT=MIF shapes.mif "$src/source.mif"
+ogr2ogr -f "MapInfo File" -dsco FORMAT=MIF -where "kind <> 'label'" unlabelled.mif "$src/source.mif"
 rm -rf "$src"
