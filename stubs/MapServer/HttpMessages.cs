@@ -188,7 +188,8 @@ namespace DalreNia.Stubs
             head.Append("Content-Type: ").Append(ContentType).Append("\r\n");
             head.Append("Content-Length: ").Append(Body.Length.ToString(CultureInfo.InvariantCulture)).Append("\r\n");
             head.Append("Cache-Control: no-cache\r\n");
-            head.Append("Connection: close\r\n\r\n");
+            // Mono's HttpWebRequest reads Proxy-Connection, not Connection, on the answers of a proxy.
+            head.Append("Connection: close\r\nProxy-Connection: close\r\n\r\n");
             byte[] headBytes = Encoding.ASCII.GetBytes(head.ToString());
             stream.Write(headBytes, 0, headBytes.Length);
             if (withBody)
