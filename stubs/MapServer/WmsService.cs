@@ -44,10 +44,13 @@ namespace DalreNia.Stubs
             return Exception("OperationNotSupported", "The stand-in WMS answers GetCapabilities and GetMap, not '" + operation + "'.");
         }
 
-        /// <summary>VERSION=1.1.x (or 1.0.x) gets the 1.1.1 document; anything else, and no VERSION, gets 1.3.0.</summary>
+        /// <summary>
+        /// VERSION=1.1.x (or 1.0.x) gets the 1.1.1 document; anything else, and no VERSION, gets 1.3.0, except at
+        /// WorldMapKit's path (.../WmsServer.axd), which answers 1.1.1 with no VERSION, as that server does.
+        /// </summary>
         private static MapResponse Capabilities(MapRequest request)
         {
-            string version = request.Param("VERSION") ?? string.Empty;
+            string version = request.Param("VERSION") ?? (request.Path.EndsWith("/WmsServer.axd", StringComparison.OrdinalIgnoreCase) ? "1.1.1" : string.Empty);
             bool v130 = !(version.StartsWith("1.1", StringComparison.Ordinal) || version.StartsWith("1.0", StringComparison.Ordinal));
             XNamespace ns = v130 ? "http://www.opengis.net/wms" : XNamespace.None;
             string online = request.BaseUrl + "?";

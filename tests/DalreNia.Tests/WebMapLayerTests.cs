@@ -180,7 +180,7 @@ namespace DalreNia.Tests
         {
             using (MapServer server = MapServer.Start(0))
             {
-                WorldMapKitWmsRasterSource source = new WorldMapKitWmsRasterSource(new Uri(server.BaseUri, "wms"), null);
+                WorldMapKitWmsRasterSource source = new WorldMapKitWmsRasterSource(new Uri(server.BaseUri, "CachedWmsServer/WmsServer.axd"), null);
                 source.ActiveLayerNames.Add("WorldMapKitLayer");
                 source.ClientId = "client";
                 source.PrivateKey = "secret";
@@ -193,7 +193,8 @@ namespace DalreNia.Tests
                 canvas.DrawWorldImageWithoutScaling(source.GetImage(extent, 256, 256), 0, 0, DrawingLevel.LevelOne);
                 canvas.EndDrawing();
 
-                Assert.Contains(server.GetRequestLog(), line => line.Contains("LAYERS=WorldMapKitLayer") && line.Contains("CLIENTMODE=WmsRasterSource") && line.Contains("&signature="));
+                // WMS 1.1.1, as the WorldMapKit server answers, takes the box longitude first, as the source sends it.
+                Assert.Contains(server.GetRequestLog(), line => line.Contains("LAYERS=WorldMapKitLayer") && line.Contains("VERSION=1.1.1") && line.Contains("CLIENTMODE=WmsRasterSource") && line.Contains("&signature="));
                 AssertColor(Color.FromArgb(208, 224, 244), bitmap.GetPixel(20, 20));
             }
         }
