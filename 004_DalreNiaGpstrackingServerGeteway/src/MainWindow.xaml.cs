@@ -525,6 +525,7 @@ namespace DalreNia.GpstrackingServer.Geteways.DeviceSimulator
             deviceMessage.UtcDateTime = DateTime.Parse(txtGPSDatetime.Text.Trim());
             deviceMessage.Longitude = Decimal.Parse(txtLongitude.Text);
             deviceMessage.Latitude = Decimal.Parse(txtLatitude.Text);
+            deviceMessage.AltitudeInMeters = int.Parse(txtAltitude.Text.Trim());
             // Accuracy is fixed at 1 metre for every simulated message.
             deviceMessage.GpsAccuracyInMeters = 1;
             deviceMessage.Heading = int.Parse(txtHeading.Text.ToString());
