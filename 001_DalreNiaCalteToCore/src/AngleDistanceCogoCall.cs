@@ -145,7 +145,7 @@ namespace DalreNia.CalteTo.Core
             // indexing.
             String[] strs = traverseString.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Double direction = Convert.ToDouble(CogoDirectionHelper.ConvertDirectionUnit(strs[1], directionUnit, DirectionUnit));
-            var newDirection = CogoDirectionHelper.ConvertDirectionUnit(direction.ToString(), directionUnit, DirectionUnit);
+            var newDirection = direction.ToString("R");
 
             Angle = double.Parse(newDirection);
             Distance = Double.Parse(strs[2]);

@@ -77,6 +77,10 @@ namespace DalreNia.Tests
             Assert.Equal(250, call.Distance);
             Assert.Equal("DD N45E 100", new DirectionDistanceCogoCall(45, 100).GetTraverseString(CogoDirectionType.QuadrantBearing, CogoDirectionUnit.DecimalDegrees));
             Assert.Equal("N 45-30-0 E, 100 Feet", new DirectionDistanceCogoCall(45.5, 100).GetDescriptionString(CogoDirectionType.QuadrantBearing, CogoDirectionUnit.DegreesMinutesSeconds));
+            // An angle given in another unit is converted once: 100 gradians are 90 degrees.
+            var angle = new AngleDistanceCogoCall();
+            angle.LoadFromTraverseString("AD 100 500", CogoDirectionType.NorthAzimuth, CogoDirectionUnit.Gradians);
+            Assert.Equal(90, angle.Angle, 9);
 
             var curve = new TangentCurveCogoCall(TangentParameterType.Radius, 1000, TangentParameterType.Angle, 90, CogoCurveDirection.Left);
             string traverse = curve.GetTraverseString(CogoDirectionType.NorthAzimuth, CogoDirectionUnit.DecimalDegrees);
