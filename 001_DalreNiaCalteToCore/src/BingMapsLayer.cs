@@ -428,6 +428,7 @@ namespace DalreNia.CalteTo.Core
                     RasterProjectionResult result = projectionToSphericalMercator.ConvertToExternalProjection(new GeoImage(memoryStream), tileExtent);
                     GdiPlusGeoCanvas gdiCanvas = new GdiPlusGeoCanvas();
                     Stream imageStream = result.Image.GetImageStream(gdiCanvas);
+                    bitmap.Dispose();
                     bitmap = new Bitmap(imageStream);
                     resultExtent = result.ImageExtent;
                 }
@@ -463,6 +464,7 @@ namespace DalreNia.CalteTo.Core
                     // view is clipped.
                     graphics.DrawImageUnscaled(resizedBitmap, (int)xOffsetOfTileExtentAtCurrentScaleLevel, (int)yOffsetOfTileExtentAtCurrentScaleLevel);
                     resizedBitmap.Dispose();
+                    graphics.Dispose();
                 }
                 //Manually save the image into the tile cache.
                 if (this.TileCache != null)
@@ -478,6 +480,8 @@ namespace DalreNia.CalteTo.Core
                 // Centred on the canvas at full canvas size with no offset, because the offsets
                 // are already baked into newBitmap.
                 canvas.DrawScreenImage(geoImage, canvas.Width * 0.5f, canvas.Height * 0.5f, canvas.Width, canvas.Height, DrawingLevel.LevelOne, 0, 0, 0);
+                bitmap.Dispose();
+                newBitmap.Dispose();
             }
         }
         #endregion
