@@ -42,20 +42,25 @@ namespace DalreNia.CalteTo.Core
 
             long currentPosition = fp.Position;
             byte[] buffer = new byte[nBufferSize];
-            fp.Read(buffer, 0, nBufferSize);
+            int nRead = fp.Read(buffer, 0, nBufferSize);
             int i = 0;
-            for (; i < nBufferSize; i++)
+            for (; i < nRead; i++)
             {
                 if (buffer[i] == '\r')
                 {
                     // Skips two bytes, assuming CRLF. Example: a CR at index 10 from position 100
-                    // resumes at 112. With no CR, the position stays after the whole buffer read.
+                    // resumes at 112. With no CR or LF, the position stays after the whole buffer read.
                     fp.Position = currentPosition + i + 2;
+                    break;
+                }
+                if (buffer[i] == '\n')
+                {
+                    fp.Position = currentPosition + i + 1;
                     break;
                 }
             }
 
-            using (MemoryStream ms = new MemoryStream(buffer))
+            using (MemoryStream ms = new MemoryStream(buffer, 0, nRead))
             {
                 StreamReader sr = new StreamReader(ms, encoding);
                 pszBuffer = sr.ReadLine();
@@ -142,8 +147,8 @@ namespace DalreNia.CalteTo.Core
             {
                 nItemsRead = fp.Read(pBuffer, 0, nSize * nCount);
 
-                if (-1 != nItemsRead || 0 != nItemsRead)
-                    nItemsRead = nSize * nCount;
+                if (-1 == nItemsRead)
+                    nItemsRead = 0;
             }
 
             CPLErrorClass.CPLDebug("VSI", MitabExceptionDescription.VSIFRead, fp.ToString(), nSize * nCount, nItemsRead * nSize);
