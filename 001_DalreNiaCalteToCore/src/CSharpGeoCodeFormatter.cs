@@ -238,9 +238,9 @@ namespace DalreNia.CalteTo.Core
                     string childVarName = string.Empty;
                     if (valueTypeIsSequence)
                     {
-                        // Sequences reuse the parent's variable name; GenerateCode then either
-                        // declares it fresh or chains it to "parent.Name".
-                        childVarName = variableName;
+                        // A settable sequence gets its own local named after the property;
+                        // otherwise the parent's name is passed and chained to "parent.Name".
+                        childVarName = IsSequenceSettable(child) ? GetVariableName(child.Name) : variableName;
                     }
                     else
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -120,6 +121,26 @@ namespace DalreNia.Tests
                 ""), Encoding.ASCII.GetString(stream.ToArray()));
         }
 
+        [Fact]
+        public void CSharpCodeGivesASettableSequenceItsOwnVariable()
+        {
+            Labels labels = new Labels();
+            labels.Styles.Add(new TextStyle("code", new GeoFont("Arial", 10), new GeoSolidBrush(GeoColor.StandardColors.Black)));
+            GeoObjectModel model = new GeoObjectModeler().CreateModel(labels, GeoObjectModelerMemberTypes.Properties, BindingFlags.Instance | BindingFlags.Public, GeoObjectModelerDefaultValueMode.ExcludeDefaultValues);
+
+            MemoryStream stream = new MemoryStream();
+            new CSharpGeoCodeFormatter().Save(model, stream);
+
+            Assert.Equal(string.Join(Environment.NewLine,
+                "Labels labels = new Labels();",
+                "Collection<TextStyle> styles = new Collection<TextStyle>();",
+                "TextStyle textStyle = new TextStyle();",
+                "textStyle.TextColumnName = @\"code\";",
+                "styles.Add(textStyle);",
+                "labels.Styles = styles;",
+                ""), Encoding.ASCII.GetString(stream.ToArray()));
+        }
+
         [Serializable]
         public class Sample
         {
@@ -171,5 +192,11 @@ namespace DalreNia.Tests
             sample.Other = new Unmarked();
             Assert.Contains("Unmarked is not marked as serializable", Assert.Throws<Exception>(() => ToXml(sample)).Message);
         }
+    }
+
+    [Serializable]
+    public class Labels
+    {
+        public Collection<TextStyle> Styles { get; set; } = new Collection<TextStyle>();
     }
 }
