@@ -55,9 +55,9 @@ namespace DalreNia.CalteTo.Core
             // stays positive.
             if (distance < coefficients.Range)
             {
-                // Inside the range the nugget is scaled by the slope term. At distance 0 the slope
-                // is about 1.3634, so Sill 2 and Nugget 0.5 give about 2.68.
-                return coefficients.Sill + coefficients.Nugget * GetSillSlopeCore(distance, coefficients.Range);
+                // Inside the range the sill is scaled by the slope term. At distance 0 the slope
+                // is 0, so Sill 2 and Nugget 0.5 give 0.5.
+                return coefficients.Nugget + coefficients.Sill * GetSillSlopeCore(distance, coefficients.Range);
             }
             else
             {
@@ -78,9 +78,9 @@ namespace DalreNia.CalteTo.Core
         {
             // A negative distance gives the same slope as the matching positive one.
             distance = Math.Abs(distance);
-            // At distance 0 this is 1 - 0.6366197723675814 + 1, about 1.3634. Range must be
+            // At distance 0 this is 1 - 0.6366197723675814 * acos(0), which is 0. Range must be
             // non-zero, or the divisions yield infinity or NaN.
-            return 1 - 0.6366197723675814 / Math.Cos(distance / range) + Math.Sqrt(1 - (distance * distance / (range * range)));
+            return 1 - 0.6366197723675814 * Math.Acos(distance / range) + 0.6366197723675814 * (distance / range) * Math.Sqrt(1 - (distance * distance / (range * range)));
         }
 
         #endregion

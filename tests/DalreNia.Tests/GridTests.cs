@@ -55,8 +55,31 @@ namespace DalreNia.Tests
             Assert.Equal(new[] { 10, 10 }, new[] { grid.GetLength(0), grid.GetLength(1) });
             Assert.Equal(new[] { 2.5, 7.5 }, new[] { grid[2, 2].CenterX, grid[2, 2].CenterY });
             Assert.Equal(17.5, grid[2, 2].Value, 6);
+            // A circular semivariogram rises linearly from 0, a Gaussian one starts flat, so
+            // circular kriging leans more on the nearest points and strays further from the plane:
+            // at (1.5, 7.5) it gives 16.053397 for 16.5.
+            double tolerance = circular ? 0.45 : 0.1;
             foreach (GridCell cell in grid)
-                Assert.InRange(cell.Value - (cell.CenterX + 2 * cell.CenterY), -0.1, 0.1);
+                Assert.InRange(cell.Value - (cell.CenterX + 2 * cell.CenterY), -tolerance, tolerance);
+            if (circular)
+                Assert.Equal(16.053397, grid[2, 1].Value, 6);
+        }
+
+        private sealed class CircularModel : CircularKrigingGridInterpolationModel
+        {
+            public double Semivariance(double distance)
+            {
+                return GetSemivarianceCore(distance, new EmpiricalFunctionCoefficients(10, 2, 0.5));
+            }
+        }
+
+        // Range 10, sill 2, nugget 0.5: the semivariance rises from the nugget at 0 to nugget plus
+        // sill at the range. Circular: 0.5 + 2 (1 - (2/pi) acos(h/10) + (2/pi) (h/10) sqrt(1 - (h/10)^2)).
+        [Fact]
+        public void SemivariancesRiseFromTheNuggetToTheNuggetPlusSill()
+        {
+            var circular = new CircularModel();
+            Assert.Equal(new[] { 0.5, 1.717996, 2.5, 2.5 }, new[] { 0, 5, 10, 20 }.Select(h => Math.Round(circular.Semivariance(h), 6)));
         }
 
         [Fact]
