@@ -491,12 +491,11 @@ namespace DalreNia.CalteTo.Core
 
 			if( !String.IsNullOrEmpty( p ) )
 			{
-				// When p ends in a non-digit, this replaces any leading sign: an index of 4 or
-				// more in DataConst.sym gives minus, and anything else, including not found, gives
-				// plus.
+				// When p ends in a character found in DataConst.sym, this replaces any leading
+				// sign: an index of 4 or more gives minus, and a lower index gives plus.
 				char chr = p.ToCharArray( )[p.Length - 1];
 				// postfix sign
-				if( ( '0' > chr ) || ( '9' < chr ) )
+				if( ( ( '0' > chr ) || ( '9' < chr ) ) && DataConst.sym.IndexOf( chr ) >= 0 )
 					sym = DataConst.sym.IndexOf( chr ) >= 4 ? '-' : '+';
 			}
 			if( '-' == sym ) v = -v;
@@ -655,7 +654,7 @@ namespace DalreNia.CalteTo.Core
 			int result = Convert.ToInt32(byteArray[index]);
 			for(int j=1;j<count;j++)
 			{
-				result +=  Convert.ToInt32(Convert.ToInt32(byteArray[index+j])*MyMath.Pow(256,j,ref pj_Error));
+				result +=  unchecked( byteArray[index+j] << ( 8 * j ) );
 			}
 			return result;
 		}
