@@ -206,13 +206,12 @@ namespace DalreNia.CalteTo.Core
 		internal static readonly double b05 = -0.0491032;
 
 		/// <summary>
-		/// Bit flags meant to be combined with bitwise OR; 1, 2 and 4 are single bits, but 10 is
-		/// binary 1010 and overlaps the bit used by 2.
+		/// Bit flags meant to be combined with bitwise OR; 1, 2, 4 and 8 are single bits.
 		/// </summary>
 		internal static readonly byte IS_ANAL_XL_YL = 1;
 		internal static readonly byte IS_ANAL_XP_YP = 2;
 		internal static readonly byte IS_ANAL_HK = 4;
-		internal static readonly byte IS_ANAL_CONV = 10;
+		internal static readonly byte IS_ANAL_CONV = 8;
 
 		//
 		// LCC (Lambert conformal conic)
