@@ -148,12 +148,12 @@ namespace DalreNia.CalteTo.Core
             System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex("\\.\\d{" + DefaultPrecision + "}(?<Replace>\\d*)");
             if (r.IsMatch(returnDirectionString))
             {
-                string replace = r.Match(returnDirectionString).Groups["Replace"].Value;
+                System.Text.RegularExpressions.Group replaceGroup = r.Match(returnDirectionString).Groups["Replace"];
+                string replace = replaceGroup.Value;
                 if (replace != string.Empty)
                 {
-                    // Replace removes every occurrence of the captured digits in the string, not
-                    // only the ones after the matched decimal point.
-                    returnDirectionString = returnDirectionString.Replace(replace, "");
+                    // Only the captured digits after the matched decimal point are removed.
+                    returnDirectionString = returnDirectionString.Remove(replaceGroup.Index, replaceGroup.Length);
                 }
             }
             // The distance is rounded to DefaultPrecision, while the direction above is truncated

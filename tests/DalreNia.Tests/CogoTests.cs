@@ -77,6 +77,8 @@ namespace DalreNia.Tests
             Assert.Equal(250, call.Distance);
             Assert.Equal("DD N45E 100", new DirectionDistanceCogoCall(45, 100).GetTraverseString(CogoDirectionType.QuadrantBearing, CogoDirectionUnit.DecimalDegrees));
             Assert.Equal("N 45-30-0 E, 100 Feet", new DirectionDistanceCogoCall(45.5, 100).GetDescriptionString(CogoDirectionType.QuadrantBearing, CogoDirectionUnit.DegreesMinutesSeconds));
+            // Only the digits past the second decimal go, not the same digits before the point.
+            Assert.Equal("12.34, 100 Feet", new DirectionDistanceCogoCall(12.3412, 100).GetDescriptionString(CogoDirectionType.NorthAzimuth, CogoDirectionUnit.DecimalDegrees));
             // An angle given in another unit is converted once: 100 gradians are 90 degrees.
             var angle = new AngleDistanceCogoCall();
             angle.LoadFromTraverseString("AD 100 500", CogoDirectionType.NorthAzimuth, CogoDirectionUnit.Gradians);
