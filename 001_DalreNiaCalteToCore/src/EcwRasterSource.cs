@@ -219,6 +219,7 @@ namespace DalreNia.CalteTo.Core
             //Resampling
             g.DrawImage(image, -1, -1, image.Width + 3, image.Height + 3);
             g.Dispose();
+            image.Dispose();
             image = tempBmp;
 
             GeoImage returnValue = null;
@@ -255,6 +256,7 @@ namespace DalreNia.CalteTo.Core
 
                     stream = new MemoryStream();
                     tifBmp.Save(stream, ImageFormat.Tiff);
+                    stream.Seek(0, SeekOrigin.Begin);
 
                     returnValue = new GeoImage(stream);
 
