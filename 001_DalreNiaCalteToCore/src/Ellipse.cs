@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 
 using  System.IO;
 using  System.Reflection;
@@ -131,7 +132,7 @@ namespace DalreNia.CalteTo.Core
             // Each line is fixed-width: name in columns 0-29, one separator, 2-character code at
             // 31, then semi-major axis at 34 (12 wide), semi-minor axis at 46 (12 wide) and
             // reciprocal flattening at 58 (14 wide). A line shorter than 72 characters throws
-            // ArgumentOutOfRangeException. Numbers are parsed with the current culture.
+            // ArgumentOutOfRangeException. Numbers are parsed with the invariant culture.
             while (File.Peek() != -1 && Error_Code == ELLIPSE_NO_ERROR)
             {
                 string Ellipsoid_Data;           /* holds one line of ellipsoids file information */
@@ -146,17 +147,17 @@ namespace DalreNia.CalteTo.Core
                 Position = (int)(Position + ELLIPSOID_NAME_LENGTH + 1);
                 Ellipsoid_Table[Temp_Index].Code = Ellipsoid_Data.Substring(Position, (int)ELLIPSOID_CODE_LENGTH - 1).Trim();
                 Position = (int)(Position + ELLIPSOID_CODE_LENGTH);
-                Ellipsoid_Table[Temp_Index].A = Convert.ToDouble(Ellipsoid_Data.Substring(Position, 12).Trim());
+                Ellipsoid_Table[Temp_Index].A = Convert.ToDouble(Ellipsoid_Data.Substring(Position, 12).Trim(), CultureInfo.InvariantCulture);
                 Position += 12;
-                Ellipsoid_Table[Temp_Index].B = Convert.ToDouble(Ellipsoid_Data.Substring(Position, 12).Trim());
+                Ellipsoid_Table[Temp_Index].B = Convert.ToDouble(Ellipsoid_Data.Substring(Position, 12).Trim(), CultureInfo.InvariantCulture);
                 Position += 12;
-                Ellipsoid_Table[Temp_Index].Recp_F = Convert.ToDouble(Ellipsoid_Data.Substring(Position, 14).Trim());
+                Ellipsoid_Table[Temp_Index].Recp_F = Convert.ToDouble(Ellipsoid_Data.Substring(Position, 14).Trim(), CultureInfo.InvariantCulture);
                 // Every row read from the resource counts as built-in.
                 Ellipsoid_Table[Temp_Index].User_Defined = FALSE;
                 /* get next ellipsoid */
                 Temp_Index++;
                 /* check to see if the maximum number of ellipsoids has been reached */
-                if (Temp_Index > MAX_ELLIPSOIDS)
+                if (Temp_Index >= MAX_ELLIPSOIDS && File.Peek() != -1)
                 {
                     /* error message -- ellipse table size overflow */
                     Error_Code |= ELLIPSE_TABLE_OVERFLOW_ERROR;
@@ -229,7 +230,7 @@ namespace DalreNia.CalteTo.Core
                     K++;
                 }
                 /* check for failed search -- invalid ellipsoid code */
-                if (Ellip != Ellipsoid_Table[K].Code)
+                if ((K >= Number_of_Ellipsoids) || (Ellip != Ellipsoid_Table[K].Code))
                     Error_Code |= ELLIPSE_INVALID_CODE_ERROR;
                 else           /* setup return value */
                     Index = K + 1;
