@@ -40,9 +40,8 @@ namespace DalreNia.CalteTo.Core
 
         public ExpressionNode Read()
         {
-            // Returns null once fewer than two characters remain, so a single trailing character
-            // is never returned.
-            if (currentPosition < expression.Length - 1)
+            // Returns null once no characters remain.
+            if (currentPosition < expression.Length)
             {
                 string tempExpression = expression.Substring(currentPosition);
                 while (tempExpression.StartsWith(" "))
@@ -85,10 +84,15 @@ namespace DalreNia.CalteTo.Core
                     }
                     else
                     {
+                        int positionBeforeNext = currentPosition;
                         ExpressionNode expressionNode = Read();
                         if (expressionNode != null && expressionNode.NodeType == ExpressionNodeType.SingularExpression)
                         {
                             nodeString += expressionNode.Expression;
+                        }
+                        else
+                        {
+                            currentPosition = positionBeforeNext;
                         }
 
                         return new ExpressionNode(nodeString);

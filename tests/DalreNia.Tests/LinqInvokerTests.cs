@@ -32,6 +32,14 @@ namespace DalreNia.Tests
 
             Assert.Equal(new[] { "Seattle", "Tacoma" }, result.ToArray());
         }
+
+        // A link filter is split into its operands and operators before it is turned into a query.
+        [Fact]
+        public void FilterIsSplitAfterABracketGroupUpToAOneCharacterLastOperand()
+        {
+            var filter = new ExpressionNode("([Owners.Name] == \"Ann\")||x");
+            Assert.Equal(new[] { "([Owners.Name] == \"Ann\")", "||", "x" }, filter.Nodes.Select(n => n.Expression));
+        }
     }
 
     public class LinqState
