@@ -74,19 +74,25 @@ namespace DalreNia.CalteTo.Core
                         Vertex leftTopVertex = new Vertex(expandedLineFirstVertex.X, firstVertex.Y);
 
                         PolygonShape encompassingPolygon = new PolygonShape(new RingShape(new[] { firstVertex, leftTopVertex, expandedLineFirstVertex, upperRightVertex, rightBottomVertex, lastVertex, firstVertex }));
-                        PolygonShape lowerPolygon = ((MultipolygonShape)encompassingPolygon.GetIntersection(polygon)).Polygons[0];
+                        MultipolygonShape lowerPolygons = (MultipolygonShape)encompassingPolygon.GetIntersection(polygon);
                         Collection<PolygonShape> newPolygons = new Collection<PolygonShape>();
-                        newPolygons.Add(lowerPolygon);
+                        foreach (PolygonShape lowerPolygon in lowerPolygons.Polygons)
+                        {
+                            newPolygons.Add(lowerPolygon);
+                        }
 
                         // The part the ring does not cover lies above the line. When this is null,
-                        // only the lower piece is returned.
+                        // only the lower pieces are returned.
                         MultipolygonShape intersectedPolygon = polygon.GetDifference(encompassingPolygon);
 
                         PolygonShape upperPolygon = null;
                         if (intersectedPolygon != null)
                         {
-                            upperPolygon = intersectedPolygon.Polygons[0];
-                            newPolygons.Add(upperPolygon);
+                            foreach (PolygonShape upperPiece in intersectedPolygon.Polygons)
+                            {
+                                upperPolygon = upperPiece;
+                                newPolygons.Add(upperPolygon);
+                            }
                         }
 
                         return new MultipolygonShape(newPolygons);
@@ -110,9 +116,24 @@ namespace DalreNia.CalteTo.Core
                         Vertex rightTopVertex = new Vertex(firstVertexV.X, expandedLineLastVertex.Y);
 
                         encompassingPolygon = new PolygonShape(new RingShape(new[] { firstVertexV, rightTopVertex, expandedLineLastVertex, expandedLineFirstVertex, leftBottomVertex, LastVertexV, firstVertexV }));
-                        PolygonShape leftPolygon = ((encompassingPolygon.GetIntersection(polygon)) as MultipolygonShape).Polygons[0];
-                        PolygonShape rightPolygon = ((polygon.GetDifference(encompassingPolygon)) as MultipolygonShape).Polygons[0];
-                        return new MultipolygonShape(new[] { leftPolygon, rightPolygon });
+                        Collection<PolygonShape> cutPolygons = new Collection<PolygonShape>();
+                        MultipolygonShape leftPolygons = (encompassingPolygon.GetIntersection(polygon)) as MultipolygonShape;
+                        if (leftPolygons != null)
+                        {
+                            foreach (PolygonShape leftPolygon in leftPolygons.Polygons)
+                            {
+                                cutPolygons.Add(leftPolygon);
+                            }
+                        }
+                        MultipolygonShape rightPolygons = (polygon.GetDifference(encompassingPolygon)) as MultipolygonShape;
+                        if (rightPolygons != null)
+                        {
+                            foreach (PolygonShape rightPolygon in rightPolygons.Polygons)
+                            {
+                                cutPolygons.Add(rightPolygon);
+                            }
+                        }
+                        return new MultipolygonShape(cutPolygons);
 
                     default:
                         throw new Exception("A cut direction must be specified.");

@@ -109,6 +109,20 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void CutsKeepEveryPiece()
+        {
+            // A cut along the east edge leaves the polygon whole; a cut through a C's arms keeps
+            // both arms.
+            var square = new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0))");
+            MultipolygonShape alongEdge = square.CutByLine(new LineShape("LINESTRING (10 10, 10 0)"), GeographyUnit.Meter, CutDirection.Vertically);
+            Assert.Equal(100, alongEdge.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            var c = new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 7, 3 7, 3 3, 10 3, 10 0, 0 0))");
+            MultipolygonShape arms = c.CutByLine(new LineShape("LINESTRING (5 10, 5 0)"), GeographyUnit.Meter, CutDirection.Vertically);
+            Assert.Equal(3, arms.Polygons.Count);
+            Assert.Equal(c.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), arms.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+        }
+
+        [Fact]
         public void RejectsBadSectionsAndTolerances()
         {
             var tools = new JeffersonianTools();
