@@ -954,6 +954,7 @@ namespace DalreNia.CalteTo.Core
 			// this branch.
 			if (jtsShapeResult.GetType().Name == "GeometryCollection")
 			{
+				multipolygonShape = new MultipolygonShape();
 				return  multipolygonShape.GetWellKnownBinary();
 			}
 			BaseShape resultShape = ShapeConverter.JtsShapeToShape(jtsShapeResult);
@@ -1257,7 +1258,7 @@ namespace DalreNia.CalteTo.Core
             Geometry jtsShape = ShapeConverter.ShapeToJtsShape(wellKnownBinary);
 			TopologyValidationError validationError = new IsValidOp(jtsShape).ValidationError;
 			// IsValidOp gives a null ValidationError for a valid shape.
-			string returnStr = validationError.ToString();
+			string returnStr = validationError == null ? string.Empty : validationError.ToString();
 			return returnStr;
 		}
 

@@ -56,6 +56,7 @@ namespace DalreNia.Tests
 
             var bowTie = new Feature("POLYGON ((0 0, 10 10, 10 0, 0 10, 0 0))");
             Assert.Contains("Self-intersection", bowTie.GetInvalidReason());
+            Assert.Equal(string.Empty, left.GetInvalidReason());
         }
 
         [Fact]
