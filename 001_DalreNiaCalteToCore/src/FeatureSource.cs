@@ -1154,7 +1154,7 @@ namespace DalreNia.CalteTo.Core
 
             Collection<string> fieldNamesOutsideOfSource = GetColumnNamesOutsideFeatureSource(originalColumnNames);
 
-            Collection<Feature> returnFeatures = ApplyLinkColumnValues(returningColumnNames, cns => GetAllFeaturesCore(cns), Filters);
+            Collection<Feature> returnFeatures = ApplyLinkColumnValues(columnNamesInsideFeatuerSource, cns => GetAllFeaturesCore(cns), Filters);
 
             returnFeatures=  RaiseCustomColumnFetchEvent(returnFeatures, fieldNamesOutsideOfSource);
 
@@ -1328,6 +1328,10 @@ namespace DalreNia.CalteTo.Core
             //Get features first from source, then from link data source.
             Collection<Feature> returnFeatures = GetFeaturesOutsideBoundingBoxCore(projectedBoundingBox, columnNamesInsideFeatuerSource);
             returnFeatures = RaiseCustomColumnFetchEvent(returnFeatures, fieldNamesOutsideOfSource);
+            if (HasComplicateFields(returningColumnNames))
+            {
+                returnFeatures = ReplaceColumnValues(returnFeatures, returningColumnNames);
+            }
 
             if (IsInTransaction && IsTransactionLive)
             {

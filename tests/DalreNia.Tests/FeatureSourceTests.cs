@@ -87,6 +87,16 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void MultiFieldColumnValuesComeWithFeaturesOutsideABoundingBox()
+        {
+            InMemoryFeatureSource source = CreatePageSource(new FeatureSourceColumn("label"));
+            source.Open();
+
+            Collection<Feature> outside = source.GetFeaturesOutsideBoundingBox(new RectangleShape(373000, 2042000, 374000, 2041000), new[] { "[label] km" });
+            Assert.Equal("P1 km", outside.Single(f => f.Id == source.InternalFeatures["LT0"].Id).ColumnValues["[label] km"]);
+        }
+
+        [Fact]
         public void FeaturesAreEditedInTransactions()
         {
             InMemoryFeatureSource source = CreatePageSource();
