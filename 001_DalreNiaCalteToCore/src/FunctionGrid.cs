@@ -377,9 +377,9 @@ namespace DalreNia.CalteTo.Core
         private void CreateFunctionGrid(GridCell[,] grid, double noDataValue)
         {
             CreateFunctionGrid(grid);
-            for (int i = 1; i < RowCount - 1; i++)
+            for (int i = 0; i < RowCount; i++)
             {
-                for (int j = 1; j < ColumnCount - 1; j++)
+                for (int j = 0; j < ColumnCount; j++)
                 {
                     if (grid[i, j].Value == noDataValue)
                     {

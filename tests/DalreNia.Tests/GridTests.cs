@@ -178,6 +178,13 @@ namespace DalreNia.Tests
             var lines = IsoLineLayer.GetIsoFeatures(grid, new[] { 6.5 }, "V", IsoLineType.LinesOnly, NoData);
             Assert.Equal(2, lines.Count);
             Assert.All(lines.SelectMany(f => ((LineShape)f.GetShape()).Vertices), v => Assert.True(Math.Max(Math.Abs(v.X - 3), Math.Abs(v.Y - 3)) >= 1));
+
+            // A no-data cell on the grid's edge, at (3, 6).
+            grid = Grid(7, 7, (x, y) => x + y);
+            grid[0, 3].Value = NoData;
+            lines = IsoLineLayer.GetIsoFeatures(grid, new[] { 8.5 }, "V", IsoLineType.LinesOnly, NoData);
+            Assert.Single(lines);
+            Assert.All(lines.SelectMany(f => ((LineShape)f.GetShape()).Vertices), v => Assert.True(Math.Max(Math.Abs(v.X - 3), Math.Abs(v.Y - 6)) >= 1));
         }
     }
 }
