@@ -45,7 +45,7 @@ namespace DalreNia.CalteTo.Core
         protected override double GetSillSlopeCore(double distance, double range)
         {
             distance = Math.Abs(distance);
-            return 1d - Math.Exp((distance * distance) / (range * range));
+            return 1d - Math.Exp(-(distance * distance) / (range * range));
         }
     }
 }

@@ -73,13 +73,24 @@ namespace DalreNia.Tests
             }
         }
 
+        private sealed class GaussianModel : GaussianKrigingGridInterpolationModel
+        {
+            public double Semivariance(double distance)
+            {
+                return GetSemivarianceCore(distance, new EmpiricalFunctionCoefficients(10, 2, 0.5));
+            }
+        }
+
         // Range 10, sill 2, nugget 0.5: the semivariance rises from the nugget at 0 to nugget plus
-        // sill at the range. Circular: 0.5 + 2 (1 - (2/pi) acos(h/10) + (2/pi) (h/10) sqrt(1 - (h/10)^2)).
+        // sill at the range (Gaussian: towards it). Circular: 0.5 + 2 (1 - (2/pi) acos(h/10) + (2/pi)
+        // (h/10) sqrt(1 - (h/10)^2)); Gaussian: 0.5 + 2 (1 - exp(-(h/10)^2)).
         [Fact]
         public void SemivariancesRiseFromTheNuggetToTheNuggetPlusSill()
         {
             var circular = new CircularModel();
             Assert.Equal(new[] { 0.5, 1.717996, 2.5, 2.5 }, new[] { 0, 5, 10, 20 }.Select(h => Math.Round(circular.Semivariance(h), 6)));
+            var gaussian = new GaussianModel();
+            Assert.Equal(new[] { 0.5, 0.942398, 1.764241, 2.499753 }, new[] { 0, 5, 10, 30 }.Select(h => Math.Round(gaussian.Semivariance(h), 6)));
         }
 
         [Fact]
