@@ -64,9 +64,9 @@ namespace DalreNia.CalteTo.Core
         
         public XElement JsonToXml(string json)
         {
-            // Encoding.Default is the machine's ANSI code page, so non-ASCII JSON may decode
-            // differently between machines; pass an encoding explicitly when that matters.
-            return JsonToXml(json, Encoding.Default);
+            // UTF-8 is one of the encodings the JSON reader accepts, so non-ASCII JSON decodes
+            // the same on every machine; pass an encoding explicitly when another is needed.
+            return JsonToXml(json, Encoding.UTF8);
         }
         public XElement JsonToXml(string json, Encoding encoding)
         {
