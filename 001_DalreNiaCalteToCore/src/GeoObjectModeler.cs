@@ -91,6 +91,7 @@ namespace DalreNia.CalteTo.Core
         /// <returns></returns>
         public object CreateObject(GeoObjectModel model)
         {
+            hashcodeValueDictionary.Clear();
             return CreateObjectFromModel(model.RootNode, null);
         }
 
@@ -1069,7 +1070,7 @@ namespace DalreNia.CalteTo.Core
             }
             else if (type == typeof(IntPtr))
             {
-                result = new IntPtr(Convert.ToInt32(value));
+                result = new IntPtr(Convert.ToInt64(value));
             }
             else if (type == typeof(Uri))
             {
@@ -1401,6 +1402,10 @@ namespace DalreNia.CalteTo.Core
                     result = false;
                     break;
                 }
+            }
+            if (result && enumerator2.MoveNext())
+            {
+                result = false;
             }
             return result;
         }

@@ -150,6 +150,8 @@ namespace DalreNia.Tests
             public List<int> Second;
             public Sample Self;
             public int Untouched = 7;
+            public List<int> Preset = new List<int> { 1, 2 };
+            public IntPtr Handle;
             [NonSerialized]
             public string Scratch;
             public bool Restored;
@@ -169,7 +171,7 @@ namespace DalreNia.Tests
         [Fact]
         public void GraphRulesArraysDictionariesSharedAndCircularReferencesDefaultsAndSkippedFields()
         {
-            Sample sample = new Sample { Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, Counts = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, First = new List<int> { 9 }, Scratch = "not kept" };
+            Sample sample = new Sample { Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, Counts = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, First = new List<int> { 9 }, Scratch = "not kept", Preset = new List<int> { 1 }, Handle = new IntPtr(1L << 40) };
             sample.Second = sample.First;
             sample.Self = sample;
 
@@ -186,6 +188,8 @@ namespace DalreNia.Tests
             // A field holding what a new instance holds is left out unless defaults are included.
             Assert.DoesNotContain("<Untouched>", xml);
             Assert.Equal(7, back.Untouched);
+            Assert.Equal(new[] { 1 }, back.Preset);
+            Assert.Equal(new IntPtr(1L << 40), back.Handle);
             Assert.Contains("<Untouched>7</Untouched>", ToXml(sample, GeoObjectModelerDefaultValueMode.IncludeDefaultValues));
 
             Assert.Contains("is not marked as serializable", Assert.Throws<Exception>(() => ToXml(new Unmarked())).Message);
