@@ -108,7 +108,10 @@ namespace DalreNia.CalteTo.Core
 
             // Width and height go in as the source size and come back as the output size, which
             // can differ from the input after reprojection.
-            GetProjectedStreamWithTargetExtent(bitmapInBytes, bitmapInBytes.Length, sourceWorldfileData, sourceProjectionString, targetProjectionString, targetWorldfileData, targetMinExtent, out resultBitmapPtr, ref resultBitmapWidth, ref resultBitmapHeight);
+            lock (multiThreadHelper)
+            {
+                GetProjectedStreamWithTargetExtent(bitmapInBytes, bitmapInBytes.Length, sourceWorldfileData, sourceProjectionString, targetProjectionString, targetWorldfileData, targetMinExtent, out resultBitmapPtr, ref resultBitmapWidth, ref resultBitmapHeight);
+            }
 
             // The returned buffer holds three bytes per output pixel, so its length is derived
             // from the output size the native call wrote back, not from the input.
@@ -218,6 +221,10 @@ namespace DalreNia.CalteTo.Core
                     }
 
                     IntPtr proc_addr = NativeMethods.GetProcAddress(wrapperAssemblyPtr, "GetProjectedStreamWithTargetExtent");
+                    if (proc_addr == IntPtr.Zero)
+                    {
+                        return null;
+                    }
                     return Marshal.GetDelegateForFunctionPointer(proc_addr, typeof(GetProjectedStreamWithTargetExtentDelegate)) as GetProjectedStreamWithTargetExtentDelegate;
                 }
             }
