@@ -230,6 +230,7 @@ namespace DalreNia.CalteTo.Core
                 // intermediate bitmap is disposed right after.
                 bitmap = new Bitmap(unsizedBitmap, targetWidth, targetHeight);
                 unsizedBitmap.Dispose();
+                DeleteBitmapObj(geoImage, imageType, ptrBitmap);
             }
             return bitmap;
         }
