@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace DalreNia.CalteTo.Core
@@ -139,7 +140,7 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// The native string holds six '|'-separated numbers, parsed in the current culture:
+        /// The native string holds six '|'-separated numbers, parsed in the invariant culture:
         /// "0|1|0|0|0|-1" gives {0, 1, 0, 0, 0, -1}. Fewer than six fields throws.
         /// </summary>
         public static double[] GetExtent(string filename)
@@ -151,7 +152,7 @@ namespace DalreNia.CalteTo.Core
             string[] parsed = result.Split(new Char[] { '|' });
             for (int i = 0; i < 6; i++)
             {
-                results[i] = double.Parse(parsed[i]);
+                results[i] = double.Parse(parsed[i], CultureInfo.InvariantCulture);
             }
 
             // Freed only after parsing; the managed string is already copied, so the native buffer
