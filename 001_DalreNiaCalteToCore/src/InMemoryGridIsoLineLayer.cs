@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 
@@ -165,7 +166,7 @@ namespace DalreNia.CalteTo.Core
             {
                 for (int j = 0; j < gridMatrix.GetLength(1); j++)
                 {
-                    builder.Append(string.Format("{0},{1},{2},", gridMatrix[i, j].CenterX, gridMatrix[i, j].CenterY, gridMatrix[i, j].Value));
+                    builder.Append(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},", gridMatrix[i, j].CenterX, gridMatrix[i, j].CenterY, gridMatrix[i, j].Value));
                 }
             }
             // Drops the trailing comma left by the last triple; an empty grid leaves an empty
@@ -194,7 +195,7 @@ namespace DalreNia.CalteTo.Core
                     // Each cell takes three fields, so cell (i, j) starts at (i * columns + j) *
                     // 3; in a 2x3 grid, cell (1, 2) starts at field 15.
                     int index = (i * gridMatrixDimension1Length + j) * 3;
-                    GridCell tmp = new GridCell(Convert.ToDouble(strings[index]), Convert.ToDouble(strings[index + 1]), Convert.ToDouble(strings[index + 2]));
+                    GridCell tmp = new GridCell(Convert.ToDouble(strings[index], CultureInfo.InvariantCulture), Convert.ToDouble(strings[index + 1], CultureInfo.InvariantCulture), Convert.ToDouble(strings[index + 2], CultureInfo.InvariantCulture));
                     gridMatrix[i, j] = tmp;
                 }
             }
