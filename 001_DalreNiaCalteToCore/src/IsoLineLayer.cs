@@ -32,8 +32,6 @@ namespace DalreNia.CalteTo.Core
         [Obfuscation(Exclude = true)]
         private IsoLineType isoLineType;
         [Obfuscation(Exclude = true)]
-        private static int ResultFeaturesCount;
-        [Obfuscation(Exclude = true)]
         private double noDataValue;
 
         #region Public Constructors
@@ -504,7 +502,7 @@ namespace DalreNia.CalteTo.Core
             }
 
             extensionGrid[0, 0] = new GridCell(extensionGrid[1, 1].CenterX - gridXSpace, extensionGrid[1, 1].CenterY + gridYSpace, minValue);
-            extensionGrid[extensionRows - 1, 0] = new GridCell(extensionGrid[extensionRows - 2, 1].CenterX - gridXSpace, extensionGrid[extensionRows - 2, 1].CenterY + gridYSpace, minValue);
+            extensionGrid[extensionRows - 1, 0] = new GridCell(extensionGrid[extensionRows - 2, 1].CenterX - gridXSpace, extensionGrid[extensionRows - 2, 1].CenterY - gridYSpace, minValue);
             extensionGrid[0, extensionColumns - 1] = new GridCell(extensionGrid[1, extensionColumns - 2].CenterX + gridXSpace, extensionGrid[1, extensionColumns - 2].CenterY + gridYSpace, minValue);
             extensionGrid[extensionRows - 1, extensionColumns - 1] = new GridCell(extensionGrid[extensionRows - 2, extensionColumns - 2].CenterX + gridXSpace, extensionGrid[extensionRows - 2, extensionColumns - 2].CenterY - gridYSpace, minValue);
 
@@ -641,12 +639,12 @@ namespace DalreNia.CalteTo.Core
             if (features.Count > 0)
             {
                 ManualResetEvent mre = new ManualResetEvent(false);
-                // The static counter is set to the band count before any work item is queued. Each
+                // A per-call counter is set to the band count before any work item is queued. Each
                 // item decrements it, and the last one to finish releases the wait below.
-                ResultFeaturesCount = features.Count;
+                int[] remainingCount = new int[] { features.Count };
                 for (int i = 0; i < features.Count; i++)
                 {
-                    object[] args = new object[] { strtree, features[i], geometries[i], dataValueColumnName, mre };
+                    object[] args = new object[] { strtree, features[i], geometries[i], dataValueColumnName, mre, remainingCount };
                     System.Threading.ThreadPool.QueueUserWorkItem(GenerateEachPolygonAverageValue, args);
                 }
                 mre.WaitOne();
@@ -680,7 +678,8 @@ namespace DalreNia.CalteTo.Core
             // If no cell centre lies inside the band, this is 0 / 0 and the column holds "NaN".
             // The value is stored as text formatted in the current culture.
             feature.ColumnValues[featureDataValueColumnName] = (totalValue / gridCount).ToString();
-            if (Interlocked.Decrement(ref ResultFeaturesCount) == 0)
+            int[] remainingCount = (int[])args[5];
+            if (Interlocked.Decrement(ref remainingCount[0]) == 0)
             {
                 mre.Set();
             }
