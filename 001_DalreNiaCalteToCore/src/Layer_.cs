@@ -34,9 +34,11 @@ namespace DalreNia.CalteTo.Core
         [Obfuscation(Exclude = true)]
         private bool isGrayscale;
 
+        [NonSerialized]
         private EventHandler<DrawingProgressChangedEventArgs> drawingProgressChanged;
         [NonSerialized]
         private EventHandler<DrawingExceptionLayerEventArgs> drawingException;
+        [NonSerialized]
         private EventHandler<DrawnExceptionLayerEventArgs> drawnException;
 
         /// <summary>

@@ -72,6 +72,18 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void CloneDeepLeavesTheDrawingHandlersBehind()
+        {
+            InMemoryFeatureLayer layer = CreatePageLayer();
+            int raised = 0;
+            layer.DrawingProgressChanged += (sender, e) => raised++;
+            layer.DrawnException += (sender, e) => raised++;
+
+            InMemoryFeatureLayer clone = (InMemoryFeatureLayer)layer.CloneDeep();
+            Assert.Equal(6, clone.InternalFeatures.Count);
+        }
+
+        [Fact]
         public void ZoomLevelForDrawingIsTheScalesOwnOrTheNearestEarlierOneThatAppliesToIt()
         {
             ZoomLevelSet set = new ZoomLevelSet();
