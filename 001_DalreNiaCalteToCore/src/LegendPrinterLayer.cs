@@ -379,7 +379,7 @@ namespace DalreNia.CalteTo.Core
                     // item's left padding, and start again below the title.
                     start.XOffset = start.XOffset + rowMaxWidth + legendItem.LeftPadding;
                     start.YOffset = 0 + titleHeight + titlePaddingTotalHeight;
-                    totalHeight = legendItem.Height + legendItem.TopPadding + titleHeight + footerHeight + titlePaddingTotalHeight + footerPaddingTotalHeight;
+                    totalHeight = legendItem.Height + legendItem.TopPadding;
                     rowMaxWidth = legendItem.Width + legendItem.LeftPadding;
                 }
 

@@ -245,5 +245,26 @@ namespace DalreNia.Tests
                 Assert.True(HasInk(page, 122, 908, 200, 932));
             }
         }
+
+        // A legend 5 x 2.5 inches around (0, -3) inches, pixels 168-648 by 696-936: items 30 high
+        // fill each column from 30 to 210, so twelve items take two columns of six, 160 apart.
+        [Fact]
+        public void LegendPrinterLayerFillsEachColumnAlike()
+        {
+            LegendPrinterLayer legend = new LegendPrinterLayer();
+            legend.Width = 480;
+            legend.Height = 240;
+            legend.Title = Item("Legend", null);
+            legend.Footer = Item("Footer", null);
+            for (int i = 0; i < 12; i++)
+                legend.LegendItems.Add(Item("Item " + i, i == 10 ? GeoColor.SimpleColors.Blue : GeoColor.StandardColors.Red));
+            legend.SetPosition(5, 2.5, 0, -3, PrintingUnit.Inch);
+
+            using (Bitmap page = LayerDrawing.Draw(816, 1056, new RectangleShape(-408, 528, 408, -528), GeographyUnit.Meter, legend))
+            {
+                Assert.True(IsColor(page.GetPixel(341, 861), 0, 0, 255));
+                Assert.False(HasInk(page, 488, 700, 640, 930));
+            }
+        }
     }
 }
