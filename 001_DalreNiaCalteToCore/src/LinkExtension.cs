@@ -102,7 +102,7 @@ namespace DalreNia.CalteTo.Core
                 node.ColumnValues = new Dictionary<string, object>();
                 foreach (var pair in (Dictionary<string, string>)t)
                 {
-                    node.ColumnValues.Add(node.Source + "." + pair.Key, pair.Value);
+                    node.ColumnValues.Add((node.Source ?? "Feature") + "." + pair.Key, pair.Value);
                 }
 
                 if (node.Source == null)
@@ -149,7 +149,10 @@ namespace DalreNia.CalteTo.Core
                 {
                     var itemValue = item.GetValue(t, null);
                     // Treat this property as an item, just go inside it.
-                    LinkFeature(itemValue, node);
+                    if (itemValue != null)
+                    {
+                        LinkFeature(itemValue, node);
+                    }
                 }
             }
         }
