@@ -484,8 +484,10 @@ namespace DalreNia.CalteTo.Core
 
             // The file is opened for reading through this stream and handed to the stream
             // overload.
-            FileStream fileStream = new FileStream(magneticFieldFilePathName, FileMode.Open);
-            return GetMagneticDeclination(x, y, elevation, elevationUnit, sampleDateTime, fileStream);
+            using (FileStream fileStream = new FileStream(magneticFieldFilePathName, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                return GetMagneticDeclination(x, y, elevation, elevationUnit, sampleDateTime, fileStream);
+            }
         }
 
         /// <summary>

@@ -36,6 +36,20 @@ namespace DalreNia.Tests
 
             double expected = Math.Atan2(-h11 * Math.Cos(Math.PI / 6), 30000) * 180 / Math.PI;
             Assert.Equal(expected, declination.MagneticNorthInDegree, 1e-9);
+
+            // The same model from a file that another reader holds open.
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, model);
+                using (File.OpenRead(path))
+                    declination = MagneticDeclinationAdornmentLayer.GetMagneticDeclination(new PointShape(30, 0), 0, DistanceUnit.Feet, new DateTime(year, 1, 1), path);
+                Assert.Equal(expected, declination.MagneticNorthInDegree, 1e-9);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
