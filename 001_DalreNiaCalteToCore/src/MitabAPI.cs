@@ -1120,6 +1120,8 @@ namespace DalreNia.CalteTo.Core
 		public int mitab_c_get_extended_mif_coordsys_vb(IMapInfoFile dataset, ref string coordsys, int length)
 		{
 			string fullCoordsys = mitab_c_get_extended_mif_coordsys(dataset);
+			if (fullCoordsys == null)
+				return 0;
 			coordsys = fullCoordsys.Substring(0, Math.Min(length, fullCoordsys.Length));
 
 			return coordsys.Length;
