@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.IO.Compression;
+using System.Globalization;
 using System.Collections.Generic; 
 #endregion
 
@@ -112,7 +113,7 @@ namespace DalreNia.CalteTo.Core
         /// <summary>
         /// Expects at least 22 comma-separated fields in this order: projection, units and datum
         /// ids; 6 datum params; ellipsoid id; shift X, Y, Z; 5 projection params; then XMin, YMin,
-        /// XMax, YMax. Extra fields are ignored. Numbers are parsed with the current culture.
+        /// XMax, YMax. Extra fields are ignored. Decimal fields are parsed with the invariant culture.
         /// </summary>
         private static MapInfoBoundsInfo ExtractDataInTxt(string wholeData)
         {
@@ -123,26 +124,26 @@ namespace DalreNia.CalteTo.Core
             byte unitsId = ExtractByte(datasToString[1]);
             byte datumId = ExtractByte(datasToString[2]);
             double[] datumParams = new double[6];
-            datumParams[0] = double.Parse(datasToString[3]);
-            datumParams[1] = double.Parse(datasToString[4]);
-            datumParams[2] = double.Parse(datasToString[5]);
-            datumParams[3] = double.Parse(datasToString[6]);
-            datumParams[4] = double.Parse(datasToString[7]);
-            datumParams[5] = double.Parse(datasToString[8]);
-            short ellipsoidId = short.Parse(datasToString[9]);
-            double datumShiftX = double.Parse(datasToString[10]);
-            double datumShiftY = double.Parse(datasToString[11]);
-            double datumShiftZ = double.Parse(datasToString[12]);
+            datumParams[0] = double.Parse(datasToString[3], CultureInfo.InvariantCulture);
+            datumParams[1] = double.Parse(datasToString[4], CultureInfo.InvariantCulture);
+            datumParams[2] = double.Parse(datasToString[5], CultureInfo.InvariantCulture);
+            datumParams[3] = double.Parse(datasToString[6], CultureInfo.InvariantCulture);
+            datumParams[4] = double.Parse(datasToString[7], CultureInfo.InvariantCulture);
+            datumParams[5] = double.Parse(datasToString[8], CultureInfo.InvariantCulture);
+            short ellipsoidId = short.Parse(datasToString[9], CultureInfo.InvariantCulture);
+            double datumShiftX = double.Parse(datasToString[10], CultureInfo.InvariantCulture);
+            double datumShiftY = double.Parse(datasToString[11], CultureInfo.InvariantCulture);
+            double datumShiftZ = double.Parse(datasToString[12], CultureInfo.InvariantCulture);
             double[] projParams = new double[5];
-            projParams[0] = double.Parse(datasToString[13]);
-            projParams[1] = double.Parse(datasToString[14]);
-            projParams[2] = double.Parse(datasToString[15]);
-            projParams[3] = double.Parse(datasToString[16]);
-            projParams[4] = double.Parse(datasToString[17]);
-            double dXMin = double.Parse(datasToString[18]);
-            double dYMin = double.Parse(datasToString[19]);
-            double dXMax = double.Parse(datasToString[20]);
-            double dYMax = double.Parse(datasToString[21]);
+            projParams[0] = double.Parse(datasToString[13], CultureInfo.InvariantCulture);
+            projParams[1] = double.Parse(datasToString[14], CultureInfo.InvariantCulture);
+            projParams[2] = double.Parse(datasToString[15], CultureInfo.InvariantCulture);
+            projParams[3] = double.Parse(datasToString[16], CultureInfo.InvariantCulture);
+            projParams[4] = double.Parse(datasToString[17], CultureInfo.InvariantCulture);
+            double dXMin = double.Parse(datasToString[18], CultureInfo.InvariantCulture);
+            double dYMin = double.Parse(datasToString[19], CultureInfo.InvariantCulture);
+            double dXMax = double.Parse(datasToString[20], CultureInfo.InvariantCulture);
+            double dYMax = double.Parse(datasToString[21], CultureInfo.InvariantCulture);
             // The constructor takes XMin, XMax, YMin, YMax, which differs from the field order in
             // the text line.
             MapInfoBoundsInfo mapInfoBoundsInfo = new MapInfoBoundsInfo(
