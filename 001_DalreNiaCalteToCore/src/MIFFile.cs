@@ -155,10 +155,10 @@ namespace DalreNia.CalteTo.Core
                 if (bounds >= 0 && (bounds + 4) < papszToken.Count)
                 {
                     bounds = bounds + 1;
-                    m_dXMin = double.Parse(papszToken[bounds++]);
-                    m_dYMin = double.Parse(papszToken[bounds++]);
-                    m_dXMax = double.Parse(papszToken[bounds++]);
-                    m_dYMax = double.Parse(papszToken[bounds++]);
+                    m_dXMin = double.Parse(papszToken[bounds++], System.Globalization.CultureInfo.InvariantCulture);
+                    m_dYMin = double.Parse(papszToken[bounds++], System.Globalization.CultureInfo.InvariantCulture);
+                    m_dXMax = double.Parse(papszToken[bounds++], System.Globalization.CultureInfo.InvariantCulture);
+                    m_dYMax = double.Parse(papszToken[bounds++], System.Globalization.CultureInfo.InvariantCulture);
                     hasBoundingBox = true;
                 }
             }

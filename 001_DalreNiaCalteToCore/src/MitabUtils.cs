@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
+using System.Globalization;
 
 namespace DalreNia.CalteTo.Core
 {
@@ -82,13 +83,13 @@ namespace DalreNia.CalteTo.Core
             if (CPLVSISimple.VSIStat(pszFname) == FileAttributes.Device)
                 return true;
 
-            int nDotPos = pszFname.IndexOf('.');
+            int nDotPos = pszFname.LastIndexOf('.');
             // --------------------------------------------------------------
             //      Deal with the extension being in the wrong case.
             // --------------------------------------------------------------
             if (nDotPos != -1)
             {
-                string[] path = pszFname.Split('.');
+                string[] path = new string[] { pszFname.Substring(0, nDotPos), pszFname.Substring(nDotPos + 1) };
                 if (path.Length > 1)
                 {
                     path[1] = path[1].ToUpper();
@@ -100,10 +101,10 @@ namespace DalreNia.CalteTo.Core
             if (CPLVSISimple.VSIStat(pszFname) == FileAttributes.Device)
                 return true;
 
-            nDotPos = pszFname.IndexOf('.');
+            nDotPos = pszFname.LastIndexOf('.');
             if (nDotPos != -1)
             {
-                string[] path = pszFname.Split('.');
+                string[] path = new string[] { pszFname.Substring(0, nDotPos), pszFname.Substring(nDotPos + 1) };
                 if (path.Length > 1)
                 {
                     path[1] = path[1].ToLower();
@@ -184,7 +185,7 @@ namespace DalreNia.CalteTo.Core
         {
             /* Nothing to do if the string does not contains any \n */
 
-            if (pszString == null || pszString.IndexOf('\n') == -1)
+            if (pszString == null || pszString.IndexOf("\\n", StringComparison.Ordinal) == -1)
             {
                 return pszString;
             }
@@ -412,12 +413,11 @@ namespace DalreNia.CalteTo.Core
             int i = CPLString.CSLFindString(papszToken, "Bounds");
             if (i >= 0 && i + 4 < CPLString.CSLCount(papszToken))
             {
-                // Convert.ToSingle parses with the current culture and keeps about seven
-                // significant digits before the value widens to double.
-                dXMin = Convert.ToSingle(papszToken[i = i + 1]);
-                dYMin = Convert.ToSingle(papszToken[i = i + 1]);
-                dXMax = Convert.ToSingle(papszToken[i = i + 1]);
-                dYMax = Convert.ToSingle(papszToken[i = i + 1]);
+                // Values are parsed as double with the invariant culture.
+                dXMin = Convert.ToDouble(papszToken[i = i + 1], CultureInfo.InvariantCulture);
+                dYMin = Convert.ToDouble(papszToken[i = i + 1], CultureInfo.InvariantCulture);
+                dXMax = Convert.ToDouble(papszToken[i = i + 1], CultureInfo.InvariantCulture);
+                dYMax = Convert.ToDouble(papszToken[i = i + 1], CultureInfo.InvariantCulture);
 
                 return true;
             }
@@ -530,19 +530,19 @@ namespace DalreNia.CalteTo.Core
                 //Custom datum
                 psProj.EllipsoidId = (byte)Convert.ToUInt32(papszArgs2[0]);
 
-                psProj.DatumShiftX = Convert.ToSingle(papszArgs2[1]);
-                psProj.DatumShiftY = Convert.ToSingle(papszArgs2[2]);
-                psProj.DatumShiftZ = Convert.ToSingle(papszArgs2[3]);
+                psProj.DatumShiftX = Convert.ToDouble(papszArgs2[1], CultureInfo.InvariantCulture);
+                psProj.DatumShiftY = Convert.ToDouble(papszArgs2[2], CultureInfo.InvariantCulture);
+                psProj.DatumShiftZ = Convert.ToDouble(papszArgs2[3], CultureInfo.InvariantCulture);
 
                 papszArgs2.RemoveRange(0, 4);
 
                 if (nDatum == 9999 && CPLString.CSLCount(papszArgs2) >= 5)
                 {
-                    psProj.DatumParams[0] = Convert.ToSingle(papszArgs2[0]);
-                    psProj.DatumParams[1] = Convert.ToSingle(papszArgs2[1]);
-                    psProj.DatumParams[2] = Convert.ToSingle(papszArgs2[2]);
-                    psProj.DatumParams[3] = Convert.ToSingle(papszArgs2[3]);
-                    psProj.DatumParams[4] = Convert.ToSingle(papszArgs2[4]);
+                    psProj.DatumParams[0] = Convert.ToDouble(papszArgs2[0], CultureInfo.InvariantCulture);
+                    psProj.DatumParams[1] = Convert.ToDouble(papszArgs2[1], CultureInfo.InvariantCulture);
+                    psProj.DatumParams[2] = Convert.ToDouble(papszArgs2[2], CultureInfo.InvariantCulture);
+                    psProj.DatumParams[3] = Convert.ToDouble(papszArgs2[3], CultureInfo.InvariantCulture);
+                    psProj.DatumParams[4] = Convert.ToDouble(papszArgs2[4], CultureInfo.InvariantCulture);
                     papszArgs2.RemoveRange(0, 5);
                 }
             }
@@ -607,7 +607,7 @@ namespace DalreNia.CalteTo.Core
              *----------------------------------------------------------------*/
             for (int i = 0; i < 6 && CPLString.CSLCount(papszArgs2) > 0; i++)
             {
-                psProj.ProjParams[i] = Convert.ToSingle(papszArgs2[0]);
+                psProj.ProjParams[i] = Convert.ToDouble(papszArgs2[0], CultureInfo.InvariantCulture);
                 papszArgs2.RemoveAt(0);
             }
 

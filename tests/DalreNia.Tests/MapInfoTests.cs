@@ -141,6 +141,16 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void EscapedNewLineOfAMifTextIsReadAsANewLine()
+        {
+            File.WriteAllText(Data("text.mif"), "Version 300\nCharset \"Neutral\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\nColumns 1\n  name Char(8)\nData\n\nText\n    \"Two\\nLines\"\n    1 8 3 8.5\n");
+            File.WriteAllText(Data("text.mid"), "\"a\"\n");
+            IMapInfoFile file = api.mitab_c_open(Data("text.mif"), Encoding.Default);
+            Assert.Equal("Two\nLines", api.mitab_c_get_text(api.mitab_c_read_feature(file, 1)));
+            api.mitab_c_close(file);
+        }
+
+        [Fact]
         public void TabTableWrittenByThePortIsReadBack()
         {
             string path = Data("written.tab");
