@@ -30,7 +30,7 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         ExecuteNonQuery = 4,
         /// <summary>
-        /// Runs a query, given by the caller or built for a column value.
+        /// Runs a query given by the caller.
         /// </summary>
         ExecuteQuery = 5,
         /// <summary>
@@ -54,7 +54,7 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         GetCount = 10,
         /// <summary>
-        /// Reads the features with the given ids.
+        /// Reads the features with the given ids or a given column value.
         /// </summary>
         GetFeaturesByIds = 11,
         /// <summary>

@@ -550,6 +550,7 @@ namespace DalreNia.CalteTo.Core
                 }
                 finally
                 {
+                    if (reader != null) { reader.Dispose(); }
                     if (command != null)
                     {
                         if (databaseConnectionMode != DatabaseConnectionMode.KeepOpen)
@@ -830,12 +831,13 @@ namespace DalreNia.CalteTo.Core
                         reader.Dispose();
                 }
 
-                if (srid == -1)
-                    SetSRID();
                 if (!handleSucceed)
                     throw new Exception(
                         "Can not find the geometry column. Please set the CustomGeometryColumnName property to specific it.");
             }
+
+            if (srid == -1)
+                SetSRID();
         }
          
         /// <summary>
@@ -1023,7 +1025,7 @@ namespace DalreNia.CalteTo.Core
             Collection<Feature> features = new Collection<Feature>();
             try
             {
-                command = GetSqlCommand(sqlStatement, ExecutingSqlStatementType.ExecuteQuery);
+                command = GetSqlCommand(sqlStatement, ExecutingSqlStatementType.GetFeaturesByIds);
                 dataReader = command.ExecuteReader();
                 while (dataReader.Read())
                 {

@@ -63,7 +63,7 @@ namespace DalreNia.Tests
             source.Open();
 
             Assert.Equal(Select + " WHERE (id='7' OR id='o''k');", source.Run(() => source.GetFeaturesByIds(new[] { "7", "o'k" }, ReturningColumnsType.NoColumns), ExecutingSqlStatementType.GetFeaturesByIds));
-            Assert.Equal(Select + " where [name] = 'Pune'", source.Run(() => source.GetFeaturesByColumnValue("name", "Pune", new string[0]), ExecutingSqlStatementType.ExecuteQuery));
+            Assert.Equal(Select + " where [name] = 'Pune'", source.Run(() => source.GetFeaturesByColumnValue("name", "Pune", new string[0]), ExecutingSqlStatementType.GetFeaturesByIds));
             Assert.Equal(Select + ";", source.Run(() => source.GetAllFeatures(ReturningColumnsType.NoColumns), ExecutingSqlStatementType.GetAllFeatures));
             Assert.Equal("SELECT COUNT(*) FROM roads", source.Run(() => source.GetCount(), ExecutingSqlStatementType.GetCount));
             Assert.Equal("DECLARE @polygon01 geometry;select Top 1 @polygon01 = geom from roads WHERE geom is not null;Select @polygon01 = @polygon01.STUnion(geom.STEnvelope()).STEnvelope() from roads WHERE geom is not null;select @polygon01.STAsBinary()",
@@ -82,8 +82,8 @@ namespace DalreNia.Tests
             Assert.Equal(Select + "  WHERE kind = 'a';", source.Run(() => source.GetAllFeatures(ReturningColumnsType.NoColumns), ExecutingSqlStatementType.GetAllFeatures));
             Assert.Equal(Select + " WHERE (id='7')  AND ( KIND = 'A');", source.Run(() => source.GetFeaturesByIds(new[] { "7" }, ReturningColumnsType.NoColumns), ExecutingSqlStatementType.GetFeaturesByIds));
             Assert.Contains("from roads WHERE 1=1 AND ( KIND = 'A') AND geom is not null Select", source.Run(() => source.GetBoundingBox(), ExecutingSqlStatementType.GetBoundingBox));
-            // Queries by column value and the caller's own statements are left as they are.
-            Assert.Equal(Select + " where [name] = 'Pune'", source.Run(() => source.GetFeaturesByColumnValue("name", "Pune", new string[0]), ExecutingSqlStatementType.ExecuteQuery));
+            Assert.Equal(Select + " where [name] = 'Pune' AND ( KIND = 'A');", source.Run(() => source.GetFeaturesByColumnValue("name", "Pune", new string[0]), ExecutingSqlStatementType.GetFeaturesByIds));
+            // The caller's own statements are left as they are.
             Assert.Equal("DELETE FROM roads", source.Run(() => source.ExecuteNonQuery("DELETE FROM roads"), ExecutingSqlStatementType.ExecuteNonQuery));
         }
 
