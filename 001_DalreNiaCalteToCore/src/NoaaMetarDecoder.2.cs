@@ -242,7 +242,7 @@ namespace DalreNia.CalteTo.Core
                             }
                             else
                             {
-                                if (!string.IsNullOrEmpty(runWayRVRReport[3]) && !string.IsNullOrEmpty(runWayRVRReport[4]))
+                                if (!string.IsNullOrEmpty(runWayRVRReport[4]))
                                 {
                                     if (runWayRVRReport[3] == "P")
                                         Add_output("more than ", resultStrBuffer);
@@ -567,9 +567,9 @@ namespace DalreNia.CalteTo.Core
 
                             Add_output("At " + AT[1] + ":" + AT[2] + " UTC, ", resultStrBuffer);
                         }
-                        else if (new Regex("^(\\d\\d)(\\d|C|\\/)(\\d|L|\\/)(\\d\\d|RD|\\/)(\\d\\d)$").IsMatch(token))
+                        else if (new Regex("^(\\d\\d)(\\d|C|\\/)(\\d|L|\\/)(\\d\\d|RD|\\/\\/)(\\d\\d|\\/\\/)$").IsMatch(token))
                         {
-                            var getRunWayStateReg = new Regex("^(\\d\\d)(\\d|C|\\/)(\\d|L|\\/)(\\d\\d|RD|\\/)(\\d\\d)$");
+                            var getRunWayStateReg = new Regex("^(\\d\\d)(\\d|C|\\/)(\\d|L|\\/)(\\d\\d|RD|\\/\\/)(\\d\\d|\\/\\/)$");
                             var runWayState = ((IEnumerable<string>)from Group g in getRunWayStateReg.Match(token).Groups
                                                                      select g.Value).ToArray<string>();
                             Add_output("Runway state:\n", resultStrBuffer);
@@ -737,7 +737,8 @@ namespace DalreNia.CalteTo.Core
         /// <summary>
         /// Parses the report header in a fixed order: optional date, optional clock time, report
         /// type, location, day and time, and an AUTO or COR flag. Every remaining token is then
-        /// decoded one by one. An empty or header-only input can index past the end of the tokens.
+        /// decoded one by one. An input that ends before the day-and-time group can index past the
+        /// end of the tokens.
         /// </summary>
         private static string Metar_decode(string text, StringBuilder resultStrBuffer)
         {
@@ -819,12 +820,12 @@ namespace DalreNia.CalteTo.Core
                 return resultStrBuffer.ToString();
             }
 
-            if (tokens[startIndex] == "AUTO")
+            if (startIndex < tokens.Length && tokens[startIndex] == "AUTO")
             {
                 Add_output("Report is fully automated, with no human intervention or oversight\n", resultStrBuffer);
                 startIndex++;
             }
-            else if (tokens[startIndex] == "COR")
+            else if (startIndex < tokens.Length && tokens[startIndex] == "COR")
             {
                 Add_output("Report is a correction over a METAR or SPECI report\n", resultStrBuffer);
                 startIndex++;

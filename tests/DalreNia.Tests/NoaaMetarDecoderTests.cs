@@ -24,5 +24,16 @@ namespace DalreNia.Tests
             Assert.StartsWith("Invalid report: malformed location token 'JFK'", text);
             Assert.DoesNotContain("Day of month", text);
         }
+
+        [Fact]
+        public void DecodesRunwayGroupsAndAHeaderOnlyReport()
+        {
+            string text = NoaaMetarDecoder.DecodeMetar("METAR KJFK 121750Z R24/1200 8829//95 882901//");
+            Assert.Contains("Runway 24, touchdown zone visual range is 1200 meters\n", text);
+            Assert.Contains("All runways: wet or water patches, contamination 51% to 100%, depth of deposit not reported, braking action is good\n", text);
+            Assert.Contains("deposit is 1 mm deep, braking action not reported\n", text);
+
+            Assert.EndsWith("Time: 17:50 UTC\n", NoaaMetarDecoder.DecodeMetar("METAR KJFK 121750Z"));
+        }
     }
 }
