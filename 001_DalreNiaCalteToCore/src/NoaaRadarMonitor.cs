@@ -91,29 +91,34 @@ namespace DalreNia.CalteTo.Core
                             HttpRequestCachePolicy cachePolicy = new HttpRequestCachePolicy(HttpRequestCacheLevel.Revalidate);
                             request.CachePolicy = cachePolicy;
 
-                            WebResponse response = request.GetResponse();
-
-                            // A cached response leaves lastRadarCacheUpdateUtc unchanged, so the
-                            // server is asked again every three seconds until new data arrives.
-                            if (!response.IsFromCache)
+                            using (WebResponse response = request.GetResponse())
                             {
-                                // This locks on a string literal, and the same literal is used in
-                                // GetRadarImage. Because literals are interned, both places share
-                                // one lock object.
-                                lock("UsingRadarImage")
+                                // A cached response leaves lastRadarCacheUpdateUtc unchanged, so the
+                                // server is asked again every three seconds until new data arrives.
+                                if (!response.IsFromCache)
                                 {
-                                    if (radarImage != null)
+                                    // This locks on a string literal, and the same literal is used in
+                                    // GetRadarImage. Because literals are interned, both places share
+                                    // one lock object.
+                                    lock("UsingRadarImage")
                                     {
-                                        radarImage.Dispose();
+                                        if (radarImage != null)
+                                        {
+                                            radarImage.Dispose();
+                                        }
+
+                                        // The bitmap is swapped under the lock so that GetRadarImage
+                                        // never clones a disposed image. It is copied so that it does
+                                        // not depend on the response stream after it is closed.
+                                        using (Bitmap downloaded = new Bitmap(response.GetResponseStream()))
+                                        {
+                                            radarImage = new Bitmap(downloaded);
+                                        }
                                     }
 
-                                    // The bitmap is swapped under the lock so that GetRadarImage
-                                    // never clones a disposed image.
-                                    radarImage = new Bitmap(response.GetResponseStream());
+                                    lastRadarCacheUpdateUtc = DateTime.UtcNow;
+                                    OnRadarUpdated(new RadarUpdatedNoaaRadarMonitorEventArgs());
                                 }
-
-                                lastRadarCacheUpdateUtc = DateTime.UtcNow;
-                                OnRadarUpdated(new RadarUpdatedNoaaRadarMonitorEventArgs());
                             }
                         }
                     }
