@@ -109,6 +109,7 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         protected override void CloseCore()
         {
+            NoaaRadarMonitor.RadarUpdated -= NoaaRadarMonitor_RadarUpdated;
             if (cachedRadarImage != null)
             {
                 cachedRadarImage.Dispose();
