@@ -24,6 +24,8 @@ namespace DalreNia.CalteTo.Core
         [NonSerialized]
         private STRtree rTree;
 
+        private static readonly object stationsSyncRoot = new object();
+
         public NoaaWeatherStationFeatureSource()
         {
             stationsCache = new Dictionary<string, Feature>();
@@ -42,6 +44,7 @@ namespace DalreNia.CalteTo.Core
 
         protected override void CloseCore()
         {
+            NoaaWeatherStationMonitor.StationsUpdated -= new EventHandler<StationsUpdatedNoaaWeatherStationMonitorEventArgs>(noaaWeatherStationMonitor_StationsUpdated);
             base.CloseCore();
         }
 
@@ -75,22 +78,25 @@ namespace DalreNia.CalteTo.Core
         {
             Collection<Feature> results = new Collection<Feature>();
 
-            BuildStationsRTree(false);
-            if (rTree != null)
+            lock (stationsSyncRoot)
             {
-                // The envelope constructor takes x1, x2, y1, y2 and orders them itself, so the
-                // upper-left and lower-right corners can be passed directly.
-                var envelope = new Envelope(boundingBox.UpperLeftPoint.X, boundingBox.LowerRightPoint.X, boundingBox.UpperLeftPoint.Y, boundingBox.LowerRightPoint.Y);
-                var queryStations = rTree.Query(envelope);
-
-                // The tree stores StationId strings, not features, so each hit is looked up again
-                // in the cache; an id missing from the current cache is skipped.
-                foreach (string stationId in queryStations)
+                BuildStationsRTree(false);
+                if (rTree != null)
                 {
-                    if (stationsCache.ContainsKey(stationId))
+                    // The envelope constructor takes x1, x2, y1, y2 and orders them itself, so the
+                    // upper-left and lower-right corners can be passed directly.
+                    var envelope = new Envelope(boundingBox.UpperLeftPoint.X, boundingBox.LowerRightPoint.X, boundingBox.UpperLeftPoint.Y, boundingBox.LowerRightPoint.Y);
+                    var queryStations = rTree.Query(envelope);
+
+                    // The tree stores StationId strings, not features, so each hit is looked up again
+                    // in the cache; an id missing from the current cache is skipped.
+                    foreach (string stationId in queryStations)
                     {
-                        Feature feature = stationsCache[stationId];
-                        results.Add(feature);
+                        if (stationsCache.ContainsKey(stationId))
+                        {
+                            Feature feature = stationsCache[stationId];
+                            results.Add(feature);
+                        }
                     }
                 }
             }
@@ -104,7 +110,7 @@ namespace DalreNia.CalteTo.Core
             // it, even with an empty cache.
             if ((rTree == null && stationsCache.Count > 0) || rebuild)
             {
-                rTree = new STRtree(stationsCache.Count);
+                rTree = new STRtree();
                 foreach (var kvp in stationsCache)
                 {
                     var bbox = kvp.Value.GetBoundingBox();
@@ -131,8 +137,11 @@ namespace DalreNia.CalteTo.Core
             {
                 // The cache and tree are replaced together so later box queries resolve ids
                 // against the same data the tree was built from.
-                stationsCache = NoaaWeatherStationMonitor.GetStations();
-                BuildStationsRTree(true);
+                lock (stationsSyncRoot)
+                {
+                    stationsCache = NoaaWeatherStationMonitor.GetStations();
+                    BuildStationsRTree(true);
+                }
 
                 OnStationsUpdated(new StationsUpdatedNoaaWeatherStationFeatureSourceEventArgs());
             }
