@@ -25,11 +25,11 @@ namespace DalreNia.CalteTo.Core
             Vertex centerTopLeftVertex = GetCenterVertex(boundingPolygon, unit, centerLeftLine, cornerPointTolerancePercentage);
             Vertex centerTopRightVertex = GetCenterVertex(boundingPolygon, unit, centerRightLine, cornerPointTolerancePercentage);
             // Both bottom-center vertices come from the same bottom line. The horizontal cut line
-            // therefore has identical endpoints.
+            // joins the two side midpoints.
             Vertex centerBottomLeftVertex = GetCenterVertex(boundingPolygon, unit, bottomLine, cornerPointTolerancePercentage);
             Vertex centerBottomRightVertex = GetCenterVertex(boundingPolygon, unit, bottomLine, cornerPointTolerancePercentage);
 
-            LineShape centerLineShape = new LineShape(new Vertex[] { centerBottomLeftVertex, centerBottomRightVertex });
+            LineShape centerLineShape = new LineShape(new Vertex[] { centerTopLeftVertex, centerTopRightVertex });
             Collection<LineShape> horizontalLineShapes = new Collection<LineShape>();
             if (isSection)
             {
