@@ -379,8 +379,8 @@ namespace DalreNia.CalteTo.Core
                     int i = 0;
                     for (; i < nCount; i++)
                     {
-                        resultString = string.Format("{0}",  pauFields[iField].IntegerList[i]);
-                        if (resultString.Length + pszItemFormat.Length + 6 > resultString.Length)
+                        pszItemFormat = string.Format("{0}",  pauFields[iField].IntegerList[i]);
+                        if (resultString.Length + pszItemFormat.Length + 6 < resultString.Length)
                         {
                             break;
                         }
@@ -413,7 +413,7 @@ namespace DalreNia.CalteTo.Core
 
                     if (poFDefn.GetWidth() != 0)
                     {
-                        resultString = string.Format("{0} {1}", poFDefn.GetWidth(), poFDefn.GetPrecision());
+                        pszItemFormat = "{0," + poFDefn.GetWidth() + ":F" + poFDefn.GetPrecision() + "}";
                     }
                     else
                     {
@@ -425,9 +425,9 @@ namespace DalreNia.CalteTo.Core
                     int i = 0;
                     for (; i < nCount; i++)
                     {
-                        resultString  =string.Format(pszItemFormat, this.pauFields[iField].RealList[i]);
+                        pszTmp  =string.Format(pszItemFormat, this.pauFields[iField].RealList[i]);
  
-                        if (resultString.Length + pszTmp.Length + 6 > resultString.Length)
+                        if (resultString.Length + pszTmp.Length + 6 < resultString.Length)
                         {
                             break;
                         }
@@ -462,16 +462,16 @@ namespace DalreNia.CalteTo.Core
                     {
                        pszTmp = this.pauFields[iField].StringList[i];
 
-                       if (resultString.Length + pszTmp.Length + 6 > resultString.Length)
+                       if (resultString.Length + pszTmp.Length + 6 < resultString.Length)
                         {
                             break;
                         }
 
                         if (i > 0)
                         {
-                            resultString = ",";
+                            resultString += ",";
                         }
-                        resultString = resultString+resultString+pszTmp;
+                        resultString += pszTmp;
                     }
 
                     if (i < nCount)
@@ -488,7 +488,7 @@ namespace DalreNia.CalteTo.Core
                 else if (poFDefn.GetType() == OGRFieldType.OFTBinary)
                 {
                     int nCount = this.pauFields[iField].Binary.Count;
-                    if (nCount > resultString.Length / 2 - 4) nCount = resultString.Length / 2 - 4;
+                    if (nCount > int.MaxValue / 2 - 4) nCount = int.MaxValue / 2 - 4;
 
                     string pszHex = CPLString.CPLBinaryToHex(nCount, this.pauFields[iField].Binary.ToArray());
                     resultString = pszHex.Substring(0, 2 * nCount);

@@ -117,6 +117,25 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void ListAndBinaryFieldsAreReadBackAsText()
+        {
+            var defn = new OGRFeatureDefn("plan");
+            defn.AddFieldDefn(new OGRFieldDefn("lots", OGRFieldType.OFTIntegerList));
+            var widths = new OGRFieldDefn("widths", OGRFieldType.OFTRealList);
+            widths.SetWidth(3);
+            defn.AddFieldDefn(widths);
+            defn.AddFieldDefn(new OGRFieldDefn("owners", OGRFieldType.OFTStringList));
+            defn.AddFieldDefn(new OGRFieldDefn("scan", OGRFieldType.OFTBinary));
+            var feature = new OGRFeature(defn);
+            feature.SetField(0, new OGRField { Set = true, IntegerList = new List<int> { 3, 14 } });
+            feature.SetField(1, new OGRField { Set = true, RealList = new List<double> { 2, 10 } });
+            feature.SetField(2, new OGRField { Set = true, StringList = new List<string> { "Smith", "Jones" } });
+            feature.SetField(3, new OGRField { Set = true, Binary = new List<byte> { 0x0A, 0xFF } });
+
+            Assert.Equal(new[] { "(2:3,14)", "(2:  2, 10)", "(2:Smith,Jones)", "0AFF" }, Enumerable.Range(0, 4).Select(feature.GetFieldAsString));
+        }
+
+        [Fact]
         public void FieldIndexOutOfRangeIsReportedAndChangesNothing()
         {
             OGRFeature feature = ParcelFeature();
