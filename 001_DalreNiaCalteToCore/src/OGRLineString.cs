@@ -260,6 +260,10 @@ namespace DalreNia.CalteTo.Core
                             paoPoints[i].x = 0;
                             paoPoints[i].y = 0;
                         }
+                        if (getCoordinateDimension() == 3)
+                        {
+                            padfZ = new double[nNewPointCount];
+                        }
                     }
                     else
                     {
@@ -292,7 +296,7 @@ namespace DalreNia.CalteTo.Core
                                 if (nNewPointCount > ltmp.Count)
                                 {
                                     double[] tmp2 = new double[nNewPointCount - ltmp.Count];
-                                    for (i = nPointCount; i < nNewPointCount - nPointCount; i++)
+                                    for (i = 0; i < tmp2.Length; i++)
                                     {
                                         tmp2[i] = 0;
                                     }
@@ -359,7 +363,7 @@ namespace DalreNia.CalteTo.Core
         {
             setNumPoints(nPointsIn);
 
-            for (int i = 0; i < paoPointsIn.Length; i++)
+            for (int i = 0; i < nPointsIn; i++)
             {
                 paoPoints[i].x = paoPointsIn[i].x;
                 paoPoints[i].y = paoPointsIn[i].y;

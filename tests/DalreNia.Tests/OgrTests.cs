@@ -75,6 +75,21 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void LinesKeepTheirZValuesWhenSetShrunkGrownAndCloned()
+        {
+            var line = new OGRLineString();
+            line.setPoints(3, new double[] { 0, 1, 2 }, 0, new double[] { 0, 1, 0 }, 0, new double[] { 5, 6, 7 }, 0);
+            Assert.Equal(new[] { 5.0, 6, 7 }, Enumerable.Range(0, 3).Select(line.getZ));
+
+            line.setNumPoints(1);
+            line.setNumPoints(2);
+            var clone = (OGRLineString)line.clone();
+            Assert.Equal(new[] { 2, 2 }, new[] { line.getNumPoints(), clone.getNumPoints() });
+            Assert.Equal(5.0, clone.getZ(0));
+            Assert.Equal(0, ((OGRLineString)new OGRLineString().clone()).getNumPoints());
+        }
+
+        [Fact]
         public void DateTextIsParsedIntoItsParts()
         {
             var field = new OGRField();
