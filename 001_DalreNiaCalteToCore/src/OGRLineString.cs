@@ -59,19 +59,12 @@ namespace DalreNia.CalteTo.Core
             int dim = nPointCount * 40 * 3 + 20;
             int offset = 0;
 
-            // An empty line produces "<name> EMPTY" and succeeds before the null check on the
-            // output.
+            // An empty line produces "<name> EMPTY".
             if (nPointCount == 0)
             {
                 string pszText = string.Format("{0:s} EMPTY", getGeometryName());
                 ppszDstText = pszText;
                 return OGRErr.OGRERR_NONE;
-            }
-
-            // The caller must pass a non-null string to get a non-empty export.
-            if (ppszDstText == null)
-            {
-                return OGRErr.OGRERR_NOT_ENOUGH_MEMORY;
             }
 
             ppszDstText = string.Format("{0:s} (", getGeometryName());

@@ -40,12 +40,6 @@ namespace DalreNia.CalteTo.Core
                 ppszDstText = "MULTIPOINT EMPTY";
                 ogrErr = OGRErr.OGRERR_NONE;
             }
-            else if (ppszDstText == null)
-            {
-                // A null destination returns an error and leaves the output untouched, but only
-                // when points exist; an empty collection still writes its EMPTY text.
-                ogrErr = OGRErr.OGRERR_NOT_ENOUGH_MEMORY;
-            }
             else
             {
                 ppszDstText = this.getGeometryName() + " (";

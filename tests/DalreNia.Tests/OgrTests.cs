@@ -63,6 +63,24 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void FeatureGeometryIsReadAsWellKnownTextField()
+        {
+            OGRFeature feature = ParcelFeature();
+            int wktField = feature.GetFieldCount() + GlobalVariable.SPF_OGR_GEOM_WKT;
+            var multiPoint = new OGRMultiPoint();
+            multiPoint.addGeometryDirectly(new OGRPoint(1, 2));
+            multiPoint.addGeometryDirectly(new OGRPoint(3, 4));
+            feature.SetGeometryDirectly(multiPoint);
+            Assert.Equal("MULTIPOINT (1 2,3 4)", feature.GetFieldAsString(wktField));
+
+            var line = new OGRLineString();
+            line.addPoint(0, 0);
+            line.addPoint(3, 4);
+            feature.SetGeometryDirectly(line);
+            Assert.Equal("LINESTRING (0 0,3 4)", feature.GetFieldAsString(wktField));
+        }
+
+        [Fact]
         public void MultiGeometriesAdmitOnlyTheirOwnMembers()
         {
             var multiPolygon = new OGRMultiPolygon();
