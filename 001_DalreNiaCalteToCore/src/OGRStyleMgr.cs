@@ -34,7 +34,7 @@ namespace DalreNia.CalteTo.Core
             // A string starting with '@' is looked up by name in the dataset style table.
             if (pszStyleString != null && pszStyleString.Length > 0 && pszStyleString[0] == '@')
                 // return a style string matching the requested name.
-                _pszStyleString = GetStyleByName(pszStyleString);
+                _pszStyleString = GetStyleByName(pszStyleString.Substring(1));
             else
                 _pszStyleString = null;
 
