@@ -55,7 +55,7 @@ namespace DalreNia.CalteTo.Core
         public int IsExist(string pszName)
         {
             // A null name is never found.
-            if (pszName == null)
+            if (pszName == null || m_papszStyleTable == null)
                 return -1;
 
             string pszToFind = string.Format("{0:s}:", pszName);
@@ -88,6 +88,8 @@ namespace DalreNia.CalteTo.Core
 
             if (pszTableString != null) pszTableString = null;
             pszTableString = null;
+            if (m_papszStyleTable == null)
+                return null;
 
             // Entries are scanned in order, stopping at the first whose text from the colon onward
             // equals the given style string.
@@ -99,7 +101,7 @@ namespace DalreNia.CalteTo.Core
                     pszTableString = m_papszStyleTable[i];
                     c = OGRPublicFun.strstr(pszTableString, ":").ToCharArray();
                     if (c != null)
-                        c[0] = '\0';
+                        pszTableString = pszTableString.Substring(0, pszTableString.Length - c.Length);
                     break;
                 }
             }
