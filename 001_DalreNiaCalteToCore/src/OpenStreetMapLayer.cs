@@ -295,9 +295,9 @@ namespace DalreNia.CalteTo.Core
                 if (DateTime.Now.Subtract(fileInfo.CreationTime).TotalHours > expireTimeSpan.TotalHours)
                 {
                     File.Delete(path);
+                    continue;
                 }
-                // The sizes of deleted files are also added to the total, so the returned total
-                // covers every matched file, not just the files that remain. The cast to int
+                // Only the sizes of files that remain are added to the total. The cast to int
                 // overflows for caches larger than about 2 GB.
                 fileSumSize += (int)(fileInfo.Length);
             }
@@ -441,6 +441,7 @@ namespace DalreNia.CalteTo.Core
                             tileBitmap.Dispose();
                         }
                     }
+                    graphics.Dispose();
 
                     double imageLeft = OsmMaxExtent.UpperLeftPoint.X + startTileX * tileMapWidth;
                     double imageRight = OsmMaxExtent.UpperLeftPoint.X + endTileX * tileMapWidth;
@@ -475,6 +476,7 @@ namespace DalreNia.CalteTo.Core
                         }
                         GdiPlusGeoCanvas canvasTemp = new GdiPlusGeoCanvas();
                         Stream stream = projectionResult.Image.GetImageStream(canvasTemp);
+                        bitmapSum.Dispose();
                         bitmapSum = new Bitmap(stream);
                         // After reprojection, the image and its extent are in the canvas's
                         // coordinate system, so the resolutions below are computed from the
@@ -511,6 +513,7 @@ namespace DalreNia.CalteTo.Core
                         //free corresponding unmanage resources
                         newBitmap.Dispose();
                     }
+                    bitmapSum.Dispose();
                     if (this.TileCache != null)
                     {
                         // The final canvas-sized bitmap is cached under the current extent and the
@@ -672,7 +675,10 @@ namespace DalreNia.CalteTo.Core
                         if (tileBitmap != null)
                         {
                             OpenStreetMapLayerTileInfo item = new OpenStreetMapLayerTileInfo(x, y, this.zoomlevelNumber, tileBitmap);
-                            requestedTileImages.Add(item.ImageId, item);
+                            lock (requestedTileImages)
+                            {
+                                requestedTileImages.Add(item.ImageId, item);
+                            }
                         }
                     }
 

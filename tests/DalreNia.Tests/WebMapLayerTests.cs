@@ -63,6 +63,25 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void ClearingTheOpenStreetMapCacheKeepsFreshTilesUnderTheLimit()
+        {
+            string level = Path.Combine(folder, "2");
+            Directory.CreateDirectory(level);
+            string expired = Path.Combine(level, "expired.png");
+            string fresh = Path.Combine(level, "fresh.png");
+            File.WriteAllBytes(expired, new byte[1000]);
+            File.WriteAllBytes(fresh, new byte[1000]);
+            // Mono takes a file's creation time as the older of its change and last write times.
+            File.SetCreationTime(expired, DateTime.Now.AddDays(-10));
+            File.SetLastWriteTime(expired, DateTime.Now.AddDays(-10));
+
+            new OpenStreetMapLayer().ClearCache(folder, TimeSpan.FromDays(1), 1500 / (1024.0 * 1024.0));
+
+            Assert.False(File.Exists(expired));
+            Assert.True(File.Exists(fresh));
+        }
+
+        [Fact]
         public void BingMapsLayerDrawsQuadkeyTiles()
         {
             using (MapServer server = MapServer.Start(0))
