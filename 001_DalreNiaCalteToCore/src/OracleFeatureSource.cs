@@ -31,6 +31,10 @@ namespace DalreNia.CalteTo.Core
         [Obfuscation(Exclude = true)]
         private Assembly assembly;
 
+        private static readonly object assemblyResolveLock = new object();
+
+        private static bool assemblyResolveRegistered;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="OracleFeatureSource"/> class.
         /// </summary>
@@ -61,9 +65,15 @@ namespace DalreNia.CalteTo.Core
         {
             // Registered before the wrapper is loaded so that, when the wrapper asks for its own
             // dependencies, the runtime can find them beside it rather than only in the
-            // application folder. Each new instance adds one more handler to the application
-            // domain, and none is removed here.
-            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+            // application folder. The handler is added to the application domain only once.
+            lock (assemblyResolveLock)
+            {
+                if (!assemblyResolveRegistered)
+                {
+                    AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+                    assemblyResolveRegistered = true;
+                }
+            }
 
             // Every property below reads or writes a private instance field of the wrapper by its
             // name. These flags must match how the wrapper declares those fields. If a field is
@@ -85,11 +95,11 @@ namespace DalreNia.CalteTo.Core
 
         /// <summary>
         /// Called for any assembly the runtime cannot find on its own. Requests for
-        /// Oracle.DataAccess are sent to that file in the wrapper's folder. Every other request is
-        /// answered with the wrapper assembly itself. GetAssemblyPath throws ArgumentException when
+        /// Oracle.DataAccess are sent to that file in the wrapper's folder. Requests for the wrapper
+        /// are answered with the wrapper assembly itself, and any other request gets null. GetAssemblyPath throws ArgumentException when
         /// no folder holds the wrapper, and that exception comes out of the resolve.
         /// </summary>
-        private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             var assembyPath = GetAssemblyPath();
             if (args.Name.Contains("Oracle.DataAccess"))
@@ -100,6 +110,10 @@ namespace DalreNia.CalteTo.Core
                 var index = assembyPath.LastIndexOf("\\");
                 var path = assembyPath.Substring(0, index + 1);
                 assembyPath = path + "Oracle.DataAccess.dll";
+            }
+            else if (!string.Equals(new AssemblyName(args.Name).Name, AssemblyName.GetAssemblyName(assembyPath).Name, StringComparison.OrdinalIgnoreCase))
+            {
+                return null;
             }
 
             return Assembly.LoadFile(assembyPath);
