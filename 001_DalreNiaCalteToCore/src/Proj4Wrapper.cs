@@ -138,17 +138,41 @@ namespace DalreNia.CalteTo.Core
             objArray[1] = dstProjPtr;
             objArray[2] = point_count;
             objArray[3] = point_offset;
-            IntPtr ptr = Marshal.UnsafeAddrOfPinnedArrayElement(xArray, 0);
-            objArray[4] = ptr;
-            IntPtr ptr2 = Marshal.UnsafeAddrOfPinnedArrayElement(yArray, 0);
-            objArray[5] = ptr2;
-            IntPtr ptr3 = Marshal.UnsafeAddrOfPinnedArrayElement(zArray, 0);
-            objArray[6] = ptr3;
-            Type[] typeArray = new Type[] { typeof(IntPtr), typeof(IntPtr), typeof(int), typeof(int), typeof(IntPtr), typeof(IntPtr), typeof(IntPtr) };
-            ModePass[] pmArray = new ModePass[] { ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue };
-            Type returnType = typeof(int);
-            object obj2 = Invoke(objArray, typeArray, pmArray, returnType, pProcA);
-            return (int)obj2;
+            GCHandle xHandle = new GCHandle();
+            GCHandle yHandle = new GCHandle();
+            GCHandle zHandle = new GCHandle();
+            try
+            {
+                xHandle = GCHandle.Alloc(xArray, GCHandleType.Pinned);
+                yHandle = GCHandle.Alloc(yArray, GCHandleType.Pinned);
+                zHandle = GCHandle.Alloc(zArray, GCHandleType.Pinned);
+                IntPtr ptr = Marshal.UnsafeAddrOfPinnedArrayElement(xArray, 0);
+                objArray[4] = ptr;
+                IntPtr ptr2 = Marshal.UnsafeAddrOfPinnedArrayElement(yArray, 0);
+                objArray[5] = ptr2;
+                IntPtr ptr3 = Marshal.UnsafeAddrOfPinnedArrayElement(zArray, 0);
+                objArray[6] = ptr3;
+                Type[] typeArray = new Type[] { typeof(IntPtr), typeof(IntPtr), typeof(int), typeof(int), typeof(IntPtr), typeof(IntPtr), typeof(IntPtr) };
+                ModePass[] pmArray = new ModePass[] { ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue, ModePass.ByValue };
+                Type returnType = typeof(int);
+                object obj2 = Invoke(objArray, typeArray, pmArray, returnType, pProcA);
+                return (int)obj2;
+            }
+            finally
+            {
+                if (xHandle.IsAllocated)
+                {
+                    xHandle.Free();
+                }
+                if (yHandle.IsAllocated)
+                {
+                    yHandle.Free();
+                }
+                if (zHandle.IsAllocated)
+                {
+                    zHandle.Free();
+                }
+            }
         }
 
         private static string GetProj4Assembly()
