@@ -127,7 +127,7 @@ namespace DalreNia.CalteTo.Core
             double V;
             int i;
 
-            if (1.0 == n)
+            if (0.0 != n)
             {
                 // Newton iteration on n*phi + n1*sin(phi) = y, starting from phi = y.
                 lp.phi = xy.y;

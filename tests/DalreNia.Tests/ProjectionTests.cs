@@ -44,6 +44,7 @@ namespace DalreNia.Tests
         [InlineData("+proj=mill +lon_0=-90", "+R=6370997", -75, 50, 1667923.1143, 6075618.8807)]
         [InlineData("+proj=mbt_fps +lon_0=10", "+R=6370997", 15, 35, 456295.988, 4209220.131)]
         [InlineData("+proj=pconic +lat_1=20 +lat_2=40 +lon_0=10", "+R=6370997", 15, 35, 450078.959, 4181158.003)]
+        [InlineData("+proj=fouc_s +n=0.5 +lon_0=10", "+R=6370997", 15, 35, 500703.110, 3773037.178)]
         public void ProjectionPickedByCodeConvertsAPointForwardAndBack(string parameters, string earth, double longitude, double latitude, double x, double y)
         {
             // The same figure of the earth on both sides: no datum shift.
