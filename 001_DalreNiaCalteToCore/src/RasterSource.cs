@@ -469,9 +469,9 @@ namespace DalreNia.CalteTo.Core
             worldFileText += Convert.ToDouble(worldExtent.Width / imageWidth).ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
             worldFileText += @"0.000" + Environment.NewLine;
             worldFileText += @"0.000" + Environment.NewLine;
-            // Extent height is positive, so the fourth line is written as a positive value rather
-            // than with a negative sign.
-            worldFileText += (Convert.ToDouble(worldExtent.Height / imageHeight).ToString(CultureInfo.InvariantCulture)) + Environment.NewLine;
+            // Extent height is positive, so the fourth line is negated because Y decreases as
+            // pixel rows increase.
+            worldFileText += (-Convert.ToDouble(worldExtent.Height / imageHeight)).ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
             worldFileText += worldExtent.UpperLeftPoint.X.ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
             worldFileText += worldExtent.UpperLeftPoint.Y.ToString(CultureInfo.InvariantCulture) + Environment.NewLine;
 
@@ -727,6 +727,8 @@ namespace DalreNia.CalteTo.Core
                     }
                     finally
                     {
+                        convertedImageBitmap.Dispose();
+
                         if (zoomedGraphics != null)
                             zoomedGraphics.Dispose();
 
@@ -759,10 +761,12 @@ namespace DalreNia.CalteTo.Core
                     float x = (float)((projectResult.ImageExtent.UpperLeftPoint.X - internalWorldExtent.UpperLeftPoint.X) / horizontalResolution);
                     float y = (float)((internalWorldExtent.UpperLeftPoint.Y - projectResult.ImageExtent.UpperLeftPoint.Y) / verticalResolution);
 
-                    Bitmap convertedImage = new Bitmap(projectResult.Image.GetImageStream(new GdiPlusGeoCanvas()));
-                    // Drawn one pixel larger in each direction, so rounding does not leave gaps
-                    // between adjacent tiles.
-                    graphics.DrawImage(convertedImage, x, y, convertedImage.Width + 1, convertedImage.Height + 1);
+                    using (Bitmap convertedImage = new Bitmap(projectResult.Image.GetImageStream(new GdiPlusGeoCanvas())))
+                    {
+                        // Drawn one pixel larger in each direction, so rounding does not leave gaps
+                        // between adjacent tiles.
+                        graphics.DrawImage(convertedImage, x, y, convertedImage.Width + 1, convertedImage.Height + 1);
+                    }
                     bitmap.Save(memoryStream, ImageFormat.Png);
                 }
                 finally
@@ -906,13 +910,13 @@ namespace DalreNia.CalteTo.Core
         {
             float alpha = transparency / 255;
 
-            // Here colour channels are negated without any offset row; alpha is still scaled by
+            // Here colour channels are negated and offset by one; alpha is still scaled by
             // transparency.
             float[][] colorMatrixElements = {   new float[] {-1, 0, 0, 0, 0},
                                                 new float[] {0, -1, 0, 0, 0},
                                                 new float[] {0, 0, -1, 0, 0},
                                                 new float[] {0,0,0,alpha,0},
-                                                new float[] {0,0,0,0,1}};
+                                                new float[] {1,1,1,0,1}};
 
             ColorMatrix colorMatrix = new ColorMatrix(colorMatrixElements);
 
