@@ -302,10 +302,10 @@ namespace DalreNia.CalteTo.Core
                 break;
             }
 
-            // This reads feetValues and metersValues whatever the family is. An old or default
-            // table from another family can therefore still suppress drawing. When the 10-unit
-            // step is wider than 350 pixels, the bar is not drawn at all.
-            if (feetValues.V10 > 350 || metersValues.V10 > 350)
+            // This reads only the smaller-unit table of the active family, so tables left from
+            // another family do not affect drawing. When the 10-unit step is wider than 350
+            // pixels, the bar is not drawn at all.
+            if ((unitFamily != UnitSystem.Metric && unitFamily != UnitSystem.NauticalMile && feetValues.V10 > 350) || (unitFamily != UnitSystem.Imperial && metersValues.V10 > 350))
             {
                 needToRefresh = false;
             }

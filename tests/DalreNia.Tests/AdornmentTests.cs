@@ -75,6 +75,21 @@ namespace DalreNia.Tests
             Assert.Equal(expectedPixels, ScaleBarLength(unitFamily, width, unit), 1.0);
         }
 
+        // 10 feet over 350 pixels leave an imperial bar out; switched to metric, the same layer
+        // draws 10 m in 333 pixels.
+        [Fact]
+        public void ScaleBarSwitchedToMetricIsDrawn()
+        {
+            ScaleBarAdornmentLayer scaleBar = new ScaleBarAdornmentLayer();
+            scaleBar.UnitFamily = UnitSystem.Imperial;
+            LayerDrawing.Draw(500, 100, new RectangleShape(0, 0.8, 4, 0), GeographyUnit.Meter, scaleBar).Dispose();
+            scaleBar.UnitFamily = UnitSystem.Metric;
+            using (Bitmap bitmap = LayerDrawing.Draw(500, 100, new RectangleShape(0, 3, 15, 0), GeographyUnit.Meter, scaleBar))
+            {
+                Assert.True(HasInk(bitmap, 0, 0, 500, 100));
+            }
+        }
+
         [Theory]
         [InlineData(AdornmentLocation.UseOffsets, 30, 40)]
         [InlineData(AdornmentLocation.UpperLeft, 0, 0)]
