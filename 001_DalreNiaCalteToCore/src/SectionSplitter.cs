@@ -508,7 +508,7 @@ namespace DalreNia.CalteTo.Core
                 {
                     // The tokens are read right to left, so "NE/4 SW/4" first takes SW/4 of the
                     // section and then NE/4 of that quarter.
-                    string[] strings = addStrings[0].Split(' ').Reverse().ToArray();
+                    string[] strings = addStrings[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Reverse().ToArray();
                     PolygonShape addPolygon = section;
                     bool isSection = true;
                     for (int i = 0; i < strings.Length; i++)

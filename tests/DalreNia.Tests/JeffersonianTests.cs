@@ -106,6 +106,8 @@ namespace DalreNia.Tests
             Assert.True(quarters.NorthwestQuarter.GetShape().Contains(Center(lessEast)));
             Assert.Equal(480, Acres(tools.FindAliquotPart(section, "S/2 AND NE/4", Degrees, 5, JeffersonianSplitMode.Default)), 0);
             Assert.Equal(10, Acres(tools.FindAliquotPart(section, "N10AC", Degrees, 5, JeffersonianSplitMode.Default)), 3);
+            // Bracketed text between the parts is left out.
+            Assert.Equal(40, Acres(tools.FindAliquotPart(section, "NE/4 (OF THE) SW/4", Degrees, 5, JeffersonianSplitMode.Default)), 0);
         }
 
         [Fact]
