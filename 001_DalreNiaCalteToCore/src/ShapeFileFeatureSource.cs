@@ -1331,15 +1331,16 @@ namespace DalreNia.CalteTo.Core
                 //Excuting the SQl statement
                 cmd = GetOleDbCommand(sqlStatement);
                 result = cmd.ExecuteNonQuery();
-
-                dBaseEngine.Open();
             }
             finally
             {
                 if (cmd != null)
                 {
+                    cmd.Connection.Dispose();
                     cmd.Dispose();
                 }
+
+                dBaseEngine.Open();
             }
 
             return result;
@@ -1364,15 +1365,16 @@ namespace DalreNia.CalteTo.Core
                 //Excuting the SQl statement
                 cmd = GetOleDbCommand(sqlStatement);
                 result = cmd.ExecuteScalar();
-
-                dBaseEngine.Open();
             }
             finally
             {
                 if (cmd != null)
                 {
+                    cmd.Connection.Dispose();
                     cmd.Dispose();
                 }
+
+                dBaseEngine.Open();
             }
 
             return result;
@@ -1404,13 +1406,12 @@ namespace DalreNia.CalteTo.Core
                 adapterResult = new OleDbDataAdapter(queryCommand);
 
                 adapterResult.Fill(tableResult);
-
-                dBaseEngine.Open();
             }
             finally
             {
                 if (queryCommand != null)
                 {
+                    queryCommand.Connection.Dispose();
                     queryCommand.Dispose();
                 }
 
@@ -1418,6 +1419,8 @@ namespace DalreNia.CalteTo.Core
                 {
                     adapterResult.Dispose();
                 }
+
+                dBaseEngine.Open();
             }
 
             return tableResult;
@@ -1442,8 +1445,8 @@ namespace DalreNia.CalteTo.Core
                             + "Extended Properties=dBASE IV;User ID=Admin;Password=");
             }
 
-            // The connection is opened here but not disposed by the callers. Only the command is
-            // disposed in their finally blocks.
+            // The connection is opened here. The callers dispose it together with the command in
+            // their finally blocks.
             if (conn.State != ConnectionState.Open)
                 conn.Open();
 
@@ -1558,12 +1561,16 @@ namespace DalreNia.CalteTo.Core
                         string id = i.ToString(CultureInfo.InvariantCulture);
                         Feature sourceFeature = sourceShapeFileFeatureSource.GetFeatureById(id, ReturningColumnsType.AllColumns);
 
-                        // The feature is changed in place to the external projection before it is
-                        // added.
-                        projection.UpdateToExternalProjection(sourceFeature);
+                        // Deleted records come back without geometry and are left out.
+                        if (sourceFeature.GetWellKnownBinary() != null)
+                        {
+                            // The feature is changed in place to the external projection before it is
+                            // added.
+                            projection.UpdateToExternalProjection(sourceFeature);
 
-                        // Entity might not exist in the database, so use the insert command.
-                        targetShapeFileFeatureSource.AddFeature(sourceFeature);
+                            // Entity might not exist in the database, so use the insert command.
+                            targetShapeFileFeatureSource.AddFeature(sourceFeature);
+                        }
 
                         if (i % 10000 == 0)
                         {
@@ -1966,7 +1973,12 @@ namespace DalreNia.CalteTo.Core
                             // The rename is written to the open attribute file right away, before
                             // any rebuild. The rebuild then reads the records under the new name.
                             int columnNumber = dBaseEngine.GetColumnNumber(currentDbfColumn.ColumnName);
+                            bool rekey = filteredEditColumns.Remove(currentDbfColumn.ColumnName);
                             dBaseEngine.UpdateColumnName(columnNumber, item.Value.ColumnName);
+                            if (rekey)
+                            {
+                                filteredEditColumns.Add(dBaseEngine.GetColumn(columnNumber).ColumnName, item.Value);
+                            }
                             continue;
                         }
                     }
@@ -2407,7 +2419,7 @@ namespace DalreNia.CalteTo.Core
                 // kept. Example: 25,000 ids with a limit of 10,000 gives pageSize 2, so 12,500 ids
                 // survive. The result can therefore exceed the limit, because integer division
                 // rounds pageSize down.
-                if (idLst.Count > MaxRecordsToDraw && MaxRecordsToDraw != 0)
+                if (idLst.Count > MaxRecordsToDraw && MaxRecordsToDraw > 0)
                 {
                     int pageSize = idLst.Count / MaxRecordsToDraw;
 

@@ -149,6 +149,40 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void DeletedRecordsAreLeftOutWhenSavedToAProjection()
+        {
+            string path = CreateShapeFile(ShapeFileType.Point, "deleted", new[] { CreateFeature("POINT (1 1)", "a"), CreateFeature("POINT (2 2)", "b"), CreateFeature("POINT (3 3)", "c") });
+            ShapeFileFeatureSource source = new ShapeFileFeatureSource(path, ShapeFileReadWriteMode.ReadWrite);
+            source.Open();
+            source.BeginTransaction();
+            source.DeleteFeature("2");
+            Assert.Equal(TransactionResultStatus.Success, source.CommitTransaction().TransactionResultStatus);
+            source.Close();
+
+            string target = Path.Combine(folder, "projected.shp");
+            string wgs84 = ManagedProj4Projection.GetEpsgParametersString(4326);
+            ShapeFileFeatureSource.SaveToProjection(path, target, new ManagedProj4Projection(wgs84, wgs84), OverwriteMode.Overwrite);
+
+            ShapeFileFeatureSource projected = new ShapeFileFeatureSource(target);
+            projected.Open();
+            Assert.Equal(new[] { "a", "c" }, GetNamesInside(projected, new RectangleShape(0, 4, 4, 0)));
+            projected.Close();
+        }
+
+        [Fact]
+        public void FailedSqlStatementsLeaveTheSourceReadable()
+        {
+            string path = CreateShapeFile(ShapeFileType.Point, "sql", new[] { CreateFeature("POINT (1 1)", "a") });
+            ShapeFileFeatureSource source = new ShapeFileFeatureSource(path, ShapeFileReadWriteMode.ReadWrite);
+            source.Open();
+            Assert.ThrowsAny<Exception>(() => source.ExecuteNonQuery("UPDATE sql SET"));
+            Assert.ThrowsAny<Exception>(() => source.ExecuteScalar("SELECT FROM sql"));
+            Assert.ThrowsAny<Exception>(() => source.ExecuteQuery("SELECT FROM sql"));
+            Assert.Equal("a", source.GetFeatureById("1", ReturningColumnsType.AllColumns).ColumnValues["NAME"]);
+            source.Close();
+        }
+
+        [Fact]
         public void ShapeFileFeatureLayerDrawsItsFeatures()
         {
             string path = CreateShapeFile(ShapeFileType.Polygon, "layer", new[] { CreateFeature("POLYGON ((0 0, 0 50, 50 50, 50 0, 0 0))", "square") });
