@@ -920,7 +920,7 @@ namespace DalreNia.CalteTo.Core
                 //Exceptionally small buffers will cause exception when buffering on [Latitude=0, Longitude=0]. 
                 //The minimum buffer becomes smaller after the [Latitude=0, Longitude=0] point. 
                 //It's safer to use 0.02 to check the minimum distance of the buffer.
-                if (distance < 0.02)
+                if (distance >= 0 && distance < 0.02)
                 {
                     distance = 0.02;
                 }

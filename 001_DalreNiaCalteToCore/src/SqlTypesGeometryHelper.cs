@@ -155,9 +155,9 @@ namespace DalreNia.CalteTo.Core
             {
                 centerPoint = baseShape.GetCenterPoint();
                 distance = Conversion.ConvertMeasureUnits(distance, distanceUnit, DistanceUnit.Meter);
-                // Below 0.02 meters, zero included, the distance is raised to 0.02 meters. A
-                // request for 0.5 cm therefore buffers by 2 cm.
-                if (distance < 0.02)
+                // From zero up to 0.02 meters, zero included, the distance is raised to 0.02
+                // meters; negative distances are kept. A request for 0.5 cm therefore buffers by 2 cm.
+                if (distance >= 0 && distance < 0.02)
                 {
                     distance = 0.02;
                 }
@@ -439,9 +439,9 @@ namespace DalreNia.CalteTo.Core
         }
 
         /// <summary>
-        /// Needs at least one point, since Points[0] is read first. Each further point is averaged
-        /// pairwise with the running value, so later points weigh more. For x values 0, 4 and 8:
-        /// (0+4)/2 = 2, then (2+8)/2 = 5.
+        /// Needs at least one point, since Points[0] is read first. The coordinates are summed and
+        /// divided by the number of points, so every point weighs the same. For x values 0, 4 and 8:
+        /// (0+4+8)/3 = 4.
         /// </summary>
         private static PointShape GetMultipointCenterPoint(MultipointShape multiPoint)
         {
@@ -450,10 +450,10 @@ namespace DalreNia.CalteTo.Core
             double y = multiPoint.Points[0].Y;
             for (int i = 1; i < multiPoint.Points.Count; i++)
             {
-                x = (x + multiPoint.Points[i].X) / 2;
-                y = (y + multiPoint.Points[i].Y) / 2;
+                x += multiPoint.Points[i].X;
+                y += multiPoint.Points[i].Y;
             }
-            result = new PointShape(x, y);
+            result = new PointShape(x / multiPoint.Points.Count, y / multiPoint.Points.Count);
             return result;
         }
 
@@ -777,7 +777,8 @@ namespace DalreNia.CalteTo.Core
             {
                 // An empty string means valid. A shape that cannot even be parsed returns the
                 // exception message instead of throwing.
-                invalidReason = Microsoft.SqlServer.Types.SqlGeometry.STGeomFromWKB((new System.Data.SqlTypes.SqlBytes(feature.GetWellKnownBinary())), 0).IsValidDetailed();
+                Microsoft.SqlServer.Types.SqlGeometry geometry = Microsoft.SqlServer.Types.SqlGeometry.STGeomFromWKB((new System.Data.SqlTypes.SqlBytes(feature.GetWellKnownBinary())), 0);
+                invalidReason = geometry.STIsValid().Value ? "" : geometry.IsValidDetailed();
             }
             catch (Exception ex)
             {

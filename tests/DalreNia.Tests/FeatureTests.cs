@@ -60,6 +60,22 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void SqlTypesHelperCentersShrinksAndValidates()
+        {
+            // Every vertex of a multipoint or a line weighs the same in its center.
+            Assert.Equal("POINT (4 0)", SqlTypesGeometryHelper.GetCenterPoint(new MultipointShape("MULTIPOINT (0 0, 4 0, 8 0)")).GetWellKnownText());
+            Assert.Equal("POINT (4 0)", SqlTypesGeometryHelper.GetCenterPoint(new LineShape("LINESTRING (0 0, 4 0, 8 0)")).GetWellKnownText());
+
+            // A negative distance shrinks a shape in decimal degrees too.
+            var square = new PolygonShape("POLYGON ((0 0, 0 1, 1 1, 1 0, 0 0))");
+            double area = square.GetArea(GeographyUnit.DecimalDegree, AreaUnit.SquareMeters);
+            Assert.True(SqlTypesGeometryHelper.Buffer(square, -0.01, GeographyUnit.DecimalDegree, DistanceUnit.Meter).GetArea(GeographyUnit.DecimalDegree, AreaUnit.SquareMeters) < area);
+            Assert.True(((AreaBaseShape)new Feature(square).Buffer(-0.01, GeographyUnit.DecimalDegree, DistanceUnit.Meter).GetShape()).GetArea(GeographyUnit.DecimalDegree, AreaUnit.SquareMeters) < area);
+
+            Assert.Equal("", SqlTypesGeometryHelper.GetInvalidReason(new Feature(square)));
+        }
+
+        [Fact]
         public void GeoJsonWritesAndReadsFeatures()
         {
             var polygon = new PolygonShape("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0), (2 2, 3 2, 3 3, 2 3, 2 2))");
