@@ -128,7 +128,7 @@ namespace DalreNia.CalteTo.Core
                         poGeomColl.removeGeometry(i, 1);
                         if (i != numGeometries - 1)
                         {
-                            i = 0;
+                            i = -1;
                             numGeometries = poGeomColl.getNumGeometries();
                         }
                     }
@@ -753,7 +753,7 @@ namespace DalreNia.CalteTo.Core
                     }
                     // Leading spaces and tabs are skipped before the keyword is matched.
                     pszLine = pszLine.Substring(nPos);
-                    // A blank line still counts toward the number of parts.
+                    // A blank line is skipped and does not count toward the number of parts.
                     if (pszLine.Length > 0 && pszLine[0] != '\0')
                     {
                         if (GlobalFunction.EQUALN(pszLine, "REGION", 6))
@@ -796,6 +796,11 @@ namespace DalreNia.CalteTo.Core
                             return -1;
                         }
                         pszLine = fp.GetLastLine();
+                    }
+                    else
+                    {
+                        pszLine = fp.GetLine();
+                        continue;
                     }
                     i++;
                 }
@@ -897,6 +902,7 @@ namespace DalreNia.CalteTo.Core
                 numParts = numParts + 1;
             }
             writer.Write("COLLECTION {0}\n", numParts);
+            writer.Flush();
             if (this.m_poRegion != null)
             {
                 this.m_poRegion.DumpMIF(fsOut);
@@ -910,7 +916,7 @@ namespace DalreNia.CalteTo.Core
                 this.m_poMpoint.DumpMIF(fsOut);
             }
             this.DumpSymbolDef(fsOut);
-            writer.Close();
+            writer.Flush();
         }
 
         /// <summary>

@@ -53,6 +53,13 @@ namespace DalreNia.Tests
             return text;
         }
 
+        private static string Wkt(OGRGeometry geometry)
+        {
+            string text = "";
+            geometry.exportToWkt(ref text);
+            return text;
+        }
+
         [Fact]
         public void TabTableIsReadWithItsColumnsStylesAndBounds()
         {
@@ -307,6 +314,51 @@ namespace DalreNia.Tests
             Assert.Null(api.mitab_c_open(Data("shapes.tab"), Encoding.Default));
             Assert.Equal(-1, new TABFile().Open(Data("shapes.tab"), FileAccess.Read, false));
             Assert.Equal((int)CPLErrDetailEnum.CPLE_NotSupported, CPLErrorClass.CPLGetLastErrorNo());
+        }
+
+        [Fact]
+        public void CollectionPartsAreReadAndReplaced()
+        {
+            File.WriteAllText(Data("collection.mif"), "Version 300\nCharset \"Neutral\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\nColumns 1\n  name Char(10)\nData\n\n" +
+                "Collection 2\n\n  Multipoint 1\n1 2\n  Pline 2\n3 4\n5 6\nPoint 7 8\n");
+            File.WriteAllText(Data("collection.mid"), "\"both\"\n\"after\"\n");
+            IMapInfoFile file = api.mitab_c_open(Data("collection.mif"), Encoding.Default);
+            Assert.NotNull(file);
+            try
+            {
+                // A blank line before a part is skipped, and the parts after it are still read.
+                List<TABFeature> features = ReadAll(file);
+                Assert.Equal(2, features.Count);
+                var parts = (OGRGeometryCollection)features[0].GetGeometryRef();
+                Assert.Equal(new[] { "LINESTRING", "MULTIPOINT" }, Enumerable.Range(0, parts.getNumGeometries()).Select(i => parts.getGeometryRef(i).getGeometryName()));
+                Assert.Equal("LINESTRING (3 4,5 6)", Wkt(parts.getGeometryRef(0)));
+                Assert.Equal("POINT (7 8)", Wkt(features[1]));
+            }
+            finally
+            {
+                api.mitab_c_close(file);
+            }
+
+            // A new polyline part replaces every line string of the collection.
+            var defn = new OGRFeatureDefn("collection");
+            var members = new OGRGeometryCollection();
+            members.addGeometry(Line(0));
+            members.addGeometry(Line(1));
+            var collection = new TABCollection(defn);
+            collection.SetGeometryDirectly(members);
+            var pline = new TABPolyline(defn);
+            pline.SetGeometryDirectly(Line(2));
+            Assert.Equal(0, collection.SetPolylineDirectly(pline));
+            Assert.Equal("GEOMETRYCOLLECTION (LINESTRING (2 2,3 3))", Wkt(collection));
+        }
+
+        private static OGRLineString Line(double start)
+        {
+            var line = new OGRLineString();
+            line.setNumPoints(2);
+            line.setPoint(0, start, start);
+            line.setPoint(1, start + 1, start + 1);
+            return line;
         }
     }
 }
