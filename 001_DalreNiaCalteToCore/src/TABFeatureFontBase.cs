@@ -69,9 +69,9 @@ namespace DalreNia.CalteTo.Core
             outStart.Write("  m_nFontDefIndex       = {0}\n", m_nFontDefIndex);
             outStart.Write("  m_sFontDef.nRefCount  = {0}\n", m_sFontDef.nRefCount);
             outStart.Write("  m_sFontDef.szFontName = '{0}'\n", m_sFontDef.szFontName);
-            // Closing the writer also closes the stream passed in, so the caller cannot write to
-            // fpOut afterwards.
-            outStart.Close();
+            // Flushing the writer leaves the stream passed in open, so the caller can keep writing
+            // to fpOut afterwards.
+            outStart.Flush();
         }
 
         /**
