@@ -219,7 +219,7 @@ namespace DalreNia.CalteTo.Core
             fpOutStream.Write("  m_sBrushDef.bTransparentFill = {0}\n", m_sBrushDef.bTransparentFill);
             fpOutStream.Write("  m_sBrushDef.rgbFGColor   = {0}\n", m_sBrushDef.rgbFGColor);
             fpOutStream.Write("  m_sBrushDef.rgbBGColor   = {0}\n", m_sBrushDef.rgbBGColor);
-            fpOutStream.Close();
+            fpOutStream.Flush();
         }
     }
 }

@@ -357,8 +357,8 @@ namespace DalreNia.CalteTo.Core
             }
         }
         /// <summary>
-        /// A null stream writes to standard output. Closing the writer also closes fpOut, so the
-        /// caller cannot use that stream afterwards.
+        /// A null stream writes to standard output. The writer is flushed and fpOut is left open,
+        /// so the caller can keep using that stream.
         /// </summary>
         public virtual void DumpPenDef(System.IO.FileStream fpOut)
         {
@@ -375,7 +375,7 @@ namespace DalreNia.CalteTo.Core
             fpOutStream.Write("  m_sPenDef.nPointWidth  = {0}\n", m_sPenDef.nPointWidth);
             fpOutStream.Write("  m_sPenDef.rgbColor     = {0} ({1})\n",
                  m_sPenDef.rgbColor, m_sPenDef.rgbColor);
-            fpOutStream.Close();
+            fpOutStream.Flush();
         }
     }
 }

@@ -285,7 +285,7 @@ namespace DalreNia.CalteTo.Core
         {
             StreamWriter hFile;
 
-            // Closing this writer at the end also closes the stream passed in.
+            // The writer is flushed at the end; the stream passed in is left open for the caller.
             hFile = fpOut == null ? new StreamWriter(Console.OpenStandardOutput()) : new StreamWriter(fpOut);
 
             hFile.Write("  m_nSymbolDefIndex       = {0}\n", m_nSymbolDefIndex);
@@ -295,7 +295,10 @@ namespace DalreNia.CalteTo.Core
             hFile.Write("  m_sSymbolDef._unknown_  = {0}\n", (int)m_sSymbolDef._nUnknownValue_);
             hFile.Write("  m_sSymbolDef.rgbColor   = {0} ({1})\n", m_sSymbolDef.rgbColor, m_sSymbolDef.rgbColor); 
 
-            hFile.Close();
+            if (fpOut == null)
+                hFile.Close();
+            else
+                hFile.Flush();
         }
 
         public virtual int M_NSymbolDefIndex
