@@ -155,7 +155,7 @@ namespace DalreNia.CalteTo.Core
             string pszLine = null;
 
             // The saved line must be "Point x y", giving exactly three tokens. A non-numeric token
-            // makes Convert.ToSingle throw FormatException instead of returning -1.
+            // makes Convert.ToDouble throw FormatException instead of returning -1.
             papszLineBuf = CPLString.CSLTokenizeString2(fp.GetSavedLine(), " \t", CSLT_HONOURSTRINGS);
             if (CPLString.CSLCount(papszLineBuf) != 3)
             {
@@ -163,10 +163,10 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
-            // Coordinates pass through single precision before the transform, so only about 7
-            // significant digits survive a read.
-            double dX = fp.GetXTrans(Convert.ToSingle(papszLineBuf[1]));
-            double dY = fp.GetYTrans(Convert.ToSingle(papszLineBuf[2]));
+            // Coordinates are parsed in double precision with the invariant culture before the
+            // transform.
+            double dX = fp.GetXTrans(Convert.ToDouble(papszLineBuf[1], System.Globalization.CultureInfo.InvariantCulture));
+            double dY = fp.GetYTrans(Convert.ToDouble(papszLineBuf[2], System.Globalization.CultureInfo.InvariantCulture));
             papszLineBuf.Clear(); papszLineBuf = null;
 
             // The Symbol clause splits on spaces, commas and parentheses into five tokens:

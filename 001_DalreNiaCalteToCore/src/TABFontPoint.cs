@@ -204,8 +204,8 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
-            double dX = fp.GetXTrans(System.Convert.ToSingle(papszFields[1]));
-            double dY = fp.GetYTrans(System.Convert.ToSingle(papszFields[2]));
+            double dX = fp.GetXTrans(System.Convert.ToDouble(papszFields[1], System.Globalization.CultureInfo.InvariantCulture));
+            double dY = fp.GetYTrans(System.Convert.ToDouble(papszFields[2], System.Globalization.CultureInfo.InvariantCulture));
 
             papszFields.Clear();
             papszFields = null;
