@@ -277,6 +277,8 @@ namespace DalreNia.CalteTo.Core
             // BitConverter uses the machine byte order; this replaces the key buffer itself rather
             // than copying into it.
             byte[] pabyDoubleVal = BitConverter.GetBytes(dValue);
+            if (BitConverter.IsLittleEndian)
+                Array.Reverse(pabyDoubleVal);
             m_papbyKeyBuffers[nIndexNumber - 1] = pabyDoubleVal;
 
 

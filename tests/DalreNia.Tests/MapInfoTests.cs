@@ -206,6 +206,21 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void FloatIndexKeysAreWrittenNegatedAndBigEndian()
+        {
+            // 2.5 is stored as -2.5, C0 04 00 ..., followed by its record id.
+            IMapInfoFile file = api.mitab_c_create(Data("float.tab"), "tab", "CoordSys Earth Projection 1, 104", 90, -90, 180, -180, Encoding.Default);
+            api.mitab_c_add_field(file, "value", TABFieldType.TABFFloat, 0, 0, true, false);
+            TABFeature point = api.mitab_c_create_feature(file, (int)TABFeatureClass.TABFCPoint);
+            api.mitab_c_set_points(point, 0, 1, new[] { 1.0 }, new[] { 2.0 });
+            api.mitab_c_set_field(point, 0, "2.5");
+            Assert.True(api.mitab_c_write_feature(file, point));
+            api.mitab_c_close(file);
+            string index = BitConverter.ToString(File.ReadAllBytes(Data("float.ind")));
+            Assert.Contains("C0-04-00-00-00-00-00-00-01-00-00-00", index);
+        }
+
+        [Fact]
         public void TabFeatureSourceIsQueriedByExtentAndById()
         {
             var source = new TabFeatureSource(Data("nolabel.tab")) { RequireIndex = false };
