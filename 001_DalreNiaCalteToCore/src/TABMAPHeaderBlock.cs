@@ -397,9 +397,8 @@ namespace DalreNia.CalteTo.Core
             if (m_nMAPVersionNumber >= HDR_VERSION_NUMBER && m_nSizeUsed > HDR_DATA_BLOCK_SIZE)
             {
                 int nVal = ReadByte();
-                // ReadByte returns a byte, so this test is always true. Whenever the branch above
-                // is taken, the affine flag is set and the parameters are read.
-                if (nVal >= 0)
+                // A nonzero marker byte means the affine flag is set and the parameters follow.
+                if (nVal != 0)
                 {
                     m_sProj.AffineFlag = 1;
                     m_sProj.AffineUnits = ReadByte();
