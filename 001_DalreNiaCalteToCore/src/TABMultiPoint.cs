@@ -423,8 +423,8 @@ namespace DalreNia.CalteTo.Core
 					return -1;
 				}
 
-				dX = fp.GetXTrans(Convert.ToSingle(papszToken[0]));
-				dY = fp.GetYTrans(Convert.ToSingle(papszToken[1]));
+				dX = fp.GetXTrans(Convert.ToDouble(papszToken[0], System.Globalization.CultureInfo.InvariantCulture));
+				dY = fp.GetYTrans(Convert.ToDouble(papszToken[1], System.Globalization.CultureInfo.InvariantCulture));
 
 				poPoint = new OGRPoint(dX, dY);
 				if (poMultiPoint.addGeometryDirectly(poPoint) != OGRErr.OGRERR_NONE)
@@ -584,13 +584,14 @@ namespace DalreNia.CalteTo.Core
 			}
 
 			// Dump Symbol def 
+			fpOut.Flush();
 			DumpSymbolDef(fsOut);
 
 			// Dump optional center values ( point label coordinates )
 			if (m_bCenterIsSet)
 				fpOut.Write("Center {0,15} {1,15}\n", m_dCenterX, m_dCenterY);
 
-			fpOut.Close();
+			fpOut.Flush();
 
 		}
 		#endregion Read Parse
@@ -746,12 +747,12 @@ namespace DalreNia.CalteTo.Core
 				{
 					nBytesToReadAfter = numBytes - nBytesToReadNow;
 					byte[] pabyTmpDstBuf = new byte[nBytesToReadAfter];
-					nStatus = base.ReadBytes(nBytesToReadAfter, pabyTmpDstBuf);
+					nStatus = ReadBytes(nBytesToReadAfter, pabyTmpDstBuf);
 
 					if (pabyDstBuf != null && pabyTmpDstBuf != null &&
 						pabyDstBuf.Length >= nBytesToReadAfter && pabyTmpDstBuf.Length >= nBytesToReadAfter)
 					{
-						System.Buffer.BlockCopy(pabyTmpDstBuf, nBytesToReadNow, pabyDstBuf, 0, nBytesToReadAfter);
+						System.Buffer.BlockCopy(pabyTmpDstBuf, 0, pabyDstBuf, nBytesToReadNow, nBytesToReadAfter);
 					}
 				}
 				return nStatus;
@@ -764,7 +765,7 @@ namespace DalreNia.CalteTo.Core
 
 		public override int WriteBytes(int nBytesToWrite, byte[] pabySrcBuf)
 		{
-			if (m_eAccess != TABAccess.TABRead && m_eAccess != TABAccess.TABReadWrite)
+			if (m_eAccess == TABAccess.TABRead)
 			{
 				CPLErrorClass.CPLError(CPLErrEnum.CE_Failure, (int)CPLErrDetailEnum.CPLE_FileIO, "WriteBytes(): Block does not support write operations.");
 				return -1;

@@ -118,6 +118,24 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void TextLongerThanACoordinateBlockIsRead()
+        {
+            IMapInfoFile file = api.mitab_c_open(Data("longlabel.tab"), Encoding.Default);
+            Assert.NotNull(file);
+            try
+            {
+                // The 600 characters run on from the first coordinate block into the next one.
+                TABFeature label = api.mitab_c_read_feature(file, 1);
+                Assert.NotNull(label);
+                Assert.Equal(new string('x', 300) + new string('y', 300), api.mitab_c_get_text(label));
+            }
+            finally
+            {
+                api.mitab_c_close(file);
+            }
+        }
+
+        [Fact]
         public void MifMidFileGivesTheSameFeatures()
         {
             IMapInfoFile file = api.mitab_c_open(Data("shapes.mif"), Encoding.Default);

@@ -6,6 +6,7 @@
 #   nolabel.tab/...            the same without the text label
 #   shapes.mif/.mid            the five features as GDAL writes MIF
 #   unlabelled.mif/.mid        the same without the text label
+#   longlabel.tab/...          one text label of 600 characters, longer than a coordinate block
 set -e
 cd "$(dirname "$0")"
 src=$(mktemp -d)
@@ -58,9 +59,25 @@ cat > "$src/source.mid" <<'MID'
 "Park",4,96,20040506,"region"
 "Label, east",5,0,,"label"
 MID
-rm -f shapes.* nolabel.* unlabelled.*
+cat > "$src/long.mif" <<MIF
+Version 300
+Charset "Neutral"
+Delimiter ","
+CoordSys Earth Projection 1, 104
+Columns 1
+  name Char(16)
+Data
+
+Text
+    "$(printf '%0300d' 0 | tr 0 x)$(printf '%0300d' 0 | tr 0 y)"
+    1 8 3 8.5
+    Font ("Arial",0,0,0)
+MIF
+echo '"long"' > "$src/long.mid"
+rm -f shapes.* nolabel.* unlabelled.* longlabel.*
 ogr2ogr -f "MapInfo File" shapes.tab "$src/source.mif"
 ogr2ogr -f "MapInfo File" -where "kind <> 'label'" nolabel.tab "$src/source.mif"
 ogr2ogr -f "MapInfo File" -dsco FORMAT=MIF shapes.mif "$src/source.mif"
 ogr2ogr -f "MapInfo File" -dsco FORMAT=MIF -where "kind <> 'label'" unlabelled.mif "$src/source.mif"
+ogr2ogr -f "MapInfo File" longlabel.tab "$src/long.mif"
 rm -rf "$src"
