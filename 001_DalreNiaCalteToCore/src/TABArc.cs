@@ -330,7 +330,7 @@ namespace DalreNia.CalteTo.Core
                      m_dCenterX - m_dXRadius, m_dCenterY - m_dYRadius,
                      m_dCenterX + m_dXRadius, m_dCenterY + m_dYRadius,
                      (int)m_dStartAngle, (int)m_dEndAngle);
-            fp.Close();
+            fp.Flush();
         }
     }
 }

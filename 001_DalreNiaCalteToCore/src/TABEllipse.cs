@@ -269,7 +269,7 @@ namespace DalreNia.CalteTo.Core
             fp.Write("(ELLIPSE {0} {1}, {2} {3})\n",
                      m_dCenterX - m_dXRadius, m_dCenterY - m_dYRadius,
                      m_dCenterX + m_dXRadius, m_dCenterY + m_dYRadius);
-            fp.Close();
+            fp.Flush();
         }
     }
 }

@@ -662,7 +662,7 @@ namespace DalreNia.CalteTo.Core
         /* -------------------------------------------------------------------- */
         public virtual void DumpMID(System.IO.Stream fsOut)
         {
-            // Closing the writer also closes the stream passed in, or standard output when none is
+            // Flushing the writer leaves the stream passed in open, or standard output when none is
             // given.
             OGRFeatureDefn poDefn = this.GetDefnRef();
             System.IO.StreamWriter w;
@@ -685,13 +685,13 @@ namespace DalreNia.CalteTo.Core
                           OGRFieldDefn.GetFieldTypeName(poFDefn.GetType()),
                           this.GetFieldAsString(iField));
             }
-            w.Close();
+            w.Flush();
         }
 
 
         /// <summary>
-        /// Writes the same NONE keyword that WriteGeometryToMIFFile uses. As with DumpMID, closing
-        /// the writer closes the target stream.
+        /// Writes the same NONE keyword that WriteGeometryToMIFFile uses. As with DumpMID, the
+        /// target stream is left open.
         /// </summary>
         public virtual void DumpMIF(System.IO.Stream fsOut)
         {
@@ -706,7 +706,7 @@ namespace DalreNia.CalteTo.Core
             }
 
             w.Write("NONE\n");
-            w.Close();
+            w.Flush();
         }
     }
 }

@@ -260,10 +260,10 @@ namespace DalreNia.CalteTo.Core
                 return -1;
             }
 
-            // Coordinates pass through single precision before the transform, so digits beyond
-            // float precision are lost.
-            double dX = fp.GetXTrans(System.Convert.ToSingle(papszFields[1]));
-            double dY = fp.GetYTrans(System.Convert.ToSingle(papszFields[2]));
+            // Coordinates are parsed in double precision with the invariant culture before the
+            // transform.
+            double dX = fp.GetXTrans(System.Convert.ToDouble(papszFields[1], System.Globalization.CultureInfo.InvariantCulture));
+            double dY = fp.GetYTrans(System.Convert.ToDouble(papszFields[2], System.Globalization.CultureInfo.InvariantCulture));
 
             papszFields.Clear();
             papszFields = null;
@@ -377,8 +377,9 @@ namespace DalreNia.CalteTo.Core
             }
 
             fpOut.Write("POINT {0,15} {1,15}\n", poPoint.getX(), poPoint.getY());
-            // The symbol dump opens its own writer on the same stream, and this method closes its
-            // writer at the end, which also closes the stream passed in.
+            // The symbol and font dumps open their own writers on the same stream, so this writer
+            // is flushed before each of them and at the end, leaving the stream passed in open.
+            fpOut.Flush();
             DumpSymbolDef(fsOut);
 
             // Cast on feature class because the font and custom point subclasses share this dump.
@@ -386,6 +387,7 @@ namespace DalreNia.CalteTo.Core
             {
                 TABFontPoint poFP = (TABFontPoint)this;
                 fpOut.Write("  m_nFontStyle     = {0} ({1})\n", poFP.GetFontStyleTABValue(), poFP.GetFontStyleTABValue());
+                fpOut.Flush();
                 poFP.DumpFontDef(fsOut);
             }
             if (GetFeatureClass() == TABFeatureClass.TABFCCustomPoint)
@@ -393,10 +395,11 @@ namespace DalreNia.CalteTo.Core
                 TABCustomPoint poCP = (TABCustomPoint)this;
                 fpOut.Write("  m_nUnknown_      = {0} ({1})\n", poCP.m_nUnknown_, poCP.m_nUnknown_);
                 fpOut.Write("  m_nCustomStyle   = {0} ({1})\n", poCP.GetCustomSymbolStyle(), poCP.GetCustomSymbolStyle());
+                fpOut.Flush();
                 poCP.DumpFontDef(fsOut);
             }
 
-            fpOut.Close();
+            fpOut.Flush();
         }
         #endregion diagnostics
 

@@ -626,7 +626,7 @@ namespace DalreNia.CalteTo.Core
             }
             if (m_bSmooth)
                 fp.Write("    Smooth\n");
-            fp.Close();
+            fp.Flush();
         }
     }
 }

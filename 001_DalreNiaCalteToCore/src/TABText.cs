@@ -680,7 +680,7 @@ namespace DalreNia.CalteTo.Core
             StreamWriter fp = new StreamWriter(fsOut ?? Console.OpenStandardOutput());
             fp.Write("TEXT \"{0}\"\n", m_pszString);
             fp.Write("  Angle {0}, Height {1}, Width {2}\n", m_dAngle, m_dHeight, GetTextBoxWidth());
-            fp.Close();
+            fp.Flush();
         }
     }
 }

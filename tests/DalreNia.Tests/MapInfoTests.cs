@@ -393,5 +393,27 @@ namespace DalreNia.Tests
             line.setPoint(1, start + 1, start + 1);
             return line;
         }
+
+        [Fact]
+        public void FeaturesAreDumpedOneAfterAnotherToOneStream()
+        {
+            var defn = new OGRFeatureDefn("dump");
+            var point = new TABFontPoint(defn);
+            point.SetGeometryDirectly(new OGRPoint(1, 2));
+            var points = new OGRMultiPoint();
+            points.addGeometry(new OGRPoint(3, 4));
+            var multiPoint = new TABMultiPoint(defn);
+            multiPoint.SetGeometryDirectly(points);
+            var collection = new TABCollection(defn);
+            collection.SetMultiPointDirectly(multiPoint);
+
+            var stream = new MemoryStream();
+            point.DumpMIF(stream);
+            collection.DumpMIF(stream);
+            // The first word of each line, less the symbol and font definition details.
+            IEnumerable<string> words = Encoding.UTF8.GetString(stream.ToArray()).Split('\n')
+                .Select(line => line.Trim().Split(' ')[0]).Where(word => !word.StartsWith("m_s"));
+            Assert.Equal(new[] { "POINT", "m_nSymbolDefIndex", "m_nFontStyle", "m_nFontDefIndex", "COLLECTION", "MULTIPOINT", "3", "m_nSymbolDefIndex", "m_nSymbolDefIndex", "" }, words);
+        }
     }
 }
