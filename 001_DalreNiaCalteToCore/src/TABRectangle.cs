@@ -415,12 +415,11 @@ namespace DalreNia.CalteTo.Core
             /* xmin ymin xmax ymax */
             double dXMin, dYMin, dXMax, dYMax;
 
-            // Values pass through float, keeping only about 7 significant digits, before the
-            // file's X/Y transform is applied.
-            dXMin = fp.GetXTrans((float)Convert.ToSingle((papszToken[1])));
-            dYMin = fp.GetYTrans((float)Convert.ToSingle((papszToken[2])));
-            dXMax = fp.GetXTrans((float)Convert.ToSingle((papszToken[3])));
-            dYMax = fp.GetYTrans((float)Convert.ToSingle((papszToken[4])));
+            // Values are parsed as double before the file's X/Y transform is applied.
+            dXMin = fp.GetXTrans(Convert.ToDouble((papszToken[1]), System.Globalization.CultureInfo.InvariantCulture));
+            dYMin = fp.GetYTrans(Convert.ToDouble((papszToken[2]), System.Globalization.CultureInfo.InvariantCulture));
+            dXMax = fp.GetXTrans(Convert.ToDouble((papszToken[3]), System.Globalization.CultureInfo.InvariantCulture));
+            dYMax = fp.GetYTrans(Convert.ToDouble((papszToken[4]), System.Globalization.CultureInfo.InvariantCulture));
 
             SetMBR(dXMin, dYMin, dXMax, dYMax);
             /*-------------------------------------------------------------
@@ -555,7 +554,7 @@ namespace DalreNia.CalteTo.Core
                             if (CPLString.CSLCount(papszToken) == 4)
                                 SetBrushBGColor(Convert.ToInt32((papszToken[3])));
                             else
-                                SetBrushTransparent(0);
+                                SetBrushTransparent(1);
 
                         }
                     }
@@ -747,9 +746,9 @@ namespace DalreNia.CalteTo.Core
             DumpPenDef(null);
             DumpBrushDef(null);
 
-            // Closing the StreamWriter also closes the stream it wraps, including a stream passed
-            // in by the caller.
-            fp.Close();
+            // Flushing the StreamWriter leaves the stream it wraps open, so a caller can keep
+            // writing to it.
+            fp.Flush();
 
             return;
         }
