@@ -1038,8 +1038,8 @@ namespace DalreNia.CalteTo.Core
                         papszToken = CPLString.CSLTokenizeStringComplex(pszLine, " ,\t", true, false);
                         if (CPLString.CSLCount(papszToken) == 2)
                         {
-                            dX = fp.GetXTrans(System.Convert.ToSingle(papszToken[0]));
-                            dY = fp.GetYTrans(System.Convert.ToSingle(papszToken[1]));
+                            dX = fp.GetXTrans(System.Convert.ToDouble(papszToken[0], System.Globalization.CultureInfo.InvariantCulture));
+                            dY = fp.GetYTrans(System.Convert.ToDouble(papszToken[1], System.Globalization.CultureInfo.InvariantCulture));
                             poRing.setPoint(iVertex, dX, dY);
                         }
                         papszToken = null;
@@ -1100,8 +1100,8 @@ namespace DalreNia.CalteTo.Core
                     {
                         if (CPLString.CSLCount(papszToken) == 3)
                         {
-                            SetCenter(fp.GetXTrans(System.Convert.ToSingle(papszToken[1])),
-                                       fp.GetYTrans(System.Convert.ToSingle(papszToken[2])));
+                            SetCenter(fp.GetXTrans(System.Convert.ToDouble(papszToken[1], System.Globalization.CultureInfo.InvariantCulture)),
+                                       fp.GetYTrans(System.Convert.ToDouble(papszToken[2], System.Globalization.CultureInfo.InvariantCulture)));
                         }
                     }
                 }
@@ -1278,7 +1278,7 @@ namespace DalreNia.CalteTo.Core
             DumpPenDef(null);
             DumpBrushDef(null);
                     
-            fp.Close();
+            fp.Flush();
         }
 
 		#endregion

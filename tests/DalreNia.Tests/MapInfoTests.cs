@@ -415,5 +415,40 @@ namespace DalreNia.Tests
                 .Select(line => line.Trim().Split(' ')[0]).Where(word => !word.StartsWith("m_s"));
             Assert.Equal(new[] { "POINT", "m_nSymbolDefIndex", "m_nFontStyle", "m_nFontDefIndex", "COLLECTION", "MULTIPOINT", "3", "m_nSymbolDefIndex", "m_nSymbolDefIndex", "" }, words);
         }
+
+        [Fact]
+        public void MifFeaturesKeepTheirProjectedCoordinates()
+        {
+            File.WriteAllText(Data("projected.mif"), "Version 300\nCharset \"Neutral\"\nDelimiter \",\"\nCoordSys NonEarth Units \"m\" Bounds (0, 0) (10000000, 10000000)\nColumns 1\n  name Char(10)\nData\n\n" +
+                "Point 1234567.89 7654321.12\n    Symbol (35,255,12)\n" +
+                "Point 1234567.89 7654321.12\n    Symbol (35,255,12,\"Arial\",0,0)\n" +
+                "Point 1234567.89 7654321.12\n    Symbol (\"pin.bmp\",255,12,0)\n" +
+                "Multipoint 1\n1234567.89 7654321.12\n" +
+                "Region 1\n  4\n1234567.89 7654321.12\n1234600.25 7654321.12\n1234600.25 7654400.75\n1234567.89 7654321.12\n    Center 1234580.3 7654350.7\n" +
+                "Rect 1234567.89 7654321.12 1234600.25 7654400.75\n    Brush (2,255)\n");
+            File.WriteAllText(Data("projected.mid"), string.Concat(Enumerable.Repeat("\"x\"\n", 6)));
+            IMapInfoFile file = api.mitab_c_open(Data("projected.mif"), Encoding.Default);
+            Assert.NotNull(file);
+            try
+            {
+                List<TABFeature> features = ReadAll(file);
+                Assert.Equal(new[] { TABFeatureClass.TABFCPoint, TABFeatureClass.TABFCFontPoint, TABFeatureClass.TABFCCustomPoint, TABFeatureClass.TABFCMultiPoint, TABFeatureClass.TABFCRegion, TABFeatureClass.TABFCRectangle },
+                    features.Select(f => f.GetFeatureClass()).ToArray());
+                Assert.Equal(Enumerable.Repeat("POINT (1234567.89 7654321.12)", 4),
+                    features.Take(3).Select(Wkt).Concat(new[] { Wkt(((OGRMultiPoint)features[3].GetGeometryRef()).getGeometryRef(0)) }));
+                Assert.Equal("POLYGON ((1234567.89 7654321.12,1234600.25 7654321.12,1234600.25 7654400.75,1234567.89 7654321.12))", Wkt(features[4]));
+                double centerX = 0, centerY = 0;
+                ((TABRegion)features[4]).GetCenter(ref centerX, ref centerY);
+                Assert.Equal(new[] { 1234580.3, 7654350.7 }, new[] { centerX, centerY });
+                Assert.Equal("POLYGON ((1234567.89 7654321.12,1234600.25 7654321.12,1234600.25 7654400.75,1234567.89 7654400.75,1234567.89 7654321.12))", Wkt(features[5]));
+
+                // A Brush clause without a background color gives a transparent brush.
+                Assert.Equal(1, api.mitab_c_get_brush_transparent(features[5]));
+            }
+            finally
+            {
+                api.mitab_c_close(file);
+            }
+        }
     }
 }
