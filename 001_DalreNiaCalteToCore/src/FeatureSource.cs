@@ -1181,6 +1181,8 @@ namespace DalreNia.CalteTo.Core
                 for (var i = 0; i < sourceFeatures.Count; i++)
                 {
                     var sourceFeature = sourceFeatures[i];
+                    if (sourceFeature == null)
+                        continue;
                     sourceFeature = sourceFeature.CloneDeep();
 
                     LinkColumnValuesByDataSource(sourceFeature, fieldNamesOutsideOfSource);

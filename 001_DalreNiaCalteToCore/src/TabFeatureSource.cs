@@ -109,8 +109,8 @@ namespace DalreNia.CalteTo.Core
         {
             get
             {
-                // The encoding is read only in OpenCore, so a change takes effect on the next
-                // open.
+                // The encoding is read in OpenCore and when a commit rewrites the file, so a
+                // change takes effect on the next open or commit.
                 return encoding;
             }
             set
@@ -649,7 +649,7 @@ namespace DalreNia.CalteTo.Core
             // Only geometry and column values are written; the dictionary keys are not, so ids in
             // the rebuilt file are not taken from the buffer. Columns pass through ReadDbfColumn's
             // mapping, so their stored types can change on every commit.
-            CreateTabFile(tempTabFileName, columns, featureBuffer.Values, OverwriteMode.Overwrite);
+            CreateTabFile(tempTabFileName, columns, featureBuffer.Values, OverwriteMode.Overwrite, encoding);
 
             // Close releases the native handle and drops the index and the in-memory tree, so the
             // files being replaced are not held open while they move. The source stays closed
@@ -973,8 +973,11 @@ namespace DalreNia.CalteTo.Core
                 // but does not change the kind of index.
                 if (recordCount > 0)
                 {
-                    Feature feature = tabFeatureSource.GetFeaturesByIds(new string[] { "1" }, ReturningColumnsType.NoColumns)[0];
-                    feature.GetWellKnownType();
+                    Feature feature = tabFeatureSource.GetFeaturesByIds(new string[] { "1" }, ReturningColumnsType.NoColumns).FirstOrDefault();
+                    if (feature != null)
+                    {
+                        feature.GetWellKnownType();
+                    }
                     RtreeSpatialIndex.CreateRectangleSpatialIndex(tempIndexFilePath);
                 }
                 else
@@ -983,6 +986,7 @@ namespace DalreNia.CalteTo.Core
                 }
 
                 tempRtree.Open();
+                bool indexCompleted = false;
                 try
                 {
                     // Ids are read 1..GetCount, one at a time, and an id that yields no feature is
@@ -1006,6 +1010,7 @@ namespace DalreNia.CalteTo.Core
                             }
                         }
                     }
+                    indexCompleted = true;
                 }
                 finally
                 {
@@ -1016,8 +1021,11 @@ namespace DalreNia.CalteTo.Core
                     tempRtree.Close();
 
                     //Copy the file from temp file
-                    MoveFile(tempIndexFilePath, indexFilePath);
-                    MoveFile(Path.ChangeExtension(tempIndexFilePath, ".ids"), Path.ChangeExtension(indexFilePath, ".ids"));
+                    if (indexCompleted)
+                    {
+                        MoveFile(tempIndexFilePath, indexFilePath);
+                        MoveFile(Path.ChangeExtension(tempIndexFilePath, ".ids"), Path.ChangeExtension(indexFilePath, ".ids"));
+                    }
 
                     DeleteFile(tempIndexFilePath);
                     DeleteFile(Path.ChangeExtension(tempIndexFilePath, ".ids"));

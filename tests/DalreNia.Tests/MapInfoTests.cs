@@ -278,6 +278,54 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void IndexIsBuiltPastARecordWithoutGeometryAndNotLeftBehindWhenTheBuildFails()
+        {
+            string path = Data("nogeom.tab");
+            IMapInfoFile file = api.mitab_c_create(path, "tab", "CoordSys Earth Projection 1, 104", 90, -90, 180, -180, Encoding.Default);
+            api.mitab_c_add_field(file, "name", TABFieldType.TABFChar, 10, 0, false, false);
+            TABFeature none = api.mitab_c_create_feature(file, (int)TABFeatureClass.TABFCNone);
+            api.mitab_c_set_field(none, 0, "none");
+            TABFeature point = api.mitab_c_create_feature(file, (int)TABFeatureClass.TABFCPoint);
+            api.mitab_c_set_points(point, 0, 1, new[] { 1.0 }, new[] { 2.0 });
+            Assert.True(api.mitab_c_write_feature(file, none));
+            Assert.True(api.mitab_c_write_feature(file, point));
+            api.mitab_c_close(file);
+
+            TabFeatureSource.BuildIndexFile(path);
+            var indexed = new TabFeatureSource(path);
+            indexed.Open();
+            Assert.Equal("2", Assert.Single(indexed.GetFeaturesInsideBoundingBox(new RectangleShape(0, 3, 3, 0), ReturningColumnsType.NoColumns)).Id);
+            indexed.Close();
+
+            // The text label is refused, so no index is made for shapes.tab.
+            Assert.Throws<InvalidDataException>(() => TabFeatureSource.BuildIndexFile(Data("shapes.tab")));
+            Assert.Throws<InvalidOperationException>(() => new TabFeatureSource(Data("shapes.tab")).Open());
+        }
+
+        [Fact]
+        public void CommitKeepsTheEncodingOfTheSource()
+        {
+            string path = Data("encoded.tab");
+            Encoding encoding = Encoding.GetEncoding(850);
+            var well = new Feature(new PointShape(1, 2));
+            well.ColumnValues["name"] = "Café";
+            TabFeatureSource.CreateTabFile(path, new[] { new TabDbfColumn("name", DbfColumnType.Character, 10, 0, false, false) }, new[] { well }, OverwriteMode.Overwrite, encoding);
+
+            var source = new TabFeatureSource(path, TabFileReadWriteMode.ReadWrite) { RequireIndex = false, Encoding = encoding };
+            source.Open();
+            source.BeginTransaction();
+            var road = new Feature(new PointShape(3, 4));
+            road.ColumnValues["name"] = "Zoë";
+            source.AddFeature(road);
+            Assert.Equal(TransactionResultStatus.Success, source.CommitTransaction().TransactionResultStatus);
+
+            source = new TabFeatureSource(path) { RequireIndex = false, Encoding = encoding };
+            source.Open();
+            Assert.Equal(new[] { "Café", "Zoë" }, source.GetAllFeatures(ReturningColumnsType.AllColumns).Select(f => f.ColumnValues["name"]));
+            source.Close();
+        }
+
+        [Fact]
         public void TabFeatureSourceReadsAMifTableByIdAndColumnValue()
         {
             var source = new TabFeatureSource(Data("unlabelled.mif")) { RequireIndex = false };
