@@ -70,7 +70,7 @@ namespace DalreNia.CalteTo.Core
 					if (nd == null)
 						continue;
 
-					bRet = nd.Check();
+					bRet = nd.Check() && bRet;
 				}
 			}
 
@@ -139,8 +139,8 @@ namespace DalreNia.CalteTo.Core
 		internal bool IsEof()
 		{
 			bool bRet = dataPage.IsEof();
-			// Walks every subtree even after one fails, but only the last subtree's result is
-			// kept, so a failure in an earlier subtree can be overwritten by a later success.
+			// Walks every subtree even after one fails, and a failure in any subtree is kept in
+			// the overall result.
 			return bRet;
 		}
 
