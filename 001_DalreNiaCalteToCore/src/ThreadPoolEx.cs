@@ -118,6 +118,10 @@ namespace DalreNia.CalteTo.Core
                         Interlocked.Increment(ref inUseWorkThread);
                         wo.Execute();
                     }
+                    catch (Exception)
+                    {
+                        // A failing work item must not end the worker thread or the process.
+                    }
                     finally
                     {
                         Interlocked.Decrement(ref inUseWorkThread);
@@ -126,7 +130,7 @@ namespace DalreNia.CalteTo.Core
             }
             finally
             {
-                // This runs even when a work item throws, which ends the thread, so a dead thread
+                // This runs whenever the thread ends, so a dead thread
                 // is never left counted.
                 if (workerThreads.Contains(Thread.CurrentThread))
                 {
