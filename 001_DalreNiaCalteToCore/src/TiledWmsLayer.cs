@@ -781,9 +781,9 @@ namespace DalreNia.CalteTo.Core
             Collection<GeoColor> originalKeyColors = new Collection<GeoColor>();
             if (canvas.HasKeyColor)
             {
-                // This keeps a reference, not a copy. Clearing canvas.KeyColors on the next line
-                // empties originalKeyColors too, so the restore step below adds nothing back.
-                originalKeyColors = canvas.KeyColors;
+                // This keeps a copy, so clearing canvas.KeyColors on the next line leaves
+                // originalKeyColors intact for the restore step below.
+                originalKeyColors = new Collection<GeoColor>(new List<GeoColor>(canvas.KeyColors));
                 canvas.KeyColors.Clear();
                 foreach (GeoColor keyColor in keyColors)
                 {
@@ -878,6 +878,8 @@ namespace DalreNia.CalteTo.Core
                 {
                     drawingExtent = GetExpandToIncludeExtent(notExistingCells);
                     Bitmap bitmap = GetBitMapCoveringUncachingTiles(canvas, notExistingCells, drawingExtent);
+                    try
+                    {
                     double scaleForBitmap = GetScale(drawingExtent, bitmap.Width, bitmap.Height, canvas.MapUnit);
                     // Tiles are saved only when the bitmap's own snapped scale matches the canvas
                     // scale within one percent, and only when the last request neither timed out
@@ -889,6 +891,11 @@ namespace DalreNia.CalteTo.Core
                         // changed it since the cells were sorted, outside the lock.
                         tileCache.TileMatrix.Scale = currentScale;
                         tileCache.SaveTiles(bitmap, drawingExtent);
+                    }
+                    }
+                    finally
+                    {
+                        bitmap.Dispose();
                     }
                 }
 

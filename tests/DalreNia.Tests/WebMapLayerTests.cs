@@ -195,6 +195,24 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void TiledWmsLayerLeavesTheKeyColorsOfTheCanvas()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                TiledWmsLayer layer = new TiledWmsLayer(new[] { new Uri(server.BaseUri, "wms") });
+                layer.ActiveLayerNames.Add("Countries");
+                GdiPlusGeoCanvas canvas = new GdiPlusGeoCanvas();
+                canvas.KeyColors.Add(GeoColor.StandardColors.White);
+                canvas.BeginDrawing(new Bitmap(256, 256), new RectangleShape(-100, 100, 100, -100), GeographyUnit.DecimalDegree);
+                layer.Open();
+                layer.Draw(canvas, new Collection<SimpleCandidate>());
+                canvas.EndDrawing();
+
+                Assert.Equal(new[] { GeoColor.StandardColors.White }, canvas.KeyColors);
+            }
+        }
+
+        [Fact]
         public void WorldMapKitSourceDrawsSignedTiles()
         {
             using (MapServer server = MapServer.Start(0))
