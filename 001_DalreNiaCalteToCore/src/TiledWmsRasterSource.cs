@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -775,7 +776,6 @@ namespace DalreNia.CalteTo.Core
 				}
 				httpWebRequest.Proxy = proxy;
 				SendingWebRequestEventArgs e = new SendingWebRequestEventArgs(httpWebRequest);
-				OnSendingWebRequest(e);
 				RequestState requestState = new RequestState(e.WebRequest, tileMatrixCell, tiles);
 
 				GetOneTile(requestState);
@@ -831,7 +831,6 @@ namespace DalreNia.CalteTo.Core
 							}
 							httpWebRequest.Proxy = proxy;
 							SendingWebRequestEventArgs e = new SendingWebRequestEventArgs(httpWebRequest);
-							OnSendingWebRequest(e);
 							RequestState requestState = new RequestState(e.WebRequest, tileMatrixCell, tiles);
 							Thread thread = new Thread(new ParameterizedThreadStart(GetOneTile));
 							threads.Add(thread);
@@ -853,6 +852,14 @@ namespace DalreNia.CalteTo.Core
 			MemoryStream memoryStream = new MemoryStream();
 			// PNG keeps the transparent background of tiles that were not filled.
 			bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+			bitmap.Dispose();
+			foreach (BitmapTile tile in tiles)
+			{
+				if (tile.Bitmap != null)
+				{
+					tile.Bitmap.Dispose();
+				}
+			}
 
 			return new GeoImage(memoryStream);
 		}
@@ -921,11 +928,13 @@ namespace DalreNia.CalteTo.Core
 				{
 					if (isEqual(bitmapTile.BoundingBox, tileMatrixCell.BoundingBox))
 					{
+						image.Dispose();
 						image = GetScaledImage(unSnapTileWidth, unSnapTileHeight, bitmapTile.Bitmap);
 						graphics.DrawImageUnscaled(image, firstTileStartX, firstTileStartY);
 						break;
 					}
 				}
+				image.Dispose();
 
 				for (long rowIndex = rowColumnRange.MinRowIndex; rowIndex <= rowColumnRange.MaxRowIndex; rowIndex++)
 				{
@@ -949,6 +958,7 @@ namespace DalreNia.CalteTo.Core
 								int startX = (int)(firstTileStartX + ((columnIndex - rowColumnRange.MinColumnIndex) * unSnapTileWidth));
 								int startY = (int)(firstTileStartY + ((rowIndex - rowColumnRange.MinRowIndex) * unSnapTileHeight));
 								graphics.DrawImageUnscaled(newImage, startX, startY);
+								newImage.Dispose();
 								break;
 							}
 						}
@@ -1237,7 +1247,7 @@ namespace DalreNia.CalteTo.Core
 			StringBuilder stringBuilder = new StringBuilder(message);
 			// Inserts a line break every width / 10 characters so the exception text fits a tile:
 			// a 256 pixel tile breaks every 25 characters.
-			for (int startIndex = width / 10; startIndex < message.Length; startIndex += width / 10)
+			for (int startIndex = width / 10; width >= 10 && startIndex < message.Length; startIndex += width / 10)
 			{
 				stringBuilder.Insert(startIndex, Environment.NewLine);
 			}
@@ -1856,7 +1866,7 @@ namespace DalreNia.CalteTo.Core
 			// millisecond value used for map tiles.
 			request.Timeout = TimeoutInSeconds * 1000;
 			request.Proxy = WebProxy;
-			request.Credentials = CredentialCache.DefaultCredentials;
+			request.Credentials = credentials ?? CredentialCache.DefaultCredentials;
 
 			HttpWebRequest httpRequest = (HttpWebRequest)request;
 
@@ -2020,6 +2030,14 @@ namespace DalreNia.CalteTo.Core
 				featureDictionary.Add(layer.FirstChild.Value, features);
 			}
 			return featureDictionary;
+		}
+
+		[OnDeserialized]
+		private void OnDeserialized(StreamingContext context)
+		{
+			// wmsServerLayers is not serialized, so the next OpenCore parses the capabilities again.
+			wmsServerLayers = new Collection<WmsServerLayer>();
+			hasParsedCapabilities = false;
 		}
 		#endregion
 
