@@ -348,6 +348,8 @@ namespace DalreNia.CalteTo.Core
             // than by area.
             shapefileFeatureLayer.RequireIndex = false;
             shapefileFeatureLayer.Open();
+            try
+            {
 
             Collection<string> ids = new Collection<string>();
             int count = shapefileFeatureLayer.QueryTools.GetCount();
@@ -388,6 +390,11 @@ namespace DalreNia.CalteTo.Core
             }
 
             CreateTinyGeoFile(tinyGeoPathFileName, shapefileFeatureLayer, columnNames, password, accuracy, ids, extentWidthLimitation, shapeEncoding);
+            }
+            finally
+            {
+                shapefileFeatureLayer.Close();
+            }
         }
 
         /// <summary>
@@ -551,7 +558,14 @@ namespace DalreNia.CalteTo.Core
             // above. The copy must exist before Encrypt runs.
             LorroTroFile tinyGeoFile = new LorroTroFile(unencryptedTinyGeoPathFileName);
             tinyGeoFile.Open(false, password);
-            tinyGeoFile.Encrypt(encryptedTinyGeoPathFileName);
+            try
+            {
+                tinyGeoFile.Encrypt(encryptedTinyGeoPathFileName);
+            }
+            finally
+            {
+                tinyGeoFile.Close();
+            }
         }
 
         /// <summary>
