@@ -301,14 +301,14 @@ namespace DalreNia.CalteTo.Core
                             {
                                 continue;
                             }
-                            noClusterTolerance = false;
-
                             // Both lines are changed in place, and index i of lineShape now holds
                             // the midpoint.
-                            if (UpdateLineShapes(vertex, lineShape, i, intersectingLine, closestPoint))
+                            if (!UpdateLineShapes(vertex, lineShape, i, intersectingLine, closestPoint))
                             {
-                                stepCount++;
+                                continue;
                             }
+                            noClusterTolerance = false;
+                            stepCount++;
 
                             if (!checkedVertices.Contains(lineShape.Vertices[i]))
                             {
@@ -759,7 +759,7 @@ namespace DalreNia.CalteTo.Core
                             }
                             // noClusterTolerance turns false only when a segment actually took the
                             // midpoint.
-                            noClusterTolerance = !UpdatePolygonShapes(vertex, polygon, i, intersectingPolygon, closestPoint);
+                            noClusterTolerance = !UpdatePolygonShapes(vertex, ringShape, i, intersectingPolygon, closestPoint);
 
                             if (!checkedVertices.Contains(ringShape.Vertices[i]))
                             {
@@ -896,17 +896,17 @@ namespace DalreNia.CalteTo.Core
         /// The other polygon's outer ring is tried first, and its inner rings only until one
         /// segment takes the point. Returns true when a segment was changed.
         /// </summary>
-        private static bool UpdatePolygonShapes(Vertex currentVertex, PolygonShape currentPolygonShape, int currentVertexIndex, PolygonShape closestPolygonShape, PointShape closestPoint)
+        private static bool UpdatePolygonShapes(Vertex currentVertex, RingShape currentRing, int currentVertexIndex, PolygonShape closestPolygonShape, PointShape closestPoint)
         {
             bool updateSucceed = false;
 
-            UpdateRing(currentVertex, currentPolygonShape.OuterRing, currentVertexIndex, closestPolygonShape.OuterRing, closestPoint, ref updateSucceed);
+            UpdateRing(currentVertex, currentRing, currentVertexIndex, closestPolygonShape.OuterRing, closestPoint, ref updateSucceed);
 
             for (int i = 0; i < closestPolygonShape.InnerRings.Count; i++)
             {
                 if (!updateSucceed)
                 {
-                    UpdateRing(currentVertex, currentPolygonShape.OuterRing, currentVertexIndex, closestPolygonShape.InnerRings[i], closestPoint, ref updateSucceed);
+                    UpdateRing(currentVertex, currentRing, currentVertexIndex, closestPolygonShape.InnerRings[i], closestPoint, ref updateSucceed);
                 }
             }
             return updateSucceed;
@@ -1378,7 +1378,7 @@ namespace DalreNia.CalteTo.Core
         {
             // Reports the parts of the covered polygons' boundaries that lie on no boundary of the
             // covering polygons.
-            return LinesMustBeCoveredByFeatureClassOfLines(GetPolygonsBoundary(coveredPolygonFeatures), GetPolygonsBoundary(coveringPolygonFeatures));
+            return LinesMustBeCoveredByFeatureClassOfLines(GetPolygonsBoundary(coveringPolygonFeatures), GetPolygonsBoundary(coveredPolygonFeatures));
         }
 
         /// <summary>

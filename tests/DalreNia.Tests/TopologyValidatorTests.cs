@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using DalreNia.CalteTo.Core;
 using Xunit;
 
@@ -63,6 +65,31 @@ namespace DalreNia.Tests
             Assert.Equal(new[] { "multi" }, TopologyValidator.LinesMustBeSinglePart(new[] { F("MULTILINESTRING ((0 0, 1 1), (2 2, 3 3))", "multi"), south }).Select(f => f.Id).ToArray());
             // Vertices closer than the cluster tolerance are merged at their middle.
             Assert.Equal(new[] { "LINESTRING (0.25 0, 10 0)" }, Wkt(TopologyValidator.LinesMustBeLargerThanClusterTolerance(new[] { F("LINESTRING (0 0, 0.5 0, 10 0)", "short") }, 1)));
+        }
+
+        [Fact]
+        public void ClusterToleranceCrackingEndsAndMovesTheRingThatHoldsTheVertex()
+        {
+            // b's first vertex lies 0.14 from a, at a closest point that the on-segment test misses.
+            var lines = new[] { F("LINESTRING (4.25 27.02, 15.75 39.82)", "a"), F("LINESTRING (10.6 34.3, 10.6 40)", "b") };
+            var cracking = Task.Run(() => TopologyValidator.LinesMustBeLargerThanClusterTolerance(lines, 0.5));
+            Assert.True(cracking.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(2, cracking.Result.Count);
+
+            // The hole's corner (40 40) lies near the triangle's edge: the hole moves, the outer ring stays.
+            var holed = F("POLYGON ((0 0, 0 100, 100 100, 100 0, 0 0), (40 40, 40 60, 60 60, 60 40, 40 40))", "holed");
+            var triangle = F("POLYGON ((35 35, 45 44.4, 45 35, 35 35))", "triangle");
+            string[] cracked = Wkt(TopologyValidator.PolygonsMustBeLargerThanClusterTolerance(new[] { holed, triangle }, 0.5));
+            Assert.StartsWith("POLYGON ((0 0, 0 100, 100 100, 100 0, 0 0), (40.0748", cracked[0]);
+            Assert.StartsWith("POLYGON ((35 35, 40.0748", cracked[1]);
+        }
+
+        [Fact]
+        public void BoundaryCoverReportsTheCoveredBoundaryOffTheCoveringOne()
+        {
+            var covering = F("POLYGON ((0 0, 0 10, 10 10, 10 0, 0 0))", "covering");
+            var covered = F("POLYGON ((0 0, 0 10, 5 10, 5 0, 0 0))", "covered");
+            Assert.Equal(new[] { "LINESTRING (5 10, 5 0)" }, Wkt(TopologyValidator.PolygonsBoundaryMustBeCoveredByBoundaryOfPolygons(new[] { covering }, new[] { covered })));
         }
 
         [Fact]
