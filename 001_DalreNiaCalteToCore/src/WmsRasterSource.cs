@@ -782,7 +782,7 @@ namespace DalreNia.CalteTo.Core
         {
             StringBuilder formattedMessage = new StringBuilder(message);
 
-            for (int i = width / 10; i < message.Length; i = i + (width / 10))
+            for (int i = width / 10; width >= 10 && i < message.Length; i = i + (width / 10))
             {
                 formattedMessage.Insert(i, System.Environment.NewLine);
             }
@@ -1492,9 +1492,7 @@ namespace DalreNia.CalteTo.Core
             HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(uri);
             webRequest.Timeout = TimeoutInSecond * 1000;
             webRequest.Proxy = Proxy;
-            // Feature-info requests always use the default credentials, not the Credentials
-            // property.
-            webRequest.Credentials = CredentialCache.DefaultCredentials;
+            webRequest.Credentials = credentials ?? CredentialCache.DefaultCredentials;
             return HandleResponse(webRequest);
         }
 

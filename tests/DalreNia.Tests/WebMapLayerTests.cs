@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using DalreNia.CalteTo.Core;
 using DalreNia.Stubs;
 using Xunit;
@@ -209,6 +210,29 @@ namespace DalreNia.Tests
                 canvas.EndDrawing();
 
                 Assert.Equal(new[] { GeoColor.StandardColors.White }, canvas.KeyColors);
+            }
+        }
+
+        [Fact]
+        public async Task ServerErrorsOnImagesUnderTenPixelsWideAreDrawn()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                WmsRasterSource wms = new WmsRasterSource(new Uri(server.BaseUri, "wms"));
+                wms.ActiveLayerNames.Add("Countries");
+                wms.Parameters.Add("STYLES", "missing");
+                wms.Open();
+                Task<GeoImage> image = Task.Run(() => wms.GetImage(new RectangleShape(0, 90, 90, 0), 8, 8));
+                Assert.Same(image, await Task.WhenAny(image, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.Equal(8, (await image).GetWidth());
+
+                TiledWmsLayer tiled = new TiledWmsLayer(new[] { new Uri(server.BaseUri, "wms") });
+                tiled.ActiveLayerNames.Add("Countries");
+                tiled.Parameters.Add("STYLES", "missing");
+                tiled.TileWidth = 8;
+                tiled.TileHight = 8;
+                Task<Bitmap> bitmap = Task.Run(() => LayerDrawing.Draw(8, 8, new RectangleShape(0, 90, 90, 0), GeographyUnit.DecimalDegree, tiled));
+                Assert.Same(bitmap, await Task.WhenAny(bitmap, Task.Delay(TimeSpan.FromSeconds(30))));
             }
         }
 
