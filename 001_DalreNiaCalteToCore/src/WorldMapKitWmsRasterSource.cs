@@ -506,6 +506,14 @@ namespace DalreNia.CalteTo.Core
 
                 MemoryStream memoryStream = new MemoryStream();
                 bitmap.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
+                bitmap.Dispose();
+                foreach (BitmapTile tile in tiles)
+                {
+                    if (tile.Bitmap != null)
+                    {
+                        tile.Bitmap.Dispose();
+                    }
+                }
                 return new GeoImage(memoryStream);
             }
         }
@@ -634,11 +642,13 @@ namespace DalreNia.CalteTo.Core
                 {
                     if (isEqual(bitmapTile.BoundingBox, minRowMinColumnCell.BoundingBox))
                     {
+                        scaledImage.Dispose();
                         scaledImage = GetScaledImage(unSnapTileWidth, unSnapTileHeight, bitmapTile.Bitmap);
                         graphics.DrawImageUnscaled(scaledImage, x, y);
                         break;
                     }
                 }
+                scaledImage.Dispose();
 
                 for (long rowIndex = rowColumnRange.MinRowIndex; rowIndex <= rowColumnRange.MaxRowIndex; rowIndex++)
                 {
@@ -655,6 +665,7 @@ namespace DalreNia.CalteTo.Core
                                 int subX = (int)(x + (columnIndex - rowColumnRange.MinColumnIndex) * unSnapTileWidth);
                                 int subY = (int)(y + (rowIndex - rowColumnRange.MinRowIndex) * unSnapTileHeight);
                                 graphics.DrawImageUnscaled(scaledBitmap, subX, subY);
+                                scaledBitmap.Dispose();
                                 break;
                             }
                         }
@@ -1416,8 +1427,9 @@ namespace DalreNia.CalteTo.Core
         private void OnDeserialized(StreamingContext context)
         {
             // wmsServerLayers is not serialized, so it is recreated empty after deserialization.
-            // hasParsedCapabilities is serialized, so OpenCore will not refill the list.
+            // hasParsedCapabilities is cleared, so the next OpenCore refills the list.
             if (wmsServerLayers == null) wmsServerLayers = new Collection<WmsServerLayer>();
+            hasParsedCapabilities = false;
         }
 
         #endregion

@@ -237,6 +237,29 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void CopiesOfWmsSourcesReadTheCapabilitiesAgain()
+        {
+            using (MapServer server = MapServer.Start(0))
+            {
+                RasterSource[] sources =
+                {
+                    new TiledWmsRasterSource(new[] { new Uri(server.BaseUri, "wms") }),
+                    new WorldMapKitWmsRasterSource(new Uri(server.BaseUri, "CachedWmsServer/WmsServer.axd"), null),
+                };
+                foreach (RasterSource source in sources)
+                {
+                    source.Open();
+                    string box = source.GetBoundingBox().GetWellKnownText();
+                    // Only a closed source can be copied.
+                    source.Close();
+                    RasterSource copy = source.CloneDeep();
+                    copy.Open();
+                    Assert.Equal(box, copy.GetBoundingBox().GetWellKnownText());
+                }
+            }
+        }
+
+        [Fact]
         public void WorldMapKitSourceDrawsSignedTiles()
         {
             using (MapServer server = MapServer.Start(0))
