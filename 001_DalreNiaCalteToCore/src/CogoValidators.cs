@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace DalreNia.CalteTo.Core
@@ -161,8 +162,8 @@ namespace DalreNia.CalteTo.Core
             string[] cogoParameterValueStrings = value.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
             double number = 0;
 
-            // TryParse uses the current culture.
-            if (!double.TryParse(cogoParameterValueStrings[1], out number))
+            // TryParse uses the invariant culture, as XYCogoCall writes and reads the numbers.
+            if (!double.TryParse(cogoParameterValueStrings[1], NumberStyles.Float, CultureInfo.InvariantCulture, out number))
             {
                 ArgumentException innerArgumentException = new ArgumentException(COGOExceptions.StringCanConvertToDouble, cogoParameterValueStrings[1]);
                 throw new ArgumentException(COGOExceptions.PointCogoFileRecordIsValid, parameterName, innerArgumentException);
@@ -176,7 +177,7 @@ namespace DalreNia.CalteTo.Core
                 }
             }
 
-            if (!double.TryParse(cogoParameterValueStrings[2], out number))
+            if (!double.TryParse(cogoParameterValueStrings[2], NumberStyles.Float, CultureInfo.InvariantCulture, out number))
             {
                 ArgumentException innerArgumentException = new ArgumentException(COGOExceptions.StringCanConvertToDouble, cogoParameterValueStrings[2]);
                 throw new ArgumentException(COGOExceptions.NonTangentCurveCogoFileRecordIsValid, parameterName, innerArgumentException);

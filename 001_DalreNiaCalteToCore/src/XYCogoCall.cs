@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 
 namespace DalreNia.CalteTo.Core
 {
@@ -78,13 +79,13 @@ namespace DalreNia.CalteTo.Core
             // record types the loader accepts.
             if (IsPointOfBeginning)
             {
-                // Formatted with the current culture. The record pattern accepts only digits,
+                // Formatted with the invariant culture. The record pattern accepts only digits,
                 // signs, '.', 'e' and 'E'.
-                return string.Format("SP {0} {1}", X, Y);
+                return string.Format(CultureInfo.InvariantCulture, "SP {0} {1}", X, Y);
             }
             else
             {
-                return string.Format("XY {0} {1}", X, Y);
+                return string.Format(CultureInfo.InvariantCulture, "XY {0} {1}", X, Y);
             }
         }
 
@@ -102,7 +103,7 @@ namespace DalreNia.CalteTo.Core
             string[] cogoParameterValueStrings = traverseString.Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             // Tokens 1 and 2 are the coordinates. The optional unit word after them is ignored.
-            SetXY(double.Parse(cogoParameterValueStrings[1]), double.Parse(cogoParameterValueStrings[2]));
+            SetXY(double.Parse(cogoParameterValueStrings[1], CultureInfo.InvariantCulture), double.Parse(cogoParameterValueStrings[2], CultureInfo.InvariantCulture));
         }
     }
 }
