@@ -3,7 +3,7 @@ using BitMiracle.LibTiff.Classic;
 namespace DalreNia.CalteTo.Core
 {
     /// <summary>
-    /// The codec's construction; its decoding tables are in CCITTCodec_.cs.
+    /// The codec's construction; its decoding tables are in CCITTCodec.Tables.cs.
     /// </summary>
     internal partial class CCITTCodec
     {
