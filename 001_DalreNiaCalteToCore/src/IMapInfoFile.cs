@@ -115,14 +115,14 @@ namespace DalreNia.CalteTo.Core
         public abstract OGRFeatureDefn GetLayerDefn();
         public abstract TABFieldType GetNativeFieldType(int nFieldId);
         public abstract int GetBounds(ref double dXMin, ref double dYMin, ref double dXMax, ref double dYMax, bool bForce);
-        public abstract OGRSpatialReference1 GetSpatialRef();
+        public abstract OGRSpatialReference GetSpatialRef();
         public abstract int GetFeatureCountByType(ref int numPoints, ref int numLines, ref int numRegions, ref int numTexts, bool bForce);
         public abstract bool IsFieldIndexed(int nFieldId);
         public abstract bool IsFieldUnique(int nFieldId);
         public abstract int SetBounds(double dXMin, double dYMin, double dXMax, double dYMax);
         public abstract int SetFeatureDefn(OGRFeatureDefn poFeatureDefn, List<TABFieldType> paeMapInfoNativeFieldTypes);
         public abstract int AddFieldNative(string pszName, TABFieldType eMapInfoType, int nWidth, int nPrecision, bool bIndexed, bool bUnique);
-        public abstract int SetSpatialRef(OGRSpatialReference1 poSpatialRef);
+        public abstract int SetSpatialRef(OGRSpatialReference poSpatialRef);
         public abstract int SetFeature(TABFeature poFeature, int nFeatureId);
         public abstract int SetFieldIndexed(int nFieldId);
         public abstract int GetProjInfo(TABProjInfo poPI);

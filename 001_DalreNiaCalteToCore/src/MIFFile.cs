@@ -38,7 +38,7 @@ namespace DalreNia.CalteTo.Core
     private MIDDATAFile m_poMIDFile;
     private MIDDATAFile m_poMIFFile;
     private OGRFeatureDefn m_poDefn;
-    private OGRSpatialReference1 m_poSpatialRef;
+    private OGRSpatialReference m_poSpatialRef;
     private int m_nFeatureCount;
     private int m_nWriteFeatureId;
     private bool _bPreParsed;
@@ -1310,7 +1310,7 @@ namespace DalreNia.CalteTo.Core
 
         return 0;
     }
-    public override OGRSpatialReference1 GetSpatialRef()
+    public override OGRSpatialReference GetSpatialRef()
     {
         if (m_poSpatialRef == null)
             m_poSpatialRef = MitabCoordsys.MITABCoordSys2SpatialRef(m_pszCoordSys);
@@ -1590,7 +1590,7 @@ namespace DalreNia.CalteTo.Core
      *
      * Set spatial reference system and projection information.
      ***********************************************************************/
-    public override int SetSpatialRef( OGRSpatialReference1 poSpatialRef)
+    public override int SetSpatialRef( OGRSpatialReference poSpatialRef)
     {
         // Translate value to a string
         m_pszCoordSys = MitabCoordsys.MITABSpatialRef2CoordSys(poSpatialRef);

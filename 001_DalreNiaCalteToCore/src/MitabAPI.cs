@@ -993,7 +993,7 @@ namespace DalreNia.CalteTo.Core
 			coordsys = null;
 			IMapInfoFile tempDataset_127;
 			tempDataset_127 = dataset;
-			OGRSpatialReference1 poSRS;
+			OGRSpatialReference poSRS;
 			if (tempDataset_127 != null && (poSRS = tempDataset_127.GetSpatialRef()) != null)
 			{
 				coordsys = null;
@@ -1009,7 +1009,7 @@ namespace DalreNia.CalteTo.Core
 			coordsys = null;
 			IMapInfoFile tempDataset_129;
 			tempDataset_129 = dataset;
-			OGRSpatialReference1 poSRS;
+			OGRSpatialReference poSRS;
 			if (tempDataset_129 != null && (poSRS = tempDataset_129.GetSpatialRef()) != null)
 			{
 				coordsys = MitabCoordsys.MITABSpatialRef2CoordSys(poSRS);
@@ -1131,7 +1131,7 @@ namespace DalreNia.CalteTo.Core
 		{
 			IMapInfoFile tempDataset_154;
 			tempDataset_154 = dataset;
-			OGRSpatialReference1 poSRS;
+			OGRSpatialReference poSRS;
 			if (tempDataset_154 != null && (poSRS = tempDataset_154.GetSpatialRef()) != null)
 			{
 				string fullCoordsys = MitabCoordsys.MITABSpatialRef2CoordSys(poSRS);

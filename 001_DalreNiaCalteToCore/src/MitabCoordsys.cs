@@ -15,7 +15,7 @@ namespace DalreNia.CalteTo.Core
         /// The spatial reference for a CoordSys clause (with or without the CoordSys keyword and
         /// bounds); null for null or a clause that does not parse.
         /// </summary>
-        public static OGRSpatialReference1 MITABCoordSys2SpatialRef(string pszCoordSys)
+        public static OGRSpatialReference MITABCoordSys2SpatialRef(string pszCoordSys)
         {
             if (pszCoordSys == null)
                 return null;
@@ -30,7 +30,7 @@ namespace DalreNia.CalteTo.Core
         /// <summary>
         /// The CoordSys clause of a spatial reference made by this class, or null.
         /// </summary>
-        public static string MITABSpatialRef2CoordSys(OGRSpatialReference1 poSR)
+        public static string MITABSpatialRef2CoordSys(OGRSpatialReference poSR)
         {
             MitabSpatialReference poMitabSR = poSR as MitabSpatialReference;
             return poMitabSR != null ? poMitabSR.CoordSys : null;
@@ -39,7 +39,7 @@ namespace DalreNia.CalteTo.Core
         /// <summary>
         /// The spatial reference of the projection information of a .MAP header.
         /// </summary>
-        public static OGRSpatialReference1 MITABTABProjInfo2SpatialRef(TABProjInfo sProjInfo)
+        public static OGRSpatialReference MITABTABProjInfo2SpatialRef(TABProjInfo sProjInfo)
         {
             if (sProjInfo == null)
                 return null;

@@ -3,7 +3,7 @@ namespace DalreNia.CalteTo.Core
     /// <summary>
     /// The spatial reference of a MapInfo dataset: its MapInfo coordinate system clause.
     /// </summary>
-    internal class MitabSpatialReference : OGRSpatialReference1
+    internal class MitabSpatialReference : OGRSpatialReference
     {
         public MitabSpatialReference(string pszCoordSys)
         {

@@ -7,7 +7,7 @@ namespace DalreNia.CalteTo.Core
     internal abstract class OGRGeometry
     {
         protected int nCoordDimension = 2;
-        private OGRSpatialReference1 poSRS;
+        private OGRSpatialReference poSRS;
 
         public abstract OGRGeometry clone();
 
@@ -32,7 +32,7 @@ namespace DalreNia.CalteTo.Core
             nCoordDimension = nNewDimension;
         }
 
-        public OGRSpatialReference1 getSpatialReference()
+        public OGRSpatialReference getSpatialReference()
         {
             return poSRS;
         }
@@ -41,7 +41,7 @@ namespace DalreNia.CalteTo.Core
         /// Releases the reference held so far and takes one on the new spatial reference, which
         /// may be null.
         /// </summary>
-        public virtual void assignSpatialReference(OGRSpatialReference1 poSR)
+        public virtual void assignSpatialReference(OGRSpatialReference poSR)
         {
             if (poSRS != null)
             {

@@ -155,7 +155,7 @@ namespace DalreNia.CalteTo.Core
         /// <summary>
         /// The members take the same spatial reference.
         /// </summary>
-        public override void assignSpatialReference(OGRSpatialReference1 poSR)
+        public override void assignSpatialReference(OGRSpatialReference poSR)
         {
             base.assignSpatialReference(poSR);
             foreach (OGRGeometry poGeom in papoGeoms)

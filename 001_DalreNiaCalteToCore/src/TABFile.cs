@@ -25,7 +25,7 @@ namespace DalreNia.CalteTo.Core
         private TABINDFile m_poINDFile;
 
         private OGRFeatureDefn m_poDefn;
-        private OGRSpatialReference1 m_poSpatialRef;
+        private OGRSpatialReference m_poSpatialRef;
         private List<int> m_panIndexNo = new List<int>();
         private int m_nLastFeatureId;
         private bool m_bBoundsSet;
@@ -705,7 +705,7 @@ namespace DalreNia.CalteTo.Core
             return 0;
         }
 
-        public override OGRSpatialReference1 GetSpatialRef()
+        public override OGRSpatialReference GetSpatialRef()
         {
             if (m_poSpatialRef == null && m_poMAPFile != null && m_poMAPFile.GetHeaderBlock() != null)
             {
@@ -844,7 +844,7 @@ namespace DalreNia.CalteTo.Core
             return 0;
         }
 
-        public override int SetSpatialRef(OGRSpatialReference1 poSpatialRef)
+        public override int SetSpatialRef(OGRSpatialReference poSpatialRef)
         {
             string pszCoordSys = MitabCoordsys.MITABSpatialRef2CoordSys(poSpatialRef);
             if (pszCoordSys == null)

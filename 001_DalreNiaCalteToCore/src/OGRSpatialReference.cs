@@ -4,7 +4,7 @@ namespace DalreNia.CalteTo.Core
     /// A spatial reference shared by a dataset and its geometries, which count their references
     /// to it; its creator holds the first reference.
     /// </summary>
-    internal class OGRSpatialReference1
+    internal class OGRSpatialReference
     {
         private int nRefCount = 1;
 
