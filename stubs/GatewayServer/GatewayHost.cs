@@ -1,6 +1,6 @@
 // Stand-in gateway server: the host that serves the web app of the folder above its bin/ on 127.0.0.1
 // (Debian 12's xsp4 4.2 does not start under Mono 6.8): this folder's, or 002's page from a copy of it
-// in 002_WebApplication1/src/bin/. Usage: mono bin/GatewayServer.exe [port], default 8080.
+// in WebApplication1/src/bin/. Usage: mono bin/GatewayServer.exe [port], default 8080.
 // Prints "Listening on <url of the folder's page>" when ready, then runs until the process is stopped.
 using System;
 using System.IO;

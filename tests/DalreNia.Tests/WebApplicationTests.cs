@@ -46,7 +46,7 @@ namespace DalreNia.Tests
         [Fact]
         public void PageShowsTheSixPointsWithTheirLabelsOverTheBackgroundAndKeepsThemOnPostback()
         {
-            using (GatewayServerFixture server = new GatewayServerFixture(Path.Combine("002_WebApplication1", "src", "bin")))
+            using (GatewayServerFixture server = new GatewayServerFixture(Path.Combine("WebApplication1", "src", "bin")))
             using (HttpClient client = new HttpClient())
             {
                 string first = client.GetStringAsync(server.GatewayUri).Result;
