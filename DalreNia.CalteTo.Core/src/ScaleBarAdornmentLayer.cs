@@ -208,26 +208,25 @@ namespace DalreNia.CalteTo.Core
         /// </summary>
         internal void UpdateScale(GeoCanvas canvas, GeographyUnit mapUnit)
         {
-            double idelCenterXDistance = 0;
-            double idelRightXDistance=0;
-            PointShape idelCenterPoint=new PointShape();
-            PointShape idelRightPoint=new PointShape();
+            double canvasWidthDistance = 0;
+            double edgeXDifference=0;
+            PointShape rightEdgePoint=new PointShape();
+            PointShape leftEdgePoint=new PointShape();
 
             // The location comes from the fixed width and height set in the constructor (392 by
             // 32), not from the measured bar. A bar narrower than that still gets placed as if it
             // were full size.
             this.screenLocation = GetDrawingLocation(canvas, width, height);
-            ScreenPointF idelRightScreenPoint = new ScreenPointF(canvas.Width, canvas.Height);
+            ScreenPointF lowerRightScreenPoint = new ScreenPointF(canvas.Width, canvas.Height);
 
             RectangleShape canvasWorldExtent = canvas.CurrentWorldExtent;
 			
 			float actualCanvasPixelWidth=canvas.Width;
 			float actualCanvasPixelHeight=canvas.Height;
 
-            // Despite the name, this is the left edge of the canvas (pixel x = 0). The point below
-            // is the right edge (pixel x = canvas.Width).
-            idelRightPoint = ExtentHelper.ToWorldCoordinate(canvasWorldExtent, 0, (canvas.Height) / 2, actualCanvasPixelWidth, actualCanvasPixelHeight);
-            idelCenterPoint = ExtentHelper.ToWorldCoordinate(canvasWorldExtent, (idelRightScreenPoint.X), (canvas.Height) / 2, actualCanvasPixelWidth, actualCanvasPixelHeight);
+            // The left edge of the canvas (pixel x = 0) and its right edge (pixel x = canvas.Width).
+            leftEdgePoint = ExtentHelper.ToWorldCoordinate(canvasWorldExtent, 0, (canvas.Height) / 2, actualCanvasPixelWidth, actualCanvasPixelHeight);
+            rightEdgePoint = ExtentHelper.ToWorldCoordinate(canvasWorldExtent, (lowerRightScreenPoint.X), (canvas.Height) / 2, actualCanvasPixelWidth, actualCanvasPixelHeight);
 
             DistanceUnit distanceUnit = DistanceUnit.Kilometer;
             // For decimal-degree maps the distance is always measured in kilometres, and the
@@ -237,19 +236,19 @@ namespace DalreNia.CalteTo.Core
                 // Latitudes at or beyond ±90 or longitudes beyond ±180 mean the view extends past
                 // the globe. In that case nothing is drawn this pass, because needToRefresh is
                 // cleared.
-                if (idelRightPoint.Y >= 90 || idelRightPoint.Y <= -90 || idelRightPoint.X > 180 || idelRightPoint.X < -180 || idelCenterPoint.X > 180)
+                if (leftEdgePoint.Y >= 90 || leftEdgePoint.Y <= -90 || leftEdgePoint.X > 180 || leftEdgePoint.X < -180 || rightEdgePoint.X > 180)
                 {
                     needToRefresh = false;
                     isMeaningfulScale = false;
                     return;
                 }
-                idelRightXDistance = idelCenterPoint.X - idelRightPoint.X;
+                edgeXDifference = rightEdgePoint.X - leftEdgePoint.X;
 
                 // A span of 180 degrees of longitude or more gives no usable great-circle
                 // distance, so the scale is marked as not meaningful instead.
-                if (idelRightPoint.Y < 90 && idelRightPoint.Y > -90 && idelRightXDistance < 180)
+                if (leftEdgePoint.Y < 90 && leftEdgePoint.Y > -90 && edgeXDifference < 180)
                 {
-                    idelCenterXDistance = DecimalDegreesHelper.GetDistanceFromDecimalDegrees(idelRightPoint.X, idelRightPoint.Y, idelCenterPoint.X, idelCenterPoint.Y, distanceUnit);
+                    canvasWidthDistance = DecimalDegreesHelper.GetDistanceFromDecimalDegrees(leftEdgePoint.X, leftEdgePoint.Y, rightEdgePoint.X, rightEdgePoint.Y, distanceUnit);
                     isMeaningfulScale = true;
                 }
                 else
@@ -269,7 +268,7 @@ namespace DalreNia.CalteTo.Core
                 // middle row.
                 if (projectionToDecimalDegrees == null)
                 {
-                    idelCenterXDistance = idelCenterPoint.X - idelRightPoint.X;
+                    canvasWidthDistance = rightEdgePoint.X - leftEdgePoint.X;
                 }
                 else
                 {
@@ -277,10 +276,10 @@ namespace DalreNia.CalteTo.Core
                     // edge points are converted to decimal degrees so the geodesic distance can be
                     // measured in the map's own distance unit.
                     projectionToDecimalDegrees.Open();
-                    PointShape shape1 = projectionToDecimalDegrees.ConvertToExternalProjection(idelCenterPoint) as PointShape;
-                    PointShape shape2 = projectionToDecimalDegrees.ConvertToExternalProjection(idelRightPoint) as PointShape;
+                    PointShape shape1 = projectionToDecimalDegrees.ConvertToExternalProjection(rightEdgePoint) as PointShape;
+                    PointShape shape2 = projectionToDecimalDegrees.ConvertToExternalProjection(leftEdgePoint) as PointShape;
                     projectionToDecimalDegrees.Close();
-                    idelCenterXDistance = DecimalDegreesHelper.GetDistanceFromDecimalDegrees(shape2.X, shape2.Y, shape1.X, shape1.Y, distanceUnit);
+                    canvasWidthDistance = DecimalDegreesHelper.GetDistanceFromDecimalDegrees(shape2.X, shape2.Y, shape1.X, shape1.Y, distanceUnit);
                 }
             }
 
@@ -289,16 +288,16 @@ namespace DalreNia.CalteTo.Core
             switch (unitFamily)
             {
                 case UnitSystem.Imperial:
-                feetValues = new FeetValues((int)canvas.Width, idelCenterXDistance, distanceUnit);
-                milesValues = new MilesValues((int)canvas.Width, idelCenterXDistance, distanceUnit);
+                feetValues = new FeetValues((int)canvas.Width, canvasWidthDistance, distanceUnit);
+                milesValues = new MilesValues((int)canvas.Width, canvasWidthDistance, distanceUnit);
                 break;
                 case UnitSystem.Metric:
-                metersValues = new MetersValues((int)canvas.Width, idelCenterXDistance, distanceUnit);
-                kilometersValues = new KiloMetersValues((int)canvas.Width, idelCenterXDistance, distanceUnit);
+                metersValues = new MetersValues((int)canvas.Width, canvasWidthDistance, distanceUnit);
+                kilometersValues = new KiloMetersValues((int)canvas.Width, canvasWidthDistance, distanceUnit);
                 break;
                 case UnitSystem.NauticalMile:
-                metersValues = new MetersValues((int)canvas.Width, idelCenterXDistance, distanceUnit);
-                nauticalMilesValues = new NauticalMilesValues((int)canvas.Width, idelCenterXDistance, distanceUnit);
+                metersValues = new MetersValues((int)canvas.Width, canvasWidthDistance, distanceUnit);
+                nauticalMilesValues = new NauticalMilesValues((int)canvas.Width, canvasWidthDistance, distanceUnit);
                 break;
             }
 
