@@ -108,20 +108,20 @@ namespace DalreNia.CalteTo.Core
 
             if (isCanPass)
             {
-                double slsoValue1;
-                double slsoValue2;
+                double cellValue1;
+                double cellValue2;
                 if (enterDirection == IsoTrackDirection.Top)
                 {
-                    slsoValue1 = this.gridCell[rowIndex, upperColumnIndex].Value;
-                    slsoValue2 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
+                    cellValue1 = this.gridCell[rowIndex, upperColumnIndex].Value;
+                    cellValue2 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
                 }
                 else
                 {
-                    slsoValue1 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
-                    slsoValue2 = this.gridCell[rowIndex, upperColumnIndex].Value;
+                    cellValue1 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
+                    cellValue2 = this.gridCell[rowIndex, upperColumnIndex].Value;
                 }
                 //I line has to cross the line we need to draw.
-                if (!IsValidIsoValue(slsoValue1, slsoValue2, isoValue))
+                if (!IsValidIsoValue(cellValue1, cellValue2, isoValue))
                 {
                     isCanPass = false;
                 }
@@ -150,20 +150,20 @@ namespace DalreNia.CalteTo.Core
 
             if (isCanPass)
             {
-                double slsoValue1;
-                double slsoValue2;
+                double cellValue1;
+                double cellValue2;
                 if (enterDirection == IsoTrackDirection.Right)
                 {
-                    slsoValue1 = this.gridCell[upperRowIndex, ColumnIndex].Value;
-                    slsoValue2 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
+                    cellValue1 = this.gridCell[upperRowIndex, ColumnIndex].Value;
+                    cellValue2 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
                 }
                 else
                 {
-                    slsoValue1 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
-                    slsoValue2 = this.gridCell[upperRowIndex, ColumnIndex].Value;
+                    cellValue1 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
+                    cellValue2 = this.gridCell[upperRowIndex, ColumnIndex].Value;
                 }
 
-                if (!IsValidIsoValue(slsoValue1, slsoValue2, isoValue))
+                if (!IsValidIsoValue(cellValue1, cellValue2, isoValue))
                 {
                     isCanPass = false;
                 }
@@ -192,20 +192,20 @@ namespace DalreNia.CalteTo.Core
             }
             else
             {
-                double slsoValue1;
-                double slsoValue2;
+                double cellValue1;
+                double cellValue2;
                 if (enterDirection == IsoTrackDirection.Top)
                 {
-                    slsoValue1 = this.gridCell[rowIndex, upperColumnIndex].Value;
-                    slsoValue2 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
+                    cellValue1 = this.gridCell[rowIndex, upperColumnIndex].Value;
+                    cellValue2 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
                 }
                 else
                 {
-                    slsoValue1 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
-                    slsoValue2 = this.gridCell[rowIndex, upperColumnIndex].Value;
+                    cellValue1 = this.gridCell[rowIndex, lowwerColumnIndex].Value;
+                    cellValue2 = this.gridCell[rowIndex, upperColumnIndex].Value;
                 }
                 //I line has to cross the line we need to draw.
-                if (!IsValidIsoValue(slsoValue1, slsoValue2, isoValue))
+                if (!IsValidIsoValue(cellValue1, cellValue2, isoValue))
                 {
                     isCanPass = false;
                 }
@@ -235,20 +235,20 @@ namespace DalreNia.CalteTo.Core
 
             else
             {
-                double slsoValue1;
-                double slsoValue2;
+                double cellValue1;
+                double cellValue2;
                 if (enterDirection == IsoTrackDirection.Right)
                 {
-                    slsoValue1 = this.gridCell[upperRowIndex, ColumnIndex].Value;
-                    slsoValue2 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
+                    cellValue1 = this.gridCell[upperRowIndex, ColumnIndex].Value;
+                    cellValue2 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
                 }
                 else
                 {
-                    slsoValue1 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
-                    slsoValue2 = this.gridCell[upperRowIndex, ColumnIndex].Value;
+                    cellValue1 = this.gridCell[lowwerRowIndex, ColumnIndex].Value;
+                    cellValue2 = this.gridCell[upperRowIndex, ColumnIndex].Value;
                 }
 
-                if (!IsValidIsoValue(slsoValue1, slsoValue2, isoValue))
+                if (!IsValidIsoValue(cellValue1, cellValue2, isoValue))
                 {
                     isCanPass = false;
                 }
