@@ -285,7 +285,7 @@ namespace DalreNia.CalteTo.Core
             Validators.CheckShapeFileNameIsValid(shapePathFilename, "shapePathFileName");
             Validators.CheckFileIsExist(shapePathFilename);
 
-            Rebuild1(shapePathFilename);
+            RebuildCore(shapePathFilename);
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace DalreNia.CalteTo.Core
         /// temporary files then replace the originals. A cancel or any exception leaves the
         /// originals untouched.
         /// </summary>
-        private static void Rebuild1(string shapePathFilename)
+        private static void RebuildCore(string shapePathFilename)
         {
             // Temporary files go under the Temp environment folder. The Guid file name keeps
             // concurrent rebuilds from colliding.
