@@ -79,7 +79,7 @@ namespace DalreNia.CalteTo.Core
         {
             lock (syncRoot)
             {
-                if (epsgDefinitions == null) epsgDefinitions = ReadCodeList(Resources.ESPG);
+                if (epsgDefinitions == null) epsgDefinitions = ReadCodeList(Resources.EPSG);
             }
             string definition;
             return epsgDefinitions.TryGetValue(code, out definition) ? definition : string.Empty;

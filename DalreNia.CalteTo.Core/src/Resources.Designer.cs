@@ -110,9 +110,9 @@ namespace DalreNia.CalteTo.Core {
         /// <summary>
         ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
-        internal static byte[] ESPG {
+        internal static byte[] EPSG {
             get {
-                object obj = ResourceManager.GetObject("ESPG", resourceCulture);
+                object obj = ResourceManager.GetObject("EPSG", resourceCulture);
                 return ((byte[])(obj));
             }
         }
