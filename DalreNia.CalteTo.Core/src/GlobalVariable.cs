@@ -197,7 +197,7 @@ namespace DalreNia.CalteTo.Core
         //to follow (including type but not the "size" byte). 
         //To facilitate finding the length of an object, a "length array" is
         //declared on this number of entries follows:
-        public const int HDR_OBJ_LEN_ARRAY_SIZE = 73; // IMPORTANT: Keep this value updated if GBABObjLenArray changes!
+        public const int HDR_OBJ_LEN_ARRAY_SIZE = 73; // IMPORTANT: Keep this value updated if gabyObjLenArray changes!
 
         //Different products use different scales for the .MAP file coordinates.
         //The scale value stored in the .MAP file header is a normalized value

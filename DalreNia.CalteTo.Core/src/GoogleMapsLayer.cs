@@ -914,7 +914,6 @@ namespace DalreNia.CalteTo.Core
 
             // Note: We compute our own tile extent rather then use the extent returned by Google
             // since there is a bug in google's center calculation.
-            // See here: http://code.google.com/p/gmaps-api-issues/issues/detail?id=2493
             drawingExtentForGoogle = new RectangleShape(
                 curCenterPoint.X - (requestedBitmap.Width / 2) * currentSphereResolution,
                 curCenterPoint.Y + (requestedBitmap.Height / 2) * currentSphereResolution,

@@ -641,7 +641,7 @@ namespace DalreNia.CalteTo.Core
         /// MID file ie. a Brush and Pen Map Info Style string.
         /// 
         /// Override TABFeature.GetStyleString() to use inline style instead
-        /// of the separate Brush and Pen clauses. (bug 1580)
+        /// of the separate Brush and Pen clauses.
         /// </summary>
         public override string GetStyleString()
         {

@@ -491,7 +491,7 @@ namespace DalreNia.CalteTo.Core
         /// <item><description>application/vnd.ogc.se_inimage - specifies that blank transparent image is returned</description></item>
         /// <item><description>text/xml - specifies that an XML with the error information is returned</description></item>
         /// <item><description>text/plain - specifies that the error information is returned as a plain text</description></item>
-        /// <item><description>application/vnd.ogc.se_xml - specifies that a ServiceException4 XML document is returned</description></item>
+        /// <item><description>application/vnd.ogc.se_xml - specifies that a ServiceException XML document is returned</description></item>
         /// </list>
         /// </value>
         /// <remarks>Depending on the server behavior, request generated
