@@ -22,14 +22,14 @@ namespace DalreNia.CalteTo.Core
         private object nativeImage;
 
         /// <summary>
-        /// Initializes a new instance of LayersDrawnEventargs class.
+        /// Initializes a new instance of LayersDrawnEventArgs class.
         /// </summary>
         public LayersDrawnEventArgs()
             : this(new Layer[0], new RectangleShape(), null)
         { }
 
         /// <summary>
-        /// Initializes a new instance of LayersDrawnEventargs class with provided parameters.
+        /// Initializes a new instance of LayersDrawnEventArgs class with provided parameters.
         /// </summary>
         /// <param name="layers">An IEnumerable of all drawn layers. 
         /// All drawn layers means, layers that get drawn within a LayerOverlay. 
