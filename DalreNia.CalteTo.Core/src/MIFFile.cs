@@ -170,10 +170,10 @@ namespace DalreNia.CalteTo.Core
                 List<string> papszToken = CPLString.CSLTokenizeStringComplex(pszLine, " ,\t", true, false);
                 if (papszToken.Count == 5)
                 {
-                    m_dfXMultiplier = double.Parse(papszToken[1]);
-                    m_dfYMultiplier = double.Parse(papszToken[2]);
-                    m_dfXDisplacement = double.Parse(papszToken[3]);
-                    m_dfYDisplacement = double.Parse(papszToken[4]);
+                    m_dfXMultiplier = double.Parse(papszToken[1], System.Globalization.CultureInfo.InvariantCulture);
+                    m_dfYMultiplier = double.Parse(papszToken[2], System.Globalization.CultureInfo.InvariantCulture);
+                    m_dfXDisplacement = double.Parse(papszToken[3], System.Globalization.CultureInfo.InvariantCulture);
+                    m_dfYDisplacement = double.Parse(papszToken[4], System.Globalization.CultureInfo.InvariantCulture);
 
                     // A zero multiplier would collapse every coordinate to the displacement, so it
                     // is treated as 1.
@@ -303,8 +303,8 @@ namespace DalreNia.CalteTo.Core
                 m_nPoints++;
                 if (papszToken.Count == 3)
                 {
-                    double x = double.Parse(papszToken[1]);
-                    double y = double.Parse(papszToken[2]);
+                    double x = double.Parse(papszToken[1], System.Globalization.CultureInfo.InvariantCulture);
+                    double y = double.Parse(papszToken[2], System.Globalization.CultureInfo.InvariantCulture);
                     // Raw file coordinates go through the Transform multipliers and displacements
                     // before they affect the extents.
                     UpdateExtents(m_poMIFFile.GetXTrans(x), m_poMIFFile.GetYTrans(y));
@@ -322,10 +322,10 @@ namespace DalreNia.CalteTo.Core
                 if (papszToken.Count == 5)
                 {
                     m_nLines++;
-                    double x1 = double.Parse(papszToken[1]);
-                    double y1 = double.Parse(papszToken[2]);
-                    double x2 = double.Parse(papszToken[3]);
-                    double y2 = double.Parse(papszToken[4]);
+                    double x1 = double.Parse(papszToken[1], System.Globalization.CultureInfo.InvariantCulture);
+                    double y1 = double.Parse(papszToken[2], System.Globalization.CultureInfo.InvariantCulture);
+                    double x2 = double.Parse(papszToken[3], System.Globalization.CultureInfo.InvariantCulture);
+                    double y2 = double.Parse(papszToken[4], System.Globalization.CultureInfo.InvariantCulture);
                     UpdateExtents(m_poMIFFile.GetXTrans(x1), m_poMIFFile.GetYTrans(y1));
                     UpdateExtents(m_poMIFFile.GetXTrans(x2), m_poMIFFile.GetYTrans(y2));
                 }
@@ -358,8 +358,8 @@ namespace DalreNia.CalteTo.Core
                 // This keeps option lines such as Pen or Brush out of the extents.
                 if (papszToken.Count == 2 && pszStr.IndexOf(papszToken[0][0]) != -1)
                 {
-                    double x = double.Parse(papszToken[0]);
-                    double y = double.Parse(papszToken[1]);
+                    double x = double.Parse(papszToken[0], System.Globalization.CultureInfo.InvariantCulture);
+                    double y = double.Parse(papszToken[1], System.Globalization.CultureInfo.InvariantCulture);
                     UpdateExtents(m_poMIFFile.GetXTrans((x)), m_poMIFFile.GetYTrans(y));
                 }
             }
@@ -372,10 +372,10 @@ namespace DalreNia.CalteTo.Core
                 if (papszToken.Count == 4 && pszStr.IndexOf(papszToken[0][0]) != -1)
                 {
                     double x1, y1, x2, y2;
-                    x1 = double.Parse(papszToken[0]);
-                    y1 = double.Parse(papszToken[1]);
-                    x2 = double.Parse(papszToken[2]);
-                    y2 = double.Parse(papszToken[3]);
+                    x1 = double.Parse(papszToken[0], System.Globalization.CultureInfo.InvariantCulture);
+                    y1 = double.Parse(papszToken[1], System.Globalization.CultureInfo.InvariantCulture);
+                    x2 = double.Parse(papszToken[2], System.Globalization.CultureInfo.InvariantCulture);
+                    y2 = double.Parse(papszToken[3], System.Globalization.CultureInfo.InvariantCulture);
                     UpdateExtents(m_poMIFFile.GetXTrans(x1), m_poMIFFile.GetYTrans(y1));
                     UpdateExtents(m_poMIFFile.GetXTrans(x2), m_poMIFFile.GetYTrans(y2));
                 }
@@ -1712,10 +1712,10 @@ namespace DalreNia.CalteTo.Core
         if (numToks >= 0 && (numToks + 4) < papszToken.Count)
         {
             numToks++;
-            m_dXMin = double.Parse(papszToken[numToks++]);
-            m_dYMin = double.Parse(papszToken[numToks++]);
-            m_dXMax = double.Parse(papszToken[numToks++]);
-            m_dYMax = double.Parse(papszToken[numToks++]);
+            m_dXMin = double.Parse(papszToken[numToks++], System.Globalization.CultureInfo.InvariantCulture);
+            m_dYMin = double.Parse(papszToken[numToks++], System.Globalization.CultureInfo.InvariantCulture);
+            m_dXMax = double.Parse(papszToken[numToks++], System.Globalization.CultureInfo.InvariantCulture);
+            m_dYMax = double.Parse(papszToken[numToks++], System.Globalization.CultureInfo.InvariantCulture);
             hasBoundingBox = true;
             // Bounds are cut out of the stored string and kept on their own. WriteMIFHeader writes
             // them back, and SetBounds can replace them.
