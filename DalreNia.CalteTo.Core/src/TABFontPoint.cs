@@ -233,7 +233,7 @@ namespace DalreNia.CalteTo.Core
             SetSymbolSize((short)(System.Convert.ToInt32(papszFields[3])));
             SetFontName(papszFields[4]);
             SetFontStyleMIFValue((int)(System.Convert.ToInt32(papszFields[5])));
-            SetSymbolAngle(System.Convert.ToSingle(papszFields[6]));
+            SetSymbolAngle(System.Convert.ToSingle(papszFields[6], System.Globalization.CultureInfo.InvariantCulture));
 
             papszFields.Clear();
             papszFields = null;

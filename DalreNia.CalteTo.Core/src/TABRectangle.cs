@@ -441,7 +441,7 @@ namespace DalreNia.CalteTo.Core
                 {
                     // One diameter on the same line sets both radii. For example, "Roundrect 0 0
                     // 10 10 4" gives radii of 2.
-                    m_dRoundYRadius = m_dRoundXRadius = (double)Convert.ToSingle((papszToken[5])) / 2.0;
+                    m_dRoundYRadius = m_dRoundXRadius = (double)Convert.ToSingle((papszToken[5]), System.Globalization.CultureInfo.InvariantCulture) / 2.0;
                 }
                 else
                 {
@@ -455,7 +455,7 @@ namespace DalreNia.CalteTo.Core
                     papszToken = CPLString.CSLTokenizeString2(fp.GetLine(), " \t" /*oDelim */, CSLT_HONOURSTRINGS);
                     if (CPLString.CSLCount(papszToken) != 1)
                     {
-                        m_dRoundYRadius = m_dRoundXRadius = (double)Convert.ToSingle((papszToken[1])) / 2.0;
+                        m_dRoundYRadius = m_dRoundXRadius = (double)Convert.ToSingle((papszToken[1]), System.Globalization.CultureInfo.InvariantCulture) / 2.0;
                     }
                 }
             }
