@@ -85,12 +85,10 @@ namespace DalreNia.CalteTo.Core
                         // only the lower pieces are returned.
                         MultipolygonShape intersectedPolygon = polygon.GetDifference(encompassingPolygon);
 
-                        PolygonShape upperPolygon = null;
                         if (intersectedPolygon != null)
                         {
-                            foreach (PolygonShape upperPiece in intersectedPolygon.Polygons)
+                            foreach (PolygonShape upperPolygon in intersectedPolygon.Polygons)
                             {
-                                upperPolygon = upperPiece;
                                 newPolygons.Add(upperPolygon);
                             }
                         }

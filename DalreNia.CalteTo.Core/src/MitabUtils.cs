@@ -89,13 +89,7 @@ namespace DalreNia.CalteTo.Core
             // --------------------------------------------------------------
             if (nDotPos != -1)
             {
-                string[] path = new string[] { pszFname.Substring(0, nDotPos), pszFname.Substring(nDotPos + 1) };
-                if (path.Length > 1)
-                {
-                    path[1] = path[1].ToUpper();
-                }
-
-                pszFname = path[0] + "." + path[1];
+                pszFname = pszFname.Substring(0, nDotPos + 1) + pszFname.Substring(nDotPos + 1).ToUpper();
             }
 
             if (CPLVSISimple.VSIStat(pszFname) == FileAttributes.Device)
@@ -104,12 +98,7 @@ namespace DalreNia.CalteTo.Core
             nDotPos = pszFname.LastIndexOf('.');
             if (nDotPos != -1)
             {
-                string[] path = new string[] { pszFname.Substring(0, nDotPos), pszFname.Substring(nDotPos + 1) };
-                if (path.Length > 1)
-                {
-                    path[1] = path[1].ToLower();
-                }
-                pszFname = path[0] + "." + path[1];
+                pszFname = pszFname.Substring(0, nDotPos + 1) + pszFname.Substring(nDotPos + 1).ToLower();
             }
             if (CPLVSISimple.VSIStat(pszFname) == FileAttributes.Device)
                 return true;

@@ -877,25 +877,20 @@ namespace DalreNia.CalteTo.Core
                 if (notExistingCells.Count > 0)
                 {
                     drawingExtent = GetExpandToIncludeExtent(notExistingCells);
-                    Bitmap bitmap = GetBitMapCoveringUncachingTiles(canvas, notExistingCells, drawingExtent);
-                    try
+                    using (Bitmap bitmap = GetBitMapCoveringUncachingTiles(canvas, notExistingCells, drawingExtent))
                     {
-                    double scaleForBitmap = GetScale(drawingExtent, bitmap.Width, bitmap.Height, canvas.MapUnit);
-                    // Tiles are saved only when the bitmap's own snapped scale matches the canvas
-                    // scale within one percent, and only when the last request neither timed out
-                    // nor failed. Without these checks, images of the wrong scale or error images
-                    // would be cached and then reused on later views.
-                    if (IsEqual(scaleForBitmap, currentScale) && !imageSource.IsTimeOut && !imageSource.IsError && tileCache != null)
-                    {
-                        // The scale is set again because another draw sharing the cache may have
-                        // changed it since the cells were sorted, outside the lock.
-                        tileCache.TileMatrix.Scale = currentScale;
-                        tileCache.SaveTiles(bitmap, drawingExtent);
-                    }
-                    }
-                    finally
-                    {
-                        bitmap.Dispose();
+                        double scaleForBitmap = GetScale(drawingExtent, bitmap.Width, bitmap.Height, canvas.MapUnit);
+                        // Tiles are saved only when the bitmap's own snapped scale matches the canvas
+                        // scale within one percent, and only when the last request neither timed out
+                        // nor failed. Without these checks, images of the wrong scale or error images
+                        // would be cached and then reused on later views.
+                        if (IsEqual(scaleForBitmap, currentScale) && !imageSource.IsTimeOut && !imageSource.IsError && tileCache != null)
+                        {
+                            // The scale is set again because another draw sharing the cache may have
+                            // changed it since the cells were sorted, outside the lock.
+                            tileCache.TileMatrix.Scale = currentScale;
+                            tileCache.SaveTiles(bitmap, drawingExtent);
+                        }
                     }
                 }
 

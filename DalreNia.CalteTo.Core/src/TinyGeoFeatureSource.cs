@@ -350,46 +350,45 @@ namespace DalreNia.CalteTo.Core
             shapefileFeatureLayer.Open();
             try
             {
+                Collection<string> ids = new Collection<string>();
+                int count = shapefileFeatureLayer.QueryTools.GetCount();
+                // Record ids are assumed to run from 1 to the record count, as strings. Every id in
+                // that range is passed on to the file builder.
+                for (int i = 1; i <= count; i++)
+                {
+                    ids.Add(i.ToString());
+                }
 
-            Collection<string> ids = new Collection<string>();
-            int count = shapefileFeatureLayer.QueryTools.GetCount();
-            // Record ids are assumed to run from 1 to the record count, as strings. Every id in
-            // that range is passed on to the file builder.
-            for (int i = 1; i <= count; i++)
-            {
-                ids.Add(i.ToString());
-            }
+                // Determine the extent width limitation
+                TinyGeoAccuracy accuracy;
+                double extentWidthLimitation;
+                // All three point shapefile types take this branch.
+                if (shapefileFeatureLayer.GetShapeFileType() == ShapeFileType.Point
+                    || shapefileFeatureLayer.GetShapeFileType() == ShapeFileType.PointM
+                    || shapefileFeatureLayer.GetShapeFileType() == ShapeFileType.PointZ)
+                {
+                    // When the data source is Point ShapeFile, each lorrotro point will have same width & height with bounding box of shapefile.
+                    // This means that we have to use 360 as our lorrotro coordination, 360 is the max extend in decimal degree.
+                    // We use the max accuracy, because lorrotro will try accuracy from highest to lowest.
+                    accuracy = TinyGeoAccuracy.Level12;
+                    // For points, the extent is fixed at the whole 360 range with the highest level,
+                    // instead of being derived from the data's bounding box.
+                    extentWidthLimitation = 360;
+                }
+                else
+                {
+                    // Non-point data uses the longer side of the layer's bounding box as the starting
+                    // width. GetAccuracy may replace it with a power-of-two fraction of the unit's
+                    // full extent.
+                    extentWidthLimitation = Math.Max(shapefileFeatureLayer.GetBoundingBox().Width, shapefileFeatureLayer.GetBoundingBox().Height);
 
-            // Determine the extent width limitation
-            TinyGeoAccuracy accuracy;
-            double extentWidthLimitation;
-            // All three point shapefile types take this branch.
-            if (shapefileFeatureLayer.GetShapeFileType() == ShapeFileType.Point
-                || shapefileFeatureLayer.GetShapeFileType() == ShapeFileType.PointM
-                || shapefileFeatureLayer.GetShapeFileType() == ShapeFileType.PointZ)
-            {
-                // When the data source is Point ShapeFile, each lorrotro point will have same width & height with bounding box of shapefile.
-                // This means that we have to use 360 as our lorrotro coordination, 360 is the max extend in decimal degree.
-                // We use the max accuracy, because lorrotro will try accuracy from highest to lowest.
-                accuracy = TinyGeoAccuracy.Level12;
-                // For points, the extent is fixed at the whole 360 range with the highest level,
-                // instead of being derived from the data's bounding box.
-                extentWidthLimitation = 360;
-            }
-            else
-            {
-                // Non-point data uses the longer side of the layer's bounding box as the starting
-                // width. GetAccuracy may replace it with a power-of-two fraction of the unit's
-                // full extent.
-                extentWidthLimitation = Math.Max(shapefileFeatureLayer.GetBoundingBox().Width, shapefileFeatureLayer.GetBoundingBox().Height);
+                    // Despite its name, minExtent is the lower bound for halving computed by
+                    // GetMaxExtent.
+                    double minExtent = GetMaxExtent(shapefileFeatureLayer.GetBoundingBox());
+                    accuracy = TinyGeoFeatureSource.GetAccuracy(ref extentWidthLimitation, minExtent, precisionInMeter, unitOfData);
+                }
 
-                // Despite its name, minExtent is the lower bound for halving computed by
-                // GetMaxExtent.
-                double minExtent = GetMaxExtent(shapefileFeatureLayer.GetBoundingBox());
-                accuracy = TinyGeoFeatureSource.GetAccuracy(ref extentWidthLimitation, minExtent, precisionInMeter, unitOfData);
-            }
-
-            CreateTinyGeoFile(tinyGeoPathFileName, shapefileFeatureLayer, columnNames, password, accuracy, ids, extentWidthLimitation, shapeEncoding);
+                CreateTinyGeoFile(tinyGeoPathFileName, shapefileFeatureLayer, columnNames, password, accuracy, ids, extentWidthLimitation, shapeEncoding);
             }
             finally
             {
