@@ -64,6 +64,8 @@ namespace DalreNia.CalteTo.Core
 
 			if (bRet == true)
 			{
+				// Walks every subtree even after one fails, and a failure in any subtree is kept in
+				// the overall result.
 				for (int i = 0; i < rc; i++)
 				{
 					Node nd = GetSubNode(i);
@@ -139,8 +141,6 @@ namespace DalreNia.CalteTo.Core
 		internal bool IsEof()
 		{
 			bool bRet = dataPage.IsEof();
-			// Walks every subtree even after one fails, and a failure in any subtree is kept in
-			// the overall result.
 			return bRet;
 		}
 
