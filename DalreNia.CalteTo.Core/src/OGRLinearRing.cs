@@ -63,8 +63,8 @@ namespace DalreNia.CalteTo.Core
 
         /// <summary>
         /// Shoelace sum over all edges including the closing edge from the last point to the first;
-        /// a negative sum returns 0, zero or positive returns 1, e.g. (0,0),(1,0),(1,1) gives +1,
-        /// so 1. Needs at least one point.
+        /// a negative sum (clockwise) returns 1, zero or positive returns 0, e.g. (0,0),(1,0),(1,1)
+        /// gives +1, so 0. Needs at least one point.
         /// </summary>
         public virtual int isClockwise()
         {
@@ -77,10 +77,10 @@ namespace DalreNia.CalteTo.Core
             dfSum += paoPoints[nPointCount - 1].x * paoPoints[0].y - paoPoints[nPointCount - 1].y * paoPoints[0].x;
             if (dfSum < 0.0)
             {
-                return 0;
+                return 1;
             }
             else
-                return 1;
+                return 0;
         }
 
         public virtual void reverseWindingOrder()

@@ -108,6 +108,13 @@ namespace DalreNia.Tests
         }
 
         [Fact]
+        public void RingTellsWhetherItRunsClockwise()
+        {
+            Assert.Equal(1, Ring(0, 0, 0, 1, 1, 1, 1, 0, 0, 0).isClockwise());
+            Assert.Equal(0, Ring(0, 0, 1, 0, 1, 1, 0, 1, 0, 0).isClockwise());
+        }
+
+        [Fact]
         public void DateTextIsParsedIntoItsParts()
         {
             var field = new OGRField();
