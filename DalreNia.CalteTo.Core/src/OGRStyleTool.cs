@@ -49,7 +49,7 @@ namespace DalreNia.CalteTo.Core
             string[] paszParams;
             int i;
 
-            paszParams = CPLString.CSLTokenizeString2(papszStyle[1], ",", 13).ToArray();
+            paszParams = CPLString.CSLTokenizeString2(papszStyle.Length > 1 ? papszStyle[1] : "", ",", 13).ToArray();
 
             switch (GetType())
             {

@@ -234,6 +234,11 @@ namespace DalreNia.Tests
                 Assert.Equal(CPLErrEnum.CE_Failure, CPLErrorClass.CPLGetLastErrorType());
                 Assert.Equal((int)CPLErrDetailEnum.CPLE_AppDefined, CPLErrorClass.CPLGetLastErrorNo());
                 Assert.StartsWith("Error in the format of the StyleTool", Assert.Single(errors));
+
+                var bare = new OGRStylePen();
+                bare.SetStyleString("PEN");
+                Assert.Null(bare.Color(ref isDefault));
+                Assert.Single(errors);
             }
             finally
             {
