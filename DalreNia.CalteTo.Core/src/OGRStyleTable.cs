@@ -91,12 +91,12 @@ namespace DalreNia.CalteTo.Core
             if (m_papszStyleTable == null)
                 return null;
 
-            // Entries are scanned in order, stopping at the first whose text from the colon onward
+            // Entries are scanned in order, stopping at the first whose text after the colon
             // equals the given style string.
             for (i = 0; i < m_papszStyleTable.Length; i++)
             {
                 pszTableRecord = OGRPublicFun.strstr(m_papszStyleTable[i], ":");
-                if (pszTableRecord != null && OGRPublicFun.EQUAL(pszTableRecord, pszStyleString))
+                if (pszTableRecord != null && OGRPublicFun.EQUAL(pszTableRecord.Substring(1), pszStyleString))
                 {
                     pszTableString = m_papszStyleTable[i];
                     c = OGRPublicFun.strstr(pszTableString, ":").ToCharArray();
