@@ -203,7 +203,7 @@ namespace DalreNia.CalteTo.Core
             {
                 int yScaller = (int)(y * yRatio + overlapUpLeftPointYInImage);
                 yScaller = Math.Min(Math.Max(yScaller, 0), imageHeight - 1);
-                int stripNumber = tiffImage.ComputeStrip(yScaller, (short)planarConfig);
+                int stripNumber = tiffImage.ComputeStrip(yScaller, 0);
 
                 if (stripNumber != previousStripNumber)
                 {
