@@ -164,7 +164,7 @@ namespace DalreNia.CalteTo.Core
         }
         /// <summary>
         /// An ellipse entry stores its parameters as "key=value" strings, which are split at '='
-        /// and merged into paras. An existing major axis key is kept as given.
+        /// and merged into paras. A key already in paras is kept as given.
         /// </summary>
         void _InitEllps(Dictionary<string, string> paras, string ellpsID, ref int pj_Error)
         {
@@ -195,8 +195,8 @@ namespace DalreNia.CalteTo.Core
                     {
                         ellipseParameter = Ellps.ellipseParameter;
                         Params = ellipseParameter.Split('=');
-                        // Add throws if this key is already in paras.
-                        pjconsts.paras.Add(Params[0], Params[1]);
+                        if (!pjconsts.paras.ContainsKey(Params[0]))
+                            pjconsts.paras.Add(Params[0], Params[1]);
                     }
                 }
             }

@@ -33,6 +33,7 @@ namespace DalreNia.Tests
         // have one, the values those of cs2cs.
         [Theory]
         [InlineData("+proj=utm +zone=18", "+ellps=clrk66", -73.5, 40.5, 627106.467, 4484124.434)]
+        [InlineData("+proj=utm +zone=18", "+ellps=GRS80 +a=6378206.4 +rf=294.9786982139", -73.5, 40.5, 627106.467, 4484124.434)]
         [InlineData("+proj=stere +lat_0=-90 +lat_ts=-71 +lon_0=-100", "+ellps=intl", 150, -75, -1540033.611, -560526.394)]
         [InlineData("+proj=aea +lat_1=29.5 +lat_2=45.5 +lat_0=23 +lon_0=-96", "+ellps=clrk66", -75, 35, 1885472.726, 1535925.005)]
         [InlineData("+proj=eqc +lat_ts=60 +lat_0=10", "+ellps=WGS84", 2, 1, 111319.4908, -1001875.4171)]
