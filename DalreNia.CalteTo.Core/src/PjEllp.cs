@@ -134,9 +134,9 @@ namespace DalreNia.CalteTo.Core
                 {
 
                     if (isSphere)
-                        ts = MyMath.Sin(ComFunc.GetParam(pj_consts.paras, "dR_lat_a", ref pj_Error).f,ref pj_Error);
+                        ts = MyMath.Sin(ComFunc.GetParam(pj_consts.paras, "rR_lat_a", ref pj_Error).f,ref pj_Error);
                     else
-                        ts = MyMath.Sin(ComFunc.GetParam(pj_consts.paras, "dR_lat_g", ref pj_Error).f,ref pj_Error);
+                        ts = MyMath.Sin(ComFunc.GetParam(pj_consts.paras, "rR_lat_g", ref pj_Error).f,ref pj_Error);
                     // ts here is a sine, never above 1, so this test cannot fire.
                     if (MyMath.Abs(ts,ref pj_Error) > DataConst.HALFPI)
                     {
@@ -147,9 +147,9 @@ namespace DalreNia.CalteTo.Core
                     f = pjconsts.a;
                     ts = 1.0 - es * ts * ts;
                     if (isSphere)
-                        pjconsts.a = .5 * (1.0 - es + ts) / (ts * MyMath.Sqrt(ts,ref pj_Error));
+                        pjconsts.a *= .5 * (1.0 - es + ts) / (ts * MyMath.Sqrt(ts,ref pj_Error));
                     else
-                        pjconsts.a = MyMath.Sqrt(1.0 - es,ref pj_Error) / ts;
+                        pjconsts.a *= MyMath.Sqrt(1.0 - es,ref pj_Error) / ts;
                     pjconsts.es = 0.0;
                 }
             }
