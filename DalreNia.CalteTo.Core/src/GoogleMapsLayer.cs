@@ -53,9 +53,9 @@ namespace DalreNia.CalteTo.Core
         /// <param name="webProxy">The web proxy when fetching images from Google.</param>
         public GoogleMapsLayer(string cacheDirectory, string apiKey, WebProxy webProxy)
         {
-            // This constructor does not create requestedTileCache. CacheDirectory and the
-            // multi-tile cache step therefore expect it to be set later through
-            // RequestedTileCacheDirectory.
+            // A null directory leaves caching of requested tiles off.
+            requestedTileCache = new GoogleMapsLayerImageCache();
+            requestedTileCache.CacheDirectory = cacheDirectory;
             this.apiKey = apiKey;
 
             // The Google projection converts spherical mercator (internal) to EPSG:4326
@@ -82,8 +82,7 @@ namespace DalreNia.CalteTo.Core
         /// <param name="webProxy">The web proxy when fetching images from Google.</param>
         public GoogleMapsLayer(string cacheDirectory, string clientId, string privateKey, WebProxy webProxy)
         {
-            // Only this constructor creates the requested-tile cache. A null directory leaves
-            // caching of requested tiles off.
+            // A null directory leaves caching of requested tiles off.
             requestedTileCache = new GoogleMapsLayerImageCache();
             requestedTileCache.CacheDirectory = cacheDirectory;
             this.clientId = clientId;

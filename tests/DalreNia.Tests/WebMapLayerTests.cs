@@ -115,8 +115,7 @@ namespace DalreNia.Tests
                 WebRequest.DefaultWebProxy = server.Proxy;
                 try
                 {
-                    GoogleMapsLayer layer = new GoogleMapsLayer(null, "key", server.Proxy);
-                    layer.RequestedTileCacheDirectory = Path.Combine(folder, "google");
+                    GoogleMapsLayer layer = new GoogleMapsLayer(Path.Combine(folder, "google"), "key", server.Proxy);
                     Bitmap bitmap = Draw(layer, MercatorTile211, GeographyUnit.Meter);
 
                     Assert.Contains(server.GetRequestLog(), line => line.Contains("/maps/api/staticmap?center=") && line.Contains("zoom=2") && line.Contains("key=key"));
