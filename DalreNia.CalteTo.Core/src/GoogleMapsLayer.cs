@@ -1155,12 +1155,13 @@ namespace DalreNia.CalteTo.Core
 
             // Start a task that requests each tile.
             List<Task> taskList = new List<Task>();
-            // Both loops are inclusive of the end column and row. The image id is assigned in
-            // creation order, and that order is what links each task's bitmap to its
+            // Both loops stop before the end column and row, which lie outside the mosaic (and,
+            // at the world's edge, outside the world). The image id is assigned in creation
+            // order, and that order is what links each task's bitmap to its
             // GoogleMapsLayerTileInfo.
-            for (int lonTileNum = xTileNumberStart; lonTileNum <= xTileNumberEnd; lonTileNum++)
+            for (int lonTileNum = xTileNumberStart; lonTileNum < xTileNumberEnd; lonTileNum++)
             {
-                for (int latTileNum = yTileNumberStart; latTileNum <= yTileNumberEnd; latTileNum++)
+                for (int latTileNum = yTileNumberStart; latTileNum < yTileNumberEnd; latTileNum++)
                 {
                     var tileInfo = new GoogleMapsLayerTileInfo(index, lonTileNum, latTileNum);
                     imageInfoUncached.Add(tileInfo);

@@ -121,6 +121,8 @@ namespace DalreNia.Tests
                     Assert.Contains(server.GetRequestLog(), line => line.Contains("/maps/api/staticmap?center=") && line.Contains("zoom=2") && line.Contains("key=key"));
                     AssertColor(Color.FromArgb(240, 232, 216), bitmap.GetPixel(20, 20));
                     Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "google"), "*.jpg", SearchOption.AllDirectories));
+                    // The whole world: its tiles end at the world's edge.
+                    AssertColor(Color.FromArgb(240, 232, 216), Draw(layer, new RectangleShape(-Half, Half, Half, -Half), GeographyUnit.Meter).GetPixel(20, 20));
                 }
                 finally
                 {
