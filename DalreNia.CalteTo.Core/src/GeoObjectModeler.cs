@@ -538,7 +538,18 @@ namespace DalreNia.CalteTo.Core
         {
             foreach (object obj in array)
             {
-                CreateNodeForObject(obj, objectModel, "ArrayItem", null);
+                if (obj == null || GeoObjectModeler.IsSpecialTypes(obj.GetType()))
+                {
+                    // CreateNodeForObject leaves out a null or delegate item, so it keeps its
+                    // place as an empty node marked isNull, which CreateArray reads back as null.
+                    GeoObjectNode nullModel = new GeoObjectNode("ArrayItem") { Parent = objectModel };
+                    nullModel.SetAttribute("isNull", "true");
+                    objectModel.Children.Add(nullModel);
+                }
+                else
+                {
+                    CreateNodeForObject(obj, objectModel, "ArrayItem", null);
+                }
             }
 
             String arrayIndices = array.GetLength(0).ToString();
@@ -824,7 +835,7 @@ namespace DalreNia.CalteTo.Core
 
                 for (int i = 0; i < startParsingIndex; i++)
                 {
-                    values.Add(CreateObjectFromModel(node.Children[i], type.GetElementType().AssemblyQualifiedName));
+                    values.Add(node.Children[i].GetAttribute("isNull") == "true" ? null : CreateObjectFromModel(node.Children[i], type.GetElementType().AssemblyQualifiedName));
                 }
 
                 int index = 0;

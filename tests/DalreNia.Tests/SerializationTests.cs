@@ -145,6 +145,7 @@ namespace DalreNia.Tests
         public class Sample
         {
             public int[,] Grid;
+            public string[] Names;
             public Dictionary<string, int> Counts;
             public List<int> First;
             public List<int> Second;
@@ -171,7 +172,7 @@ namespace DalreNia.Tests
         [Fact]
         public void GraphRulesArraysDictionariesSharedAndCircularReferencesDefaultsAndSkippedFields()
         {
-            Sample sample = new Sample { Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, Counts = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, First = new List<int> { 9 }, Scratch = "not kept", Preset = new List<int> { 1 }, Handle = new IntPtr(1L << 40) };
+            Sample sample = new Sample { Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, Counts = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, First = new List<int> { 9 }, Scratch = "not kept", Preset = new List<int> { 1 }, Handle = new IntPtr(1L << 40), Names = new[] { "a", null, "c" } };
             sample.Second = sample.First;
             sample.Self = sample;
 
@@ -179,6 +180,7 @@ namespace DalreNia.Tests
             Sample back = (Sample)FromXml(xml);
 
             Assert.Equal(sample.Grid, back.Grid);
+            Assert.Equal(sample.Names, back.Names);
             Assert.Equal(sample.Counts, back.Counts);
             Assert.Same(back.First, back.Second);
             Assert.Equal(new[] { 9 }, back.First);
