@@ -51,11 +51,9 @@ namespace DalreNia.CalteTo.Core
             variableNames.Clear();
             string text = GenerateCode(root, LowerFirstLetter(root.Name));
 
-            // Writes one byte per char, so only characters up to U+00FF survive; anything higher
-            // is truncated to its low byte.
-            byte[] buffer = new byte[text.Length];
-            for (int j = 0; j < text.Length; j++)
-                buffer[j] = (byte)text[j];
+            // UTF-8 without a byte order mark, so every character survives and plain ASCII code
+            // is written byte for byte as before.
+            byte[] buffer = Encoding.UTF8.GetBytes(text);
 
             stream.Write(buffer, 0, buffer.Length);
         }

@@ -125,7 +125,7 @@ namespace DalreNia.Tests
         public void CSharpCodeGivesASettableSequenceItsOwnVariable()
         {
             Labels labels = new Labels();
-            labels.Styles.Add(new TextStyle("code", new GeoFont("Arial", 10), new GeoSolidBrush(GeoColor.StandardColors.Black)));
+            labels.Styles.Add(new TextStyle("код", new GeoFont("Arial", 10), new GeoSolidBrush(GeoColor.StandardColors.Black)));
             GeoObjectModel model = new GeoObjectModeler().CreateModel(labels, GeoObjectModelerMemberTypes.Properties, BindingFlags.Instance | BindingFlags.Public, GeoObjectModelerDefaultValueMode.ExcludeDefaultValues);
 
             MemoryStream stream = new MemoryStream();
@@ -135,10 +135,10 @@ namespace DalreNia.Tests
                 "Labels labels = new Labels();",
                 "Collection<TextStyle> styles = new Collection<TextStyle>();",
                 "TextStyle textStyle = new TextStyle();",
-                "textStyle.TextColumnName = @\"code\";",
+                "textStyle.TextColumnName = @\"код\";",
                 "styles.Add(textStyle);",
                 "labels.Styles = styles;",
-                ""), Encoding.ASCII.GetString(stream.ToArray()));
+                ""), Encoding.UTF8.GetString(stream.ToArray()));
         }
 
         [Serializable]
