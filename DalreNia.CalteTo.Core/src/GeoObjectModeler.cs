@@ -548,7 +548,7 @@ namespace DalreNia.CalteTo.Core
                 }
                 else
                 {
-                    CreateNodeForObject(obj, objectModel, "ArrayItem", null);
+                    CreateNodeForObject(obj, objectModel, "ArrayItem", array.GetType().GetElementType());
                 }
             }
 

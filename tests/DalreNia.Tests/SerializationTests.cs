@@ -146,6 +146,7 @@ namespace DalreNia.Tests
         {
             public int[,] Grid;
             public string[] Names;
+            public object[] Items;
             public Dictionary<string, int> Counts;
             public List<int> First;
             public List<int> Second;
@@ -172,7 +173,7 @@ namespace DalreNia.Tests
         [Fact]
         public void GraphRulesArraysDictionariesSharedAndCircularReferencesDefaultsAndSkippedFields()
         {
-            Sample sample = new Sample { Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, Counts = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, First = new List<int> { 9 }, Scratch = "not kept", Preset = new List<int> { 1 }, Handle = new IntPtr(1L << 40), Names = new[] { "a", null, "c" } };
+            Sample sample = new Sample { Grid = new[,] { { 1, 2, 3 }, { 4, 5, 6 } }, Counts = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } }, First = new List<int> { 9 }, Scratch = "not kept", Preset = new List<int> { 1 }, Handle = new IntPtr(1L << 40), Names = new[] { "a", null, "c" }, Items = new object[] { new List<int> { 3 } } };
             sample.Second = sample.First;
             sample.Self = sample;
 
@@ -181,6 +182,7 @@ namespace DalreNia.Tests
 
             Assert.Equal(sample.Grid, back.Grid);
             Assert.Equal(sample.Names, back.Names);
+            Assert.Equal(sample.Items, back.Items);
             Assert.Equal(sample.Counts, back.Counts);
             Assert.Same(back.First, back.Second);
             Assert.Equal(new[] { 9 }, back.First);
