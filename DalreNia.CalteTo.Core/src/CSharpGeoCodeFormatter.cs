@@ -155,8 +155,13 @@ namespace DalreNia.CalteTo.Core
                 codeBuilder.AppendLine(ctorCode);
             }
 
-            // Throws if the sequence node has no children, since FirstChild is read before the
-            // loop.
+            // An empty sequence, as saved with default values included, has no elements to add
+            // and no first child to name them after.
+            if (node.FirstChild == null)
+            {
+                return codeBuilder.ToString();
+            }
+
             string fisrtChildNodeTypeName = node.FirstChild.Attributes["type"];
             string firstChildShortTypeName = GetShortTypeName(fisrtChildNodeTypeName);
             foreach (GeoObjectNode child in node.Children)

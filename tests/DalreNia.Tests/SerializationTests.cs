@@ -139,6 +139,15 @@ namespace DalreNia.Tests
                 "styles.Add(textStyle);",
                 "labels.Styles = styles;",
                 ""), Encoding.UTF8.GetString(stream.ToArray()));
+
+            // Saved with default values included, the empty list is still declared and assigned.
+            stream = new MemoryStream();
+            new CSharpGeoCodeFormatter().Save(new GeoObjectModeler().CreateModel(new Labels(), GeoObjectModelerMemberTypes.Properties, BindingFlags.Instance | BindingFlags.Public, GeoObjectModelerDefaultValueMode.IncludeDefaultValues), stream);
+            Assert.Equal(string.Join(Environment.NewLine,
+                "Labels labels = new Labels();",
+                "Collection<TextStyle> styles = new Collection<TextStyle>();",
+                "labels.Styles = styles;",
+                ""), Encoding.UTF8.GetString(stream.ToArray()));
         }
 
         [Serializable]
