@@ -23,7 +23,7 @@ namespace DalreNia.CalteTo.Core
         private static readonly string simpleTypeFormat = "{0} {1} = {2};";
         /// <summary>
         /// Verbatim string literal, so backslashes in the value pass through unescaped; embedded
-        /// double quotes are not doubled.
+        /// double quotes are doubled by GenerateCodeForSimpleType.
         /// </summary>
         private static readonly string stringFormat = "@\"{0}\"";
         private static readonly string enumFormat = "{0}.{1}";
@@ -339,7 +339,7 @@ namespace DalreNia.CalteTo.Core
             Type type = Type.GetType(typeName);
             if (type == typeof(string))
             {
-                return string.Format(CultureInfo.InvariantCulture, stringFormat, node.Value);
+                return string.Format(CultureInfo.InvariantCulture, stringFormat, node.Value.Replace("\"", "\"\""));
             }
             else if (type.IsSubclassOf(typeof(Enum)))
             {

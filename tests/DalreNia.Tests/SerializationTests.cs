@@ -125,7 +125,7 @@ namespace DalreNia.Tests
         public void CSharpCodeGivesASettableSequenceItsOwnVariable()
         {
             Labels labels = new Labels();
-            labels.Styles.Add(new TextStyle("код", new GeoFont("Arial", 10), new GeoSolidBrush(GeoColor.StandardColors.Black)));
+            labels.Styles.Add(new TextStyle("код \"a\"", new GeoFont("Arial", 10), new GeoSolidBrush(GeoColor.StandardColors.Black)));
             GeoObjectModel model = new GeoObjectModeler().CreateModel(labels, GeoObjectModelerMemberTypes.Properties, BindingFlags.Instance | BindingFlags.Public, GeoObjectModelerDefaultValueMode.ExcludeDefaultValues);
 
             MemoryStream stream = new MemoryStream();
@@ -135,7 +135,7 @@ namespace DalreNia.Tests
                 "Labels labels = new Labels();",
                 "Collection<TextStyle> styles = new Collection<TextStyle>();",
                 "TextStyle textStyle = new TextStyle();",
-                "textStyle.TextColumnName = @\"код\";",
+                "textStyle.TextColumnName = @\"код \"\"a\"\"\";",
                 "styles.Add(textStyle);",
                 "labels.Styles = styles;",
                 ""), Encoding.UTF8.GetString(stream.ToArray()));
