@@ -362,7 +362,8 @@ namespace DalreNia.CalteTo.Core
                 }
             }).ToList();
 
-            // Filters that name no source group under a null key.
+            // Filters that name no source group under a null key, which is passed over below, as a
+            // single such condition is dropped above.
             var filterGroups = newFilters.GroupBy(filter =>
             {
                 string sourceName = CollectLinkSourceNames(filter).FirstOrDefault();
@@ -372,6 +373,7 @@ namespace DalreNia.CalteTo.Core
             Dictionary<string, string> result = new Dictionary<string, string>();
             foreach (var filterGroup in filterGroups)
             {
+                if (filterGroup.Key == null) continue;
                 string filterWhere = String.Empty;
                 foreach (string filter in filterGroup)
                 {

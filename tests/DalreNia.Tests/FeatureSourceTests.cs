@@ -182,6 +182,11 @@ namespace DalreNia.Tests
                 Assert.Equal(feature.ColumnValues["OwnerId"] == "2" ? "Bob" : "Ann", name.Value);
                 Assert.Equal("111", name.Level);
             }
+
+            // A filter naming no source, with two conditions, leaves the other filters working.
+            source.Filters.Add("[Owners.Name] == \"Bob\"");
+            source.Filters.Add("[OwnerId] == \"2\" && [OwnerId] != \"1\"");
+            Assert.Equal(3, source.GetAllFeatures(new[] { "OwnerId", "Owners.Name" }).Count);
         }
     }
 
