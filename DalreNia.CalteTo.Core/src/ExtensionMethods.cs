@@ -43,12 +43,13 @@ namespace DalreNia.CalteTo.Core
             if (polygon.Intersects(line))
             {
                 // The margin is 30% of the line length measured in feet. It is added to the
-                // polygon's coordinates to push the helper ring beyond the polygon's extreme
-                // corners.
+                // corners of the polygon's bounding box to push the helper ring beyond the
+                // polygon, which a rotated polygon's own corner vertices do not bound.
                 double lineLength = line.GetLength(unit, DistanceUnit.Feet);
-                Vertex lowerLeftVertex = polygon.GetLowerLeftVertex();
-                Vertex lowerRightVertex = polygon.GetLowerRightVertex();
-                Vertex upperLeftVertex = polygon.GetUpperLeftVertex();
+                RectangleShape boundingBox = polygon.GetBoundingBox();
+                Vertex lowerLeftVertex = new Vertex(boundingBox.LowerLeftPoint);
+                Vertex lowerRightVertex = new Vertex(boundingBox.LowerRightPoint);
+                Vertex upperLeftVertex = new Vertex(boundingBox.UpperLeftPoint);
                 Vertex upperRightVertex;
 
                 Vertex expandedLineFirstVertex = new Vertex();

@@ -122,6 +122,12 @@ namespace DalreNia.Tests
             MultipolygonShape arms = c.CutByLine(new LineShape("LINESTRING (5 10, 5 0)"), GeographyUnit.Meter, CutDirection.Vertically);
             Assert.Equal(3, arms.Polygons.Count);
             Assert.Equal(c.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), arms.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6);
+            // Short lines near a diamond's tips cut off just the tips.
+            var diamond = new PolygonShape("POLYGON ((0 1, 1 0, 2 1, 1 2, 0 1))");
+            MultipolygonShape top = diamond.CutByLine(new LineShape("LINESTRING (0.8 1.8, 1.2 1.8)"), GeographyUnit.Meter, CutDirection.Horizontally);
+            Assert.Equal(new[] { 1.96, 0.04 }, top.Polygons.Select(p => Math.Round(p.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6)));
+            MultipolygonShape right = diamond.CutByLine(new LineShape("LINESTRING (1.8 1.2, 1.8 0.8)"), GeographyUnit.Meter, CutDirection.Vertically);
+            Assert.Equal(new[] { 1.96, 0.04 }, right.Polygons.Select(p => Math.Round(p.GetArea(GeographyUnit.Meter, AreaUnit.SquareMeters), 6)));
         }
 
         [Fact]
