@@ -406,6 +406,7 @@ namespace DalreNia.CalteTo.Core
         m_poMIDFile.Rewind();
         // Skip header line
         m_poMIDFile.GetLine();
+        m_nPreloadedId = 1;
         _bPreParsed = true;
     }
 	/**********************************************************************

@@ -334,6 +334,9 @@ namespace DalreNia.Tests
             {
                 Assert.Equal(new[] { "Well A", "Well A", "Road", "Canal" },
                     source.GetFeaturesByIds(new[] { "1", "1", "3", "2" }, new[] { "name" }).Select(f => f.ColumnValues["name"]));
+                // Counting rewinds the file; the next read by id still gives that feature.
+                Assert.Equal(4, source.GetCount());
+                Assert.Equal("Road", Assert.Single(source.GetFeaturesByIds(new[] { "3" }, new[] { "name" })).ColumnValues["name"]);
                 Assert.Equal("4", Assert.Single(source.GetFeaturesByColumnValue("name", "Park")).Id);
             }
             finally
