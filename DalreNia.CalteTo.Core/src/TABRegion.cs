@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DalreNia.CalteTo.Core
 {
@@ -1010,17 +1011,11 @@ namespace DalreNia.CalteTo.Core
                 numParts = int.Parse(papszToken[1]);     // nParts
             papszToken = null;
 	
-            if (numParts > 1)
-                poGeom = poMultiPolygon = new OGRMultiPolygon();
-            else
-                poGeom = null;
-	
-            // Load all parts for the current Multipolygon			
+            // Load all rings of the region
+            OGRLinearRing[] apoRings = new OGRLinearRing[numParts];
             for(iPart=0; iPart < numParts; iPart++)  
             {
-                // Need a new OGRPolygon object for each part.
 				int tmpVari = 0;
-                poPolygon = new OGRPolygon();
 			
                 //For each loop
                 if ((pszLine = fp.GetLine()) != null)
@@ -1046,16 +1041,46 @@ namespace DalreNia.CalteTo.Core
                     }
                 }
 
-                // Add Exterior ring
-                poPolygon.addRingDirectly(poRing);
+                apoRings[iPart] = poRing;
                 poRing = null;
+            }
 
-                if (numParts > 1)
+            // The file does not mark holes: a ring is a hole of the smallest ring around it
+            // when that ring is no hole itself, and any other ring starts a polygon of its own.
+            // Rings are taken largest first, so the rings around a ring are taken before it.
+            int[] anOuter = new int[numParts];
+            List<int> anTaken = new List<int>();
+            foreach (int i in Enumerable.Range(0, numParts).OrderByDescending(n => apoRings[n].get_Area()))
+            {
+                OGRPoint oPoint = new OGRPoint(apoRings[i].getX(0), apoRings[i].getY(0));
+                int iTaken = anTaken.FindLastIndex(n => mitab_geometry.OGRPointInRing(oPoint, apoRings[n]));
+                anOuter[i] = (iTaken >= 0 && anOuter[anTaken[iTaken]] < 0) ? anTaken[iTaken] : -1;
+                anTaken.Add(i);
+            }
+
+            int numPolygons = anOuter.Count(n => n < 0);
+            if (numPolygons > 1)
+                poGeom = poMultiPolygon = new OGRMultiPolygon();
+            else
+                poGeom = null;
+
+            // Each polygon in file order, then its holes in file order
+            OGRPolygon[] apoPolygons = new OGRPolygon[numParts];
+            for (iPart = 0; iPart < numParts; iPart++)
+            {
+                if (anOuter[iPart] >= 0)
+                    continue;
+                apoPolygons[iPart] = poPolygon = new OGRPolygon();
+                poPolygon.addRingDirectly(apoRings[iPart]);
+                if (numPolygons > 1)
                     poMultiPolygon.addGeometryDirectly(poPolygon);
                 else
                     poGeom = poPolygon;
-
-                poPolygon = null;
+            }
+            for (iPart = 0; iPart < numParts; iPart++)
+            {
+                if (anOuter[iPart] >= 0)
+                    apoPolygons[anOuter[iPart]].addRingDirectly(apoRings[iPart]);
             }
             SetGeometryDirectly(poGeom);
 			

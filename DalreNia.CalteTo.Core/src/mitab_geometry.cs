@@ -115,7 +115,7 @@ namespace DalreNia.CalteTo.Core
             return status;
         }
 
-        private static bool OGRPointInRing(OGRPoint poPoint, OGRLineString poRing)
+        internal static bool OGRPointInRing(OGRPoint poPoint, OGRLineString poRing)
         {
             bool status = false;
             int n = poRing.getNumPoints();

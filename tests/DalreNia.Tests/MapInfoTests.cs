@@ -149,6 +149,7 @@ namespace DalreNia.Tests
                 Assert.Equal(new[] { "POINT (2.5 3.5)", "LINESTRING (0 0,4 4)", "LINESTRING (5 5,6 7,8.0 6.5)" },
                     features.Take(3).Select(Wkt));
                 Assert.Equal(2, ((TABRegion)features[3]).GetNumRings());
+                Assert.Equal("POLYGON ((10 10,20 10,20 20,10 20,10 10),(12 12,14 12,14 14,12 14,12 12))", Wkt(features[3]));
                 Assert.Equal("Label A", api.mitab_c_get_text(features[4]));
 
                 Assert.Equal(new[] { "Well A", "Canal", "Road", "Park", "Label, east" }, features.Select(f => f.GetFieldAsString(0)));
