@@ -346,8 +346,8 @@ namespace DalreNia.CalteTo.Core
 
             numFields = poDATFile.GetNumFields();
 
-            // The loop stops at the first field whose write returns nonzero. The record is still
-            // committed afterwards, and the method returns 0 when the commit succeeds.
+            // The loop stops at the first field whose write returns nonzero. The record is then
+            // not committed, and the method returns -1.
             for (iField = 0; nStatus == 0 && iField < numFields; iField++)
             {
                 // Columns past the feature's own field count can only be the FID column. It must
@@ -419,7 +419,7 @@ namespace DalreNia.CalteTo.Core
             }
 
             // update DAT record buffer
-            if (poDATFile.CommitRecordToFile() != 0)
+            if (nStatus != 0 || poDATFile.CommitRecordToFile() != 0)
                 return -1;
 
             return 0;

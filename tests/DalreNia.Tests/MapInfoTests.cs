@@ -195,6 +195,9 @@ namespace DalreNia.Tests
             api.mitab_c_set_field(text, 0, "Label");
             Assert.True(api.mitab_c_write_feature(file, region));
             Assert.True(api.mitab_c_write_feature(file, text));
+            TABFeature undated = api.mitab_c_create_feature(file, (int)TABFeatureClass.TABFCNone);
+            api.mitab_c_set_field(undated, 1, "May 5");
+            Assert.False(api.mitab_c_write_feature(file, undated));
             api.mitab_c_close(file);
 
             file = api.mitab_c_open(path, Encoding.Default);
