@@ -20,7 +20,7 @@ namespace DalreNia.CalteTo.Core
             }
         }
 
-        public static void SWAP(double a, double b, double t)
+        public static void SWAP(ref double a, ref double b, double t)
         {
             t = (a);
             a = (b);
