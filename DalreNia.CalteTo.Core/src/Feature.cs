@@ -411,10 +411,10 @@ namespace DalreNia.CalteTo.Core
         protected virtual byte[] GetWellKnownBinaryCore(RingOrder outerRingOrder, WkbByteOrder byteOrder)
         {
 			byte[] rawWellKnownBinary = null;
-			// RingOrder.Unknown returns a copy of the stored bytes untouched, in whatever byte
-			// order they were stored, even when byteOrder asks for another. Any other ring order
-			// rebuilds the binary through the shape.
-			if (outerRingOrder == RingOrder.Unknown)
+			// RingOrder.Unknown returns a copy of the stored bytes untouched when they are stored
+			// in byteOrder. Another byte order or any other ring order rebuilds the binary through
+			// the shape.
+			if (outerRingOrder == RingOrder.Unknown && (wellKnownBinary == null || wellKnownBinary[0] == (byte)byteOrder))
 			{
 				if (wellKnownBinary == null)
 				{

@@ -15,6 +15,7 @@ namespace DalreNia.Tests
             Assert.Equal("a:b", feature.ColumnValues["note"]);
             Assert.Equal(WellKnownType.Polygon, feature.GetWellKnownType());
             Assert.Equal(10, feature.GetBoundingBox().Width);
+            Assert.Equal(3, feature.GetWellKnownBinary(WkbByteOrder.BigEndian)[4]);
 
             Feature clone = feature.CloneDeep(new[] { "name" });
             Assert.Equal("a1", clone.Id);
