@@ -1628,15 +1628,15 @@ namespace DalreNia.CalteTo.Core
         }
 
         // The first feature writes the header and, if there is no schema yet, takes it from the
-        // feature. That call returns 1 and leaves m_nWriteFeatureId at -1, so the second feature
-        // also returns 0 + 1 = 1.
+        // feature. It gets id 1, and each later feature the next id.
         if (_bHeaderWrote == false)
         {
             if (m_poDefn == null)
                 SetFeatureDefn(poFeature.GetDefnRef(), null);
 
-            WriteMIFHeader();
-            nFeatureId = 1;		// To indicate success!
+            if (WriteMIFHeader() != 0)
+                return -1;
+            nFeatureId = m_nWriteFeatureId = 1;
         }
         else
         {
@@ -1738,10 +1738,11 @@ namespace DalreNia.CalteTo.Core
 
     public void Dispose()
     {
-        // Dispose throws if either reader is null, which is the case after Close() or a failed
-        // Open().
-        m_poMIDFile.Dispose();
-        m_poMIFFile.Dispose();
+        // After Close() or a failed Open() the readers are null, and there is nothing to release.
+        if (m_poMIDFile != null)
+            m_poMIDFile.Dispose();
+        if (m_poMIFFile != null)
+            m_poMIFFile.Dispose();
     }
 
     void IDisposable.Dispose()

@@ -225,6 +225,24 @@ namespace DalreNia.Tests
             {
                 api.mitab_c_close(file);
             }
+
+            // A MIF table numbers its features from 1, and refuses them while it has no column.
+            var bare = new MIFFile();
+            Assert.Equal(0, bare.Open(Data("bare.mif"), FileAccess.Write, false));
+            var point = new TABPoint(new OGRFeatureDefn("bare"));
+            point.SetGeometryDirectly(new OGRPoint(1, 2));
+            Assert.Equal(-1, bare.SetFeature(point, -1));
+            bare.Close();
+            IMapInfoFile mif = api.mitab_c_create(Data("written.mif"), "mif", "CoordSys Earth Projection 1, 104", 0, 0, 0, 0, Encoding.Default);
+            Assert.Equal(0, api.mitab_c_add_field(mif, "name", TABFieldType.TABFChar, 10, 0, false, false));
+            TABFeature well = api.mitab_c_create_feature(mif, (int)TABFeatureClass.TABFCPoint);
+            api.mitab_c_set_points(well, 0, 1, new[] { 1.0 }, new[] { 2.0 });
+            Assert.Equal(new[] { 1, 2, 3 }, Enumerable.Range(0, 3).Select(i => mif.SetFeature(well, -1)));
+            api.mitab_c_close(mif);
+            ((IDisposable)mif).Dispose();
+            mif = api.mitab_c_open(Data("written.mif"), Encoding.Default);
+            Assert.Equal(3, ReadAll(mif).Count);
+            api.mitab_c_close(mif);
         }
 
         [Fact]
