@@ -1146,13 +1146,23 @@ namespace DalreNia.CalteTo.Core
         {
 			Collection<TileMatrixCell>newcells = new Collection<TileMatrixCell>();
 
-			// Only the first parsed server layer's TileMatrixLimits are used, whatever
-			// ActiveLayerName is. When that layer lists no limits, every intersecting cell is
+			// The TileMatrixLimits of the server layer named ActiveLayerName are used. When no
+			// server layer has that name, or it lists no limits, every intersecting cell is
 			// kept; otherwise a cell survives only if some range with the same matrix Id contains
 			// its row and column, bounds inclusive.
-			if(wmtsServerLayers[0].RowColumnRange.Count != 0)
+			WmtsServerLayer activeServerLayer = null;
+			foreach (WmtsServerLayer serverLayer in wmtsServerLayers)
 			{
-				foreach(WmtsRowColumnRange rowcolum in wmtsServerLayers[0].RowColumnRange)
+				if (string.Equals(serverLayer.Name, activeLayerName, StringComparison.OrdinalIgnoreCase))
+				{
+					activeServerLayer = serverLayer;
+					break;
+				}
+			}
+
+			if(activeServerLayer != null && activeServerLayer.RowColumnRange.Count != 0)
+			{
+				foreach(WmtsRowColumnRange rowcolum in activeServerLayer.RowColumnRange)
 			    {
 					if(tileMatrix.Id == rowcolum.Id)
 					{

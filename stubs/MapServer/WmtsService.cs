@@ -1,6 +1,6 @@
-// Stand-in map server (stubs/MapServer): a Web Map Tile Service 1.0.0 in KVP and RESTful form. One layer,
-// one style, two tile matrix sets (EPSG:4326 and EPSG:3857, twenty matrices each); a tile is a plain
-// picture of its own box.
+// Stand-in map server (stubs/MapServer): a Web Map Tile Service 1.0.0 in KVP and RESTful form. One layer
+// with tiles (listed after a second one without), one style, two tile matrix sets (EPSG:4326 and EPSG:3857,
+// twenty matrices each); a tile is a plain picture of its own box.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -46,7 +46,16 @@ namespace DalreNia.Stubs
                 Formats.Select(format => new XElement(Wmts + "ResourceURL", new XAttribute("format", format), new XAttribute("resourceType", "tile"),
                     new XAttribute("template", rest + "1.0.0/" + LayerName + "/{Style}/{TileMatrixSet}/{TileMatrix}/{TileRow}/{TileCol}." + format.Substring(6)))));
 
-            XElement contents = new XElement(Wmts + "Contents", layer);
+            // Listed first: a layer titled apart from its identifier, whose limits keep only the two
+            // north-west tiles of matrix EPSG:4326:2; it has no tiles of its own.
+            XElement northWest = new XElement(Wmts + "Layer",
+                new XElement(Ows + "Title", "Stand-in tiles, north-west"),
+                new XElement(Ows + "Identifier", "StandInNorthWest"),
+                new XElement(Wmts + "TileMatrixSetLink", new XElement(Wmts + "TileMatrixSet", "EPSG:4326"),
+                    new XElement(Wmts + "TileMatrixSetLimits", new XElement(Wmts + "TileMatrixLimits", new XElement(Wmts + "TileMatrix", "EPSG:4326:2"),
+                        new XElement(Wmts + "MinTileRow", 0), new XElement(Wmts + "MaxTileRow", 0), new XElement(Wmts + "MinTileCol", 0), new XElement(Wmts + "MaxTileCol", 1)))));
+
+            XElement contents = new XElement(Wmts + "Contents", northWest, layer);
             foreach (string set in Sets)
             {
                 bool geographic = set == "EPSG:4326";

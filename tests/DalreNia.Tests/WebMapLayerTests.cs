@@ -146,7 +146,8 @@ namespace DalreNia.Tests
             using (MapServer server = MapServer.Start(0))
             {
                 WmtsLayer layer = NewWmtsLayer(server);
-                // Tile 0/2 of matrix 2: 90 degrees square, 0..90 east, 0..90 north.
+                // Tile 0/2 of matrix 2: 90 degrees square, 0..90 east, 0..90 north. The limits of
+                // the layer listed first (StandInNorthWest) leave it out; this layer's own keep it.
                 Bitmap bitmap = Draw(layer, new RectangleShape(0, 90, 90, 0), GeographyUnit.DecimalDegree);
 
                 Assert.Contains(server.GetRequestLog(), line => line.Contains("request=GetTile") && line.Contains("TileMatrix=EPSG:4326:2&TileRow=0&TileCol=2"));
