@@ -731,7 +731,7 @@ namespace DalreNia.CalteTo.Core
                 XmlNode tempNode;
 
                 //sever layer name
-                tempNode = layerNode.SelectSingleNode("ows:Title", namespaceManager);
+                tempNode = layerNode.SelectSingleNode("ows:Identifier", namespaceManager);
                 if (tempNode != null)
                 {
                     serverLayer.Name = tempNode.InnerText;

@@ -162,6 +162,8 @@ namespace DalreNia.Tests
             {
                 WmtsLayer layer = NewWmtsLayer(server);
                 layer.Open();
+                // The layers are named by identifier, not by title ("Stand-in tiles, north-west").
+                Assert.Equal(new[] { "StandInNorthWest", "StandInTiles" }, layer.GetServerLayerNames());
 
                 // 180 by 90 degrees over 512 by 256 pixels is the scale of matrix 2, whose tiles
                 // are 90 degrees square: columns 1 and 2, rows 0 and 1.
