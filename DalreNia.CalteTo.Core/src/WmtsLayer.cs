@@ -473,6 +473,7 @@ namespace DalreNia.CalteTo.Core
         {
             xmlDoc = null;
             tileMatrixSets.Clear();
+            wmtsServerLayers.Clear();
         }
 
         /// <summary>

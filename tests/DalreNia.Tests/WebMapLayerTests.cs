@@ -162,7 +162,10 @@ namespace DalreNia.Tests
             {
                 WmtsLayer layer = NewWmtsLayer(server);
                 layer.Open();
-                // The layers are named by identifier, not by title ("Stand-in tiles, north-west").
+                layer.Close();
+                layer.Open();
+                // The layers are named by identifier, not by title ("Stand-in tiles, north-west"),
+                // and listed once after reopening.
                 Assert.Equal(new[] { "StandInNorthWest", "StandInTiles" }, layer.GetServerLayerNames());
 
                 // 180 by 90 degrees over 512 by 256 pixels is the scale of matrix 2, whose tiles
