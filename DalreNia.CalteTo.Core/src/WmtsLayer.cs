@@ -310,11 +310,14 @@ namespace DalreNia.CalteTo.Core
             int canvasHeight)
         {
             Collection<Uri> requestUris = new Collection<Uri>();
-            // The EPSG code is taken from the text after the first colon of TileMatrixSetName. For
-            // "EPSG:3857" it is 3857. A name with no colon must itself be numeric, or Convert
-            // throws.
-            int epsg = Convert.ToInt32(tileMatrixSetName.Substring(tileMatrixSetName.IndexOf(":") + 1));
-            GeographyUnit geographyUnit = GetGeographyUnit(epsg);
+            if (!tileMatrixSets.ContainsKey(tileMatrixSetName))
+            {
+                throw new ArgumentException("The TileMatrixSetName you provided is not supported by the layer.");
+            }
+
+            // The unit is that of the set's matrices, which ParseTileMaxtrices took from the
+            // set's SupportedCRS; the set name itself need not hold an EPSG code.
+            GeographyUnit geographyUnit = tileMatrixSets[tileMatrixSetName].TileMatrices[0].BoundingBoxUnit;
             // The zoom index comes from the standard zoom level set, not from the server's
             // matrices. It is then clamped into 0..Count-1 of the chosen set, so the deepest
             // matrix is reused beyond its range.
@@ -322,13 +325,6 @@ namespace DalreNia.CalteTo.Core
             if (zoomLevelNumber < 0)
             {
                 zoomLevelNumber = 0;
-            }
-
-            // The name is checked only after its EPSG part has been parsed, so a malformed name
-            // fails in Convert before reaching this message.
-            if (!tileMatrixSets.ContainsKey(tileMatrixSetName))
-            {
-                throw new ArgumentException("The TileMatrixSetName you provided is not supported by the layer.");
             }
 
             if (zoomLevelNumber >= tileMatrixSets[tileMatrixSetName].TileMatrices.Count)

@@ -1,6 +1,6 @@
 // Stand-in map server (stubs/MapServer): a Web Map Tile Service 1.0.0 in KVP and RESTful form. One layer
-// with tiles (listed after a second one without), one style, two tile matrix sets (EPSG:4326 and EPSG:3857,
-// twenty matrices each); a tile is a plain picture of its own box.
+// with tiles (listed after a second one without), one style, three tile matrix sets (EPSG:4326, EPSG:3857
+// and WorldDegrees, twenty matrices each); a tile is a plain picture of its own box.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -23,7 +23,9 @@ namespace DalreNia.Stubs
         private static readonly XNamespace Ows = "http://www.opengis.net/ows/1.1";
         private static readonly XNamespace Xlink = "http://www.w3.org/1999/xlink";
         private static readonly string[] Formats = { "image/png", "image/jpeg" };
-        private static readonly string[] Sets = { "EPSG:4326", "EPSG:3857" };
+        /// <summary>EPSG:4326 again, under a name with no code and with plain numbers as matrix identifiers.</summary>
+        private const string NumberedSet = "WorldDegrees";
+        private static readonly string[] Sets = { "EPSG:4326", "EPSG:3857", NumberedSet };
         private static readonly Color TileColor = Color.FromArgb(228, 228, 244);
 
         public static MapResponse Capabilities(string serviceBase)
@@ -40,7 +42,7 @@ namespace DalreNia.Stubs
                 Sets.Select(set => new XElement(Wmts + "TileMatrixSetLink",
                     new XElement(Wmts + "TileMatrixSet", set),
                     new XElement(Wmts + "TileMatrixSetLimits", Enumerable.Range(0, MatrixCount).Select(zoom => new XElement(Wmts + "TileMatrixLimits",
-                        new XElement(Wmts + "TileMatrix", set + ":" + zoom),
+                        new XElement(Wmts + "TileMatrix", MatrixId(set, zoom)),
                         new XElement(Wmts + "MinTileRow", 0), new XElement(Wmts + "MaxTileRow", MatrixHeight(set, zoom) - 1),
                         new XElement(Wmts + "MinTileCol", 0), new XElement(Wmts + "MaxTileCol", MatrixWidth(zoom) - 1)))))),
                 Formats.Select(format => new XElement(Wmts + "ResourceURL", new XAttribute("format", format), new XAttribute("resourceType", "tile"),
@@ -58,12 +60,12 @@ namespace DalreNia.Stubs
             XElement contents = new XElement(Wmts + "Contents", northWest, layer);
             foreach (string set in Sets)
             {
-                bool geographic = set == "EPSG:4326";
+                bool geographic = set != "EPSG:3857";
                 contents.Add(new XElement(Wmts + "TileMatrixSet",
                     new XElement(Ows + "Identifier", set),
-                    new XElement(Ows + "SupportedCRS", "urn:ogc:def:crs:EPSG::" + set.Substring(5)),
+                    new XElement(Ows + "SupportedCRS", "urn:ogc:def:crs:EPSG::" + (geographic ? "4326" : "3857")),
                     Enumerable.Range(0, MatrixCount).Select(zoom => new XElement(Wmts + "TileMatrix",
-                        new XElement(Ows + "Identifier", set + ":" + zoom),
+                        new XElement(Ows + "Identifier", MatrixId(set, zoom)),
                         new XElement(Wmts + "ScaleDenominator", (TopScale / Math.Pow(2, zoom)).ToString("R", CultureInfo.InvariantCulture)),
                         // Corners in the axis order of the CRS: latitude first for EPSG:4326, x first for EPSG:3857.
                         new XElement(Wmts + "TopLeftCorner", geographic ? "90 -180" : (-Pictures.MercatorHalf).ToString("R", CultureInfo.InvariantCulture) + " " + Pictures.MercatorHalf.ToString("R", CultureInfo.InvariantCulture)),
@@ -163,6 +165,11 @@ namespace DalreNia.Stubs
             }
             double size = 256 * TopScale / Math.Pow(2, zoom) * PixelSize / MetersPerDegree;
             return new[] { -180 + column * size, 90 - (row + 1) * size, -180 + (column + 1) * size, 90 - row * size };
+        }
+
+        private static string MatrixId(string set, int zoom)
+        {
+            return set == NumberedSet ? zoom.ToString(CultureInfo.InvariantCulture) : set + ":" + zoom;
         }
 
         private static long MatrixWidth(int zoom)
