@@ -1333,9 +1333,10 @@ namespace DalreNia.CalteTo.Core
             uri += ("/" + activeLayerName);
             uri += ("/" + activeStyleName);
             uri += ("/" + tileMatrixSetName);
-            // The zoom index is used as the TileMatrix path segment. The subtype of OutputFormat
-            // gives the extension, so "image/png" becomes "png" and "image/jpeg" "jpeg".
-            uri += ("/" + zoomLevel);
+            // The identifier of the set's matrix at the zoom index is the TileMatrix path segment.
+            // The subtype of OutputFormat gives the extension, so "image/png" becomes "png" and
+            // "image/jpeg" "jpeg".
+            uri += ("/" + tileMatrixSets[tileMatrixSetName].TileMatrices[zoomLevel].Id);
             uri += ("/" + cell.Row.ToString(CultureInfo.InvariantCulture));
             uri += ("/" + cell.Column.ToString(CultureInfo.InvariantCulture));
             uri += ("." + outputFormat.Substring(outputFormat.IndexOf('/') + 1).ToLower(CultureInfo.InvariantCulture));
@@ -1355,9 +1356,9 @@ namespace DalreNia.CalteTo.Core
             uri += ("style=" + activeStyleName + "&");
             uri += ("format=" + outputFormat.ToLower(CultureInfo.InvariantCulture) + "&");
             uri += ("TileMatrixSet=" + tileMatrixSetName + "&");
-            // The TileMatrix value is the set name, a colon, and the zoom index, for example
-            // "EPSG:3857:5".
-            uri += ("TileMatrix=" + tileMatrixSetName + ":" + zoomLevel + "&");
+            // The TileMatrix value is the identifier the capabilities give the set's matrix at the
+            // zoom index, for example "EPSG:3857:5" or "5".
+            uri += ("TileMatrix=" + tileMatrixSets[tileMatrixSetName].TileMatrices[zoomLevel].Id + "&");
             uri += ("TileRow=" + cell.Row.ToString(CultureInfo.InvariantCulture) + "&");
             uri += ("TileCol=" + cell.Column.ToString(CultureInfo.InvariantCulture));
 

@@ -179,14 +179,15 @@ namespace DalreNia.Tests
                     "TileMatrix=EPSG:4326:2&TileRow=1&TileCol=1", "TileMatrix=EPSG:4326:2&TileRow=1&TileCol=2",
                 }, tiles);
 
-                // A set named without an EPSG code has the unit of its SupportedCRS.
+                // A set named without an EPSG code has the unit of its SupportedCRS; TileMatrix is
+                // the matrix's own identifier.
                 layer.TileMatrixSetName = "WorldDegrees";
-                Assert.EndsWith("&TileRow=0&TileCol=2", layer.GetRequestUris(new RectangleShape(0, 90, 90, 0), 256, 256).Single().Query);
+                Assert.EndsWith("TileMatrixSet=WorldDegrees&TileMatrix=2&TileRow=0&TileCol=2", layer.GetRequestUris(new RectangleShape(0, 90, 90, 0), 256, 256).Single().Query);
                 layer.TileMatrixSetName = "EPSG:4326";
 
                 layer.WmtsSeverEncodingType = WmtsSeverEncodingType.Restful;
                 layer.OutputFormat = "image/jpeg";
-                Assert.Equal(server.BaseUri + "1.0.0/StandInTiles/default/EPSG:4326/2/0/2.jpeg",
+                Assert.Equal(server.BaseUri + "1.0.0/StandInTiles/default/EPSG:4326/EPSG:4326:2/0/2.jpeg",
                     layer.GetRequestUris(new RectangleShape(0, 90, 90, 0), 256, 256).Single().AbsoluteUri);
             }
         }
