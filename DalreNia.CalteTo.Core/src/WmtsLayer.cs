@@ -844,14 +844,15 @@ namespace DalreNia.CalteTo.Core
                     // All missing cells are fetched as one image covering their combined extent.
                     // That extent can include cells that were already cached.
                     drawingExtent = GetExpandToIncludeExtent(notExistingCells);
-                    Bitmap bitmap = GetBitMapCoveringUncachingTiles(canvas, notExistingCells, drawingExtent);
-
-                    if (tileCache != null)
+                    using (Bitmap bitmap = GetBitMapCoveringUncachingTiles(canvas, notExistingCells, drawingExtent))
                     {
-                        //Since we will grab a number of tiles together(not like before just one) to draw an image, the scale has been changed. 
-                        tileCache.TileMatrix.Scale = canvasScale * wmtsStandardDpi / canvas.Dpi;
+                        if (tileCache != null)
+                        {
+                            //Since we will grab a number of tiles together(not like before just one) to draw an image, the scale has been changed. 
+                            tileCache.TileMatrix.Scale = canvasScale * wmtsStandardDpi / canvas.Dpi;
 
-                        tileCache.SaveTiles(bitmap, drawingExtent);
+                            tileCache.SaveTiles(bitmap, drawingExtent);
+                        }
                     }
                 }
 
@@ -920,7 +921,7 @@ namespace DalreNia.CalteTo.Core
 
             PointShape pointShape = drawingExtent.GetCenterPoint();
             // The combined image is both drawn and returned. The caller then hands it to the
-            // cache.
+            // cache and disposes it.
             canvas.DrawWorldImageWithoutScaling(canvas.ToGeoImage(bitmap), pointShape.X, pointShape.Y, DrawingLevel.LevelOne);
             return bitmap;
         }
