@@ -684,11 +684,13 @@ namespace DalreNia.CalteTo.Core
                     int tileHeight = Convert.ToInt32(tileMatrixNode.SelectSingleNode("sm:TileHeight", namespaceManager).InnerText);
                     long matrixWidth = Convert.ToInt64(tileMatrixNode.SelectSingleNode("sm:MatrixWidth", namespaceManager).InnerText);
                     long matrixHeight = Convert.ToInt64(tileMatrixNode.SelectSingleNode("sm:MatrixHeight", namespaceManager).InnerText);
-                    // TopLeftCorner is read as "first second", and the point is built as (second,
-                    // first). This swaps the axis order for the PointShape.
+                    // TopLeftCorner is in the axis order of the CRS: latitude first for a geographic
+                    // EPSG CRS, so the point is built as (second, first); x first otherwise (a
+                    // projected CRS, or CRS84's longitude and latitude).
                     string[] latlon = tileMatrixNode.SelectSingleNode("sm:TopLeftCorner", namespaceManager).InnerText.Split(' ');
+                    bool latitudeFirst = geographyUnit == GeographyUnit.DecimalDegree && epsg.ToUpper() != "CRS84";
                     WmtsTileMatrix tileMatrix = new WmtsTileMatrix(matrixIdentifier, scaleDenominator, tileWidth, tileHeight, geographyUnit,
-                                                                    new PointShape(Convert.ToDouble(latlon[1], CultureInfo.InvariantCulture), Convert.ToDouble(latlon[0], CultureInfo.InvariantCulture)), MatrixReferenceCorner.UpperLeft, matrixHeight, matrixWidth);
+                                                                    new PointShape(Convert.ToDouble(latlon[latitudeFirst ? 1 : 0], CultureInfo.InvariantCulture), Convert.ToDouble(latlon[latitudeFirst ? 0 : 1], CultureInfo.InvariantCulture)), MatrixReferenceCorner.UpperLeft, matrixHeight, matrixWidth);
 
                     tileMatrixSet.TileMatrices.Add(tileMatrix);
                 }
