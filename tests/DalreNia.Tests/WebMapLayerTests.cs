@@ -112,7 +112,8 @@ namespace DalreNia.Tests
             using (MapServer server = MapServer.Start(0))
             {
                 IWebProxy defaultProxy = WebRequest.DefaultWebProxy;
-                WebRequest.DefaultWebProxy = server.Proxy;
+                // A dead default proxy: only the layer's own proxy reaches the server.
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
                 try
                 {
                     GoogleMapsLayer layer = new GoogleMapsLayer(Path.Combine(folder, "google"), "key", server.Proxy);
