@@ -1257,6 +1257,11 @@ namespace DalreNia.CalteTo.Core
             {
                 requestImageUrlWithCenterAndZoom += "&key=" + apiKey;
             }
+            else if (!string.IsNullOrEmpty(clientId) && !string.IsNullOrEmpty(privateKey))
+            {
+                requestImageUrlWithCenterAndZoom += "&client=" + clientId;
+                requestImageUrlWithCenterAndZoom += "&signature=" + GetSignature(requestImageUrlWithCenterAndZoom);
+            }
 
             WebRequest request = null;
             Stream stream = null;

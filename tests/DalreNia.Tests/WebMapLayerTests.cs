@@ -124,6 +124,10 @@ namespace DalreNia.Tests
                     Assert.NotEmpty(Directory.GetFiles(Path.Combine(folder, "google"), "*.jpg", SearchOption.AllDirectories));
                     // The whole world: its tiles end at the world's edge.
                     AssertColor(Color.FromArgb(240, 232, 216), Draw(layer, new RectangleShape(-Half, Half, Half, -Half), GeographyUnit.Meter).GetPixel(20, 20));
+                    // A client id and private key sign the requests of both tile modes; a metre map needs no projection.
+                    layer = new GoogleMapsLayer(null, "client", "a2V5", server.Proxy);
+                    Draw(layer, MercatorTile211, GeographyUnit.Meter);
+                    Assert.Contains(server.GetRequestLog(), line => line.Contains("&client=client&signature="));
                 }
                 finally
                 {
