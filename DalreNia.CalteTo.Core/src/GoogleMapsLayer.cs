@@ -899,6 +899,11 @@ namespace DalreNia.CalteTo.Core
                 CreatingRequestGoogleMapsLayerEventArgs e = new CreatingRequestGoogleMapsLayerEventArgs(new Uri(requestImageUrl));
                 OnCreatingRequest(e);
                 request = WebRequest.Create(e.RequestUri);
+                request.Timeout = timeoutInSeconds * 1000;
+                if (webProxy != null)
+                {
+                    request.Proxy = webProxy;
+                }
                 WebResponse response = SendWebRequest(request);
                 stream = response.GetResponseStream();
                 requestedBitmap = new Bitmap(stream);
