@@ -825,14 +825,13 @@ namespace DalreNia.CalteTo.Core
 
             // Calculate the ZoomLevel
             zoomLevelsNumber = GetZoomLevelNumber(canvas);
-            // This path reads projectionToSphericalMercator without a null check, so a projection
-            // must be set before SingleTile mode draws.
             double mapScale = new SphericalMercatorZoomLevelSet().GetZoomLevels()[zoomLevelsNumber].Scale;
             currentSphereResolution = GetSphereResolution(zoomLevelsNumber, canvas);
 
             // Get the center of the mapwindow in web mercator
             PointShape curCenterPointInLatLong = canvas.CurrentWorldExtent.GetCenterPoint();
-            PointShape curCenterPoint = projectionToSphericalMercator.ConvertToInternalProjection(curCenterPointInLatLong) as PointShape;
+            // Without a projection the map is already in spherical mercator metres.
+            PointShape curCenterPoint = projectionToSphericalMercator != null ? projectionToSphericalMercator.ConvertToInternalProjection(curCenterPointInLatLong) as PointShape : curCenterPointInLatLong;
             PointShape googleWgs84CenterPoint = googleWgs84Projection.ConvertToExternalProjection(curCenterPoint) as PointShape;
 
             RectangleShape drawingExtentForGoogle = GetDrawingExtentForGoogle(canvas, currentSphereResolution);

@@ -128,6 +128,8 @@ namespace DalreNia.Tests
                     layer = new GoogleMapsLayer(null, "client", "a2V5", server.Proxy);
                     Draw(layer, MercatorTile211, GeographyUnit.Meter);
                     Assert.Contains(server.GetRequestLog(), line => line.Contains("&client=client&signature="));
+                    layer.TileMode = GoogleMapsTileMode.SingleTile;
+                    AssertColor(Color.FromArgb(240, 232, 216), Draw(layer, MercatorTile211, GeographyUnit.Meter).GetPixel(20, 20));
                 }
                 finally
                 {
