@@ -880,11 +880,14 @@ namespace DalreNia.CalteTo.Core
             requestImageUrl += "maptype=" + GetMapType() + "&";
             requestImageUrl += "format=" + GetPictureFormat() + "&";
             requestImageUrl += "sensor=false";
-            // Single-tile requests carry only an API key. Client ID and signature are never added
-            // on this path.
             if (!string.IsNullOrEmpty(apiKey))
             {
                 requestImageUrl += "&key=" + apiKey;
+            }
+            else if (!string.IsNullOrEmpty(clientId) && !string.IsNullOrEmpty(privateKey))
+            {
+                requestImageUrl += "&client=" + clientId;
+                requestImageUrl += "&signature=" + GetSignature(requestImageUrl);
             }
 
             WebRequest request = null;

@@ -130,6 +130,7 @@ namespace DalreNia.Tests
                     Assert.Contains(server.GetRequestLog(), line => line.Contains("&client=client&signature="));
                     layer.TileMode = GoogleMapsTileMode.SingleTile;
                     AssertColor(Color.FromArgb(240, 232, 216), Draw(layer, MercatorTile211, GeographyUnit.Meter).GetPixel(20, 20));
+                    Assert.Contains("&client=client&signature=", server.GetRequestLog().Last());
                 }
                 finally
                 {
