@@ -194,7 +194,7 @@ namespace DalreNia.Tests
 
                 // EPSG:3857 gives its corner x first: the north-east quarter is tile 0/1 of matrix 1.
                 layer.TileMatrixSetName = "EPSG:3857";
-                Assert.EndsWith("TileMatrix=EPSG:3857:1&TileRow=0&TileCol=1", layer.GetRequestUris(new RectangleShape(0, 20037508.34, 20037508.34, 0), 256, 256).Single().Query);
+                Assert.EndsWith("TileMatrix=EPSG:3857:1&TileRow=0&TileCol=1", layer.GetRequestUris(new RectangleShape(0, Half, Half, 0), 256, 256).Single().Query);
                 layer.TileMatrixSetName = "EPSG:4326";
 
                 layer.WmtsSeverEncodingType = WmtsSeverEncodingType.Restful;
